@@ -1,0 +1,168 @@
+using System;
+using UnityEngine;
+using Solbevio.Utilities;
+using Solbevio.SO;
+using Solbevio.GameMechanics;
+
+namespace Solbevio.Combat
+{
+    /// <summary>
+    /// Exposes per-fighter hooks that status effect behaviours subscribe to; day/night and battle
+    /// start/end fire on their own, the rest through Trigger.
+    /// </summary>
+    public class TriggerBehaviour : MonoBehaviour
+    {
+        #region Variables -> Private
+        [SerializeField]
+        private Fighter m_fighter;
+
+        // For trigger request
+        public Action StartDayTrigger;
+        public Action EndDayTrigger;
+
+        public Action StartNightTrigger;
+        public Action EndNightTrigger;
+
+        public Action StartBattleTrigger;
+        public Action EndBattleTrigger;
+
+        public Action OnHitOpponentTrigger;
+        public Action OnGetHitTrigger;
+
+        public Action OnGetHitBySolbevioTrigger;
+
+        public Action OnConsumeItemTrigger;
+
+        public Action OnStackWithRecipeTrigger;
+
+        public Action OnHealTrigger;
+
+        public Action OnDefeatEnemyTrigger;
+
+        public Action OnApplyStatusEffectTrigger;
+
+        public Action OnLevelUpTrigger;
+
+        public Action OnCritTrigger;
+
+        public Action OnDefeatedTrigger;
+        #endregion
+
+
+        #region Unity Functions
+        private void OnEnable()
+        {
+            // DayNightCycle.Instance must exist when this enables; only OnDisable checks it for
+            // null, since it can be destroyed first on teardown.
+            DayNightCycle.Instance.OnDayNightCycleChanged += OnDayNightCycleChanged;
+
+            m_fighter.onStartCombat.AddListener(OnStartCombat);
+            m_fighter.onEndCombat.AddListener(OnEndCombat);
+        }
+
+        private void OnDisable()
+        {
+            if (DayNightCycle.Instance != null)
+            {
+                DayNightCycle.Instance.OnDayNightCycleChanged -= OnDayNightCycleChanged;
+            }
+
+            if (m_fighter != null)
+            {
+                m_fighter.onStartCombat.RemoveListener(OnStartCombat);
+                m_fighter.onEndCombat.RemoveListener(OnEndCombat);
+            }
+        }
+        #endregion
+
+
+        #region Triggers Functions
+        private void OnStartCombat(Fighter p_fighter)
+        {
+            StartBattleTrigger?.Invoke();
+        }
+
+        private void OnEndCombat()
+        {
+            EndBattleTrigger?.Invoke();
+        }
+        #endregion
+
+        #region Functions -> Public
+        /// <summary>
+        /// An ID with no mapped hook, or a hook nobody subscribed to, does nothing.
+        /// </summary>
+        public void Trigger(TriggerID p_triggerID)
+        {
+            GetActionByTriggerID(p_triggerID)?.Invoke();
+        }
+        #endregion
+
+
+        #region Functions -> Private
+        private Action GetActionByTriggerID(TriggerID p_triggerID)
+        {
+            switch (p_triggerID)
+            {
+                case TriggerID.ON_HIT_OPPONENT:
+                    return OnHitOpponentTrigger;
+
+                case TriggerID.ON_GET_HIT:
+                    return OnGetHitTrigger;
+
+                case TriggerID.ON_GET_HIT_BY_SOLBEVIO:
+                    return OnGetHitBySolbevioTrigger;
+
+                case TriggerID.ON_CONSUME_ITEM:
+                    return OnConsumeItemTrigger;
+
+                case TriggerID.ON_STACK_WITH_RECIPE:
+                    return OnStackWithRecipeTrigger;
+
+                case TriggerID.ON_HEAL:
+                    return OnHealTrigger;
+
+                case TriggerID.ON_DEFEAT_ENEMY:
+                    return OnDefeatEnemyTrigger;
+
+                case TriggerID.ON_APPLY_STATUS_EFFECT:
+                    return OnApplyStatusEffectTrigger;
+
+                case TriggerID.ON_LEVEL_UP:
+                    return OnLevelUpTrigger;
+
+                case TriggerID.ON_CRIT:
+                    return OnCritTrigger;
+
+                case TriggerID.ON_DEFEATED:
+                    return OnDefeatedTrigger;
+            }
+
+            // Day, night and battle hooks are not reachable by ID; they fire only from their own
+            // events.
+            return null;
+        }
+        #endregion
+
+
+
+        #region OnTrigger Functions
+
+        private void OnDayNightCycleChanged(DayNightCycleState p_state)
+        {
+            // The ending phase fires before the starting one, so effects tied to the old phase
+            // stop before the new ones begin.
+            if (p_state == DayNightCycleState.DAY)
+            {
+                EndNightTrigger?.Invoke();
+                StartDayTrigger?.Invoke();
+            }
+            else if (p_state == DayNightCycleState.NIGHT)
+            {
+                EndDayTrigger?.Invoke();
+                StartNightTrigger?.Invoke();
+            }
+        }
+        #endregion
+    }
+}

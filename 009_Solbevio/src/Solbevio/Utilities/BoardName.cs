@@ -1,0 +1,12 @@
+namespace Solbevio.Utilities
+{
+    /// <summary>
+    /// Identifies which board is active.
+    /// </summary>
+    public enum BoardName
+    {
+        HUB,
+        A,
+        B
+    }
+}
