@@ -26,6 +26,8 @@ namespace Solbevio.Audio
         CREDITS             = 17,
         CREDITS_END_SCREEN  = 18,
         STACKA_BATTLE       = 19,
+        TOWN                = 20,
+        COMBAT_PICK_BATTLE  = 21,
     }
 
     /// <summary>
@@ -59,6 +61,8 @@ namespace Solbevio.Audio
         KNOCKOUT_SEQUENCE_PLAYER               = 4, 
         RADIO_NOTIF                            = 5,
         KNOCKOUT_SEQUENCE_PLAYER_SLOW_MOTION   = 6,
+        SLEEP                                  = 7,
+        TEMPER_LOOP                            = 8,
     }
 
     /// <summary>

@@ -7,6 +7,7 @@ using Solbevio.Utilities;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Events;
+using Solbevio.Combat;
 
 
 namespace Solbevio
@@ -43,7 +44,7 @@ namespace Solbevio
         static protected readonly int s_progress = Shader.PropertyToID("_Progress");
 
         [Header("Config")]
-        [SerializeField] private StatusEffectConfig m_statusEffectConfig = null;
+        [SerializeField] private StatusEffectConfig m_statusEffectConfig = default;
         private Fighter m_fighter = null;
 
         protected virtual void OnDisable()
@@ -151,13 +152,13 @@ namespace Solbevio
             {
                 // This reads m_statusEffectConfig without a null check, so it must be set before
                 // the icon can be hovered.
-                if (m_statusEffectConfig.buffType == StatusEffectConfig.StatusEffectBuffType.DEBUFF)
+                if (m_statusEffectConfig.buffType == StatusEffectConfig.StatusEffectBuffType.NEGATIVE)
                 {
                     for (int i = 0; i < m_fighter.StatusEffectBehaviour.GetStatusEffects.Count; i++)
                     {
                         // Every debuff on the fighter whose modifier key exists adds its health
                         // value, not only the effect this icon shows.
-                        if (m_fighter.StatusEffectBehaviour.GetStatusEffects[i].Config.buffType == StatusEffectConfig.StatusEffectBuffType.DEBUFF
+                        if (m_fighter.StatusEffectBehaviour.GetStatusEffects[i].Config.buffType == StatusEffectConfig.StatusEffectBuffType.NEGATIVE
                             && m_fighter.AttributesModifier.GetAttributesModifiers.ContainsKey("status_effect_" + m_fighter.ModifierKey(m_fighter.StatusEffectBehaviour.GetStatusEffects[i].GetID)))
                         {
                             damage += m_fighter.AttributesModifier.GetAttributesModifiers["status_effect_" + m_fighter.ModifierKey(m_fighter.StatusEffectBehaviour.GetStatusEffects[i].GetID)].health;

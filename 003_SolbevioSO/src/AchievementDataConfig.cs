@@ -278,11 +278,11 @@ namespace Solbevio.SO
             {
                 bool l_passed = true;
                 // Foil/Rainbow can only be true
-                if (m_foil == true && p_metadata.Rarity != CardRarity.Foil)
+                if (m_foil == true && p_metadata.Rarity != CardRarity.FOIL)
                     l_passed = false;
 
                 // Shiny can only be true
-                if (m_shiny == true && p_metadata.Rarity != CardRarity.Shiny)
+                if (m_shiny == true && p_metadata.Rarity != CardRarity.SHINY)
                     l_passed = false;
 
                 // If there is an element then make sure this card matches

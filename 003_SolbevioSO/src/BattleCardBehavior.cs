@@ -246,9 +246,9 @@ namespace Solbevio.SO
             l_attributes.SetValues(0);
             if (!p_jumpBase)
             {
-                // Epic and Legendary cards always get the top of each base range, and the other
+                // SHINY and GOLDEN cards always get the top of each base range, and the other
                 // rarities roll a value in it.
-                if (p_rarity == CardRarity.Epic || p_rarity == CardRarity.Legendary)
+                if (p_rarity == CardRarity.SHINY || p_rarity == CardRarity.GOLDEN)
                 {
                     l_attributes = new Attributes()
                     {

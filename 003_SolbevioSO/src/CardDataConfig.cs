@@ -169,7 +169,7 @@ namespace Solbevio.SO
 
         public bool ListResultsOnMapUI => listResultOnMapUI;
 
-        public Sprite MainArt(CardRarity p_rarity = CardRarity.Common)
+        public Sprite MainArt(CardRarity p_rarity = CardRarity.NORMAL)
         {
             if (mainArtTexture != null)
             {
@@ -205,9 +205,9 @@ namespace Solbevio.SO
                 }
             }
 
-            // Only Holo rarity gets the foil slice; every other rarity gets the normal art. With
+            // Only SHINY rarity gets the foil slice; every other rarity gets the normal art. With
             // no texture set this returns whatever sprites are already stored, which may be null.
-            return p_rarity == CardRarity.Holo ? shinyMainArt : mainArt;
+            return p_rarity == CardRarity.SHINY ? shinyMainArt : mainArt;
         }
 
         public Sprite AddOnMainArt()

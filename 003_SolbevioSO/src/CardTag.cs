@@ -3,11 +3,11 @@ using System;
 namespace Solbevio.SO
 {
     /// <summary>
-    /// Flags over an int: all 32 bits are used, so no further tags fit without widening the
-    /// underlying type.
+    /// Flags over a long: the first 32 bits hold the original tags, the tags after RockSlide use
+    /// the upper bits.
     /// </summary>
     [Flags]
-    public enum CardTag
+    public enum CardTag : long
     {
         None = 0,
         Trainer = 1 << 0,
@@ -41,10 +41,28 @@ namespace Solbevio.SO
         Trader = 1 << 28,
         CardStorage = 1 << 29,
         Radio = 1 << 30,
-        /// <summary>
-        /// 1 &lt;&lt; 31 sets the sign bit, so RockSlide is negative (int.MinValue) when cast to
-        /// int.
-        /// </summary>
-        RockSlide = 1 << 31,
+        RockSlide = 1L << 31,
+        Player = 1L << 32,
+        Portable = 1L << 33,
+        Player_Overworld = 1L << 34,
+        Cigogne = 1L << 35,
+        StackBadge = 1L << 36,
+        SootBreaker = 1L << 37,
+        Berry = 1L << 38,
+        Food = 1L << 39,
+        Consumable = 1L << 40,
+        Structure = 1L << 41,
+        Plant = 1L << 42,
+        Catalyst = 1L << 43,
+        NotUsableInBattle = 1L << 44,
+        StackMember = 1L << 45,
+        TreasureMap = 1L << 46,
+        MapStack = 1L << 47,
+        Enemy = 1L << 48,
+        Hospital = 1L << 49,
+        EggRecipeIngredient = 1L << 50,
+        AutomaticTerrainIncrease = 1L << 51,
+        TaskCard = 1L << 52,
+        RegularTask = 1L << 53,
     }
 }

@@ -22,7 +22,7 @@ namespace Solbevio.SO
         /// </summary>
         public Sprite GetCharacterPerDialog(int p_dialogID)
         {
-            return Dialogs[p_dialogID].characterImage != null ? Dialogs[p_dialogID].characterImage : Character.MainArt(CardRarity.Standard);
+            return Dialogs[p_dialogID].characterImage != null ? Dialogs[p_dialogID].characterImage : Character.MainArt(CardRarity.NORMAL);
         }
     }
 }

@@ -12,17 +12,17 @@ namespace Solbevio.SO
         {
             switch (p_env)
             {
-                case Environment.Hub: return MusicID.menu_theme;
-                case Environment.City: return MusicID.town;
-                case Environment.Forest: return p_corrupted ? MusicID.corrupted_forest : MusicID.forest;
-                case Environment.Mountain: return p_corrupted ? MusicID.corrupted_mountain : MusicID.mountain;
-                case Environment.Desert: return p_corrupted ? MusicID.corrupted_desert : MusicID.desert;
-                case Environment.Snow: return p_corrupted ? MusicID.corrupted_snow : MusicID.snow;
-                case Environment.Island: return p_corrupted ? MusicID.corrupted_island : MusicID.island;
-                case Environment.Plain: return p_corrupted ? MusicID.corrupted_plain : MusicID.plain;
-                case Environment.Soot: return MusicID.corrupted_town;
+                case Environment.Hub: return MusicID.HUB;
+                case Environment.City: return MusicID.TOWN;
+                case Environment.Forest: return p_corrupted ? MusicID.SOOT_FOREST : MusicID.ROUTE_FOREST;
+                case Environment.Mountain: return p_corrupted ? MusicID.SOOT_MOUNTAIN : MusicID.ROUTE_MOUNTAIN;
+                case Environment.Desert: return p_corrupted ? MusicID.SOOT_DESERT : MusicID.ROUTE_DESERT;
+                case Environment.Snow: return p_corrupted ? MusicID.SOOT_SNOW : MusicID.ROUTE_SNOW;
+                case Environment.Island: return p_corrupted ? MusicID.SOOT_ISLAND : MusicID.ROUTE_ISLAND;
+                case Environment.Plain: return p_corrupted ? MusicID.SOOT_THUNDER : MusicID.ROUTE_THUNDER;
+                case Environment.Soot: return MusicID.SOOT_RIFT;
                 // Unlisted environments fall back to the town theme.
-                default: return MusicID.town;
+                default: return MusicID.TOWN;
             }
 
         }
@@ -30,15 +30,15 @@ namespace Solbevio.SO
         {
             switch (p_env)
             {
-                case Environment.Hub: return AmbienceID.hub;
-                case Environment.City: return AmbienceID.town;
-                case Environment.Forest: return AmbienceID.forest;
-                case Environment.Mountain: return AmbienceID.mountain;
-                case Environment.Desert: return AmbienceID.desert;
-                case Environment.Snow: return AmbienceID.snow;
-                case Environment.Island: return AmbienceID.island;
-                case Environment.Plain: return AmbienceID.plain;
-                case Environment.Soot: return AmbienceID.soot;
+                case Environment.Hub: return AmbienceID.HUB;
+                case Environment.City: return AmbienceID.CITY;
+                case Environment.Forest: return AmbienceID.FOREST;
+                case Environment.Mountain: return AmbienceID.MOUNTAINS;
+                case Environment.Desert: return AmbienceID.DESERT;
+                case Environment.Snow: return AmbienceID.SNOW;
+                case Environment.Island: return AmbienceID.ISLAND;
+                case Environment.Plain: return AmbienceID.THUNDER_PLAINS;
+                case Environment.Soot: return AmbienceID.SOOT_RIFT;
                 // Unlisted environments return the enum's default value.
                 default: return default;
             }

@@ -7,7 +7,7 @@ namespace Solbevio.SO
     [CreateAssetMenu(fileName = "CFG_Event_", menuName = "ScriptableObjects/Events/Event Data Config")]
     public class EventDataConfig : ScriptableObject
     {
-        public enum EventType { FoilChance, ShinyChance, TrainerBattle, Delivery, GoldenChance }
+        public enum EventType { FoilChance, ShinyChance, TrainerBattle, Delivery, GoldenChance, Solbevio, Chest }
 
         public List<RouteDataConfig> m_possibleRoutes = new List<RouteDataConfig>();
         public float m_timeLimit = 0;

@@ -11,5 +11,8 @@ namespace Solbevio.SO
         Capture,
         BattleTrainer,
         FeedSolbevio,
+        Craft,
+        ShopCoins,
+        QuestRoute,
     }
 }

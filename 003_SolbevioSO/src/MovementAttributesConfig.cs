@@ -12,7 +12,7 @@ namespace Solbevio.SO
         /// <summary>
         /// Each Range below is sampled to pace and size steps.
         /// </summary>
-        public MovementPattern pattern = MovementPattern.Random;
+        public MovementPattern pattern = MovementPattern.ChaseNearest;
 
         public Range delayRange;
         public Range distanceRange;

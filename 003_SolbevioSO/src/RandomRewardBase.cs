@@ -106,18 +106,18 @@ namespace Solbevio.SO
             
             //check from the best to the worst
             if (l_goldenChance > 0 && l_randomValue <= Mathf.Min(1, l_goldenChance))
-                return CardRarity.Golden;
+                return CardRarity.GOLDEN;
 
             // Min(1, …) keeps a shiny chance raised above 1 by the bonus from going past the
             // roll's range.
             if (l_shinyChance > 0 && l_randomValue <= Mathf.Min(1,l_shinyChance))
-                return CardRarity.Shiny;
+                return CardRarity.SHINY;
 
             // Foil is not capped at 1, so a foil chance of 1 or more always gives at least Foil.
             if (possibleReward.foilChance > 0 && l_randomValue <= possibleReward.foilChance)
-                return CardRarity.Foil;
+                return CardRarity.FOIL;
 
-            return CardRarity.Standard;
+            return CardRarity.NORMAL;
         }
     }
 }

@@ -14,5 +14,6 @@ namespace Solbevio.SO
         Fly = 1 << 2,
         RockSmash = 1 << 3,
         Challenge = 1 << 4,
+        End = 1 << 5,
     }
 }

@@ -17,7 +17,7 @@ namespace Solbevio.SO
         public enum StatusEffectType
         {
             BURN,
-            HASTE,STUN,PARALYZE,WEAKENED,STRONG,LEECH,HEALING,DEFENSE,SOOT,CRITICAL
+            HASTE,STUN,PARALYZE,WEAKENED,STRONG,LEECH,HEALING,DEFENSE,SOOT,CRITICAL,ENVENOMED,SPIKY
         }
         public enum StatusEffectOccurrence{
             ONCE,EVERY_X_TIME,ON_HIT}

@@ -3,7 +3,6 @@ using I2.Loc;
 using NaughtyAttributes;
 using Solbevio.Audio;
 using Solbevio.SO;
-using Solbevio.Utilities.FMOD;
 using UnityEngine;
 using UnityEngine.InputSystem;
 

@@ -185,19 +185,19 @@ namespace Solbevio.Core
 
         private void ObtainSolbevioEvent(CardDataConfig p_card)
         {
-            OnUpdateAchievement(AchievementType.OBTAIN_SOLBEVIO,
+            OnUpdateAchievement(AchievementType.OnObtainSolbevio,
                 new AchievementMetadata { DataConfig = p_card, Element = p_card.Element, IsCapturableStacka = p_card.IsCapturableStacka });
         }
 
         private void UnlockSolbevioEvent(BattleCardDataConfig p_solbevio)
         {
-            OnUpdateAchievement(AchievementType.UNLOCK_SOLBEVIO,
+            OnUpdateAchievement(AchievementType.OnSolbevioSeen,
                 new AchievementMetadata { DataConfig = p_solbevio });
         }
 
         private void CaptureSolbevioEvent(Card p_card)
         {
-            OnUpdateAchievement(AchievementType.CAPTURE_SOLBEVIO,
+            OnUpdateAchievement(AchievementType.OnCaptureSolbevio,
                 new AchievementMetadata
                 {
                     DataConfig = p_card.CardBehavior.Config,
@@ -212,7 +212,7 @@ namespace Solbevio.Core
         /// the same data as a normal capture.
         /// </summary>
         public void OnFirstSolbevioChoice(Card p_card) {
-            OnUpdateAchievement(AchievementType.CAPTURE_SOLBEVIO,
+            OnUpdateAchievement(AchievementType.OnCaptureSolbevio,
                 new AchievementMetadata
                 {
                     DataConfig = p_card.CardBehavior.Config,
@@ -224,61 +224,61 @@ namespace Solbevio.Core
 
         private void DefeatSolbevioEvent(Fighter p_solbevio)
         {
-            OnUpdateAchievement(AchievementType.DEFEAT_SOLBEVIO,
+            OnUpdateAchievement(AchievementType.OnDefeatSolbevio,
                 new AchievementMetadata { DataConfig = p_solbevio.ICard.CardBehavior.Config });
         }
 
         private void OnDefeatTrainerEvent(Card p_opponent)
         {
-            OnUpdateAchievement(AchievementType.DEFEAT_HUMAN,
+            OnUpdateAchievement(AchievementType.OnDefeatRival,
                 new AchievementMetadata());
         }
 
         private void OnEvolveEvent(Fighter p_solbevio)
         {
-            OnUpdateAchievement(AchievementType.EVOLVE_SOLBEVIO,
+            OnUpdateAchievement(AchievementType.OnEvolveSolbevio,
                 new AchievementMetadata());
         }
 
         private void OnSolbevioLevelUpEvent(Fighter p_solbevio, int p_level)
         {
-            OnUpdateAchievement(AchievementType.LEVEL_UP_SOLBEVIO,
+            OnUpdateAchievement(AchievementType.OnLevelUpSolbevio,
                 new AchievementMetadata { IntValue = p_level });
         }
 
         private void OnDiscoverRecipeEvent(RecipeConfig p_recipe)
         {
-            OnUpdateAchievement(AchievementType.GET_RECIPE,
+            OnUpdateAchievement(AchievementType.OnDiscoverRecipes,
                 new AchievementMetadata { DataConfig = p_recipe, RecipesCatalogueConfigs = m_validRecipeCatalogues });
         }
 
         private void OnCloseRiftEvent(RouteDataConfig p_route)
         {
-            OnUpdateAchievement(AchievementType.EXPLORE_ROUTE,
+            OnUpdateAchievement(AchievementType.OnCloseSootRift,
                 new AchievementMetadata { DataConfig = p_route });
         }
 
         private void OnCompleteMissionEvent(Mission p_mission)
         {
-            OnUpdateAchievement(AchievementType.COMPLETE_MISSION,
+            OnUpdateAchievement(AchievementType.OnCompleteMission,
                 new AchievementMetadata { DataConfig = p_mission.MissionDataConfig });
         }
 
         private void OnBuyPackEvent()
         {
-            OnUpdateAchievement(AchievementType.BUY_PACK,
+            OnUpdateAchievement(AchievementType.OnBuyPack,
                 new AchievementMetadata { });
         }
 
         private void OnGainMoneyEvent(int p_value)
         {
-            OnUpdateAchievement(AchievementType.EARN_MONEY,
+            OnUpdateAchievement(AchievementType.OnWinMoney,
                 new AchievementMetadata { IntValue = p_value });
         }
 
         private void OnAddBadgeEvent(CardDataConfig p_badge)
         {
-            OnUpdateAchievement(AchievementType.GET_BADGE,
+            OnUpdateAchievement(AchievementType.OnWinMedal,
                 new AchievementMetadata { DataConfig = p_badge });
         }
 
@@ -311,31 +311,31 @@ namespace Solbevio.Core
 
         private void OnBreedSolbevioEvent()
         {
-            OnUpdateAchievement(AchievementType.BREED_SOLBEVIO,
+            OnUpdateAchievement(AchievementType.OnBreedSolbevio,
                 new AchievementMetadata { });
         }
 
         private void OnCreateFoilSolbevio()
         {
-            OnUpdateAchievement(AchievementType.FOIL_SOLBEVIO,
+            OnUpdateAchievement(AchievementType.OnCreateFoilSolbevio,
                 new AchievementMetadata { });
         }
 
         private void OnBuildStructureEvent()
         {
-            OnUpdateAchievement(AchievementType.CREATE_STRUCTURE,
+            OnUpdateAchievement(AchievementType.OnBuildStructure,
                 new AchievementMetadata { });
         }
 
         private void OnUpgradeEquipmentEvent(int p_level)
         {
-            OnUpdateAchievement(AchievementType.UPGRADE_EQUIPMENT,
+            OnUpdateAchievement(AchievementType.OnUpgradeEquipment,
                 new AchievementMetadata { IntValue = p_level });
         }
 
         private void OnUpgradeStructureEvent(int p_level)
         {
-            OnUpdateAchievement(AchievementType.UPGRADE_STRUCTURE,
+            OnUpdateAchievement(AchievementType.OnUpgradeStructure,
                 new AchievementMetadata { IntValue = p_level });
         }
 
@@ -359,7 +359,7 @@ namespace Solbevio.Core
 
                 for (int i = 0; i < m_achievements.Count; i++)
                 {
-                    if (!m_achievements[i].Completed && !m_achievements[i].HasExtras && m_achievements[i].Type == AchievementType.OBTAIN_SOLBEVIO)
+                    if (!m_achievements[i].Completed && !m_achievements[i].HasExtras && m_achievements[i].Type == AchievementType.OnObtainSolbevio)
                     {
                         AddLog($"FORCED COMPLETION ", -1);
                         m_achievements[i].ForceCompletion();
@@ -373,7 +373,7 @@ namespace Solbevio.Core
 
                 for (int i = 0; i < m_achievements.Count; i++)
                 {
-                    if (!m_achievements[i].Completed && !m_achievements[i].HasExtras && m_achievements[i].Type == AchievementType.UNLOCK_SOLBEVIO)
+                    if (!m_achievements[i].Completed && !m_achievements[i].HasExtras && m_achievements[i].Type == AchievementType.OnSolbevioSeen)
                     {
                         AddLog($"FORCED COMPLETION ", -1);
                         m_achievements[i].ForceCompletion();

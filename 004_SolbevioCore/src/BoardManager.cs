@@ -162,7 +162,7 @@ namespace Solbevio.Core
 
             if (p_config == ExplorationManager.Instance.HubRoute)
             {
-                AudioManager.Instance.PlayAmbience(AmbienceID.HubAmbience);
+                AudioManager.Instance.PlayAmbience(AmbienceID.HUB);
                 m_isInHub = true;
                 m_hubTracker.DefineAsCurrentBoard();
             }
@@ -427,15 +427,15 @@ namespace Solbevio.Core
         {
             if (Board.Current == m_routeBoardA)
             {
-                return BoardName.RouteBoardA;
+                return BoardName.A;
             }
 
             if (Board.Current == m_routeBoardB)
             {
-                return BoardName.RouteBoardB;
+                return BoardName.B;
             }
 
-            return BoardName.Hub;
+            return BoardName.HUB;
         }
         
         public void CompleteRoute()
@@ -562,18 +562,18 @@ namespace Solbevio.Core
             {
                 TutorialManager.Instance.OnStartTrainerBattle(p_opponentTrainer.Card);
                 
-                if (p_opponentTrainer.Card.CardBehavior.Tag.HasFlag(CardTag.Colosseum))
+                if (p_opponentTrainer.Card.CardBehavior.Tag.HasFlag(CardTag.Gym))
                 {
-                    AudioManager.Instance.PlayMusic(MusicID.CombatBossMusic);
+                    AudioManager.Instance.PlayMusic(MusicID.GYM_BATTLE);
                 }
                 
                 if (p_opponentTrainer.IsGymLeader)
                 {
-                    AudioManager.Instance.ChangeState(MusicID.CombatBossMusic, 1);
+                    AudioManager.Instance.ChangeState(MusicID.GYM_BATTLE, 1);
                     l_tempGymAnimRoutine = StartCoroutine(CallBattleUI(p_opponentTrainer.Card));
                     l_gymBattle = true;
                     
-                    CameraBehaviour.Instance.Unfocus();
+                    CameraBehaviour.Instance.Unfocus(null);
                     PrepareForFocus(false, false);
                 }
                 
@@ -914,12 +914,12 @@ namespace Solbevio.Core
             // full and captured state.
             if (!p_card.AudioPlayer.IsPlayingCapture)
             {
-                p_card.AudioPlayer.Play(CardAudioID.Capture);
-                p_card.AudioPlayer.SetParam(CardAudioID.Capture, "CaptureBarProgress", 1f);
-                p_card.AudioPlayer.SetParam(CardAudioID.Capture, "Captured", 1);
+                p_card.AudioPlayer.Play(CardAudioID.CAPTURE_SEQUENCE);
+                p_card.AudioPlayer.SetParam(CardAudioID.CAPTURE_SEQUENCE, "CaptureBarProgress", 1f);
+                p_card.AudioPlayer.SetParam(CardAudioID.CAPTURE_SEQUENCE, "Captured", 1);
             }
                 
-            p_card.AudioPlayer.Stop(CardAudioID.TemperLoop);
+            p_card.AudioPlayer.Stop(CardAudioID.TEMPER_LOOP);
             
             UIManager.Instance.CaptureCardUI.StaticHint.ShowBattleCardHint(p_card.Fighter.GetFighterData(), p_card.Fighter.OwnedByPlayer, p_card.Element);
             UIManager.Instance.CaptureCardUI.Show(p_card.transform, p_card.CardBehavior.Config, p_card.Rarity, p_captureOnly, () =>
@@ -930,7 +930,7 @@ namespace Solbevio.Core
                 p_card.FinishCaptureInspectCard();
                 p_card.Fighter.NotifyCaptured();
                 
-                p_card.AudioPlayer.Stop(CardAudioID.Capture);
+                p_card.AudioPlayer.Stop(CardAudioID.CAPTURE_SEQUENCE);
                 
                 AfterCapture(p_card);
             });
@@ -1330,8 +1330,8 @@ namespace Solbevio.Core
 
             OnChangeBoard?.Invoke(m_nextRoute);
             
-            l_musicID = m_nextRoute != null ? EnvironmentInfo.GetEnvironmentMusic(m_nextRoute.wallsTheme, ExplorationManager.Instance.IsRouteCorrupted(m_nextRoute)) : MusicID.HubMusic;
-            l_ambienceID = m_nextRoute != null ? EnvironmentInfo.GetEnvironmentAmbience(m_nextRoute.wallsTheme) : AmbienceID.HubAmbience;
+            l_musicID = m_nextRoute != null ? EnvironmentInfo.GetEnvironmentMusic(m_nextRoute.wallsTheme, ExplorationManager.Instance.IsRouteCorrupted(m_nextRoute)) : MusicID.HUB;
+            l_ambienceID = m_nextRoute != null ? EnvironmentInfo.GetEnvironmentAmbience(m_nextRoute.wallsTheme) : AmbienceID.HUB;
             
             AudioManager.Instance.PlayAmbience(l_ambienceID);
             
@@ -1511,14 +1511,14 @@ namespace Solbevio.Core
             {
                 m_routeTracker.DefineAsCurrentBoard();
 
-                InputManager.DisableCommand(InputManager.Command.PresentInHub);
+                InputManager.DisableCommand(InputManager.Command.StoresToggle);
                 
                 if (!p_returningFromSoot)
                 {
                     UIManager.Instance.ShowRouteBoardUI();
                 }
                 
-                if (InputManager.CurrentInputMode != InputModeGlobal.InputMode.Tutorial)
+                if (InputManager.CurrentInputMode != InputModeGlobal.InputMode.TUTORIAL)
                 {
                     UIManager.Instance.ShowBackpack();
                 }
@@ -1530,10 +1530,10 @@ namespace Solbevio.Core
                 m_hubTracker.DefineAsCurrentBoard();
                 m_routeBoardInUse?.gameObject.SetActive(false);
                 
-                InputManager.EnableCommand(InputManager.Command.PresentInHub);
+                InputManager.EnableCommand(InputManager.Command.StoresToggle);
                 
                 UIManager.Instance.ShowHubBoardUI();
-                if (InputManager.CurrentInputMode != InputModeGlobal.InputMode.Tutorial)
+                if (InputManager.CurrentInputMode != InputModeGlobal.InputMode.TUTORIAL)
                 {
                     UIManager.Instance.ShowBackpack();
                 }

@@ -96,18 +96,15 @@ namespace Solbevio.Core
                 // With 5 cards the x positions are -8, -4, 0, 4 and 8.
                 float l_position = i * (SPAN / (l_cardsData.Length - 1));
 
-                // Only the first m_initialSolbevioCount cards tagged Solbevio get pack ownership
-                // and are forced to the top. Later Solbevio cards take the plain branch.
+                // Only the first m_initialSolbevioCount cards tagged Solbevio are created as if
+                // from a pack. Later Solbevio cards take the plain branch.
                 if (l_solbevioCount < m_initialSolbevioCount && l_cardsData[i].Tag.HasFlag(CardTag.Solbevio))
                 {
                     CardCreator.Instance.Create
                     (
-                        data: l_cardsData[i],
-                        p_givePackOwnership: true,
-                        position: new Vector3(l_position - 8f, 0, 0),
-                        isAddedToBoard: true,
-                        addFoodAmount: 0f,
-                        p_forceCardToTop: true
+                        p_cardDataConfig: l_cardsData[i],
+                        p_fromPack: true,
+                        p_creatorPosition: new Vector3(l_position - 8f, 0, 0)
                     );
 
                     l_solbevioCount++;
@@ -116,8 +113,8 @@ namespace Solbevio.Core
                 {
                     CardCreator.Instance.Create
                     (
-                        data: l_cardsData[i],
-                        position: new Vector3(l_position - 8f, 0, 0),
+                        p_cardDataConfig: l_cardsData[i],
+                        p_creatorPosition: new Vector3(l_position - 8f, 0, 0),
                         0f,
                         0f,
                         true
@@ -130,7 +127,7 @@ namespace Solbevio.Core
         {
             for ( int i = 0; i < m_initialDebugMissions.missionsData.Length; i++ )
             {
-                MissionManager.Instance.CreateMission( m_initialDebugMissions.missionsData[i] );
+                MissionManager.Instance.CreateMission( m_initialDebugMissions.missionsData[i], Vector3.zero );
             }
         }
         

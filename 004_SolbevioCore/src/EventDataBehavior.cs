@@ -41,16 +41,16 @@ namespace Solbevio.Core
             m_explorationPoint = p_point;
         }
 
-        public bool ForceSolbevioAsFoil() => m_config.m_type == EventDataConfig.EventType.Foil;
-        public bool ForceSolbevioAsShiny() => m_config.m_type == EventDataConfig.EventType.Shiny;
-        public bool ForceSolbevioAsGolden() => m_config.m_type == EventDataConfig.EventType.Golden;
+        public bool ForceSolbevioAsFoil() => m_config.m_type == EventDataConfig.EventType.FoilChance;
+        public bool ForceSolbevioAsShiny() => m_config.m_type == EventDataConfig.EventType.ShinyChance;
+        public bool ForceSolbevioAsGolden() => m_config.m_type == EventDataConfig.EventType.GoldenChance;
 
         /// <summary>
         /// A chance is returned only for the matching event type; every other type yields 0.
         /// </summary>
-        public float FoilChance() => m_config.m_type == EventDataConfig.EventType.Foil ? m_config.m_chance : 0;
-        public float ShinyChance() => m_config.m_type == EventDataConfig.EventType.Shiny ? m_config.m_chance : 0;
-        public float GoldenChance() => m_config.m_type == EventDataConfig.EventType.Golden ? m_config.m_chance : 0;
+        public float FoilChance() => m_config.m_type == EventDataConfig.EventType.FoilChance ? m_config.m_chance : 0;
+        public float ShinyChance() => m_config.m_type == EventDataConfig.EventType.ShinyChance ? m_config.m_chance : 0;
+        public float GoldenChance() => m_config.m_type == EventDataConfig.EventType.GoldenChance ? m_config.m_chance : 0;
 
         /// <summary>
         /// Spawns the event card at p_position and subscribes to the goal that completes it; each
@@ -61,10 +61,10 @@ namespace Solbevio.Core
             l_level = 0;
             switch (m_config.m_type)
             {
-                case EventDataConfig.EventType.Trainer:
+                case EventDataConfig.EventType.TrainerBattle:
                     l_eventCard = m_config.m_trainerCard;
                     break;
-                case EventDataConfig.EventType.Trader:
+                case EventDataConfig.EventType.Delivery:
                     l_eventCard = m_config.m_traderCard;
                     break;
                 // The wild card and its level come together from the route; the level stays 0 for
@@ -83,16 +83,16 @@ namespace Solbevio.Core
             // to nothing.
             if (l_eventCard != null)
             {
-                l_newCard = Singleton<CardCreator>.Instance.Create(l_eventCard, null, false, p_position, 0f, cardZPos: 2, cardLevel: l_level, forceCard: true);
+                l_newCard = Singleton<CardCreator>.Instance.Create(l_eventCard, null, false, p_position, 0f, maxOffset: 2, levelThatEvolved: l_level, p_forceNormal: true);
                 l_newCard.Graphics.SetEventWarning(true);
 
                 switch (m_config.m_type)
                 {
-                    case EventDataConfig.EventType.Trainer:
+                    case EventDataConfig.EventType.TrainerBattle:
                         Trainer.onTrainerDefeated += VerifyEventTrainerDefeated;
                         l_newCard.onDespawn += UnsubscribeTrainerEvent;
                         break;
-                    case EventDataConfig.EventType.Trader:
+                    case EventDataConfig.EventType.Delivery:
                         Singleton<CardTaskManager>.Instance.OnCompleteTask += VerifyEventDeliveryCompleted;
                         l_newCard.onDespawn += UnsubscribeDeliveryEvent;
                         break;

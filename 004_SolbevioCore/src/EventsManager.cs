@@ -10,7 +10,6 @@ using Solbevio.UI;
 using Solbevio.Utilities;
 using UnityEngine;
 using NaughtyAttributes;
-using Solbevio.Utilities.Extensions;
 using I2.Loc;
 using ButtonAttribute = NaughtyAttributes.ButtonAttribute;
 using System.Text;
@@ -140,16 +139,16 @@ namespace Solbevio.Core
         {
             switch (p_event.m_type)
             {
-                case EventDataConfig.EventType.Trainer:
+                case EventDataConfig.EventType.TrainerBattle:
                     return string.Format(LocalizationManager.GetTranslation(m_trainerEventLoc.mTerm),p_routeName, p_timeLeft);
-                case EventDataConfig.EventType.Trader:
+                case EventDataConfig.EventType.Delivery:
                     l_deliveryItems = GetDeliveryItemsText(p_event);
                     // The trader term takes the count first, then the item name, the route and the
                     // time left.
                     return string.Format(LocalizationManager.GetTranslation(m_traderEventLoc.mTerm), l_deliveryItems.Item2, l_deliveryItems.Item1, p_routeName, p_timeLeft);
-                case EventDataConfig.EventType.Shiny:
+                case EventDataConfig.EventType.ShinyChance:
                     return string.Format(LocalizationManager.GetTranslation(m_shinyEventLoc.mTerm), p_routeName, p_timeLeft);
-                case EventDataConfig.EventType.Foil:
+                case EventDataConfig.EventType.FoilChance:
                     return string.Format(LocalizationManager.GetTranslation(m_foilEventLoc.mTerm), p_routeName, p_timeLeft);
                 default:
                     return string.Empty;

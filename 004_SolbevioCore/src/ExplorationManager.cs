@@ -275,7 +275,7 @@ namespace Solbevio.Core
         /// <param name="m_selectedPoint"></param>
         public void StartPointExploration(ExplorationPointBehaviour m_selectedPoint)
         {
-            StartPointExploration(m_selectedPoint.RouteData, m_selectedPoint.RouteData.wallsTheme == Environment.Sky);
+            StartPointExploration(m_selectedPoint.RouteData, m_selectedPoint.RouteData.wallsTheme == Environment.Soot);
         }
         
         Coroutine l_startPointExplorationCoroutine;
@@ -354,7 +354,7 @@ namespace Solbevio.Core
                 yield return null;
             }
 
-            CameraBehaviour.Instance.ChangeBoard(Board.Current.transform);
+            CameraBehaviour.Instance.ChangeBoard(Board.Current.transform, null);
         }
 
         /// <summary>
@@ -434,7 +434,7 @@ namespace Solbevio.Core
                 InputManager.DisableKeyboardCommands(); 
                 if(InputManager.InGamepadMode)
                 {
-                    InputManager.EnableInputsPrepareToReturnToHUB();
+                    InputManager.EnableInputsPrepareToReturnToHUB(true);
                 }
                 
                 UIManager.Instance.PrepareToReturnToHub(p_wipedOut, p_noAdventurePoints, p_rockSlide);
@@ -944,7 +944,7 @@ namespace Solbevio.Core
             l_cardsToSave.Clear();
             l_tempCardsToSave.Clear();
 
-            l_tempCardsToSave = CardsInBoardManager.Instance.GetCardsFromOtherBoard();
+            l_tempCardsToSave = CardsInBoardManager.Instance.GetCardsFromOtherBoard(true);
 
             for (int i = 0; i < l_tempCardsToSave.Count; i++)
             {
@@ -988,7 +988,7 @@ namespace Solbevio.Core
             l_packsToSave.Clear();
             l_tempPacksToSave.Clear();
             
-            l_tempPacksToSave = CardsInBoardManager.Instance.GetPacksFromOtherBoard();
+            l_tempPacksToSave = CardsInBoardManager.Instance.GetPacksFromOtherBoard(true);
 
             for (int i = 0; i < l_tempPacksToSave.Count; i++)
             {
@@ -1018,34 +1018,36 @@ namespace Solbevio.Core
         
         public IEnumerator Load()
         {
-            SaveHandlerManager.Instance.Load<bool>("EXPLORATION_FIRST_ROUTE", out m_firstRoute);
+            ExploreButtonState l_state = default, l_lastState = default, l_stateBeforeRift = default;
+            SaveReference l_ref = null;
+            SaveHandlerManager.Instance.Load<bool>("EXPLORATION_FIRST_ROUTE", ref m_firstRoute);
             // EXPLORING and ENTERING_RIFT are read into shared static flags, so this manager sets
             // them for other systems during load.
-            SaveHandlerManager.Instance.Load<bool>("EXPLORING", out IsExploring.EXPLORING);
-            SaveHandlerManager.Instance.Load<bool>("ENTERING_RIFT", out IsExploring.ENTERING_RIFT);
-            SaveHandlerManager.Instance.Load<ExploreButtonState>("EXPLORATION_BUTTON_STATE", out ExploreButtonState l_state);
-            SaveHandlerManager.Instance.Load<ExploreButtonState>("EXPLORATION_BUTTON_LAST_STATE", out ExploreButtonState l_lastState);
-            SaveHandlerManager.Instance.Load<ExploreButtonState>("EXPLORATION_BUTTON_STATE_BEFORE_RIFT", out ExploreButtonState l_stateBeforeRift);
-            SaveHandlerManager.Instance.Load<bool>("EXPLORATION_FORCE_RETURN_TO_HUB", out m_forceReturnToHub);
-            SaveHandlerManager.Instance.Load<bool>("EXPLORATION_ENDGAME_RETURN", out m_endGameReturn);
-            SaveHandlerManager.Instance.Load<List<RouteDataConfig>>("CORRUPTED_ROUTES", out m_corruptedPoints);
-            SaveHandlerManager.Instance.Load<List<RouteDataConfig>>("ROUTES_TO_CORRUPT", out m_pointsToCorrupt);
-            SaveHandlerManager.Instance.Load<int>("DAY_COUNTER", out m_dayCounter);
-            SaveHandlerManager.Instance.Load<int>("DAY_INTERVAL", out m_interval);
-            SaveHandlerManager.Instance.Load<int>("ROUTE_COUNT_TO_CORRUPT", out m_routesToCorrupt);
-            SaveHandlerManager.Instance.Load<List<RouteDataConfig>>("ALREADY_ENABLED_ROUTES", out m_alreadyEnabledPoints);
-            SaveHandlerManager.Instance.Load("CURRENT_SOOT_ROUTE", out SaveReference l_ref);
+            SaveHandlerManager.Instance.Load<bool>("EXPLORING", ref IsExploring.EXPLORING);
+            SaveHandlerManager.Instance.Load<bool>("ENTERING_RIFT", ref IsExploring.ENTERING_RIFT);
+            SaveHandlerManager.Instance.Load<ExploreButtonState>("EXPLORATION_BUTTON_STATE", ref l_state);
+            SaveHandlerManager.Instance.Load<ExploreButtonState>("EXPLORATION_BUTTON_LAST_STATE", ref l_lastState);
+            SaveHandlerManager.Instance.Load<ExploreButtonState>("EXPLORATION_BUTTON_STATE_BEFORE_RIFT", ref l_stateBeforeRift);
+            SaveHandlerManager.Instance.Load<bool>("EXPLORATION_FORCE_RETURN_TO_HUB", ref m_forceReturnToHub);
+            SaveHandlerManager.Instance.Load<bool>("EXPLORATION_ENDGAME_RETURN", ref m_endGameReturn);
+            SaveHandlerManager.Instance.Load<List<RouteDataConfig>>("CORRUPTED_ROUTES", ref m_corruptedPoints);
+            SaveHandlerManager.Instance.Load<List<RouteDataConfig>>("ROUTES_TO_CORRUPT", ref m_pointsToCorrupt);
+            SaveHandlerManager.Instance.Load<int>("DAY_COUNTER", ref m_dayCounter);
+            SaveHandlerManager.Instance.Load<int>("DAY_INTERVAL", ref m_interval);
+            SaveHandlerManager.Instance.Load<int>("ROUTE_COUNT_TO_CORRUPT", ref m_routesToCorrupt);
+            SaveHandlerManager.Instance.Load<List<RouteDataConfig>>("ALREADY_ENABLED_ROUTES", ref m_alreadyEnabledPoints);
+            SaveHandlerManager.Instance.Load("CURRENT_SOOT_ROUTE", ref l_ref);
             if (l_ref != null)
             {
                 currentSootRoute = l_ref.Reference as RouteDataConfig;
             }
 
-            SaveHandlerManager.Instance.Load("PREVIOUS_SOOT_ROUTE", out l_ref);
+            SaveHandlerManager.Instance.Load("PREVIOUS_SOOT_ROUTE", ref l_ref);
             if (l_ref != null)
             {
                 m_previousSootRoute = l_ref.Reference as RouteDataConfig;   
             }
-            SaveHandlerManager.Instance.Load<Vector3>("SOOT_RIFT_CARD_POSITION", out routeCardLastPosition);
+            SaveHandlerManager.Instance.Load<Vector3>("SOOT_RIFT_CARD_POSITION", ref routeCardLastPosition);
 
             // The restored amount is used only when the key was saved; otherwise the drain loop
             // starts from a fresh bar.
@@ -1054,7 +1056,7 @@ namespace Solbevio.Core
                 m_loadedAp = true;
             }
 
-            SaveHandlerManager.Instance.Load<float>("CURRENT_AP_AMOUNT", out currentAPAmount);
+            SaveHandlerManager.Instance.Load<float>("CURRENT_AP_AMOUNT", ref currentAPAmount);
             yield return UIManager.Instance.APBarUI.Load();
 
             if (SaveHandlerManager.Instance.HasKey("EXPLORATION_BUTTON_STATE"))

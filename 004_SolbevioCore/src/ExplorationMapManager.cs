@@ -143,7 +143,7 @@ namespace Solbevio.Core
                 if (p_mode == InputModeGlobal.InputMode.GAMEPAD)
                 {
                     InputManager.DisableInGameInputs();
-                    InputManager.EnableCommand(InputManager.Command.CANCEL);
+                    InputManager.EnableCommand(InputManager.Command.SystemMenu);
 
                     if (!InputManager.IsEnableUINavigation)
                     {
@@ -444,7 +444,7 @@ namespace Solbevio.Core
                 }
 
                 InputManager.DisableKeyboardCommands();
-                InputManager.EnableCommand(InputManager.Command.CANCEL);
+                InputManager.EnableCommand(InputManager.Command.SystemMenu);
                 Animating = false;
             }, true);
         }
@@ -538,7 +538,7 @@ namespace Solbevio.Core
                     InputManager.EnableUINavigationInputs();
                 }
 
-                InputManager.EnableCommand(InputManager.Command.CANCEL);
+                InputManager.EnableCommand(InputManager.Command.SystemMenu);
                 InputManager.DisableKeyboardCommands();
             }, true);
         }
@@ -775,7 +775,7 @@ namespace Solbevio.Core
             if (p_card == null)
                 return;
 
-            if (!p_route.m_useDefaultRoutesCorruptionLevel && p_route.wallsTheme == Environment.Rift)
+            if (!p_route.m_useDefaultRoutesCorruptionLevel && p_route.wallsTheme == Environment.Soot)
             {
                 if (IsExploring.SOOT_RIFT)
                     return;

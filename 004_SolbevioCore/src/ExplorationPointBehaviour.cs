@@ -768,15 +768,14 @@ namespace Solbevio.Core
             if (m_stackaRitualCompleted)
             {
                 Singleton<CardCreator>.Instance.CreateInNextFrame(m_routeDataConfig.m_stackaCardDataConfig,
-                    p_isBattle: false,
-                    p_position: p_position,
-                    p_rarity: CardRarity.Common,
-                    p_stackaLevel: m_routeDataConfig.m_stackaLevel);
+                    p_pacified: false,
+                    p_creatorPosition: p_position,
+                    p_rarity: CardRarity.NORMAL,
+                    p_level: m_routeDataConfig.m_stackaLevel);
             }
             else
             {
-                Singleton<CardCreator>.Instance.Create(m_routeDataConfig.m_stackaRitualCardDataConfig, p_position,
-                     p_block: true);
+                Singleton<CardCreator>.Instance.Create(m_routeDataConfig.m_stackaRitualCardDataConfig, p_position);
             }
         }
 
@@ -841,7 +840,7 @@ namespace Solbevio.Core
             // one is different. Reloading the same route does not end the event.
             if (Board.Current.routeDataConfig == m_routeDataConfig && p_nextRoute != m_routeDataConfig)
             {
-                if (m_eventDataBehavior.Config.m_type == EventDataConfig.EventType.CapturePerRoute)
+                if (m_eventDataBehavior.Config.m_type == EventDataConfig.EventType.Solbevio)
                 {
                     TryToEndEvent(true);
                 }

@@ -105,12 +105,12 @@ namespace Solbevio.Core
             yield return null;
             switch (p_mode)
             {
-                case InputModeIntro.KEYBOARD:
-                    InputManagerIntro.EnableCommand(InputManagerIntro.Command.CHANGE_BOARD);
+                case InputModeIntro.GAMEPAD:
+                    InputManagerIntro.EnableCommand(InputManagerIntro.Command.MoveCamera);
                     CameraBehaviour.Instance.EnableInputs();
                     break;
-                case InputModeIntro.MOUSE:
-                    InputManagerIntro.DisableCommand(InputManagerIntro.Command.CHANGE_BOARD);
+                case InputModeIntro.KEYBOARD_MOUSE:
+                    InputManagerIntro.DisableCommand(InputManagerIntro.Command.MoveCamera);
                     CameraBehaviour.Instance.DisableInputs();
                     break;
             }
@@ -120,7 +120,7 @@ namespace Solbevio.Core
         {
             // Mouse mode returns the camera to the intro view unless another focus currently holds
             // the camera lock.
-            if (p_mode == InputModeIntro.MOUSE && !CameraFocus.LOCKED)
+            if (p_mode == InputModeIntro.KEYBOARD_MOUSE && !CameraFocus.LOCKED)
             {
                 CameraBehaviour.Instance.FocusOn(m_cameraPosition, m_cameraOrthoSize, null, true);
             }
@@ -197,7 +197,7 @@ namespace Solbevio.Core
                 if (!l_stack.Contains(m_trainerChoiceCards[i].Stackable))
                 {
                     m_trainerChoiceCards[i].Stackable.Detach();
-                    m_trainerChoiceCards[i].Despawn(skipStoreCondition: true);
+                    m_trainerChoiceCards[i].Despawn();
                     m_trainerChoiceCards.RemoveAt(i);
                 }
                 else
@@ -230,10 +230,10 @@ namespace Solbevio.Core
             m_currentIntroStep = IntroStep.PACK;
 
             m_tutorialPack = CardCreator.Instance.CreatePack(m_tutorialPackConfig,
-                m_packPosition, onlySpawn: false);
+                m_packPosition, loaded: false);
 
             m_professorCard.DefineCardData(m_professor2Config, true, null, int.MinValue, false, m_professorCard.CardID);
-            OnStartPackIntroStep?.Invoke(TutorialTrigger.PackFocusOn, m_tutorialPack);
+            OnStartPackIntroStep?.Invoke(TutorialTrigger.INTRO_OPEN_PACK, m_tutorialPack);
             
             CardCreator.Instance.OnFinishOpeningPack += FinishPackTutorial;
         }
@@ -259,7 +259,7 @@ namespace Solbevio.Core
            
             m_currentIntroStep = IntroStep.TASK;
             
-            OnStartIntroStep?.Invoke(TutorialTrigger.TaskFocusOn);
+            OnStartIntroStep?.Invoke(TutorialTrigger.INTRO_TASK);
 
             m_professorCard.DefineCardData(m_professor3Config, true, null, int.MinValue, false, m_professorCard.CardID);
 
@@ -288,7 +288,7 @@ namespace Solbevio.Core
         {
             m_currentIntroStep = IntroStep.RECIPE;
             
-            OnStartIntroStep?.Invoke(TutorialTrigger.CraftFocusOn);
+            OnStartIntroStep?.Invoke(TutorialTrigger.INTRO_RECIPE);
             
             m_professorCard.DefineCardData(m_professor4Config, true, null, int.MinValue, false, m_professorCard.CardID);
 
@@ -321,7 +321,7 @@ namespace Solbevio.Core
                 return;
             }
 
-            l_tempSkewerCard.Despawn(skipStoreCondition: true);
+            l_tempSkewerCard.Despawn();
             m_professorCard.Stackable.onReceiveStackable.RemoveListener(TryFinishRecipeTutorial);
 
             CameraBehaviour.Instance.FocusOn(m_cameraPosition, m_cameraOrthoSize, null, true);
@@ -341,7 +341,7 @@ namespace Solbevio.Core
             // fires.
             yield return WaitToCreateInitialSolbevioCards();
             
-            OnStartIntroStep?.Invoke(TutorialTrigger.StarterChoice);
+            OnStartIntroStep?.Invoke(TutorialTrigger.INTRO_CHOOSE_SOLBEVIO);
         }
 
         private CardDataConfig[] l_solbevioStarterCardsData;
@@ -361,8 +361,8 @@ namespace Solbevio.Core
                 TutorialManager.Instance.SetBeforeSolbevioChoiceBlocks();
             }
 
-            m_professorCard?.Despawn(skipStoreCondition: true);
-            m_trainerCard?.Despawn(skipStoreCondition: true);
+            m_professorCard?.Despawn();
+            m_trainerCard?.Despawn();
 
             CameraBehaviour.Instance.FocusOn(m_cameraPosition, m_cameraOrthoSize, () =>
             {
@@ -419,7 +419,7 @@ namespace Solbevio.Core
                 }
 
                 m_starterSolbevioCards[i].Stackable.Detach();
-                m_starterSolbevioCards[i].Despawn(skipStoreCondition: true);
+                m_starterSolbevioCards[i].Despawn();
                 m_starterSolbevioCards.RemoveAt(i);
             }
 
@@ -471,7 +471,7 @@ namespace Solbevio.Core
             for (int i = 0; i < m_currentCardsInBoard.Count; i++)
             {
                 m_currentCardsInBoard[i].RemoveCardsAttachedAndEndTasks();
-                m_currentCardsInBoard[i].Despawn(skipStoreCondition: true);
+                m_currentCardsInBoard[i].Despawn();
             }
         }
 

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using TMPro;
 
 using Solbevio.Adaptors;
+using LocalizedString = Solbevio.Adaptors.LocalizedString;
 using Solbevio.Combat;
 using Solbevio.GameMechanics;
 using Solbevio.InputSystem;
@@ -227,7 +228,7 @@ namespace Solbevio.Core
             // Cleared before the reload so the reloaded scene sets up game time again instead of
             // treating it as already initialized.
             GameTime.Initialized = false;
-            Singleton<Audio.AudioManager>.Instance.PlayMusic(Audio.MusicID.CombatPickBattle);
+            Singleton<Audio.AudioManager>.Instance.PlayMusic(Audio.MusicID.COMBAT_PICK_BATTLE);
             // The save is reset before the scene reload so the reloaded scene loads the fresh
             // state.
             Singleton<SaveHandlerManager>.Instance.ResetSave();

@@ -281,7 +281,7 @@ namespace Solbevio.Core
             professorAssistentMisisonCompleteRunning = true;
             if (p_mission.NarrativeStepOnComplete != null)
             {
-                if (p_mission.Type == ProfessorAssistantMissionDataConfig.ProfessorAssistantMissionType.Professor)
+                if (p_mission.Type == ProfessorAssistantMissionDataConfig.ProfessorAssistantMissionType.PROFESSOR)
                 {
                     l_tempProfAssistCard = CardCreator.Instance.ProfessorCard;
                 }
@@ -339,7 +339,7 @@ namespace Solbevio.Core
         /// </summary>
         private void GiveRewards(ProfessorAssistantMissionDataConfig p_mission)
         {
-            if (p_mission.Type == ProfessorAssistantMissionDataConfig.ProfessorAssistantMissionType.Assistant)
+            if (p_mission.Type == ProfessorAssistantMissionDataConfig.ProfessorAssistantMissionType.ASSISTANT)
             {
                 l_tempCard2 = GetAssistantCard();
                 if (l_tempCard2 != null)
@@ -475,7 +475,7 @@ namespace Solbevio.Core
             if (m_opponentsAlive.Contains(p_fighter))
             {
                 m_opponentsAlive.Remove(p_fighter);
-                AddProgressToMissions(MissionType.SolbevioDefeat, 1f);
+                AddProgressToMissions(MissionType.Win, 1f);
             }
         }
         private void RegisterDefeatedTrainer(CardDataConfig p_trainer)
@@ -484,7 +484,7 @@ namespace Solbevio.Core
             // next entry.
             for (int i = m_activeMissions.Count - 1; i >= 0; i--)
             {
-                if (m_activeMissions[i].MissionDataConfig.missionType == MissionType.TrainerDefeat &&
+                if (m_activeMissions[i].MissionDataConfig.missionType == MissionType.BattleTrainer &&
                     m_activeMissions[i].MissionDataConfig.trainerCard == p_trainer)
                 {
                     m_activeMissions[i].AddToMissionProgress(1);
@@ -740,7 +740,7 @@ namespace Solbevio.Core
                             CreateMission(l_missionDataConfig.Reference as MissionDataConfig, l_position, true);
                             // The mission just created is the last entry in the list, so the card
                             // state is loaded into that entry.
-                            m_activeMissions[m_activeMissions.Count - 1].Card.Load($"ACTIVE_MISSION_{i}");
+                            m_activeMissions[m_activeMissions.Count - 1].Card.Load($"ACTIVE_MISSION_{i}", null);
                         }
                     }
                 }

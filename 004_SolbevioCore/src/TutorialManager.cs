@@ -215,7 +215,7 @@ namespace Solbevio.Core
             SetBlocks(Tutorial.SKIPPED ? m_allUnblocked : currentBlocks, true);
 
             if (p_mode == Utilities.InputModeGlobal.InputMode.GAMEPAD)
-                InputManager.EnableCommand(InputManager.Command.UNLOCK_CAMERA_MOVEMENT);
+                InputManager.EnableCommand(InputManager.Command.MoveCamera);
         }
         void LoadBlocks()
         {
@@ -301,7 +301,7 @@ namespace Solbevio.Core
                     if (m_currentStep.triggerCard != null)
                     {
                         var firstInst = m_currentStep.config.Instructions.Count > 0 ? m_currentStep.config.Instructions[0] : null;
-                        bool popupTop = firstInst != null && firstInst.Type == TutorialWindowType.POPUP && firstInst.Position == TutorialInstructionPosition.TOP;
+                        bool popupTop = firstInst != null && firstInst.Type == TutorialWindowType.POP_UP && firstInst.Position == TutorialInstructionPosition.UPPER_CENTER;
                         l_offset.y += popupTop ? m_cardZoomYOffset : -m_cardZoomYOffset;
                     }
 
@@ -359,7 +359,7 @@ namespace Solbevio.Core
                         UIManager.Instance.DialogUI.OnTryUndoHighlight -= RemoveHighlightFromDialog;
                         continue;
                     }
-                    if (m_currentStep.config.Instructions[i].Type == TutorialWindowType.POPUP)
+                    if (m_currentStep.config.Instructions[i].Type == TutorialWindowType.POP_UP)
                     {
                         UIManager.Instance.PopUpUI.OnSetBlock += SetBlocksFromDialog;
                         UIManager.Instance.PopUpUI.OnSetHighlight += SetHighlightFromDialog;
@@ -381,7 +381,7 @@ namespace Solbevio.Core
                 // zoom does not start mid-move.
                 if (m_currentStep.config.IsTriggerCardPackOrFighterRelated && m_currentStep.config.FocusCameraOnTrigger)
                 {
-                    CameraBehaviour.Instance.Unfocus();
+                    CameraBehaviour.Instance.Unfocus(null);
                     yield return CameraBehaviour.Instance.CurrentTransitionRoutine;
                 }
 
@@ -389,13 +389,13 @@ namespace Solbevio.Core
                 {
                     // Either returns to where the camera was before focusing or stays put, and in
                     // both cases applies the configured zoom.
-                    CameraBehaviour.Instance.Unfocus(m_currentStep.config.CameraZoomAfterTutorialReturnToLastPosition ? CameraBehaviour.Instance.PreFocusPosition : CameraBehaviour.Instance.CameraTransform.position, m_currentStep.config.CameraZoomAfterTutorial);
+                    CameraBehaviour.Instance.Unfocus(m_currentStep.config.CameraZoomAfterTutorialReturnToLastPosition ? CameraBehaviour.Instance.PreFocusPosition : CameraBehaviour.Instance.CameraTransform.position, m_currentStep.config.CameraZoomAfterTutorial, null);
                     yield return CameraBehaviour.Instance.CurrentTransitionRoutine;
                 }
 
                 // A step with this end condition stays current, blocking the queue, until a
                 // solbevio is selected.
-                while (m_currentStep.config.EndCondition == TutorialEndCondition.WHEN_SOLBEVIO_SELECTED && !IsSolbevioSelected.SELECTED)
+                while (m_currentStep.config.EndCondition == TutorialEndCondition.FINISH_SOLBEVIO_CHOICE && !IsSolbevioSelected.SELECTED)
                     yield return null;
 
                 // With skip on, a step may release every lock instead of applying its own end
@@ -595,25 +595,25 @@ namespace Solbevio.Core
         private void UnblockKeyboardInputs()
         {
             if (Tutorial.SKIPPED || currentBlocks.EscPauseGameState)
-                InputManager.EnableCommand(InputManager.Command.PAUSE);
+                InputManager.EnableCommand(InputManager.Command.SystemMenu);
             if (Tutorial.SKIPPED || currentBlocks.BackpackKeyState)
-                InputManager.EnableCommand(InputManager.Command.BACKPACK);
+                InputManager.EnableCommand(InputManager.Command.BackpackToggle);
             if (Tutorial.SKIPPED || currentBlocks.RecipeBookKeyState)
-                InputManager.EnableCommand(InputManager.Command.RECIPE_BOOK);
+                InputManager.EnableCommand(InputManager.Command.RecipesToggle);
             if (Tutorial.SKIPPED || currentBlocks.FastForwardKeyState)
-                InputManager.EnableCommand(InputManager.Command.FAST_FORWARD);
+                InputManager.EnableCommand(InputManager.Command.FastForward);
             if (Tutorial.SKIPPED || currentBlocks.StoresKeyState)
-                InputManager.EnableCommand(InputManager.Command.OPEN_STORE);
+                InputManager.EnableCommand(InputManager.Command.StoresToggle);
             if (Tutorial.SKIPPED || currentBlocks.TimePauseKeyState)
-                InputManager.EnableCommand(InputManager.Command.TIME_PAUSE);
+                InputManager.EnableCommand(InputManager.Command.Pause);
             if (Tutorial.SKIPPED || currentBlocks.StackPCKeyState)
-                InputManager.EnableCommand(InputManager.Command.STACK_PC);
+                InputManager.EnableCommand(InputManager.Command.StackPCToggle);
             // Camera movement is always restored on gamepad.
             if (Tutorial.SKIPPED || currentBlocks.MoveCameraState || InputManager.InGamepadMode)
-                InputManager.EnableCommand(InputManager.Command.UNLOCK_CAMERA_MOVEMENT);
+                InputManager.EnableCommand(InputManager.Command.MoveCamera);
 
-            InputManager.EnableCommand(InputManager.Command.CLOSE_MENUS);
-            InputManager.EnableCommand(InputManager.Command.INTERACT);
+            InputManager.EnableCommand(InputManager.Command.SystemMenu);
+            InputManager.EnableCommand(InputManager.Command.LeftClick);
         }
         private void SetBlocksFromDialog(BlockElements p_blocks)
         {
@@ -643,7 +643,7 @@ namespace Solbevio.Core
             l_tempHighlightDialogUI = null;
             if (p_windowType == TutorialWindowType.DIALOG)
                 l_tempHighlightDialogUI = UIManager.Instance.DialogUI;
-            else if (p_windowType == TutorialWindowType.POPUP)
+            else if (p_windowType == TutorialWindowType.POP_UP)
                 l_tempHighlightDialogUI = UIManager.Instance.PopUpUI;
 
             if (l_tempHighlightDialogUI == null) return;
@@ -661,7 +661,7 @@ namespace Solbevio.Core
                     l_tempHighlightDialogUI.ReverseMask.TurnOff();
                     break;
 
-                case HighlightType.TRIGGER_PACK:
+                case HighlightType.PACK:
                     // The pack bounds are read now, before the camera settles. Only the mask
                     // placement is delayed.
                     HighlightBoundsAfterSettle(m_currentStep.triggerPack.Bounds, default, l_tempHighlightDialogUI);
@@ -684,25 +684,25 @@ namespace Solbevio.Core
                     ZoomAndHighlightCard(ResolveHighlightCard(p_cardOverride, p_cardTag), l_tempHighlightDialogUI);
                     break;
 
-                case HighlightType.CARD_CAPTURED:
+                case HighlightType.LAST_CAPTURED_SOLBEVIO:
                     // Uses the card from the most recent capture event, whether or not that event
                     // triggered this step.
                     ZoomAndHighlightCard(m_lastCapturedSolbevio, l_tempHighlightDialogUI);
                     break;
 
-                case HighlightType.TRIGGER_TURN_BAR:
+                case HighlightType.ATTACK_SPEED_BAR:
                     l_tempHighlightGraphics = ResolveTriggerFighterGraphics();
                     if (l_tempHighlightGraphics != null)
                         ZoomAndHighlightBounds(l_tempHighlightGraphics.TurnBarBounds, l_tempHighlightDialogUI, p_orthoOverride: -1f);
                     break;
 
-                case HighlightType.AFFLICTION_CLOCK:
+                case HighlightType.KO_TIMER:
                     l_tempHighlightFighter = ResolveTriggerFighter();
                     if (l_tempHighlightFighter != null && l_tempHighlightFighter.UnconsciousController != null)
                         ZoomAndHighlightBounds(l_tempHighlightFighter.UnconsciousController.ClockBounds, l_tempHighlightDialogUI, p_orthoOverride: -1f);
                     break;
 
-                case HighlightType.TRIGGER_STATUS_EFFECT:
+                case HighlightType.STATUS_EFFECT_ICON:
                     l_tempHighlightGraphics = ResolveTriggerFighterGraphics();
 
                     Bounds l_bounds = new Bounds();
@@ -723,18 +723,18 @@ namespace Solbevio.Core
                     }
                     break;
 
-                case HighlightType.REVOLVER_CLOCK:
+                case HighlightType.CLOCK:
                     l_tempHighlightRef = UIManager.Instance.GetRectTransformToHighlight(p_highlightType);
                     l_tempHighlightDialogUI.ReverseMask.SetImageSize(l_tempHighlightRef.rectTransform, l_clockHighlightPadding);
                     break;
 
-                case HighlightType.ROCK_SLIDE:
+                case HighlightType.ROCKSLIDE_BAR:
                     l_tempHighlightRef = UIManager.Instance.GetRectTransformToHighlight(p_highlightType);
                     l_tempHighlightDialogUI.ReverseMask.SetImageSize(l_tempHighlightRef.rectTransform, l_rockSlideHighlightPadding);
                     break;
 
-                case HighlightType.SELL_PACKS:
-                case HighlightType.DAWN_OF_ADVENTURE:
+                case HighlightType.STORES_SELL:
+                case HighlightType.DAWN_OF_ADVENTURE_STORE:
                     // Store highlights run in a coroutine because the store has to open and hover
                     // first.
                     StartCoroutine(WaitToHighlightUntilStoreIsOpenAndHovered(p_highlightType));
@@ -744,7 +744,7 @@ namespace Solbevio.Core
                     if (CardCreator.Instance.Tent == null) break;
 
                     Vector3 l_offset = m_currentStep.config.FocusOffset;
-                    bool popupTop = p_windowType == TutorialWindowType.POPUP && m_currentInstructionPosition == TutorialInstructionPosition.TOP;
+                    bool popupTop = p_windowType == TutorialWindowType.POP_UP && m_currentInstructionPosition == TutorialInstructionPosition.UPPER_CENTER;
                     l_offset.y += popupTop ? m_cardZoomYOffset : -m_cardZoomYOffset;
                     // The mask is placed from the focus callback, after the camera reaches the
                     // tent.
@@ -783,11 +783,11 @@ namespace Solbevio.Core
             yield return null;
             //  If it is hovered check what we are trying to highlight and trigger its hover animation -> we cant force the hover where we want so we do this instead.
             PackStore l_store = null;
-            if (p_highlightType == HighlightType.SELL_PACKS)
+            if (p_highlightType == HighlightType.STORES_SELL)
             {
                 l_store = GetPackStoreByConfig(m_sellStoreConfig);
             }
-            else if (p_highlightType == HighlightType.DAWN_OF_ADVENTURE)
+            else if (p_highlightType == HighlightType.DAWN_OF_ADVENTURE_STORE)
             {
                 l_store = GetPackStoreByConfig(m_dawnOfAdventureConfig);
             }
@@ -818,7 +818,7 @@ namespace Solbevio.Core
                 if (l_overrideCard != null) return l_overrideCard;
             }
 
-            if (p_tag != CardTag.NONE)
+            if (p_tag != CardTag.None)
             {
                 l_tempHighlightTagCards = CardsInBoardManager.Instance.GetCards(p_tag, true);
                 if (l_tempHighlightTagCards.Count > 0) return l_tempHighlightTagCards[0];
@@ -833,10 +833,10 @@ namespace Solbevio.Core
         private static bool IsZoomHighlight(HighlightType p_type)
         {
             return p_type == HighlightType.CARD_ZOOM
-                || p_type == HighlightType.CARD_CAPTURED
-                || p_type == HighlightType.TRIGGER_TURN_BAR
-                || p_type == HighlightType.AFFLICTION_CLOCK
-                || p_type == HighlightType.TRIGGER_STATUS_EFFECT
+                || p_type == HighlightType.LAST_CAPTURED_SOLBEVIO
+                || p_type == HighlightType.ATTACK_SPEED_BAR
+                || p_type == HighlightType.KO_TIMER
+                || p_type == HighlightType.STATUS_EFFECT_ICON
                 || p_type == HighlightType.COMBAT_ARENA;
         }
         private Fighter ResolveTriggerFighter()
@@ -884,7 +884,7 @@ namespace Solbevio.Core
             m_hasActiveBounds = false;
 
             Vector3 l_offset = m_currentStep != null ? m_currentStep.config.FocusOffset : Vector3.zero;
-            bool popupTop = p_dialogUI == UIManager.Instance.PopUpUI && m_currentInstructionPosition == TutorialInstructionPosition.TOP;
+            bool popupTop = p_dialogUI == UIManager.Instance.PopUpUI && m_currentInstructionPosition == TutorialInstructionPosition.UPPER_CENTER;
             l_offset.y += popupTop ? m_cardZoomYOffset : -m_cardZoomYOffset;
             // The mask is hidden during the move so it never frames a stale position.
             p_dialogUI.ReverseMask.TurnOff();
@@ -941,7 +941,7 @@ namespace Solbevio.Core
             Tutorial.ANIMATING_HIGHLIGHT = true;
             // Focuses on a point rather than a transform, so the target must stay still while the
             // camera moves.
-            CameraBehaviour.Instance.FocusOn(p_bounds.center + l_offset, l_ortho, point: true);
+            CameraBehaviour.Instance.FocusOn(p_bounds.center + l_offset, l_ortho, null);
 
             yield return null;
             while (CameraFocus.LOCKED || MainCamera.TRANSITION_ANIMATING)
@@ -989,7 +989,7 @@ namespace Solbevio.Core
             m_highlightCameraZoomed = false;
             m_highlightZoomedCard = null;
             m_hasActiveBounds = false;
-            CameraBehaviour.Instance.Unfocus();
+            CameraBehaviour.Instance.Unfocus(null);
         }
 
         private void RemoveHighlightFromDialog(TutorialWindowType p_windowType, HighlightType p_highlightType, CardDataConfig p_cardOverride, CardTag p_cardTag)
@@ -997,14 +997,14 @@ namespace Solbevio.Core
             l_tempHighlightDialogUI = null;
             if (p_windowType == TutorialWindowType.DIALOG)
                 l_tempHighlightDialogUI = UIManager.Instance.DialogUI;
-            else if (p_windowType == TutorialWindowType.POPUP)
+            else if (p_windowType == TutorialWindowType.POP_UP)
                 l_tempHighlightDialogUI = UIManager.Instance.PopUpUI;
 
             if (l_tempHighlightDialogUI == null) return;
 
             // Only store highlights have teardown here. Other highlights stay until a later
             // highlight replaces them.
-            if (p_highlightType == HighlightType.SELL_PACKS || p_highlightType == HighlightType.DAWN_OF_ADVENTURE)
+            if (p_highlightType == HighlightType.STORES_SELL || p_highlightType == HighlightType.DAWN_OF_ADVENTURE_STORE)
                 StartCoroutine(WaitToRemoveHighlightFromStore(p_highlightType));
         }
 
@@ -1020,11 +1020,11 @@ namespace Solbevio.Core
             l_tempHighlightDialogUI.ReverseMask.TurnOff();
 
             PackStore l_store = null;
-            if (p_highlightType == HighlightType.SELL_PACKS)
+            if (p_highlightType == HighlightType.STORES_SELL)
             {
                 l_store = GetPackStoreByConfig(m_sellStoreConfig);
             }
-            else if (p_highlightType == HighlightType.DAWN_OF_ADVENTURE)
+            else if (p_highlightType == HighlightType.DAWN_OF_ADVENTURE_STORE)
             {
                 l_store = GetPackStoreByConfig(m_dawnOfAdventureConfig);
             }
@@ -1301,7 +1301,7 @@ namespace Solbevio.Core
             for (int i = 0; i < l_tempEligibleSteps2.Count; i++)
             {
                 // Only the step for the exact current day fires. A missed day is not caught up.
-                if (l_tempEligibleSteps2[i].config.Trigger == TutorialTrigger.ON_DAY_PASS && l_tempEligibleSteps2[i].config.DayNumber == GameTime.Instance.CurrentDay)
+                if (l_tempEligibleSteps2[i].config.Trigger == TutorialTrigger.DAY_PASS && l_tempEligibleSteps2[i].config.DayNumber == GameTime.Instance.CurrentDay)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps2[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps2[i]);
@@ -1316,7 +1316,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps4 = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps4.Count; i++)
             {
-                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.ON_EFFECT_APPLIED_TO_SOLBEVIO)
+                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.STATUS_EFFECT_APPLIED)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps4[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps4[i]);
@@ -1334,7 +1334,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps4 = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps4.Count; i++)
             {
-                if (l_tempEligibleSteps4[i].config.Trigger != TutorialTrigger.AT_SOLBEVIO_LEVEL_UP || p_level != l_tempEligibleSteps4[i].config.Level)
+                if (l_tempEligibleSteps4[i].config.Trigger != TutorialTrigger.LEVEL_UP || p_level != l_tempEligibleSteps4[i].config.Level)
                     continue;
 
                 if (Tutorial.SKIPPED && l_tempEligibleSteps4[i].config.SkippableBySetting)
@@ -1352,7 +1352,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps4 = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps4.Count; i++)
             {
-                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.AT_SOLBEVIO_EVOLVE)
+                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.EVOLVE)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps4[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps4[i]);
@@ -1370,7 +1370,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps4 = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps4.Count; i++)
             {
-                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.BATTLE_START)
+                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.START_BATTLE)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps4[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps4[i]);
@@ -1388,7 +1388,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps4 = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps4.Count; i++)
             {
-                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.ON_TRAINER_SOLBEVIO_BATTLE_START && p_rivalTrainer.CardBehavior.Config == l_tempEligibleSteps4[i].config.TriggerTrainerCard)
+                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.START_TRAINER_BATTLE && p_rivalTrainer.CardBehavior.Config == l_tempEligibleSteps4[i].config.TriggerTrainerCard)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps4[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps4[i]);
@@ -1406,7 +1406,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps4 = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps4.Count; i++)
             {
-                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.WHEN_BOARD_IS_SELECTED)
+                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.GO_TO_ROUTE)
                 {
                     // A null route or the hub route matches every board-select step. Otherwise the
                     // step's own route must match.
@@ -1428,7 +1428,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps4 = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps4.Count; i++)
             {
-                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.ON_CAPTURE_SOLBEVIO)
+                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.CAPTURE_SOLBEVIO)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps4[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps4[i]);
@@ -1446,7 +1446,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps4 = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps4.Count; i++)
             {
-                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.AT_SOLBEVIO_LEVEL_CAP)
+                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.REACH_LEVEL_CAP)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps4[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps4[i]);
@@ -1464,7 +1464,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps4 = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps4.Count; i++)
             {
-                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.ON_LOW_AP)
+                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.LOW_AP)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps4[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps4[i]);
@@ -1479,7 +1479,7 @@ namespace Solbevio.Core
             for (int i = 0; i < l_tempEligibleSteps4.Count; i++)
             {
                 // Fires the steps that use this trigger whenever this event is raised.
-                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.ON_HEAL_LUMANATURA)
+                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.STACKA_APPEAR)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps4[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps4[i]);
@@ -1497,7 +1497,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps4 = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps4.Count; i++)
             {
-                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.AT_SOLBEVIO_LEARN_ABILITY)
+                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.LEARN_ABILITY)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps4[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps4[i]);
@@ -1516,7 +1516,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps4 = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps4.Count; i++)
             {
-                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.ON_DEFEAT_WILD_SOLBEVIO)
+                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.WILD_SOLBEVIO_DEFEATED)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps4[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps4[i]);
@@ -1534,7 +1534,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps4 = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps4.Count; i++)
             {
-                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.WHEN_DEFEAT_OPPONENT && p_card.CardBehavior.Config == l_tempEligibleSteps4[i].config.GymLeaderCard)
+                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.DEFEAT_GYM_LEADER && p_card.CardBehavior.Config == l_tempEligibleSteps4[i].config.GymLeaderCard)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps4[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps4[i]);
@@ -1552,7 +1552,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps4 = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps4.Count; i++)
             {
-                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.ON_DEFEAT)
+                if (l_tempEligibleSteps4[i].config.Trigger == TutorialTrigger.LOSE_BATTLE)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps4[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps4[i]);
@@ -1620,18 +1620,18 @@ namespace Solbevio.Core
             if (p_card?.CardBehavior?.Config == null || p_step?.config?.Trigger == null)
                 return false;
 
-            if (p_step.config.Trigger == TutorialTrigger.ON_CARD_APPEAR && p_card.CardBehavior.Config == p_step.config.TriggerCard)
+            if (p_step.config.Trigger == TutorialTrigger.CARD_APPEAR && p_card.CardBehavior.Config == p_step.config.TriggerCard)
                 return true;
 
-            if (p_step.config.Trigger == TutorialTrigger.ON_CARD_TAG_APPEAR && p_card.CardBehavior.Tag.HasFlag(p_step.config.TriggerCardTag))
+            if (p_step.config.Trigger == TutorialTrigger.CARD_WITH_TAG_APPEAR && p_card.CardBehavior.Tag.HasFlag(p_step.config.TriggerCardTag))
                 return true;
 
             // The any-card trigger skips cards whose config Value is 0, as well as action and egg
             // cards.
-            if (p_step.config.Trigger == TutorialTrigger.ON_ANY_CARD_APPEAR && p_card.CardBehavior.Config.Value != 0 && !p_card.CardBehavior.Tag.HasFlag(CardTag.ACTION) && !p_card.CardBehavior.Tag.HasFlag(CardTag.EGG))
+            if (p_step.config.Trigger == TutorialTrigger.CARD_WITH_VALUE_APPEAR && p_card.CardBehavior.Config.Value != 0 && !p_card.CardBehavior.Tag.HasFlag(CardTag.Blueprint) && !p_card.CardBehavior.Tag.HasFlag(CardTag.Egg))
                 return true;
 
-            if (p_step.config.Trigger == TutorialTrigger.ON_ACTION_CARD_APPEAR && p_card.CardBehavior.Tag.HasFlag(CardTag.ACTION))
+            if (p_step.config.Trigger == TutorialTrigger.BLUEPRINT_CARD_APPEAR && p_card.CardBehavior.Tag.HasFlag(CardTag.Blueprint))
                 return true;
 
             return false;
@@ -1641,7 +1641,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps.Count; i++)
             {
-                if (l_tempEligibleSteps[i].config.Trigger == TutorialTrigger.ON_PACK_APPEAR && l_tempEligibleSteps[i].config.TriggerPack == p_pack.PackDataConfig)
+                if (l_tempEligibleSteps[i].config.Trigger == TutorialTrigger.PACK_APPEAR && l_tempEligibleSteps[i].config.TriggerPack == p_pack.PackDataConfig)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps[i]);
@@ -1659,7 +1659,7 @@ namespace Solbevio.Core
             l_tempEligibleSteps = GetEligibleSteps();
             for (int i = 0; i < l_tempEligibleSteps.Count; i++)
             {
-                if (l_tempEligibleSteps[i].config.Trigger == TutorialTrigger.ON_PACK_FINISH_OPENING && l_tempEligibleSteps[i].config.TriggerPack == p_pack.PackDataConfig)
+                if (l_tempEligibleSteps[i].config.Trigger == TutorialTrigger.FINISH_OPENING_PACK && l_tempEligibleSteps[i].config.TriggerPack == p_pack.PackDataConfig)
                 {
                     if (Tutorial.SKIPPED && l_tempEligibleSteps[i].config.SkippableBySetting)
                         ForceCompleteStep(l_tempEligibleSteps[i]);
@@ -1737,9 +1737,9 @@ namespace Solbevio.Core
             if (p_blocks.SetEscPauseGame)
             {
                 if (p_blocks.EscPauseGameState)
-                    InputManager.EnableCommand(InputManager.Command.PAUSE);
+                    InputManager.EnableCommand(InputManager.Command.SystemMenu);
                 else
-                    InputManager.DisableCommand(InputManager.Command.PAUSE);
+                    InputManager.DisableCommand(InputManager.Command.SystemMenu);
             }
             if (p_blocks.SetCameraControls)
             {
@@ -1751,9 +1751,9 @@ namespace Solbevio.Core
             if (p_blocks.SetBackpackKey)
             {
                 if (p_blocks.BackpackKeyState)
-                    InputManager.EnableCommand(InputManager.Command.BACKPACK);
+                    InputManager.EnableCommand(InputManager.Command.BackpackToggle);
                 else
-                    InputManager.DisableCommand(InputManager.Command.BACKPACK);
+                    InputManager.DisableCommand(InputManager.Command.BackpackToggle);
 
                 // The window flags follow the key state, so the window cannot be opened any other
                 // way either.
@@ -1762,71 +1762,71 @@ namespace Solbevio.Core
             if (p_blocks.SetRecipeBookKey)
             {
                 if (p_blocks.RecipeBookKeyState)
-                    InputManager.EnableCommand(InputManager.Command.RECIPE_BOOK);
+                    InputManager.EnableCommand(InputManager.Command.RecipesToggle);
                 else
-                    InputManager.DisableCommand(InputManager.Command.RECIPE_BOOK);
+                    InputManager.DisableCommand(InputManager.Command.RecipesToggle);
 
                 CanOpenUIWindow.RECIPES_BLOCKED = !p_blocks.RecipeBookKeyState;
             }
             if (p_blocks.SetFastForwardKey)
             {
                 if (p_blocks.FastForwardKeyState)
-                    InputManager.EnableCommand(InputManager.Command.FAST_FORWARD);
+                    InputManager.EnableCommand(InputManager.Command.FastForward);
                 else
-                    InputManager.DisableCommand(InputManager.Command.FAST_FORWARD);
+                    InputManager.DisableCommand(InputManager.Command.FastForward);
             }
             if (p_blocks.SetStoresKey)
             {
                 if (p_blocks.StoresKeyState)
-                    InputManager.EnableCommand(InputManager.Command.OPEN_STORE);
+                    InputManager.EnableCommand(InputManager.Command.StoresToggle);
                 else
-                    InputManager.DisableCommand(InputManager.Command.OPEN_STORE);
+                    InputManager.DisableCommand(InputManager.Command.StoresToggle);
 
                 CanOpenUIWindow.STORE_BLOCKED = !p_blocks.StoresKeyState;
             }
             if (p_blocks.SetTimePauseKey)
             {
                 if (p_blocks.TimePauseKeyState)
-                    InputManager.EnableCommand(InputManager.Command.TIME_PAUSE);
+                    InputManager.EnableCommand(InputManager.Command.Pause);
                 else
-                    InputManager.DisableCommand(InputManager.Command.TIME_PAUSE);
+                    InputManager.DisableCommand(InputManager.Command.Pause);
             }
             if (p_blocks.SetStackPCKey)
             {
                 if (p_blocks.StackPCKeyState)
-                    InputManager.EnableCommand(InputManager.Command.STACK_PC);
+                    InputManager.EnableCommand(InputManager.Command.StackPCToggle);
                 else
-                    InputManager.DisableCommand(InputManager.Command.STACK_PC);
+                    InputManager.DisableCommand(InputManager.Command.StackPCToggle);
 
                 CanOpenUIWindow.STACK_PC_BLOCKED = !p_blocks.StackPCKeyState;
             }
             if (p_blocks.SetInspectKey)
             {
                 if (p_blocks.InspectKeyState)
-                    InputManager.EnableCommand(InputManager.Command.INSPECT);
+                    InputManager.EnableCommand(InputManager.Command.RightClick);
                 else
-                    InputManager.DisableCommand(InputManager.Command.INSPECT);
+                    InputManager.DisableCommand(InputManager.Command.RightClick);
             }
             if (p_blocks.SetClickKey)
             {
                 if (p_blocks.ClickKeyState)
-                    InputManager.EnableCommand(InputManager.Command.CONFIRM);
+                    InputManager.EnableCommand(InputManager.Command.LeftClick);
                 else
-                    InputManager.DisableCommand(InputManager.Command.CONFIRM);
+                    InputManager.DisableCommand(InputManager.Command.LeftClick);
             }
             if (p_blocks.SetCardLockKey)
             {
                 if (p_blocks.CardLockKeyState)
-                    InputManager.EnableCommand(InputManager.Command.HOOK);
+                    InputManager.EnableCommand(InputManager.Command.MiddleClick);
                 else
-                    InputManager.DisableCommand(InputManager.Command.HOOK);
+                    InputManager.DisableCommand(InputManager.Command.MiddleClick);
             }
             if (p_blocks.SetMoveCamera)
             {
                 if (p_blocks.MoveCameraState)
-                    InputManager.EnableCommand(InputManager.Command.UNLOCK_CAMERA_MOVEMENT);
+                    InputManager.EnableCommand(InputManager.Command.MoveCamera);
                 else
-                    InputManager.DisableCommand(InputManager.Command.UNLOCK_CAMERA_MOVEMENT);
+                    InputManager.DisableCommand(InputManager.Command.MoveCamera);
             }
             if (p_blocks.SetStackpediaAccessible)
             {
@@ -1847,7 +1847,7 @@ namespace Solbevio.Core
                 if (p_blocks.StoreState && !UIManager.Instance.StoresUI.IsActive)
                 {
                     //  Only show shop at City 
-                    if (BoardManager.Instance.GetCurrentBoardCode() == BoardName.Hub)
+                    if (BoardManager.Instance.GetCurrentBoardCode() == BoardName.HUB)
                         UIManager.Instance.StoresUI.Show(true);
                 }
                 else if (!p_blocks.StoreState && UIManager.Instance.StoresUI.IsActive)

@@ -86,13 +86,13 @@ namespace Solbevio.Cards
 
             // Passive setup: equip-time triggers fire on OnEquip, and abilities with undoable
             // triggers reverse on unequip.
-            if (p_ability.HasTrigger(TriggerID.OnEquip))
+            if (p_ability.HasTrigger(TriggerID.ALWAYS_ON))
                 OnEquip += Trigger;
             if (p_ability.HasTriggersThatNeedToBeUntriggered)
                 OnUnequip += Untrigger;
 
             // Needs a Fighter card; m_fighter is dereferenced here without a null check.
-            if (p_ability.HasTrigger(TriggerID.OnHealthAboveOrBelowTreshold))
+            if (p_ability.HasTrigger(TriggerID.HP_AMOUNT))
                 m_fighter.OnChangeHealth += OnChangeHealth;
         }
 
@@ -132,7 +132,7 @@ namespace Solbevio.Cards
             // or NaN.
             float healthPercentage = (float)p_currentHealth / (float)p_maxHealth;
 
-            var trigger = ((PassiveAbilityConfig)ability).GetTrigger(TriggerID.OnHealthAboveOrBelowTreshold);
+            var trigger = ((PassiveAbilityConfig)ability).GetTrigger(TriggerID.HP_AMOUNT);
             float pctMin = trigger.healthPercentageThreshold.x;
             float pctMax = trigger.healthPercentageThreshold.y;
 
@@ -192,9 +192,9 @@ namespace Solbevio.Cards
             {
                 // Day or night powers fire at once if equipped during the matching phase, before
                 // OnEquip subscribers run.
-                if (passiveAbility.HasTrigger(TriggerID.OnEnterDayTime) && DayNightCycle.Instance.CurrentDayNightCycle == DayNightCycleState.Day)
+                if (passiveAbility.HasTrigger(TriggerID.DURING_DAY) && DayNightCycle.Instance.CurrentDayNightCycle == DayNightCycleState.Day)
                     Trigger();
-                if (passiveAbility.HasTrigger(TriggerID.OnEnterNightTime) && DayNightCycle.Instance.CurrentDayNightCycle == DayNightCycleState.Night)
+                if (passiveAbility.HasTrigger(TriggerID.DURING_NIGHT) && DayNightCycle.Instance.CurrentDayNightCycle == DayNightCycleState.Night)
                     Trigger();
             }
 

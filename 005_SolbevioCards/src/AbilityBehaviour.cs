@@ -387,9 +387,9 @@ namespace Solbevio.Cards
 
                 // Adds one cache entry per recipe, so an ability listing 3 recipes adds 3 entries
                 // that OnStackChanged checks.
-                if (p_passiveAbility.HasTrigger(TriggerID.ON_STACK_WITH_RECIPE))
+                if (p_passiveAbility.HasTrigger(TriggerID.STACK_WITH_RECIPE))
                 {
-                    TriggerConfig l_trigger = p_passiveAbility.GetTrigger(TriggerID.ON_STACK_WITH_RECIPE);
+                    TriggerConfig l_trigger = p_passiveAbility.GetTrigger(TriggerID.STACK_WITH_RECIPE);
 
                     for (int i = 0; i < l_trigger.recipes.Count; i++)
                         m_abilitiesWithStackTrigger.Add(new EquippedPassiveAbilityWithStackTriggerRecipe
@@ -398,13 +398,13 @@ namespace Solbevio.Cards
                         });
                 }
 
-                if (p_passiveAbility.HasTrigger(TriggerID.WHILE_NEAR_CARD))
+                if (p_passiveAbility.HasTrigger(TriggerID.NEAR_CARD))
                 {
                     m_abilitiesWithNearCardTrigger.Add(new EquippedPassiveAbilityWithNearCardTrigger
                     {
                         ability = p_passiveAbility,
-                        cards = p_passiveAbility.GetTrigger(TriggerID.WHILE_NEAR_CARD).cards,
-                        tags = p_passiveAbility.GetTrigger(TriggerID.WHILE_NEAR_CARD).tags
+                        cards = p_passiveAbility.GetTrigger(TriggerID.NEAR_CARD).cards,
+                        tags = p_passiveAbility.GetTrigger(TriggerID.NEAR_CARD).tags
                     });
                 }
                 
@@ -463,7 +463,7 @@ namespace Solbevio.Cards
                 // near-card caches, then the extra-drop recipes.
                 UnsubscribePassiveAbilityToTrigger(p_ability);
                 
-                if (p_passiveAbility.HasTrigger(TriggerID.ON_STACK_WITH_RECIPE))
+                if (p_passiveAbility.HasTrigger(TriggerID.STACK_WITH_RECIPE))
                 {
                     for (int i = m_abilitiesWithStackTrigger.Count - 1; i >= 0; i--)
                     {
@@ -472,7 +472,7 @@ namespace Solbevio.Cards
                     }
                 }
 
-                if (p_passiveAbility.HasTrigger(TriggerID.WHILE_NEAR_CARD))
+                if (p_passiveAbility.HasTrigger(TriggerID.NEAR_CARD))
                 {
                     for (int i = m_abilitiesWithNearCardTrigger.Count - 1; i >= 0; i--)
                     {
@@ -860,50 +860,50 @@ namespace Solbevio.Cards
             {
                 switch (((PassiveAbilityConfig) p_ability.ability).triggers[i].id)
                 {
-                    case TriggerID.ON_HIT_OPPONENT:
+                    case TriggerID.HIT:
                         m_triggerBehaviour.OnHitOpponentTrigger += p_ability.Trigger;
                         break;
-                    case TriggerID.ON_GET_HIT:
+                    case TriggerID.GET_HIT:
                         m_triggerBehaviour.OnGetHitTrigger += p_ability.Trigger;
                         break;
-                    case TriggerID.ON_GET_HIT_BY_SOLBEVIO:
+                    case TriggerID.GET_HIT_BY_SOLBEVIO:
                         m_triggerBehaviour.OnGetHitBySolbevioTrigger += p_ability.Trigger;
                         break;
-                    case TriggerID.ON_CONSUME_ITEM:
+                    case TriggerID.CONSUME_ITEM:
                         m_triggerBehaviour.OnConsumeItemTrigger += p_ability.Trigger;
                         break;
-                    case TriggerID.ON_STACK_WITH_RECIPE:
+                    case TriggerID.STACK_WITH_RECIPE:
                         m_triggerBehaviour.OnStackWithRecipeTrigger += p_ability.Trigger;
                         break;
-                    case TriggerID.ON_HEAL:
+                    case TriggerID.HEAL:
                         m_triggerBehaviour.OnHealTrigger += p_ability.Trigger;
                         break;
-                    case TriggerID.ON_DEFEAT_ENEMY:
+                    case TriggerID.DEFEAT_ENEMY:
                         m_triggerBehaviour.OnDefeatEnemyTrigger += p_ability.Trigger;
                         break;
-                    case TriggerID.ON_APPLY_STATUS_EFFECT:
+                    case TriggerID.APPLY_STATUS_EFFECT:
                         m_triggerBehaviour.OnApplyStatusEffectTrigger += p_ability.Trigger;
                         break;
-                    case TriggerID.ON_LEVEL_UP:
+                    case TriggerID.LEVEL_UP:
                         m_triggerBehaviour.OnLevelUpTrigger += p_ability.Trigger;
                         break;
-                    case TriggerID.ON_CRIT:
+                    case TriggerID.CRITICAL_HIT:
                         m_triggerBehaviour.OnCritTrigger += p_ability.Trigger;
                         break;
-                    case TriggerID.ON_DEFEATED:
+                    case TriggerID.WHEN_DEFEATED:
                         m_triggerBehaviour.OnDefeatedTrigger += p_ability.Trigger;
                         break;
-                    case TriggerID.SYSTEM_START_DAY:
+                    case TriggerID.DURING_DAY:
                         m_triggerBehaviour.StartDayTrigger += p_ability.Trigger;
                         m_triggerBehaviour.EndDayTrigger += p_ability.Untrigger;
                         break;
-                    case TriggerID.SYSTEM_START_NIGHT:
+                    case TriggerID.DURING_NIGHT:
                         m_triggerBehaviour.StartNightTrigger += p_ability.Trigger;
                         m_triggerBehaviour.EndNightTrigger += p_ability.Untrigger;
                         break;
-                    case TriggerID.WHILE_NEAR_CARD:
+                    case TriggerID.NEAR_CARD:
                         break;
-                    case TriggerID.SYSTEM_START_BATTLE:
+                    case TriggerID.DURING_BATTLE:
                         m_triggerBehaviour.StartBattleTrigger += p_ability.Trigger;
                         m_triggerBehaviour.EndBattleTrigger += p_ability.Untrigger;
                         break;
@@ -921,50 +921,50 @@ namespace Solbevio.Cards
             {
                 switch (((PassiveAbilityConfig) p_ability.ability).triggers[i].id)
                 {
-                    case TriggerID.ON_HIT_OPPONENT:
+                    case TriggerID.HIT:
                         m_triggerBehaviour.OnHitOpponentTrigger -= p_ability.Trigger;
                         break;
-                    case TriggerID.ON_GET_HIT:
+                    case TriggerID.GET_HIT:
                         m_triggerBehaviour.OnGetHitTrigger -= p_ability.Trigger;
                         break;
-                    case TriggerID.ON_GET_HIT_BY_SOLBEVIO:
+                    case TriggerID.GET_HIT_BY_SOLBEVIO:
                         m_triggerBehaviour.OnGetHitBySolbevioTrigger -= p_ability.Trigger;
                         break;
-                    case TriggerID.ON_CONSUME_ITEM:
+                    case TriggerID.CONSUME_ITEM:
                         m_triggerBehaviour.OnConsumeItemTrigger -= p_ability.Trigger;
                         break;
-                    case TriggerID.ON_STACK_WITH_RECIPE:
+                    case TriggerID.STACK_WITH_RECIPE:
                         m_triggerBehaviour.OnStackWithRecipeTrigger -= p_ability.Trigger;
                         break;
-                    case TriggerID.ON_HEAL:
+                    case TriggerID.HEAL:
                         m_triggerBehaviour.OnHealTrigger -= p_ability.Trigger;
                         break;
-                    case TriggerID.ON_DEFEAT_ENEMY:
+                    case TriggerID.DEFEAT_ENEMY:
                         m_triggerBehaviour.OnDefeatEnemyTrigger -= p_ability.Trigger;
                         break;
-                    case TriggerID.ON_APPLY_STATUS_EFFECT:
+                    case TriggerID.APPLY_STATUS_EFFECT:
                         m_triggerBehaviour.OnApplyStatusEffectTrigger -= p_ability.Trigger;
                         break;
-                    case TriggerID.ON_LEVEL_UP:
+                    case TriggerID.LEVEL_UP:
                         m_triggerBehaviour.OnLevelUpTrigger -= p_ability.Trigger;
                         break;
-                    case TriggerID.ON_CRIT:
+                    case TriggerID.CRITICAL_HIT:
                         m_triggerBehaviour.OnCritTrigger -= p_ability.Trigger;
                         break;
-                    case TriggerID.ON_DEFEATED:
+                    case TriggerID.WHEN_DEFEATED:
                         m_triggerBehaviour.OnDefeatedTrigger -= p_ability.Trigger;
                         break;
-                    case TriggerID.SYSTEM_START_DAY:
+                    case TriggerID.DURING_DAY:
                         m_triggerBehaviour.StartDayTrigger -= p_ability.Trigger;
                         m_triggerBehaviour.EndDayTrigger -= p_ability.Untrigger;
                         break;
-                    case TriggerID.SYSTEM_START_NIGHT:
+                    case TriggerID.DURING_NIGHT:
                         m_triggerBehaviour.StartNightTrigger -= p_ability.Trigger;
                         m_triggerBehaviour.EndNightTrigger -= p_ability.Untrigger;
                         break;
-                    case TriggerID.WHILE_NEAR_CARD:
+                    case TriggerID.NEAR_CARD:
                         break;
-                    case TriggerID.SYSTEM_START_BATTLE:
+                    case TriggerID.DURING_BATTLE:
                         m_triggerBehaviour.StartBattleTrigger -= p_ability.Trigger;
                         m_triggerBehaviour.EndBattleTrigger -= p_ability.Untrigger;
                         break;
@@ -978,7 +978,7 @@ namespace Solbevio.Cards
             {
                 l_tempPassiveAbilityConfig = (PassiveAbilityConfig)EquippedPassiveAbilitiesIncludeEquip[i].ability;
 
-                TriggerConfig l_tConfig = l_tempPassiveAbilityConfig.GetTrigger(TriggerID.ON_USE_ACTIVE_ABILITY);
+                TriggerConfig l_tConfig = l_tempPassiveAbilityConfig.GetTrigger(TriggerID.USE_ACTIVE_ABILITY);
 
                 // A passive ability fires if it reacts to any active ability or lists this one.
                 if (l_tConfig != null && (l_tConfig.anyActiveAbility || l_tConfig.activeAbilities.Contains((ActiveAbilityConfig)p_activeAbilityUsed)))
@@ -994,7 +994,7 @@ namespace Solbevio.Cards
             {
                 l_tempPassiveAbilityConfig = (PassiveAbilityConfig)EquippedPassiveAbilitiesIncludeEquip[i].ability;
 
-                TriggerConfig l_tConfig = l_tempPassiveAbilityConfig.GetTrigger(TriggerID.ON_CONSUME_ITEM);
+                TriggerConfig l_tConfig = l_tempPassiveAbilityConfig.GetTrigger(TriggerID.CONSUME_ITEM);
 
                 if (l_tConfig != null && l_tConfig.taskActionConfigs.Contains(p_taskActionConfig))
                 {
@@ -1011,7 +1011,7 @@ namespace Solbevio.Cards
             // are not repeated each frame.
             for (int i = 0; i < m_abilitiesWithNearCardTrigger.Count; i++)
             {
-                TriggerConfig l_trigger = m_abilitiesWithNearCardTrigger[i].ability.GetTrigger(TriggerID.WHILE_NEAR_CARD);
+                TriggerConfig l_trigger = m_abilitiesWithNearCardTrigger[i].ability.GetTrigger(TriggerID.NEAR_CARD);
                 
                 l_cardsInRange.Clear();
                 // The returned list replaces the buffer, so the Clear above affects only the
@@ -1100,19 +1100,19 @@ namespace Solbevio.Cards
         {
             // Clears current abilities so loaded entries are appended from an empty list.
             ForgetAllAbilities();
-            SaveHandlerManager.Instance.Load<int>(p_text + "_ABILITIES_COUNT", out l_abilitiesCount);
+            SaveHandlerManager.Instance.Load<int>(p_text + "_ABILITIES_COUNT", ref l_abilitiesCount);
 
             for (int i = 0; i < l_abilitiesCount; i++)
             {
-                SaveHandlerManager.Instance.Load<SaveReference>(p_text + "_ABILITY_" + i + "_CONFIG", out l_abilityRef);
+                SaveHandlerManager.Instance.Load<SaveReference>(p_text + "_ABILITY_" + i + "_CONFIG", ref l_abilityRef);
                 // Unlocks silently, with no popup, inspect, sound or equip. Equip state is
                 // restored below from the saved flag.
                 UnlockAbility((AbilityConfig) l_abilityRef.Reference, false, null, false, false, false);
 
-                SaveHandlerManager.Instance.Load<AbilitySlot>(p_text + "_ABILITY_" + i + "_SLOT", out l_savedSlot);
-                SaveHandlerManager.Instance.Load<bool>(p_text + "_ABILITY_" + i + "_IS_IN_COOLDOWN", out l_isInCooldown);
-                SaveHandlerManager.Instance.Load<bool>(p_text + "_ABILITY_" + i + "_IS_EQUIPPED", out l_isEquipped);
-                SaveHandlerManager.Instance.Load<float>(p_text + "_ABILITY_" + i + "_REMAINING_COOLDOWN", out l_remainingCooldown);
+                SaveHandlerManager.Instance.Load<AbilitySlot>(p_text + "_ABILITY_" + i + "_SLOT", ref l_savedSlot);
+                SaveHandlerManager.Instance.Load<bool>(p_text + "_ABILITY_" + i + "_IS_IN_COOLDOWN", ref l_isInCooldown);
+                SaveHandlerManager.Instance.Load<bool>(p_text + "_ABILITY_" + i + "_IS_EQUIPPED", ref l_isEquipped);
+                SaveHandlerManager.Instance.Load<float>(p_text + "_ABILITY_" + i + "_REMAINING_COOLDOWN", ref l_remainingCooldown);
 
                 // This relies on UnlockAbility having just appended this entry at the end of
                 // `abilities`.

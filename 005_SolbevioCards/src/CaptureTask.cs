@@ -92,8 +92,8 @@ namespace Solbevio.Cards
             while (!IsSaveLoading.IS_GAME_LOADED)
                 yield return null;
             
-            m_card.AudioPlayer.SetParam(CardAudioID.Capture, "Captured", 0);
-            m_card.AudioPlayer.Play(CardAudioID.Capture);
+            m_card.AudioPlayer.SetParam(CardAudioID.CAPTURE_SEQUENCE, "Captured", 0);
+            m_card.AudioPlayer.Play(CardAudioID.CAPTURE_SEQUENCE);
             m_card.Fighter.IsAnimatingCapture = true;
             float lerp = 0f;
             while (true)
@@ -103,9 +103,9 @@ namespace Solbevio.Cards
                 // The ratio is not clamped. Audio uses the clamped value, while the fill and totem
                 // values use the raw lerp.
                 lerp = m_progress / m_totalTime;
-                m_card.AudioPlayer.SetParam(CardAudioID.Capture, "CaptureBarProgress", Mathf.Min(1f, lerp));
+                m_card.AudioPlayer.SetParam(CardAudioID.CAPTURE_SEQUENCE, "CaptureBarProgress", Mathf.Min(1f, lerp));
                 if (Mathf.Approximately(Mathf.Min(1f, lerp), 1f))
-                    m_card.AudioPlayer.SetParam(CardAudioID.Capture, "Captured", 1);
+                    m_card.AudioPlayer.SetParam(CardAudioID.CAPTURE_SEQUENCE, "Captured", 1);
 
                 l_fillSize.x = Mathf.Lerp(m_minMaxFillValue.x, m_minMaxFillValue.y, lerp);
                 m_progressFill.size = l_fillSize;
@@ -296,14 +296,14 @@ namespace Solbevio.Cards
 
             if(p_completed)
             {
-                m_card.AudioPlayer.SetParam(CardAudioID.Capture, "CaptureBarProgress", 1f);
-                m_card.AudioPlayer.SetParam(CardAudioID.Capture, "Captured", 1);
+                m_card.AudioPlayer.SetParam(CardAudioID.CAPTURE_SEQUENCE, "CaptureBarProgress", 1f);
+                m_card.AudioPlayer.SetParam(CardAudioID.CAPTURE_SEQUENCE, "Captured", 1);
             }
             else
             {
-                m_card.AudioPlayer.Stop(CardAudioID.Capture);
-                m_card.AudioPlayer.SetParam(CardAudioID.Capture, "CaptureBarProgress", 0f);
-                m_card.AudioPlayer.SetParam(CardAudioID.Capture, "Captured", 0);
+                m_card.AudioPlayer.Stop(CardAudioID.CAPTURE_SEQUENCE);
+                m_card.AudioPlayer.SetParam(CardAudioID.CAPTURE_SEQUENCE, "CaptureBarProgress", 0f);
+                m_card.AudioPlayer.SetParam(CardAudioID.CAPTURE_SEQUENCE, "Captured", 0);
             }
 
             Singleton<InstantiatorManager>.Instance.Destroy(this, gameObject);

@@ -73,7 +73,7 @@ namespace Solbevio.Cards
         [SaveSerializable] private int m_stackID = 0;
         [SaveSerializable] private int m_stackPlace = 0;
         [SaveSerializable] private int m_stackCount = 0;
-        [SaveSerializable] private CardRarity m_cardRarity = CardRarity.Normal;
+        [SaveSerializable] private CardRarity m_cardRarity = CardRarity.NORMAL;
         [SaveSerializable] private EggStats m_eggStats = default;
 
         /// <summary>
@@ -227,7 +227,7 @@ namespace Solbevio.Cards
         public ObjectAnimationBehaviour AlertAnim => m_alertAnim;
         public ObjectAnimationBehaviour MissionCompletedAnimation => m_missionCompletedAnimation;
         public ObjectAnimationBehaviour LeaderDefeatedAnimation => m_leaderDefeatedAnimation;
-        private bool IsWildSolbevio => CardBehavior.Tag.HasFlag(CardTag.Wild);
+        private bool IsWildSolbevio => CardBehavior.Tag.HasFlag(CardTag.WildSolbevio);
         private bool IsTrainerOpponent => CardBehavior.Tag.HasFlag(CardTag.TrainerOpponent);
 
         public ExecuteInOrderAnim DisappearAnim => m_disappearAnim;
@@ -1374,7 +1374,7 @@ namespace Solbevio.Cards
 
         public void SetCorrupted()
         {
-            m_sootBehaviour.SetConfig(this);
+            m_sootBehaviour.SetConfig(this, true, false);
             if (m_fighter != null)
                 m_fighter.OnCorrupted?.Invoke(m_fighter);
         }
@@ -1433,14 +1433,14 @@ namespace Solbevio.Cards
         public bool IsPerformingPurificationTask()
         {
             l_headOfStack = m_stackable.GetHeadOfStack();
-            return l_headOfStack.CardTask != null && l_headOfStack.Card.CardBehavior.Config.Tag.HasFlag(CardTag.Soot);
+            return l_headOfStack.CardTask != null && l_headOfStack.Card.CardBehavior.Config.Tag.HasFlag(CardTag.SootRift);
         }
 
         public void FinishPurificationTask()
         {
             l_headOfStack = m_stackable.GetHeadOfStack();
             // Only a purification task is stopped, and its stack removed.
-            if (l_headOfStack.CardTask != null && l_headOfStack.CardTask.RecipeConfig.taskActionType == TaskActionType.Purification)
+            if (l_headOfStack.CardTask != null && l_headOfStack.CardTask.RecipeConfig.taskActionType == TaskActionType.PurefySoot)
             {
                 l_headOfStack.CardTask.Stop(false, true);
                 l_headOfStack.RemoveFromStack();
@@ -1453,19 +1453,19 @@ namespace Solbevio.Cards
         /// global corrupted list when the card is neither loaded nor in the hub. Otherwise the
         /// current purified state is kept.
         /// </summary>
-        public void DefineCardData(CardDataConfig p_cardConfig, bool p_pacified, Attributes p_baseAttributes, int p_levelThatEvolved = int.MinValue, bool p_anim = true, int p_cardID = -1, CardRarity p_rarity = CardRarity.Normal, bool p_forceSoot = false, EggStats p_eggStats = default, bool p_reward = false, bool p_loaded = false, bool p_hub = false)
+        public void DefineCardData(CardDataConfig p_cardConfig, bool p_pacified, Attributes p_baseAttributes, int p_levelThatEvolved = int.MinValue, bool p_anim = true, int p_cardID = -1, CardRarity p_rarity = CardRarity.NORMAL, bool p_forceSoot = false, EggStats p_eggStats = default, bool p_reward = false, bool p_loaded = false, bool p_hub = false)
         {
             m_cardRarity = p_rarity;
-            if (p_rarity == CardRarity.Titanium)
+            if (p_rarity == CardRarity.SHINY)
             {
                 Audio.AudioManager.Instance.Play(Audio.SFX.ShinyAppear, transform.position);
             }
-            else if (p_rarity == CardRarity.Foil)
+            else if (p_rarity == CardRarity.FOIL)
             {
                 Audio.AudioManager.Instance.Play(Audio.SFX.FoilAppear, transform.position);
             }
-            // Diamond plays the same sound as Titanium.
-            if(p_rarity == CardRarity.Diamond)
+            // GOLDEN plays the same sound as SHINY.
+            if(p_rarity == CardRarity.GOLDEN)
             {
                 Audio.AudioManager.Instance.Play(Audio.SFX.ShinyAppear, transform.position);
             }
@@ -1635,7 +1635,7 @@ namespace Solbevio.Cards
             UIManager.Instance.Stackpedia.Unlock(m_fighter.GetFighterData().cardBehavior.BattleCardDataConfig);
             if (m_fighter.OwnedByPlayer)
             {
-                UIManager.Instance.Stackpedia.CapturedSolbevio(m_fighter.GetFighterData().cardBehavior.BattleCardDataConfig, m_fighter.ICard.Rarity);
+                UIManager.Instance.Stackpedia.CapturedSolbevio(m_fighter.GetFighterData().cardBehavior.BattleCardDataConfig, m_fighter.ICard.Rarity, false);
             }
 
             PhysicalCollision.SetDisplaceable(false);
@@ -1774,11 +1774,11 @@ namespace Solbevio.Cards
         private void EndUnconsciousnessEventListener(bool p_skipAnimation)
         {
             //Only wild cards have fade away animation
-            if (m_cardBehavior != null && m_cardBehavior.Tag.HasFlag(CardTag.Wild))
+            if (m_cardBehavior != null && m_cardBehavior.Tag.HasFlag(CardTag.WildSolbevio))
             {
                 m_draggable.SetEnabled(false);
                 PhysicalCollision.SetDisplaceable(false);
-                m_audioPlayer.Stop(Audio.CardAudioID.Sleep);
+                m_audioPlayer.Stop(Audio.CardAudioID.SLEEP);
 
                 if (!p_skipAnimation)
                 {
@@ -2044,7 +2044,7 @@ namespace Solbevio.Cards
 
                         // A Vacuum card tries to capture first and only stacks when the capture
                         // does not start. A successful capture despawns this card.
-                        l_tryCapture = m_cardBehavior.Tag.HasFlag(CardTag.Vacuum) && TryStartCapture(((Stackable)m_droppableHovered).Card);
+                        l_tryCapture = m_cardBehavior.Tag.HasFlag(CardTag.CaptureDevice) && TryStartCapture(((Stackable)m_droppableHovered).Card);
                         if (!l_tryCapture)
                         {
                             AttachTo(((Stackable)m_droppableHovered).Card);
@@ -2092,7 +2092,7 @@ namespace Solbevio.Cards
                 }
                 else if (m_trainerComponent != null && l_hoveredStackable != null)
                 {
-                    if (l_hoveredStackable.Card.m_cardBehavior.Tag.HasFlag(CardTag.TrainerOpponent) || l_hoveredStackable.Card.m_cardBehavior.Tag.HasFlag(CardTag.TrainerLeader))
+                    if (l_hoveredStackable.Card.m_cardBehavior.Tag.HasFlag(CardTag.TrainerOpponent) || l_hoveredStackable.Card.m_cardBehavior.Tag.HasFlag(CardTag.Gym))
                     {
                         m_trainerComponent.TryStartCombat(l_hoveredStackable.Card);
                     }
@@ -2420,7 +2420,7 @@ namespace Solbevio.Cards
 
             if (l_fighter == null)
             {
-                p_slot.ProcessCardReceived(l_cardBehavior, true, false, 0, isAutofill: false, corrupted: l_corrupted);
+                p_slot.ProcessCardReceived(l_cardBehavior, true, false, 0, p_corrupted: l_corrupted);
             }
             else
             {
@@ -2656,7 +2656,7 @@ namespace Solbevio.Cards
 
         public bool IsTryingToCapture(Card p_prey)
         {
-            return m_cardBehavior.Tag.HasFlag(CardTag.Vacuum) && p_prey.CardBehavior.Tag.HasFlag(CardTag.Wild);
+            return m_cardBehavior.Tag.HasFlag(CardTag.CaptureDevice) && p_prey.CardBehavior.Tag.HasFlag(CardTag.WildSolbevio);
         }
 
         /// <summary>
@@ -2671,7 +2671,7 @@ namespace Solbevio.Cards
             }
             else
             {
-                return p_prey.m_cardBehavior.Tag.HasFlag(CardTag.Wild) && m_cardBehavior.Tag.HasFlag(CardTag.Vacuum) && p_prey.m_fighter.Unconscious && !p_prey.m_isBeingCaptured;
+                return p_prey.m_cardBehavior.Tag.HasFlag(CardTag.WildSolbevio) && m_cardBehavior.Tag.HasFlag(CardTag.CaptureDevice) && p_prey.m_fighter.Unconscious && !p_prey.m_isBeingCaptured;
             }
         }
 
@@ -2707,7 +2707,7 @@ namespace Solbevio.Cards
 
         public void TryRemoveFromBackpack(System.Action p_onRemoved = null)
         {
-            if (UIManager.Instance.ExploreUI.IsInBackpack(m_cardBehavior, ref l_tempCardSlot))
+            if (UIManager.Instance.ExploreUI.IsInBackpack(m_cardBehavior, out l_tempCardSlot))
             {
                 l_tempCardSlot?.RemoveCard(true, true, p_onRemoved);
             }
@@ -2937,7 +2937,7 @@ namespace Solbevio.Cards
             m_traderComponent = null;
             m_routeBlockComponent = null;
             m_physicalCollision.Collider.enabled = true;
-            m_cardRarity = CardRarity.Normal;
+            m_cardRarity = CardRarity.NORMAL;
             m_sootBehaviour.ResetInstance();
             this.m_eggStats.CardDataConfig = null;
             this.m_eggStats.PassiveAbilities = null;
@@ -3035,7 +3035,7 @@ namespace Solbevio.Cards
                 SaveHandlerManager.Instance.Save(p_index + "_EQUIPMENT_LEVEL", GetComponentInChildren<Equipment>().Level);
             }
 
-            if (m_cardBehavior.Tag == CardTag.Wild)
+            if (m_cardBehavior.Tag == CardTag.WildSolbevio)
             {
                 CaptureTask l_captureTask = m_stackable.CaptureTask;
                 if ((bool)l_captureTask)
@@ -3185,14 +3185,14 @@ namespace Solbevio.Cards
 
                 for (int i = 0; i < l_equipmentCount; i++)
                 {
-                    CardRarity l_rarity = CardRarity.Normal;
+                    CardRarity l_rarity = CardRarity.NORMAL;
                     SaveHandlerManager.Instance.Load(p_index + "_EQUIPMENT_" + i, ref l_reference);
                     SaveHandlerManager.Instance.Load(p_index + "_EQUIPMENT_LEVEL_" + i, ref l_equipmentLevel);
                     SaveHandlerManager.Instance.Load(p_index + "_EQUIPMENT_RARITY_" + i, ref l_rarity);
 
                     // The last argument makes only the Foil rarity survive when equipment is
                     // recreated. Any other saved rarity comes back with the default.
-                    l_equipment = Singleton<CardCreator>.Instance.Create(l_reference.Reference as CardDataConfig, Vector3.zero, 0, 2, false, false, false, l_rarity == CardRarity.Foil);
+                    l_equipment = Singleton<CardCreator>.Instance.Create(l_reference.Reference as CardDataConfig, Vector3.zero, 0, 2, false, false, false, l_rarity == CardRarity.FOIL);
 
                     l_equipmentBehavior = l_equipment.GetComponentInChildren<Equipment>();
                     if (l_equipmentBehavior != null)
@@ -3261,7 +3261,7 @@ namespace Solbevio.Cards
                         SaveHandlerManager.Instance.Load(p_index + "_FOIL", ref l_foil);
                         if (l_foil)
                         {
-                            m_cardRarity = CardRarity.Foil;
+                            m_cardRarity = CardRarity.FOIL;
                         }
                     }
                     else if (SaveHandlerManager.Instance.HasKey(p_index + "_RARITY"))
@@ -3306,7 +3306,7 @@ namespace Solbevio.Cards
                             }
                         }
 
-                        if (m_cardBehavior.Tag.HasFlag(CardTag.Wild))
+                        if (m_cardBehavior.Tag.HasFlag(CardTag.WildSolbevio))
                         {
                             SaveHandlerManager.Instance.Load(p_index + "_IS_BEING_CAPTURED", ref m_isBeingCaptured);
                             SaveHandlerManager.Instance.Load(p_index + "_IS_CAPTURED_PROGRESS", ref l_progress);

@@ -556,7 +556,7 @@ namespace Solbevio.Cards
             {
                 // A level-evolved form cannot sit below the level it evolves at. For example,
                 // asking for level 5 of a form that evolves at 16 gives level 16.
-                if (h.IsEvolution && h.BaseBattleCardData.EvolutionType == EvolutionType.LEVEL && levelThatEvolved < h.BaseBattleCardData.LevelToEvolve)
+                if (h.IsEvolution && h.BaseBattleCardData.EvolutionType == EvolutionType.Level && levelThatEvolved < h.BaseBattleCardData.LevelToEvolve)
                 {
                     levelThatEvolved = h.BaseBattleCardData.LevelToEvolve;
                 }
@@ -584,7 +584,7 @@ namespace Solbevio.Cards
             // only when a CardRarityManager exists; otherwise the card is NORMAL.
             var l_rarity = p_forceShiny ? CardRarity.SHINY : p_forceFoil ? CardRarity.FOIL : p_forceNormal ? CardRarity.NORMAL : Singleton<CardRarityManager>.Instance != null ? Singleton<CardRarityManager>.Instance.GetRandCardRarity(p_cardDataConfig.Tag, p_fromPack) : CardRarity.NORMAL;
             // Golden overrides every other rarity, including the forced ones.
-            l_rarity = p_forceGolden ? CardRarity.GOLD : l_rarity;
+            l_rarity = p_forceGolden ? CardRarity.GOLDEN : l_rarity;
 
             // This runs after the golden override, so only a foil result is downgraded. A
             // prevented foil becomes NORMAL, not a re-roll.
@@ -606,24 +606,24 @@ namespace Solbevio.Cards
             }
 
             // These references always point at the most recently created card with each tag.
-            if (l_tempCard.CardBehavior.Tag.HasFlag(CardTag.PROFESSOR))
+            if (l_tempCard.CardBehavior.Tag.HasFlag(CardTag.Professor))
             {
                 m_professorCard = l_tempCard;
             }
 
-            if (l_tempCard.CardBehavior.Tag.HasFlag(CardTag.ASSISTANT))
+            if (l_tempCard.CardBehavior.Tag.HasFlag(CardTag.Assistant))
             {
                 m_assistantCard = l_tempCard;
             }
 
             // Houses are kept in a list, without duplicates, so GetLoadedHouse can find them by ID
             // after loading.
-            if (l_tempCard.CardBehavior.Tag.HasFlag(CardTag.HOUSE) && !m_houseCards.Contains(l_tempCard))
+            if (l_tempCard.CardBehavior.Tag.HasFlag(CardTag.House) && !m_houseCards.Contains(l_tempCard))
             {
                 m_houseCards.Add(l_tempCard);
             }
 
-            if (l_tempCard.CardBehavior.Tag.HasFlag(CardTag.RADIO))
+            if (l_tempCard.CardBehavior.Tag.HasFlag(CardTag.Radio))
             {
                 m_radioCard = l_tempCard;
             }
@@ -648,7 +648,7 @@ namespace Solbevio.Cards
                          OnStackaCreated?.Invoke(TrainerCard, l_stackaCard);
                      }
                      OnCardEndedJumpAnim?.Invoke(p_card, p_fromPack);
-                 }, loaded: true);
+                 }, p_canStackToStorage: true);
             }
 
             else
@@ -776,7 +776,7 @@ namespace Solbevio.Cards
             
             // Housed Solbevios are added only while the house has free slots; any extra ones are
             // left out.
-            if (p_housedSolbevios != null && card.CardBehavior.Tag.HasFlag(CardTag.HOUSE))
+            if (p_housedSolbevios != null && card.CardBehavior.Tag.HasFlag(CardTag.House))
             {
                 if (card.HouseComponent != null)
                 {
@@ -792,7 +792,7 @@ namespace Solbevio.Cards
             }
 
             // int.MinValue means "keep the default level".
-            if (card.CardBehavior.Tag.HasFlag(CardTag.EQUIPMENT) && p_equipmentLevel != int.MinValue)
+            if (card.CardBehavior.Tag.HasFlag(CardTag.Equipment) && p_equipmentLevel != int.MinValue)
             {
                 if (card.Equipment != null)
                 {
@@ -827,29 +827,29 @@ namespace Solbevio.Cards
         {
             // Tags are flags, so one card can receive several components, such as a house and a
             // trainer.
-            if (p_card.CardBehavior.Tag.HasFlag(CardTag.HOUSE))
+            if (p_card.CardBehavior.Tag.HasFlag(CardTag.House))
             {
                 var l_house = InstantiatorManager.Instance.Instantiate(m_housePrefab, p_card.transform);
                 l_house.Initialize();
                 l_house.LinkTo(p_card);
             }
 
-            if (p_card.CardBehavior.Tag.HasFlag(CardTag.ROUTE))
+            if (p_card.CardBehavior.Tag.HasFlag(CardTag.Route))
             {
                 // Route cards whose unlocker is NONE get no route block.
                 var l_unlocker = m_routesCatalogue.GetRouteByCard(p_card.CardBehavior.Config).routeUnlocker;
-                if (l_unlocker != RouteUnlocker.NONE)
+                if (l_unlocker != RouteUnlocker.None)
                 {
                     RouteBlock l_routeBlock = InstantiatorManager.Instance.Instantiate(m_routeBlockPrefab, p_card.transform);
                     l_routeBlock.LinkTo(p_card, l_unlocker);
                 }
             }
 
-            if (p_card.CardBehavior.Tag.HasFlag(CardTag.TRAINER) || p_card.CardBehavior.Tag.HasFlag(CardTag.EXPLORER))
+            if (p_card.CardBehavior.Tag.HasFlag(CardTag.Trainer) || p_card.CardBehavior.Tag.HasFlag(CardTag.TrainerOpponent))
             {
                 // TRAINER cards are the player's own; EXPLORER cards get a trainer component as
                 // non-allies and leave m_trainerCard unchanged.
-                bool l_ally = p_card.CardBehavior.Tag.HasFlag(CardTag.TRAINER);
+                bool l_ally = p_card.CardBehavior.Tag.HasFlag(CardTag.Trainer);
 
                 m_trainerCard = l_ally ? p_card : m_trainerCard;
                 var l_trainerObject = InstantiatorManager.Instance.Instantiate(m_trainerPrefab, p_card.transform);
@@ -867,7 +867,7 @@ namespace Solbevio.Cards
                 p_card.TrainerComponent = l_trainerObject;
             }
 
-            if (p_card.CardBehavior.Tag.HasFlag(CardTag.TRADER))
+            if (p_card.CardBehavior.Tag.HasFlag(CardTag.Trader))
             {
                 var l_targetCatalogue = InstantiatorManager.Instance.Instantiate(m_traderPrefab, p_card.transform);
                 l_targetCatalogue.Card = p_card;
@@ -875,7 +875,7 @@ namespace Solbevio.Cards
                 p_card.TraderComponent = l_targetCatalogue;
             }
 
-            if (p_card.CardBehavior.Tag.HasFlag(CardTag.GYM))
+            if (p_card.CardBehavior.Tag.HasFlag(CardTag.Gym))
             {
                 // A GYM card reuses the Trainer type through its own prefab and takes the
                 // TrainerComponent slot.
@@ -886,7 +886,7 @@ namespace Solbevio.Cards
                 p_card.TrainerComponent = l_gymTrainer;
             }
 
-            if (p_card.CardBehavior.Tag.HasFlag(CardTag.EQUIPMENT))
+            if (p_card.CardBehavior.Tag.HasFlag(CardTag.Equipment))
             {
                 var l_equipment = InstantiatorManager.Instance.Instantiate(m_equipmentPrefab, p_card.transform);
                 l_equipment.ConfigureEquipment(p_card);
@@ -894,7 +894,7 @@ namespace Solbevio.Cards
                 p_card.Equipment = l_equipment;
             }
 
-            if (p_card.CardBehavior.Tag.HasFlag(CardTag.STORAGE))
+            if (p_card.CardBehavior.Tag.HasFlag(CardTag.CardStorage))
             {
                 var l_storageObject = InstantiatorManager.Instance.Instantiate(m_storagePrefab, p_card.transform);
                 l_storageObject.Setup(p_card);
@@ -902,7 +902,7 @@ namespace Solbevio.Cards
                 p_card.StorageComponent = l_storageObject;
             }
 
-            if (p_card.CardBehavior.Tag.HasFlag(CardTag.RADIO))
+            if (p_card.CardBehavior.Tag.HasFlag(CardTag.Radio))
             {
                 var l_radioObject = InstantiatorManager.Instance.Instantiate(m_radioComponentPrefab, p_card.transform);
                 l_radioObject.transform.localPosition = Vector3.zero;
@@ -1107,7 +1107,7 @@ namespace Solbevio.Cards
             }
 
             // Any non-hub target other than ROUTE_A uses the route B parent.
-            m_routeInUseCardsParent = p_board == BoardName.ROUTE_A ? m_routeCardsAParent : m_routeCardsBParent;
+            m_routeInUseCardsParent = p_board == BoardName.A ? m_routeCardsAParent : m_routeCardsBParent;
             m_routeInUseCardsParent.gameObject.SetActive(true);
         }
 
@@ -1229,7 +1229,7 @@ namespace Solbevio.Cards
         {
             // The trainer's running task is stopped before the move, so it does not continue
             // against the old board.
-            m_trainerCard?.Stackable?.CardTask?.Stop(false, stopAll: true);
+            m_trainerCard?.Stackable?.CardTask?.Stop(false, p_unlinkTask: true);
 
             if (!m_isInHub && m_trainerCard != null)
             {
@@ -1715,7 +1715,7 @@ namespace Solbevio.Cards
 
             for (int i = 0; i < m_hubCards.Count; i++)
             {
-                if (m_hubCards[i].CardBehavior.Tag.HasFlag(CardTag.MONEY))
+                if (m_hubCards[i].CardBehavior.Tag.HasFlag(CardTag.Money))
                 {
                     l_moneyCount += m_hubCards[i].RemainingUses;
                 }
@@ -1725,7 +1725,7 @@ namespace Solbevio.Cards
                     l_moneyCount += Singleton<CardRarityManager>.Instance.GetCardPrice(m_hubCards[i].CardBehavior.Config, m_hubCards[i].Rarity);
                 }
 
-                if (m_hubCards[i].CardBehavior.Tag.HasFlag(CardTag.MERCHANT))
+                if (m_hubCards[i].CardBehavior.Tag.HasFlag(CardTag.Trader))
                 {
                     l_moneyCount += 1;
                 }
@@ -1744,7 +1744,7 @@ namespace Solbevio.Cards
                 var cardsOnBP = cardsOnBPIterator.Current;
                 for (int i = 0; i < cardsOnBP.Value.Count; i++)
                 {
-                    if (cardsOnBP.Value[i].CardBehavior.Tag.HasFlag(CardTag.MONEY))
+                    if (cardsOnBP.Value[i].CardBehavior.Tag.HasFlag(CardTag.Money))
                     {
                         l_moneyCount += cardsOnBP.Value[i].RemainingUses;
                     }
@@ -1754,7 +1754,7 @@ namespace Solbevio.Cards
                         l_moneyCount += Singleton<CardRarityManager>.Instance.GetCardPrice(cardsOnBP.Value[i].CardBehavior.Config, cardsOnBP.Value[i].Rarity);
                     }
 
-                    if (cardsOnBP.Value[i].CardBehavior.Tag.HasFlag(CardTag.MERCHANT))
+                    if (cardsOnBP.Value[i].CardBehavior.Tag.HasFlag(CardTag.Trader))
                     {
                         l_moneyCount += 1;
                     }
@@ -2199,13 +2199,13 @@ namespace Solbevio.Cards
 
                     // A house with owners is skipped, and so is equipment that has a holder. Those
                     // cards are not written here.
-                    if (m_hubCards[i].CardBehavior.Tag == CardTag.HOUSE &&
+                    if (m_hubCards[i].CardBehavior.Tag == CardTag.House &&
                         m_hubCards[i].HouseComponent.Owners.Count > 0)
                     {
                         continue;
                     }
 
-                    if (m_hubCards[i].CardBehavior.Tag == CardTag.EQUIPMENT && 
+                    if (m_hubCards[i].CardBehavior.Tag == CardTag.Equipment && 
                         m_hubCards[i].GetComponentInChildren<Equipment>().EquipmentHolder != null)
                     {
                         continue;
@@ -2280,12 +2280,12 @@ namespace Solbevio.Cards
                     }
 
                     // Houses on a route are never saved, whether or not they have owners.
-                    if (m_currentRouteCards[i].CardBehavior.Tag == CardTag.HOUSE)
+                    if (m_currentRouteCards[i].CardBehavior.Tag == CardTag.House)
                     {
                         continue;
                     }          
                     
-                    if (m_currentRouteCards[i].CardBehavior.Tag == CardTag.EQUIPMENT && 
+                    if (m_currentRouteCards[i].CardBehavior.Tag == CardTag.Equipment && 
                         m_currentRouteCards[i].GetComponentInChildren<Equipment>().EquipmentHolder != null)
                     {
                         continue;
@@ -2431,7 +2431,7 @@ namespace Solbevio.Cards
                 l_newCard = CreateLoadedCard(l_cardDataConfig,
                                      l_positionLoad);
 
-                l_newCard.Load("TRAINER_CARD");
+                l_newCard.Load("TRAINER_CARD", null);
             }
 
             LoadBackpack();
@@ -2761,7 +2761,7 @@ namespace Solbevio.Cards
             // Slots are emptied first so loaded cards do not stack on top of leftovers.
             for (int j = 0; j < UIManager.Instance.BackPackSlots.Count; j++)
             {
-                UIManager.Instance.BackPackSlots[j].RemoveCard(false, isAutoRemove: false);
+                UIManager.Instance.BackPackSlots[j].RemoveCard(false, p_isAutoRemove: false);
             }
 
             Singleton<SaveHandlerManager>.Instance.Load("BACKPACK_CARDS_COUNT", ref l_backpackCount);
@@ -2799,7 +2799,7 @@ namespace Solbevio.Cards
                         // BackPackSlots.
                         if (UIManager.Instance.BackPackSlots[l_backpackKey].CanReceiveCard(l_newCard.CardBehavior))
                         {
-                            l_newCard.PutCardInBackpack(UIManager.Instance.BackPackSlots[l_backpackKey], reserved: l_reserved, isLoaded: true);
+                            l_newCard.PutCardInBackpack(UIManager.Instance.BackPackSlots[l_backpackKey], p_isAutoFill: l_reserved);
                             l_newCard.Draggable.SetEnabled(true);
                             BringCardToCurrentBoard(l_newCard, Board.Current.transform.position, false);
                             StartCoroutine(UIManager.Instance.BackPackSlots[l_backpackKey].TryAssignBgMaterial());
@@ -2816,7 +2816,7 @@ namespace Solbevio.Cards
         {
             for (int j = 0; j < UIManager.Instance.StackPCSlots.Count; j++)
             {
-                UIManager.Instance.StackPCSlots[j].RemoveCard(false, isAutoRemove: false);
+                UIManager.Instance.StackPCSlots[j].RemoveCard(false, p_isAutoRemove: false);
             }
 
             Singleton<SaveHandlerManager>.Instance.Load("STACK_PC_CARDS_COUNT", ref l_stackPcCount);

@@ -332,23 +332,23 @@ namespace Solbevio.Cards
         }
 
         /// <summary>
-        /// The foil effect is active only for Shiny and the golden effect only for Golden. Each
+        /// The foil effect is active only for FOIL and the golden effect only for GOLDEN. Each
         /// branch still turns the other effect off, so switching rarity never leaves both effects
         /// on.
         /// </summary>
         public void SetRarity(CardRarity p_rarity)
         {
-            if (p_rarity == CardRarity.Shiny)
+            if (p_rarity == CardRarity.FOIL)
             {
-                m_goldenEffect.ActiveGolden(p_rarity == CardRarity.Golden);
+                m_goldenEffect.ActiveGolden(p_rarity == CardRarity.GOLDEN);
 
-                m_foilBehavior.ActiveFoil(p_rarity == CardRarity.Shiny);
+                m_foilBehavior.ActiveFoil(p_rarity == CardRarity.FOIL);
             }
-            else if (p_rarity == CardRarity.Golden)
+            else if (p_rarity == CardRarity.GOLDEN)
             {
-                m_foilBehavior.ActiveFoil(p_rarity == CardRarity.Shiny);
+                m_foilBehavior.ActiveFoil(p_rarity == CardRarity.FOIL);
 
-                m_goldenEffect.ActiveGolden(p_rarity == CardRarity.Golden);
+                m_goldenEffect.ActiveGolden(p_rarity == CardRarity.GOLDEN);
             }
             else
             {
@@ -357,11 +357,11 @@ namespace Solbevio.Cards
                 m_goldenEffect.ActiveGolden(false);
             }
             
-            // The shine object is active for Genuine and Golden, but not for Shiny.
-            m_shinyEffect.SetActive(p_rarity == CardRarity.Genuine || p_rarity == CardRarity.Golden);
+            // The shine object is active for SHINY and GOLDEN, but not for FOIL.
+            m_shinyEffect.SetActive(p_rarity == CardRarity.SHINY || p_rarity == CardRarity.GOLDEN);
 
-            // Genuine art uses shader slot 2 and every other rarity uses slot 1.
-            if (p_rarity == CardRarity.Genuine)
+            // SHINY art uses shader slot 2 and every other rarity uses slot 1.
+            if (p_rarity == CardRarity.SHINY)
             {
                 m_mainArt.material.SetInt("_SelectSlot", 2);
             }
@@ -440,11 +440,11 @@ namespace Solbevio.Cards
         /// </summary>
         public void SetEquipmentSlotTypeIcon(EquipmentSlot p_equipmentSlot)
         {
-            if (p_equipmentSlot == EquipmentSlot.Tool)
+            if (p_equipmentSlot == EquipmentSlot.TOOL)
             {
                 l_tempIconSprite = m_toolIcon;
             }
-            else if (p_equipmentSlot == EquipmentSlot.Wear)
+            else if (p_equipmentSlot == EquipmentSlot.WEAR)
             {
                 l_tempIconSprite = m_wearIcon;
             }
@@ -581,12 +581,12 @@ namespace Solbevio.Cards
         {
             switch (p_equipSlot)
             {
-                case EquipmentSlot.Tool:
+                case EquipmentSlot.TOOL:
                 {
                     m_toolEquipped = p_equipped;
                     break;
                 }
-                case EquipmentSlot.Wear:
+                case EquipmentSlot.WEAR:
                 {
                     m_wearEquipped = p_equipped;
                     break;
@@ -756,14 +756,14 @@ namespace Solbevio.Cards
         public void PlayStorageFullPopUp()
         {
             l_tempPopUpData2.IgnoreGameTimeScale = true;
-            l_tempPopUpData1.SetMessage(PopUpType.Neutral, m_storageFullText.ToString());
+            l_tempPopUpData1.SetMessage(PopUpType.STORAGE_FULL, m_storageFullText.ToString());
             m_popUpBehavior.Play(l_tempPopUpData1);
         }
 
         public void PlayTaskSpeedAttributePopUp(Attributes p_attributes)
         {
             l_tempPopUpData2.IgnoreGameTimeScale = true;
-            l_tempPopUpData2.SetAttribute(PopUpType.Attribute_Tasks, Attribute.TaskSpeed, p_attributes.taskSpeed, 1.3f);
+            l_tempPopUpData2.SetAttribute(PopUpType.ATTRIBUTE_UP, Attribute.TaskSpeed, p_attributes.taskSpeed, 1.3f);
             m_popUpBehavior.Play(l_tempPopUpData2);
         }
 

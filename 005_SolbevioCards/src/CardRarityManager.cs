@@ -18,8 +18,8 @@ namespace Solbevio.Cards
         {
             // With no creature selected, or no board or route config, every card is common and no
             // chance getter runs.
-            if (!IsSolbevioSelected.SELECTED) return CardRarity.CR;
-            if (Board.Current == null || Board.Current.routeDataConfig == null) return CardRarity.CR;
+            if (!IsSolbevioSelected.SELECTED) return CardRarity.NORMAL;
+            if (Board.Current == null || Board.Current.routeDataConfig == null) return CardRarity.NORMAL;
 
             // One roll is shared by all three checks, so chances are thresholds, not separate
             // odds. With golden 0.01 and shiny 0.05, a roll of 0.03 gives SHINY, and shiny's real
@@ -37,7 +37,7 @@ namespace Solbevio.Cards
                 if (GetFoilSolbevioChance() > l_rand)
                     return CardRarity.FOIL;
 
-                return CardRarity.CR;
+                return CardRarity.NORMAL;
             }
             else
             {
@@ -45,7 +45,7 @@ namespace Solbevio.Cards
                 if (p_fromPack && GetFoilCardChance() > l_rand)
                     return CardRarity.FOIL;
 
-                return CardRarity.CR;
+                return CardRarity.NORMAL;
             }
         }
 
@@ -97,7 +97,7 @@ namespace Solbevio.Cards
         private bool IsSolbevio(CardTag p_tag)
         {
             // Either flag counts, so a card tagged with both is treated the same.
-            return p_tag.HasFlag(CardTag.SOLBEVIO) || p_tag.HasFlag(CardTag.POKEMON);
+            return p_tag.HasFlag(CardTag.Solbevio) || p_tag.HasFlag(CardTag.WildSolbevio);
         }
 
         public int GetCardPrice(CardDataConfig p_card, CardRarity p_rarity)
@@ -119,7 +119,7 @@ namespace Solbevio.Cards
             if (p_card.IsTallGrass) return p_card.Uses;
             if (p_card.Uses <= 0) return p_card.Uses;
 
-            if ((p_card.Tag.HasFlag(CardTag.FOOD) || p_card.Tag.HasFlag(CardTag.CONSUMABLE)))
+            if ((p_card.Tag.HasFlag(CardTag.Food) || p_card.Tag.HasFlag(CardTag.Consumable)))
                 return p_card.Uses;
 
             l_value = p_card.Uses;

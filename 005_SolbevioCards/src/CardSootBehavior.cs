@@ -99,7 +99,7 @@ namespace Solbevio.Cards
             {
                 // A card that is no longer corrupted must not keep a pending destruction.
                 SootDestructionCooldownManager.Instance.RemoveCooldownByBehavior(this);
-                if (!p_corrupted && m_card.CardBehavior.Tag.HasFlag(CardTag.Soot_Spawner))
+                if (!p_corrupted && m_card.CardBehavior.Tag.HasFlag(CardTag.SootSpawner))
                 {
                     if (m_sootSpawner != null)
                     {
@@ -272,7 +272,7 @@ namespace Solbevio.Cards
                     l_cardConfig = RandomCard.RandomizeAmong(l_recipe.Results);
 
                     CardCreator.Instance.CreateInNextFrame(l_cardConfig.Item1, l_cardConfig.Item2, m_card.transform.position, 0f, 2f,
-                        m_card.Rarity == CardRarity.Crystal_Shard, m_card.Rarity, true, default, null, inheritedTag: l_cardConfig.Item3);
+                        m_card.Rarity == CardRarity.FOIL, m_card.Rarity, true, default, null, p_level: l_cardConfig.Item3);
                 }
 
                 yield return null;
@@ -424,7 +424,7 @@ namespace Solbevio.Cards
                     }
                 }
                 CardCreator.Instance.CreateInNextFrame(l_reward.Item1, l_reward.Item2, m_card.transform.position, 0f, 2f,
-                    m_card.Rarity == CardRarity.Crystal_Shard, m_card.Rarity, true, default, null, inheritedTag: l_reward.Item3);
+                    m_card.Rarity == CardRarity.FOIL, m_card.Rarity, true, default, null, p_level: l_reward.Item3);
             }
         }
 

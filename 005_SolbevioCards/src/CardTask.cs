@@ -185,7 +185,7 @@ namespace Solbevio.Cards
         private SO.RandomRewardBase l_rewardConfig = null;
         private ScriptableObject l_rewardCardDataConfig = null;
         private MissionDataConfig l_missionDataConfig = null;
-        private CardRarity l_rarity = CardRarity.Normal;
+        private CardRarity l_rarity = CardRarity.NORMAL;
         private Solbevio.Utilities.Range l_levelRange = new Solbevio.Utilities.Range();
         private List<Stackable> l_stackables = new List<Stackable>();
         private List<TeamMemberHouse> l_housesInStack = new List<TeamMemberHouse>();
@@ -292,7 +292,7 @@ namespace Solbevio.Cards
             bool hasWorkers = false;
             for (int j = 0; j < m_recipeConfig.cardsWithTag.Length; j++)
             {
-                if (m_recipeConfig.cardsWithTag[j].HasFlag(CardTag.Worker) || m_recipeConfig.cardsWithTag[j].HasFlag(CardTag.Spirit_Worker))
+                if (m_recipeConfig.cardsWithTag[j].HasFlag(CardTag.Trainer) || m_recipeConfig.cardsWithTag[j].HasFlag(CardTag.Solbevio))
                 {
                     hasWorkers = true;
                     break;
@@ -368,7 +368,7 @@ namespace Solbevio.Cards
             // the previous value.
             for (int i = 0; i < l_allInStack.Count; i++)
             {
-                if ((l_allInStack[i].CardBehavior.Tag & CardTag.Spirit_Worker) == CardTag.Spirit_Worker && l_allInStack[i].CardBehavior.Config.Element == m_recipeConfig.elementAffinity
+                if ((l_allInStack[i].CardBehavior.Tag & CardTag.Solbevio) == CardTag.Solbevio && l_allInStack[i].CardBehavior.Config.Element == m_recipeConfig.elementAffinity
                     && l_allInStack[i].Card.Usable)
                 {
                     l_tempFighter = l_allInStack[i].Card.Fighter;
@@ -396,7 +396,7 @@ namespace Solbevio.Cards
                 m_affinityParticle.gameObject.SetActive(true);
                 m_totalTime /= m_elementSpeedMultiplier;
 
-                if (l_tempFighter != null && l_tempFighter.Element != ElementType.None)
+                if (l_tempFighter != null && l_tempFighter.Element != Element.None)
                 {
                     l_tempFighter.CombatGraphics.PlayElementHighlightAnim();
                     ProgressBarInstancedMaterial.SetColor("_LinesColor", m_iconMatcherConfig.GetColor(l_tempFighter.Element));
@@ -404,7 +404,7 @@ namespace Solbevio.Cards
                     m_elementIconParent.SetActive(true);
                     m_elementIconImage.sprite = m_iconMatcherConfig.GetIcon(l_tempFighter.Element);
 
-                    m_affinitySound = l_tempFighter.GetCombatAudio(AttackStrength.Heavy);
+                    m_affinitySound = l_tempFighter.GetCombatAudio(AttackStrength.STRONG);
                     m_withAffinitySound = true;
                 }
                 else
@@ -543,7 +543,7 @@ namespace Solbevio.Cards
             l_housesToConsume = 0;
             for (int i = 0; i < m_cardsToConsume.Count; i++)
             {
-                if (m_cardsToConsume[i].Tag.HasFlag(CardTag.Housing))
+                if (m_cardsToConsume[i].Tag.HasFlag(CardTag.House))
                 {
                     l_housesToConsume++;
                 }
@@ -692,7 +692,7 @@ namespace Solbevio.Cards
                                     l_rarity = l_stack[j].Card.Rarity;
                                     l_corrupted = l_stack[j].Card.Corrupted;
 
-                                    if (l_rarity != CardRarity.Shiny)
+                                    if (l_rarity != CardRarity.SHINY)
                                     {
                                         break;
                                     }
@@ -711,7 +711,7 @@ namespace Solbevio.Cards
                                     l_rarity = l_stack[j].Card.Rarity;
                                     l_corrupted = l_stack[j].Card.Corrupted;
 
-                                    if (l_rarity != CardRarity.Shiny)
+                                    if (l_rarity != CardRarity.SHINY)
                                     {
                                         break;
                                     }
@@ -743,7 +743,7 @@ namespace Solbevio.Cards
                     if (!l_setRarity)
                     {
                         l_rarity = SO.RandomRewardBase.GetRarity(l_rewardConfig, m_shinyChanceBonus);
-                        if (l_rarity != CardRarity.Normal)
+                        if (l_rarity != CardRarity.NORMAL)
                         {
                             l_setRarity = true;
                         }
@@ -768,13 +768,13 @@ namespace Solbevio.Cards
                 CardCreator.Instance.CreateMoney(m_recipeConfig.change, transform.position);
             }
 
-            // Full uses up one use per card, FullDepleted and SpecificCard destroy cards outright,
-            // Depleted destroys only cards with limited uses, and the Specific modes first narrow
+            // Consume uses up one use per card, DestroyAll and DestroyConfigOnly destroy cards outright,
+            // Deplete destroys only cards with limited uses, and the ConfigOnly modes first narrow
             // the consume list to the configured card. With an empty consume list the whole stack
             // is affected.
             switch (m_recipeConfig.consumeComponents)
             {
-                case CardConsumption.Full:
+                case CardConsumption.Consume:
                     if (m_cardsToConsume.Count == 0)
                     {
                         m_stackable.ExecuteToStack((Stackable s) =>
@@ -802,10 +802,10 @@ namespace Solbevio.Cards
                     }
                     break;
 
-                case CardConsumption.Depleted:
+                case CardConsumption.Deplete:
                     // Depletion is skipped for a soot head unless the soot rift default flag is
                     // set.
-                    if (!p_headOfStack.Card.CardBehavior.Config.Tag.HasFlag(CardTag.Soot) || IsExploring.SOOT_RIFT_DEFAULT)
+                    if (!p_headOfStack.Card.CardBehavior.Config.Tag.HasFlag(CardTag.SootRift) || IsExploring.SOOT_RIFT_DEFAULT)
                     {
                         if (m_cardsToConsume.Count == 0)
                         {
@@ -824,7 +824,7 @@ namespace Solbevio.Cards
                     }
                     break;
 
-                case CardConsumption.FullDepleted:
+                case CardConsumption.DestroyAll:
                     if (m_cardsToConsume.Count == 0)
                     {
                         m_stackable.ExecuteToStack((Stackable s) =>
@@ -841,7 +841,7 @@ namespace Solbevio.Cards
                     }
                     break;
 
-                case CardConsumption.SpecificCardWithMemory:
+                case CardConsumption.ConsumeConfigOnly:
                     for (int i = m_cardsToConsume.Count - 1; i >= 0; i--)
                     {
                         if (m_cardsToConsume[i] != m_recipeConfig.cardConfigToConsume)
@@ -866,7 +866,7 @@ namespace Solbevio.Cards
                     }
                     break;
 
-                case CardConsumption.SpecificCard:
+                case CardConsumption.DestroyConfigOnly:
                     for (int i = m_cardsToConsume.Count - 1; i >= 0; i--)
                     {
                         if (m_cardsToConsume[i] != m_recipeConfig.cardConfigToConsume)
@@ -890,7 +890,7 @@ namespace Solbevio.Cards
                         }, m_cardsToConsume);
                     }
                     break;
-                case CardConsumption.Nothing:
+                case CardConsumption.Keep:
                     break;
             }
 
@@ -1093,7 +1093,7 @@ namespace Solbevio.Cards
             }
             SetupIconBasedOnTaskType(p_recipeConfig.taskActionType);
 
-            if (p_stackable.Card.CardBehavior.Config.Tag.HasFlag(CardTag.Purification))
+            if (p_stackable.Card.CardBehavior.Config.Tag.HasFlag(CardTag.SootRift))
             {
                 IsExploring.PURIFICATION_STARTED = true;
             }
@@ -1110,7 +1110,7 @@ namespace Solbevio.Cards
 
                 l_tempFighter = p_stackable.GetFighterInStack();
 
-                if (l_tempFighter != null && l_tempFighter.Element != ElementType.None)
+                if (l_tempFighter != null && l_tempFighter.Element != Element.None)
                 {
                     l_tempFighter.CombatGraphics.PlayElementHighlightAnim();
                     ProgressBarInstancedMaterial.SetColor("_LinesColor", m_iconMatcherConfig.GetColor(l_tempFighter.Element));
@@ -1118,7 +1118,7 @@ namespace Solbevio.Cards
                     m_elementIconParent.SetActive(true);
                     m_elementIconImage.sprite = m_iconMatcherConfig.GetIcon(l_tempFighter.Element);
 
-                    m_affinitySound = l_tempFighter.GetCombatAudio(AttackStrength.Heavy);
+                    m_affinitySound = l_tempFighter.GetCombatAudio(AttackStrength.STRONG);
                     m_withAffinitySound = true;
                 }
                 else
@@ -1376,7 +1376,7 @@ namespace Solbevio.Cards
 
         public void Load(string p_index)
         {
-            Singleton<SaveHandlerManager>.Instance.Load(p_index + "_TASK_PROGRESS", out m_progress.value);
+            Singleton<SaveHandlerManager>.Instance.Load(p_index + "_TASK_PROGRESS", ref m_progress.value);
         }
 
         private void SetupIconBasedOnTaskType(TaskActionType p_taskActionType)
@@ -1386,25 +1386,25 @@ namespace Solbevio.Cards
                 case TaskActionType.Study:
                     m_iconImage.sprite = m_studyTaskIcon;
                     break;
-                case TaskActionType.NPC_Delivery:
+                case TaskActionType.Npc:
                     m_iconImage.sprite = m_npcTaskIcon;
                     break;
-                case TaskActionType.Open_Treasure:
+                case TaskActionType.OpenTreasure:
                     m_iconImage.sprite = m_openTreasureTaskIcon;
                     break;
-                case TaskActionType.Complete_Missions:
+                case TaskActionType.CompleteMission:
                     m_iconImage.sprite = m_completeMissionTaskIcon;
                     break;
                 case TaskActionType.Heal:
                     m_iconImage.sprite = m_healTaskIcon;
                     break;
-                case TaskActionType.Link_Solbevio_To_House:
+                case TaskActionType.LinkSolbevioToHouse:
                     m_iconImage.sprite = m_linkSolbevioToHouseTaskIcon;
                     break;
-                case TaskActionType.Create_Solbevio:
+                case TaskActionType.CreateSolbevio:
                     m_iconImage.sprite = m_createSolbevioTaskIcon;
                     break;
-                case TaskActionType.Purefy_Soot:
+                case TaskActionType.PurefySoot:
                     m_iconImage.sprite = m_purefySootTaskIcon;
                     break;
                 case TaskActionType.Explore:
@@ -1413,10 +1413,10 @@ namespace Solbevio.Cards
                 case TaskActionType.Eat:
                     m_iconImage.sprite = m_eatTaskIcon;
                     break;
-                case TaskActionType.Capture_Solbevio:
+                case TaskActionType.CaptureSolbevio:
                     m_iconImage.sprite = m_captureSolbevioTaskIcon;
                     break;
-                case TaskActionType.Wild_Solbevio_fight:
+                case TaskActionType.WildSolbevio:
                     m_iconImage.sprite = m_wildSolbevioSolbevioTaskIcon;
                     break;
                 default:

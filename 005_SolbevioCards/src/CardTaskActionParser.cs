@@ -200,7 +200,7 @@ namespace Solbevio.Cards
 
                     // Every clause must hold: evolution by item, no XP or evolution in progress,
                     // the evolution UI closed, and a player-owned fighter.
-                    return l_battleCardBehavior != null && l_battleCardBehavior.BattleCardDataConfig.CanEvolve && l_battleCardBehavior.BattleCardDataConfig.EvolutionType == EvolutionType.ByItem && !IsReceivingXpOrEvolving.IS_RECEIVING_XP_OR_EVOLVING && !UIManager.Instance.EvolutionCardUI.IsActive && l_fighterInHeadOfStack.OwnedByPlayer;
+                    return l_battleCardBehavior != null && l_battleCardBehavior.BattleCardDataConfig.CanEvolve && l_battleCardBehavior.BattleCardDataConfig.EvolutionType == EvolutionType.Item && !IsReceivingXpOrEvolving.IS_RECEIVING_XP_OR_EVOLVING && !UIManager.Instance.EvolutionCardUI.IsActive && l_fighterInHeadOfStack.OwnedByPlayer;
                 }
 
                 return false;
@@ -356,7 +356,7 @@ namespace Solbevio.Cards
                 {
                     // Soot is checked separately from the fighter's single reported negative
                     // effect, so a fighter that has both can match through either one.
-                    if (l_fighters[i].StatusEffectBehaviour.HasSootEffect() && l_statusEffectTaskAction.IsRemoveEffect(Solbevio.SO.StatusEffectConfig.StatusEffectType.Soot))
+                    if (l_fighters[i].StatusEffectBehaviour.HasSootEffect() && l_statusEffectTaskAction.IsRemoveEffect(Solbevio.SO.StatusEffectConfig.StatusEffectType.SOOT))
                     {
                         return true;
                     }
@@ -530,7 +530,7 @@ namespace Solbevio.Cards
                         l_fighter.TryUnstack();
                         return;
                     }
-                    else if (l_fighter != null && l_fighter.Unconscious && !l_healTaskAction.canReviveUnconscious && !p_headOfStack.CardBehavior.Tag.HasFlag(CardTag.Hospital) && !p_headOfStack.CardBehavior.Tag.HasFlag(CardTag.BasicHospital))
+                    else if (l_fighter != null && l_fighter.Unconscious && !l_healTaskAction.canReviveUnconscious && !p_headOfStack.CardBehavior.Tag.HasFlag(CardTag.Hospital) && !p_headOfStack.CardBehavior.Tag.HasFlag(CardTag.Hospital))
                     {
                         l_fighter.TryUnstack();
                         return;
@@ -565,7 +565,7 @@ namespace Solbevio.Cards
 
                 if (l_statusTaskAction != null)
                 {
-                    if (l_statusTaskAction.statusEffectOperation == StatusEffectTaskActionConfig.StatusEffectOperation.Apply)
+                    if (l_statusTaskAction.statusEffectOperation == StatusEffectTaskActionConfig.StatusEffectOperation.ADD)
                     {
                         for (int i = 0; i < l_statusTaskAction.statusEffect.Count; i++)
                         {
@@ -770,7 +770,7 @@ namespace Solbevio.Cards
         {
             if (p_fighter == null) return;
 
-            p_fighter.Heal(p_taskAction.amount, PopUpType.Heal, true, p_taskAction.removeSootEffect);
+            p_fighter.Heal(p_taskAction.amount, PopUpType.HEAL_GENERAL, true, p_taskAction.removeSootEffect);
 
             p_fighter.ConsumeTaskAction(p_taskAction);
         }
@@ -779,7 +779,7 @@ namespace Solbevio.Cards
         {
             // XP is granted only while the fighter can still level up; otherwise the amount is
             // dropped without a message.
-            if (p_fighter != null && p_fighter.CanLevelUp())
+            if (p_fighter != null && p_fighter.CanLevelUp(false))
             {
                 p_fighter.EarnXp(p_amount);
             }
@@ -1030,34 +1030,33 @@ namespace Solbevio.Cards
             }
 
             // --- Visual variation (roll per incubator) ---
-            CardRarity variation = CardRarity.Common;
+            CardRarity variation = CardRarity.NORMAL;
 
             // Golden is rolled first, then shiny, then foil, so each later chance applies only
             // when the earlier rolls fail. Golden is not passed to Create, so a golden roll
             // creates a card that is neither foil nor shiny.
             if (p_taskAction.GoldenChance > 0 && UnityEngine.Random.Range(0f, 1f) <= p_taskAction.GoldenChance)
             {
-                variation = CardRarity.Golden;
+                variation = CardRarity.GOLDEN;
             }
             else if (p_taskAction.ShinyChance > 0 && UnityEngine.Random.Range(0f, 1f) <= p_taskAction.ShinyChance)
             {
-                variation = CardRarity.Shiny;
+                variation = CardRarity.SHINY;
             }
             else if (p_taskAction.FoilChance > 0 && UnityEngine.Random.Range(0f, 1f) <= p_taskAction.FoilChance)
             {
-                variation = CardRarity.Foil;
+                variation = CardRarity.FOIL;
             }
 
             Card toStack = CardCreator.Instance.Create(
                 eggCard.EggStatsValue.CardDataConfig,
-                position: eggCard.transform.position,
-                unstackable: true,
-                isFoil: variation == CardRarity.Foil,
-                isShiny: variation == CardRarity.Shiny);
+                p_creatorPosition: eggCard.transform.position,
+                p_forceFoil: variation == CardRarity.FOIL,
+                p_forceShiny: variation == CardRarity.SHINY);
 
             for (int i = 0; i < abilitiesToUnlock.Count; i++)
             {
-                toStack.AbilityBehaviour.UnlockAbility(abilitiesToUnlock[i]);
+                toStack.AbilityBehaviour.UnlockAbility(abilitiesToUnlock[i], false, null);
             }
 
             eggCard.Despawn(null, true);

@@ -283,7 +283,7 @@ namespace Solbevio.Cards
 
             // Both mission types are checked separately, and any other mission type starts
             // nothing.
-            if (p_headOfStack.Card.Mission.MissionDataConfig.missionType == MissionType.IncreaseStack)
+            if (p_headOfStack.Card.Mission.MissionDataConfig.missionType == MissionType.Stack)
             {
                 TryStackMissionTask(p_headOfStack);
             }
@@ -551,7 +551,7 @@ namespace Solbevio.Cards
 
         public bool TryStartCapture(Card p_target, CardBehavior p_cardBehavior)
         {
-            if(p_target.CardBehavior.Config.Element.HasFlag(Element.Light))
+            if(p_target.CardBehavior.Config.Element.HasFlag(Element.Aether))
             {
                 return false;
             }
@@ -567,7 +567,7 @@ namespace Solbevio.Cards
 
             // Capture needs a wild, fainted fighter that neither the player nor a trainer owns.
             // Light-element cards, Stacka configs and corrupted cards are refused before that.
-            if ((p_target.CardBehavior.Tag & CardTag.Wild) != 0 && p_target.Fighter != null && p_target.Fighter.Unconscious && !p_target.Fighter.OwnedByTrainer && !p_target.Fighter.OwnedByPlayer)
+            if ((p_target.CardBehavior.Tag & CardTag.WildSolbevio) != 0 && p_target.Fighter != null && p_target.Fighter.Unconscious && !p_target.Fighter.OwnedByTrainer && !p_target.Fighter.OwnedByPlayer)
             {
                 l_capture = InstantiatorManager.Instance.Instantiate(m_captureTaskPrefab, p_target.transform.position, p_target.transform);
 
@@ -1108,7 +1108,7 @@ namespace Solbevio.Cards
                 // exact tag match is needed, not just a shared flag.
                 for (var i = 0; i < p_recipeConfig.recipe.Length; i++)
                 {
-                    if (p_recipeConfig.recipe[i].Tag == CardTag.Construction)
+                    if (p_recipeConfig.recipe[i].Tag == CardTag.Building)
                     {
                         l_routeBlocker = p_recipeConfig.recipe[i];
                     }

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Solbevio.Utilities;
+using Solbevio.VFX.Animation;
 
 namespace Solbevio.Cards
 {

@@ -235,7 +235,7 @@ namespace Solbevio.Cards
                 p_card.Fighter.OnCaptured -= OnCapture;
                 p_card.Fighter.OnReachLevelCap -= OnReachLevelCap;
             }
-            if (p_card.CardBehavior.Tag.HasFlag(CardTag.IsPerson) && p_defeated)
+            if (p_card.CardBehavior.Tag.HasFlag(CardTag.TrainerOpponent) && p_defeated)
             {
                 OnDefeatOpponent?.Invoke(p_card);
             }
@@ -388,7 +388,7 @@ namespace Solbevio.Cards
 
                 // A card has to match by tag or config first, and then the distance check applies.
                 // Cards exactly at p_range count as in range.
-                if((p_tag != CardTag.Unmarked && m_cardsInBoard[i].card.CardBehavior.Tag.HasFlag(p_tag)) || (p_cardConfigs.Count > 0 && p_cardConfigs.Contains(m_cardsInBoard[i].card.CardBehavior.Config)))
+                if((p_tag != CardTag.None && m_cardsInBoard[i].card.CardBehavior.Tag.HasFlag(p_tag)) || (p_cardConfigs.Count > 0 && p_cardConfigs.Contains(m_cardsInBoard[i].card.CardBehavior.Config)))
                 {
                     if (Vector3.Distance(p_position, m_cardsInBoard[i].card.transform.position) <= p_range)
                     {
@@ -410,7 +410,7 @@ namespace Solbevio.Cards
 
             for (int i = 0; i < TeamManager.Instance.Team.Count; i++)
             {
-                if (GetCards(CardTag.CompanionInTeam, true).Contains(TeamManager.Instance.Team[i]))
+                if (GetCards(CardTag.Solbevio, true).Contains(TeamManager.Instance.Team[i]))
                 {
                     l_tempCardBehaviors.Add(TeamManager.Instance.Team[i].CardBehavior);
                 }
@@ -429,7 +429,7 @@ namespace Solbevio.Cards
                     continue;
                 }
 
-                if (GetCards(CardTag.CompanionInTeam, true).Contains(TeamManager.Instance.Team[i]))
+                if (GetCards(CardTag.Solbevio, true).Contains(TeamManager.Instance.Team[i]))
                 {
                     l_tempFightersInRange.Add(TeamManager.Instance.Team[i].Fighter);
                 }
@@ -899,7 +899,7 @@ namespace Solbevio.Cards
                     continue;
                 }
 
-                if (!m_cardsInBoard[i].card.CardBehavior.Tag.HasFlag(CardTag.BadgeToCollect))
+                if (!m_cardsInBoard[i].card.CardBehavior.Tag.HasFlag(CardTag.Badge))
                 {
                     continue;
                 }

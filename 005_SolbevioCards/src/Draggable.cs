@@ -61,7 +61,7 @@ namespace Solbevio.Cards
         /// </summary>
         private bool CardHeldIsTrainer { get { return Singleton<DraggableManager>.Instance.HeldCard?.CardBehavior != null && Singleton<DraggableManager>.Instance.HeldCard.CardBehavior.Tag.HasFlag(CardTag.Trainer); } }
         private bool CardHeldIsSolbevio { get { return Singleton<DraggableManager>.Instance.HeldCard?.CardBehavior != null && Singleton<DraggableManager>.Instance.HeldCard.CardBehavior.Tag.HasFlag(CardTag.Solbevio); } }
-        public bool IsWildSolbevio { get { return m_card?.CardBehavior != null && m_card.CardBehavior.Tag.HasFlag(CardTag.SolbevioWild); } }
+        public bool IsWildSolbevio { get { return m_card?.CardBehavior != null && m_card.CardBehavior.Tag.HasFlag(CardTag.WildSolbevio); } }
         private bool IsGym { get { return m_card?.CardBehavior != null && m_card.CardBehavior.Tag.HasFlag(CardTag.Gym); } }
         public bool IsTrainerOpponent { get { return m_card?.CardBehavior != null && m_card.CardBehavior.Tag.HasFlag(CardTag.TrainerOpponent); } }
         /// <summary>

@@ -165,7 +165,7 @@ namespace Solbevio.Cards
         private void HandleRaycastInput()
         {
             HeldDraggableGlobal.HELD_DRAGGABLE = m_heldDraggable != null;
-            HeldDraggableGlobal.HELD_SOLBEVIO = m_heldCard?.CardBehavior != null && m_heldCard.CardBehavior.Tag.HasFlag(CardTag.MON);
+            HeldDraggableGlobal.HELD_SOLBEVIO = m_heldCard?.CardBehavior != null && m_heldCard.CardBehavior.Tag.HasFlag(CardTag.Solbevio);
 
             // Hover detection is skipped while the pointer is over UI (unless the inspect window
             // is open), while the capture window is open, during a camera transition or while

@@ -142,9 +142,9 @@ namespace Solbevio.Cards
       {
         var l_effect = p_effect as AttributeBonusEffectConfig;
 
-        if (l_effect != null && l_effect.target == EffectTarget.BoardPosition)
+        if (l_effect != null && l_effect.target == EffectTarget.COMPANIONS_IN_RANGE)
         {
-          p_targets = GetTargets(EffectTarget.BoardPosition, l_effect).ConvertAll(p_input => p_input.ICard as Card);
+          p_targets = GetTargets(EffectTarget.COMPANIONS_IN_RANGE, l_effect).ConvertAll(p_input => p_input.ICard as Card);
         }
         else
         {
@@ -154,7 +154,7 @@ namespace Solbevio.Cards
 
       // Only until-unequip attribute bonuses are removed here. Other duration types return from
       // this method without further work.
-      if (p_effect is AttributeBonusEffectConfig { durationType: DurationType.UntilUnequip } l_attributeBonus)
+      if (p_effect is AttributeBonusEffectConfig { durationType: DurationType.WHILE_TRIGGERED } l_attributeBonus)
       {
         for (int i = 0; i < p_targets.Count; i++)
         {
@@ -343,7 +343,7 @@ namespace Solbevio.Cards
 
       // For a stack target only the first corrupted card found is purified, and then the method
       // returns.
-      if (p_effect.target == EffectTarget.Stack)
+      if (p_effect.target == EffectTarget.CARD_STACK)
       {
         List<Stackable> l_allInStack = m_card.Stackable?.GetAllInStack();
 
@@ -414,7 +414,7 @@ namespace Solbevio.Cards
 
       // Only board-position bonuses are kept as triggered, so Update keeps their target set in
       // step with what is currently in range.
-      if (p_effect.target == EffectTarget.BoardPosition)
+      if (p_effect.target == EffectTarget.COMPANIONS_IN_RANGE)
       {
         l_currentlyTriggeredCompanionsInRangeAttributeBonus.Add(
           new TriggeredCompanionsInRangeAttributeBonusByAbility(p_effect, p_name));
@@ -445,7 +445,7 @@ namespace Solbevio.Cards
         // A timed bonus removes itself when the timer ends. The timer runs on GameTime rather than
         // Unity time. Its name joins the fighter instance, the effect instance and the load time,
         // so two triggers of the same effect get different timer names.
-        if (p_effect.durationType == DurationType.Timed)
+        if (p_effect.durationType == DurationType.SECONDS)
         {
           Timer timer = new Timer(p_effect.duration,
             String.Format("Ability-{0}-{1}-{2}", m_fighter.gameObject.GetInstanceID(),
@@ -533,13 +533,13 @@ namespace Solbevio.Cards
     {
       // Damage to the enemy trainer skips critical and soot modifiers. Other targets besides
       // AllRivalTeam take no damage here.
-      if (p_effect.target == EffectTarget.EnemyTrainer)
+      if (p_effect.target == EffectTarget.RIVAL)
       {
         m_fighter.DamageOpponent(p_effect.amount);
         return;
       }
 
-      if (p_effect.target == EffectTarget.AllRivalTeam)
+      if (p_effect.target == EffectTarget.ALL_RIVALS)
       {
         List<Card> l_otherCards = Singleton<CardsInBoardManager>.Instance.GetRivalFighterCards();
 
@@ -548,7 +548,7 @@ namespace Solbevio.Cards
           // Rival damage is always neutral element. It still uses this fighter's critical modifier
           // and its bonus against soot.
           l_otherCards[i].Fighter.TakeDamage(p_effect.amount, Element.Neutral, out _, out _,
-            m_fighter.GetCriticalDamageMod(), m_fighter.BonusDamageAgainstSoot);
+            m_fighter.GetCriticalDamageMod(), m_fighter.BonusDamageAgainstSoot, true);
         }
       }
     }
@@ -562,7 +562,7 @@ namespace Solbevio.Cards
         return;
       }
 
-      if (p_effect.target == EffectTarget.Self)
+      if (p_effect.target == EffectTarget.SELF)
       {
         if (m_card?.Fighter?.StatusEffectBehaviour == null)
         {
@@ -573,7 +573,7 @@ namespace Solbevio.Cards
           GetStatusBonusValue(p_effect.statusEffect, m_card.Fighter),
           GetStatusBonusTime(p_effect.statusEffect, m_card.Fighter));
       }
-      else if (p_effect.target == EffectTarget.Companion)
+      else if (p_effect.target == EffectTarget.STACKED_SOLBEVIO)
       {
         Stackable otherSolbeVioInStack = m_card.Stackable.GetOtherSolbevioInStack();
         // A companion gets the effect only when its ownership matches this fighter's. When both
@@ -623,7 +623,7 @@ namespace Solbevio.Cards
 
     private void RemoveStatusEffect(ApplyStatusEffectEffectConfig p_effect)
     {
-      if (p_effect.target == EffectTarget.Self)
+      if (p_effect.target == EffectTarget.SELF)
       {
         if (m_card?.Fighter?.StatusEffectBehaviour == null)
         {
@@ -632,7 +632,7 @@ namespace Solbevio.Cards
 
         m_card.Fighter.StatusEffectBehaviour.RemoveStatusEffect(p_effect.statusEffect.statusEffectType);
       }
-      else if (p_effect.target == EffectTarget.Companion)
+      else if (p_effect.target == EffectTarget.STACKED_SOLBEVIO)
       {
         var solbevioInStack = m_card.Stackable.GetOtherSolbevioInStack();
         if (solbevioInStack == null || solbevioInStack.Card.Fighter?.OwnedByPlayer !=
@@ -691,7 +691,7 @@ namespace Solbevio.Cards
           l_bonusConfig = p_fighter.StatusEffectBehaviour.BonusEffects[i];
 
           if (l_bonusConfig == null ||
-              l_bonusConfig.bonusType != StatusEffectBonusEffectConfig.BonusType.EffectValue ||
+              l_bonusConfig.bonusType != StatusEffectBonusEffectConfig.BonusType.VALUE ||
               l_bonusConfig.type != p_effect.statusEffectType)
           {
             continue;
@@ -699,10 +699,10 @@ namespace Solbevio.Cards
 
           switch (l_bonusConfig.operation)
           {
-            case EffectBonusOperation.Addition:
+            case EffectBonusOperation.SUM:
               l_bonus = l_bonusConfig.value;
               break;
-            case EffectBonusOperation.Multiplication:
+            case EffectBonusOperation.MULTIPLY:
               l_bonus = p_effect.value * l_bonusConfig.value;
               break;
           }
@@ -727,7 +727,7 @@ namespace Solbevio.Cards
           l_bonusConfig = p_fighter.StatusEffectBehaviour.BonusEffects[i];
 
           if (l_bonusConfig == null ||
-              l_bonusConfig.bonusType != StatusEffectBonusEffectConfig.BonusType.EffectDuration ||
+              l_bonusConfig.bonusType != StatusEffectBonusEffectConfig.BonusType.TIME ||
               l_bonusConfig.type != p_effect.statusEffectType)
           {
             continue;
@@ -735,10 +735,10 @@ namespace Solbevio.Cards
 
           switch (l_bonusConfig.operation)
           {
-            case EffectBonusOperation.Addition:
+            case EffectBonusOperation.SUM:
               l_bonus = l_bonusConfig.value;
               break;
-            case EffectBonusOperation.Multiplication:
+            case EffectBonusOperation.MULTIPLY:
               l_bonus = p_effect.effectDuration * l_bonusConfig.value;
               break;
           }
@@ -823,7 +823,7 @@ namespace Solbevio.Cards
         return;
       }
 
-      p_fighter.Heal(p_amount, PopUpType.Ability, p_shoudlTriggerPassiveHeal);
+      p_fighter.Heal(p_amount, PopUpType.HEAL_ABILITY, p_shoudlTriggerPassiveHeal);
     }
 
     /// <summary>
@@ -836,7 +836,7 @@ namespace Solbevio.Cards
 
       switch (p_target)
       {
-        case EffectTarget.Self:
+        case EffectTarget.SELF:
 
           // Without a fighter, the owner is the trainer, so Self falls back to it.
           if (m_fighter != null)
@@ -849,7 +849,7 @@ namespace Solbevio.Cards
           }
 
           break;
-        case EffectTarget.Team:
+        case EffectTarget.ALL_COMPANIONS:
 
           // A player-owned fighter, or a trainer-owned parser, targets the conscious TeamManager
           // team. Other fighters use the conscious allies of their combat arena, and get no
@@ -881,17 +881,17 @@ namespace Solbevio.Cards
           }
 
           break;
-        case EffectTarget.NearestTeamMember:
+        case EffectTarget.NEAREST_COMPANION:
           l_tempTargets.Add(Singleton<CardsInBoardManager>.Instance.GetNearestCompanionCard(m_fighter.transform.position).Fighter);
           break;
-        case EffectTarget.BoardPosition:
+        case EffectTarget.COMPANIONS_IN_RANGE:
           // Board-position targets need a config for the range. Without one the result is empty.
           if (p_config != null)
           {
             l_tempTargets.AddRange(Singleton<CardsInBoardManager>.Instance.GetCompanionsInBoardWithinRange(m_card.transform.position, p_config.range));
           }
           break;
-        case EffectTarget.Companion:
+        case EffectTarget.STACKED_SOLBEVIO:
 
           Stackable otherSolbeVioInStack = m_card.Stackable.GetOtherSolbevioInStack();
 
@@ -902,7 +902,7 @@ namespace Solbevio.Cards
           }
 
           break;
-        case EffectTarget.Enemy:
+        case EffectTarget.RIVAL:
 
           // Enemies are returned only while the fighter is in combat.
           if (m_fighter.IsFighting)
@@ -914,7 +914,7 @@ namespace Solbevio.Cards
           }
 
           break;
-        case EffectTarget.AllRivalTeam:
+        case EffectTarget.ALL_RIVALS:
 
           l_tempTargets.AddRange(Singleton<CardsInBoardManager>.Instance.GetRivalFighterCards()
             .ConvertAll(p_input => p_input.Fighter));
@@ -998,7 +998,7 @@ namespace Solbevio.Cards
     {
       // A stack with one Solbevio or fewer holds no companion, so this is rejected before looking
       // for targets.
-      if (p_effect.target == EffectTarget.Companion && m_card.Stackable.GetSolbevioCount() <= 1)
+      if (p_effect.target == EffectTarget.STACKED_SOLBEVIO && m_card.Stackable.GetSolbevioCount() <= 1)
       {
         return false;
       }
@@ -1020,7 +1020,7 @@ namespace Solbevio.Cards
 
     private bool CanDoAttributeBonus(AttributeBonusEffectConfig p_effect)
     {
-      if (p_effect.target == EffectTarget.Companion && m_card.Stackable.GetSolbevioCount() <= 1)
+      if (p_effect.target == EffectTarget.STACKED_SOLBEVIO && m_card.Stackable.GetSolbevioCount() <= 1)
       {
         return false;
       }
@@ -1086,7 +1086,7 @@ namespace Solbevio.Cards
 
     private bool CanDoApplyStatusEffect(ApplyStatusEffectEffectConfig p_effect)
     {
-      if (p_effect.target == EffectTarget.Companion && m_card.Stackable.GetSolbevioCount() <= 1)
+      if (p_effect.target == EffectTarget.STACKED_SOLBEVIO && m_card.Stackable.GetSolbevioCount() <= 1)
       {
         return false;
       }
@@ -1120,11 +1120,11 @@ namespace Solbevio.Cards
       // Only rival, enemy and stack targets can pass this check. Any other target returns false.
       switch (p_effect.target)
       {
-        case EffectTarget.AllRivalTeam:
+        case EffectTarget.ALL_RIVALS:
           return m_card.IsFighting;
-        case EffectTarget.Enemy:
+        case EffectTarget.RIVAL:
           return m_card.IsFighting;
-        case EffectTarget.Stack:
+        case EffectTarget.CARD_STACK:
           Stackable l_stackable = m_card.Stackable;
 
           if (l_stackable != null)
@@ -1183,7 +1183,7 @@ namespace Solbevio.Cards
 
       // Targets are queried again on every refresh, so a companion that moves into range gets the
       // bonus on this same frame, and one that moves out stays without it.
-      var targetFighters = GetTargets(EffectTarget.BoardPosition, p_bonus.effect);
+      var targetFighters = GetTargets(EffectTarget.COMPANIONS_IN_RANGE, p_bonus.effect);
 
       for (int i = 0; i < targetFighters.Count; i++)
       {

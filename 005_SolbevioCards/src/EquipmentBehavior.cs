@@ -5,7 +5,6 @@ using Solbevio.Boards;
 using Solbevio.Combat;
 using Solbevio.Localization;
 using Solbevio.SO;
-using Solbevio.SO.Constants;
 using UnityEngine;
 
 

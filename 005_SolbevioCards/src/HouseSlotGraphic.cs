@@ -101,7 +101,7 @@ namespace Solbevio.Cards
 		{
 			bool isCardNull = p_card == null;
 			m_currentSolbevio = p_card;
-			m_solbevio.sprite = isCardNull ? null : p_card.CardBehavior.Config.MainArt(CardRarity.Common);
+			m_solbevio.sprite = isCardNull ? null : p_card.CardBehavior.Config.MainArt(CardRarity.NORMAL);
 			if (!isCardNull)
 			{
 				m_cardBackground1.material.SetTexture("_CardTex", p_card.CardBehavior.Config.BGArtTexture);

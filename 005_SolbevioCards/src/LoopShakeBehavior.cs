@@ -50,7 +50,7 @@ namespace Solbevio.Cards
             {
                 // Each PlayLoopShake call resets the chime to full volume.
                 l_currentRadioVolumePercent = 1;
-                m_audioPlayer.SetParam(CardAudioID.RADIOBTNPRESS, "SoundVolume", l_currentRadioVolumePercent);
+                m_audioPlayer.SetParam(CardAudioID.RADIO_NOTIF, "SoundVolume", l_currentRadioVolumePercent);
             }
 
             while (true)
@@ -66,11 +66,11 @@ namespace Solbevio.Cards
 
                 if (m_isRadio)
                 {
-                    m_audioPlayer.Play(CardAudioID.RADIOBTNPRESS);
+                    m_audioPlayer.Play(CardAudioID.RADIO_NOTIF);
                     // Volume goes down by a fixed step per chime and never falls below
                     // SFX.MinRadioNotifPercent. A step of 0.25 would give 1, 0.75, 0.5 and so on.
                     l_currentRadioVolumePercent = Mathf.Max(SFX.MinRadioNotifPercent, l_currentRadioVolumePercent - SFX.DecreaseRadioNotifPercent);
-                    m_audioPlayer.SetParam(CardAudioID.RADIOBTNPRESS, "SoundVolume", l_currentRadioVolumePercent);
+                    m_audioPlayer.SetParam(CardAudioID.RADIO_NOTIF, "SoundVolume", l_currentRadioVolumePercent);
                 }
 
                 OnShakeInspector?.Invoke();

@@ -143,8 +143,8 @@ namespace Solbevio.Cards
 
             switch (p_missionDataConfig.missionType)
             {
-                case MissionType.CRAFT:
-                case MissionType.SHOP_COINS:
+                case MissionType.Craft:
+                case MissionType.ShopCoins:
                     m_recipeConfig = p_missionDataConfig.recipe;
                     break;
             }
@@ -265,7 +265,7 @@ namespace Solbevio.Cards
         /// </summary>
         public void CompleteMission()
         {
-            if (m_missionDataConfig.missionType != MissionType.SHOP_COINS)
+            if (m_missionDataConfig.missionType != MissionType.ShopCoins)
                 m_isCompleted = true;
             else if (m_progress.value >= m_missionDataConfig.targetScore)
                 m_isCompleted = true;
@@ -287,7 +287,7 @@ namespace Solbevio.Cards
             if (!IsSaveLoading.IS_GAME_LOADED)
                 return;
 
-            if (m_missionDataConfig.missionType == MissionType.SHOP_COINS && m_progress.value < m_missionDataConfig.targetScore)
+            if (m_missionDataConfig.missionType == MissionType.ShopCoins && m_progress.value < m_missionDataConfig.targetScore)
                 return;
 
             // Unity's overloaded equality catches a destroyed object that is still referenced.
@@ -321,14 +321,14 @@ namespace Solbevio.Cards
                     // card.
                     m_disappearAnimPlayed = true;
                     m_missionCard.DisappearAnim.PlayList();
-                }, triggerPoint = DelayedAction.TriggerPoint.START, delay = 1.6f },
-                new DelayedAction() { action = ()=> OnZoomOutForRewards?.Invoke(this), triggerPoint = DelayedAction.TriggerPoint.START, delay = 1.7f },
+                }, triggerPoint = DelayedAction.TriggerPoint.AtStart, delay = 1.6f },
+                new DelayedAction() { action = ()=> OnZoomOutForRewards?.Invoke(this), triggerPoint = DelayedAction.TriggerPoint.AtStart, delay = 1.7f },
                 new DelayedAction() { action = ()=> 
                 {
                     m_missionCard.Draggable.enabled = true;
                     VerifyGiveRewards(true);
                     OnRewardsSpawned?.Invoke();                    
-                }, triggerPoint = DelayedAction.TriggerPoint.START, delay = 1.7f }
+                }, triggerPoint = DelayedAction.TriggerPoint.AtStart, delay = 1.7f }
             });
         }
 
@@ -607,7 +607,7 @@ namespace Solbevio.Cards
         public void HandleHover()
         {
             if (m_missionDataConfig != null)
-                if (m_missionDataConfig.missionType.Equals(MissionType.QUEST_ROUTE))
+                if (m_missionDataConfig.missionType.Equals(MissionType.QuestRoute))
                 {
                     SetMissionLinkState(true);
 
@@ -626,7 +626,7 @@ namespace Solbevio.Cards
         public void HandleUnhover()
         {
             if (m_missionDataConfig != null)
-                if (m_missionDataConfig.missionType.Equals(MissionType.QUEST_ROUTE))
+                if (m_missionDataConfig.missionType.Equals(MissionType.QuestRoute))
                 {
                     SetMissionLinkState(false);
 

@@ -9,6 +9,7 @@ using Solbevio.Save;
 using Solbevio.SO;
 using Solbevio.UI;
 using Solbevio.Utilities;
+using Range = Solbevio.Utilities.Range;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -353,8 +354,8 @@ namespace Solbevio.Cards
 			{
 				l_cardDataConfig = (CardDataConfig)p_reward;
 				l_tempSpawnedCard = CardCreator.Instance.Create(l_cardDataConfig, transform.position, m_createCardMinOffset, m_createCardMaxOffset,
-					p_soot: p_soot, p_scoot: true, p_shiny: p_rarity == CardRarity.EXTREMELY_RARE,
-                                                            p_golden: p_rarity == CardRarity.LEGENDARY);
+					p_forceSoot: p_soot, p_fromPack: true, p_forceShiny: p_rarity == CardRarity.SHINY,
+                                                            p_forceGolden: p_rarity == CardRarity.GOLDEN);
 
 				// The equipment level is only applied when the spawned card's config carries the
 				// Equipment tag.
@@ -372,8 +373,8 @@ namespace Solbevio.Cards
 				// stored in the reward, so the same save can yield a different card.
 				l_cardDataConfig = (CardDataConfig)l_cardsCatalogueConfig.cardsData[UnityEngine.Random.Range(0, l_cardsCatalogueConfig.cardsData.Length)];
 				CardCreator.Instance.Create(l_cardDataConfig, transform.position, m_createCardMinOffset, m_createCardMaxOffset, 
-											p_soot: p_soot, p_scoot: true, p_shiny: p_rarity == CardRarity.EXTREMELY_RARE,
-                                     p_golden: p_rarity == CardRarity.LEGENDARY);
+											p_forceSoot: p_soot, p_fromPack: true, p_forceShiny: p_rarity == CardRarity.SHINY,
+                                     p_forceGolden: p_rarity == CardRarity.GOLDEN);
 				RegisterRevealedCard(l_cardDataConfig);
 			}
             else if(p_reward.GetType() == typeof(MissionDataConfig))
@@ -394,7 +395,7 @@ namespace Solbevio.Cards
             {
 				l_blueprintCardDataConfig = (BlueprintCardDataConfig)p_reward;
 				CardCreator.Instance.Create(l_blueprintCardDataConfig, transform.position, m_createCardMinOffset, m_createCardMaxOffset, 
-											p_soot: p_soot, p_scoot: true);
+											p_forceSoot: p_soot, p_fromPack: true);
             }
             else if(p_reward.GetType() == typeof(BattleCardDataConfig))
             {
@@ -407,11 +408,11 @@ namespace Solbevio.Cards
 												p_levelRange.RandomizeInt(),
 												true,
 												null,
-                                                true, p_soot, p_rarity == CardRarity.EXTREMELY_RARE,
+                                                true, p_soot, p_rarity == CardRarity.FOIL,
                                                 default(Card.EggStats),
-                                                p_rarity == CardRarity.LEGENDARY,
+                                                p_rarity == CardRarity.SHINY,
                                                 false, false, false,
-                                                p_rarity == CardRarity.RARE);
+                                                p_rarity == CardRarity.GOLDEN);
 				RegisterRevealedCard(l_battleCardDataConfig);
             }
             else if(p_reward.GetType() == typeof(StackaCardDataConfig))
@@ -426,11 +427,11 @@ namespace Solbevio.Cards
                                                 p_levelRange.RandomizeInt(),
                                                 true,
                                                 null,
-                                                true, p_soot, p_rarity == CardRarity.EXTREMELY_RARE,
+                                                true, p_soot, p_rarity == CardRarity.FOIL,
                                                 default(Card.EggStats),
-                                                p_rarity == CardRarity.LEGENDARY,
+                                                p_rarity == CardRarity.SHINY,
                                                 false, false, false,
-                                                p_rarity == CardRarity.RARE);
+                                                p_rarity == CardRarity.GOLDEN);
 				RegisterRevealedCard(l_battleCardDataConfig);
 			}
 		}

@@ -10,6 +10,7 @@ using Solbevio.Localization;
 using Solbevio.SO;
 using Solbevio.UI;
 using Solbevio.Utilities;
+using Range = Solbevio.Utilities.Range;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,7 +19,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using static Solbevio.UI.UltimateConfirmationWindowUI;
+using Solbevio.VFX.Animation;
+using Solbevio.Interfaces;
 
 namespace Solbevio.Cards
 {
@@ -1058,7 +1060,7 @@ namespace Solbevio.Cards
 
             if (InputManager.InGamepadMode)
             {
-                m_gamepadOutlineAnim?.PlayAnimations(ShaderAnimationType.Entrey);
+                m_gamepadOutlineAnim?.PlayAnimations(ShaderAnimationType.ENTRY);
             }
         }
 
@@ -1078,7 +1080,7 @@ namespace Solbevio.Cards
 
             if (InputManager.InGamepadMode)
             {
-                m_gamepadOutlineAnim?.PlayAnimations(ShaderAnimationType.Exit);
+                m_gamepadOutlineAnim?.PlayAnimations(ShaderAnimationType.LEAVE);
             }
         }
     }

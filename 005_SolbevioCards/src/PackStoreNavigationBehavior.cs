@@ -51,7 +51,7 @@ namespace Solbevio.Cards
         {
             // Switching to mouse drops the gamepad selection so that it does not stay stuck on a
             // store.
-            if (p_mode == InputModeGlobal.InputMode.MOUSE && m_navigationEnabled)
+            if (p_mode == InputModeGlobal.InputMode.KEYBOARD_MOUSE && m_navigationEnabled)
             {
                 EndStoreNavigation();
             }

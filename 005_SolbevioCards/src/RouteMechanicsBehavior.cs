@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Solbevio.Audio;
 using Solbevio.GameMechanics;
-using Solbevio.SO.StatusEffectConfig;
+using static Solbevio.SO.StatusEffectConfig;
 
 namespace Solbevio.Cards
 {
@@ -79,7 +79,7 @@ namespace Solbevio.Cards
             for(int i = 0; i < p_effects.Count; i++)
             {
                 // Gaining Burn in any way clears all cold, including a freeze.
-                if(p_effects[i].Config.statusEffectType == StatusEffectType.Burn)
+                if(p_effects[i].Config.statusEffectType == StatusEffectType.BURN)
                 {
                     ResetCold();
                 }
@@ -94,7 +94,7 @@ namespace Solbevio.Cards
 
             // Removes the Burn that max heat applied. Fighter can be null for cards that are not
             // fighters.
-            m_card.Fighter?.StatusEffectBehaviour.RemoveStatusEffect(StatusEffectType.Burn);
+            m_card.Fighter?.StatusEffectBehaviour.RemoveStatusEffect(StatusEffectType.BURN);
 
             m_isBurning = false;
             m_currentHeat = 0;
@@ -114,7 +114,7 @@ namespace Solbevio.Cards
             if (m_isBurning)
             {
                 m_isBurning = false;
-                m_card.Fighter?.StatusEffectBehaviour.RemoveStatusEffect(StatusEffectType.Burn);
+                m_card.Fighter?.StatusEffectBehaviour.RemoveStatusEffect(StatusEffectType.BURN);
             }
 
             m_currentHeat -= p_amount;
@@ -133,7 +133,7 @@ namespace Solbevio.Cards
                 if (!m_isBurning)
                 {
                     m_card.Fighter?.StatusEffectBehaviour.AddStatusEffect(m_routeMechanicsConfig.BurnStatusEffect,
-                        m_routeMechanicsConfig.BurnStatusEffect.value);
+                        m_routeMechanicsConfig.BurnStatusEffect.value, m_routeMechanicsConfig.BurnStatusEffect.effectDuration);
                 }
 
                 m_isBurning = true;

@@ -13,7 +13,7 @@ using UnityEngine.Events;
 using Random = UnityEngine.Random;
 using Solbevio.Boards;
 using Solbevio.Combat;
-using Solbevio.Combat.Collections;
+using Solbevio.VFX.Animation;
 
 namespace Solbevio.Cards
 {
@@ -93,7 +93,7 @@ namespace Solbevio.Cards
             // Boats are not tracked while the game is still loading or while RetrieveBoats is
             // rebuilding them. Otherwise a restored boat would be added a second time to the route
             // list it came from.
-            if (IsIslandRouteActive && IsSaveLoading.IS_GAME_LOADED && p_card.CardBehavior.Tag.HasFlag(CardTag.BOAT) && !m_loadingBoats)
+            if (IsIslandRouteActive && IsSaveLoading.IS_GAME_LOADED && p_card.CardBehavior.Tag.HasFlag(CardTag.Boat) && !m_loadingBoats)
             {
                 if(m_boatsPerRoute.ContainsKey(Board.Current.routeDataConfig))
                 {
@@ -478,7 +478,7 @@ namespace Solbevio.Cards
 
                             for (int l = 0; l < l_stack.Count; l++)
                             {
-                                if(l_stack[l] != null && l_stack[l].Card.CardBehavior.Config.Tag.HasFlag(CardTag.BOAT_CREW))
+                                if(l_stack[l] != null && l_stack[l].Card.CardBehavior.Config.Tag.HasFlag(CardTag.CrewMember))
                                 {
                                     l_enumerator.Current.Value[i].BoatCrew = l_stack[l].Card.CardBehavior.Config;
                                     break;
@@ -561,7 +561,7 @@ namespace Solbevio.Cards
 
             Singleton<AudioManager>.Instance.Play(SFX.ThunderStrike, l_randomPosInBoard);
 
-            AttackStrength l_attackStrength = AttackStrength.Normal;
+            AttackStrength l_attackStrength = AttackStrength.NORMAL;
             bool l_isAnimated = false;
 
             for (int i = 0; i < l_cards.Count; i++)
@@ -592,15 +592,15 @@ namespace Solbevio.Cards
                         continue;
                     }
                     
-                    if (l_cards[i].Fighter.Behavior.Config.Element == Element.Electric)
+                    if (l_cards[i].Fighter.Behavior.Config.Element == Element.Thunder)
                     {
                         // Electric fighters get a block buff from lightning instead of damage.
                         // Non-electric fighters take damage only if the player owns them.
-                        l_cards[i].Fighter.StatusEffectBehaviour.AddStatusEffect(StatusEffectConstants.SUB_BLOCK_BUFF, m_config.ThunderBuff.value, m_config.ThunderBuff.effectDuration);
+                        l_cards[i].Fighter.StatusEffectBehaviour.AddStatusEffect(m_config.ThunderBuff, m_config.ThunderBuff.value, m_config.ThunderBuff.effectDuration);
                     }
                     else if(l_cards[i].OwnedByPlayer)
                     {
-                        l_cards[i].Fighter.TakeDamage(m_config.ThunderDamage, Element.Electric, ref l_isAnimated, ref l_attackStrength);
+                        l_cards[i].Fighter.TakeDamage(m_config.ThunderDamage, Element.Thunder, out l_isAnimated, out l_attackStrength, 0, 0, false);
                     }
                 }
                 else if (m_config.CardsToRecoverUses.Contains(l_cards[i].CardBehavior.Config))
@@ -697,11 +697,11 @@ namespace Solbevio.Cards
         float l_currentRockSlide = 0;
         public IEnumerator Load()
         {
-            SaveHandlerManager.Instance.Load("CURRENT_ROCK_SLIDE_POINTS", out l_currentRockSlide);
-            SaveHandlerManager.Instance.Load("THUNDER_ELAPSED_TIME", out l_thunderElapsedTime);
+            SaveHandlerManager.Instance.Load("CURRENT_ROCK_SLIDE_POINTS", ref l_currentRockSlide);
+            SaveHandlerManager.Instance.Load("THUNDER_ELAPSED_TIME", ref l_thunderElapsedTime);
             // The boats dictionary is replaced entirely by the saved one, so boats tracked before
             // loading are dropped.
-            SaveHandlerManager.Instance.Load("BOATS_PER_ROUTE", out m_boatsPerRoute);
+            SaveHandlerManager.Instance.Load("BOATS_PER_ROUTE", ref m_boatsPerRoute);
 
             CurrentRockSlidePoints = l_currentRockSlide;
             UpdatePoints();

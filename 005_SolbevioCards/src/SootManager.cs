@@ -101,7 +101,7 @@ namespace Solbevio.Cards
         {
             // Only totems created after the game has loaded are counted. Cards recreated while
             // loading would otherwise raise the count again.
-            if (p_card.CardBehavior.Tag.HasFlag(CardTag.TOTEM) && IsSaveLoading.IS_GAME_LOADED)
+            if (p_card.CardBehavior.Tag.HasFlag(CardTag.OdemTotem) && IsSaveLoading.IS_GAME_LOADED)
             {
                 AddSootTotem(1);
             }
@@ -264,7 +264,7 @@ namespace Solbevio.Cards
                 }
                 return CurrentCorruptionLevelConfig.Value.TallGrassesCorruptionChance >= range;
             }
-            else if (p_config.Tag.HasFlag(CardTag.TRAINER))
+            else if (p_config.Tag.HasFlag(CardTag.Trainer))
             {
                 // Trainers have no guaranteed count and always roll.
                 return CurrentCorruptionLevelConfig.Value.TrainersCorruptionChance >= range;
@@ -353,11 +353,11 @@ namespace Solbevio.Cards
         public int PureSootCreaturesOnBoard()
         {
             l_count = 0;
-            l_cards = CardsInBoardManager.Instance.GetCards(CardTag.CREATURE, true);
+            l_cards = CardsInBoardManager.Instance.GetCards(CardTag.Solbevio, true);
 
             for (int i = 0; i < l_cards.Count; i++)
             {
-                if (l_cards[i].CardBehavior.Config.Element.HasFlag(Element.SOOT))
+                if (l_cards[i].CardBehavior.Config.Element.HasFlag(Element.Soot))
                 {
                     l_count++;
                 }
@@ -474,7 +474,7 @@ namespace Solbevio.Cards
         void StartPenaltyOnLoad()
         {
             // The penalty resumes when the loaded board's route uses the SOOT walls theme.
-            if (Board.Current?.routeDataConfig != null && Board.Current.routeDataConfig.wallsTheme == Environment.SOOT)
+            if (Board.Current?.routeDataConfig != null && Board.Current.routeDataConfig.wallsTheme == Environment.Soot)
             {
                 StartCoroutine(ApplySootRiftPenalty(Board.Current.routeDataConfig));
             }

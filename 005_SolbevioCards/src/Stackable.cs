@@ -291,7 +291,7 @@ namespace Solbevio.Cards
 
             if (m_cardTask != null)
             {
-                m_cardTask.Stop(interrupted: false);
+                m_cardTask.Stop(false);
             }
 
             // Despite the name, targetTip is the head of this card's stack: the whole stack this
@@ -1304,7 +1304,7 @@ namespace Solbevio.Cards
                                 ProceedWithXpGains(p_card);
                             });
                         },
-                tryAutoStack: true
+                p_stackOnDestination: true
             );
         }
 

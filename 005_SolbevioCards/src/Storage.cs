@@ -272,7 +272,7 @@ namespace Solbevio.Cards
 				return;
 			}
 			// Cards leave in insertion order, taking the oldest entry first.
-			var l_card = CardCreator.Instance.Create(m_storedCardDatas[0].CardDataConfig, m_card.transform.position,0,2, rarity: m_storedCardDatas[0].CardRarity==CardRarity.Shiny);
+			var l_card = CardCreator.Instance.Create(m_storedCardDatas[0].CardDataConfig, m_card.transform.position,0,2, p_forceShiny: m_storedCardDatas[0].CardRarity==CardRarity.SHINY);
 			m_storedCardDatas.RemoveAt(0);
 			l_card.UnstoreAnimation();
 			UpdateGraphics();
@@ -351,7 +351,7 @@ namespace Solbevio.Cards
 						return;
 					}
 
-					CardRarity l_cardRarity = CardRarity.Normal;
+					CardRarity l_cardRarity = CardRarity.NORMAL;
 					SaveHandlerManager.Instance.Load($"{p_index}_STORAGE_CARD_{i}"+"_RARITY", ref l_cardRarity);
 					m_storedCardDatas.Add(new StoredCardData(l_carddataConfig, l_cardRarity));
 				}

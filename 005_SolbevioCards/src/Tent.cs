@@ -296,7 +296,7 @@ namespace Solbevio.Cards
             // is closed, and closes the tent. Only the first close has any effect.
             m_storeCardOnTentAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear, () =>
             {
-                p_card.PutOnStackPC();
+                p_card.PutOnStackPC(true);
                 if (!Singleton<UIManager>.Instance.StackPcUI.IsOpen)
                     Singleton<UIManager>.Instance.StackPcUI.TogglePC();
                 CloseTent(true);

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using I2.Loc;
 using Solbevio.Adaptors;
+using LocalizedString = Solbevio.Adaptors.LocalizedString;
 using Solbevio.GameMechanics;
 using Solbevio.Save;
 using Solbevio.SO;
@@ -43,7 +44,7 @@ namespace Solbevio.Cards
         private List<CardDataConfig> l_cardsOffer = new List<CardDataConfig>();
         private List<MissionReference> l_missions = new List<MissionReference>();
 
-        private TraderCatalogueConfig.TraderData m_currentRequest = null;
+        private TraderCatalogueConfig.TraderData m_currentRequest = default;
         public TraderCatalogueConfig.TraderData CurrentRequest => m_currentRequest;
 
         private CardDataConfig m_currentOffer = null;
@@ -165,8 +166,8 @@ namespace Solbevio.Cards
 
         private void PopulateOfferRequest(MissionsCatalogueConfig p_catalogue, bool p_repeat)
         {
-            // l_missions is a reused buffer that is filled by reference.
-            m_missionCatalogue.GetAllPossibleMissionsFromPool(p_catalogue.poolID, ref l_missions, p_repeat);
+            // l_missions is replaced by a new list of the pool's missions.
+            m_missionCatalogue.GetAllPossibleMissionsFromPool(p_catalogue.poolID, out l_missions, p_repeat);
 
             for (int i = 0; i < l_missions.Count; i++)
             {

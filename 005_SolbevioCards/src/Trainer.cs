@@ -211,14 +211,14 @@ namespace Solbevio.Cards {
                     break;
                 m_amountSpawned++;
                 CardRarity l_rarity = m_trainerTeamConfig.team[i].rarity;
-                AddTeamMember(CardCreator.Instance.Create(m_trainerTeamConfig.team[i].m_cardDataConfig, null, false, transform.position, 1f, 1f, m_trainerTeamConfig.team[i].level, true, null, false, m_trainerCard.Corrupted, l_rarity == CardRarity.Shiny, default, l_rarity == CardRarity.Golden, false, false, false, l_rarity == CardRarity.ShinyGolden), false);
+                AddTeamMember(CardCreator.Instance.Create(m_trainerTeamConfig.team[i].m_cardDataConfig, null, false, transform.position, 1f, 1f, m_trainerTeamConfig.team[i].level, true, null, false, m_trainerCard.Corrupted, l_rarity == CardRarity.FOIL, default, l_rarity == CardRarity.SHINY, false, false, false, l_rarity == CardRarity.GOLDEN), false);
                 // Only members with configured abilities lose their non-soot abilities, then get
                 // exactly the configured set unlocked and equipped.
                 if(m_trainerTeamConfig.team[i].abilitiesEquipped.Count > 0) {
                     m_teamCards[m_teamCards.Count - 1].AbilityBehaviour.ForgetAllNonSootAbilities();
                 }
                 for(int y = 0; y < m_trainerTeamConfig.team[i].abilitiesEquipped.Count; y++) {
-                    m_teamCards[m_teamCards.Count - 1].AbilityBehaviour.UnlockAbility(m_trainerTeamConfig.team[i].abilitiesEquipped[y], false);
+                    m_teamCards[m_teamCards.Count - 1].AbilityBehaviour.UnlockAbility(m_trainerTeamConfig.team[i].abilitiesEquipped[y], false, null);
                     m_teamCards[m_teamCards.Count - 1].AbilityBehaviour.EquipAbility(m_trainerTeamConfig.team[i].abilitiesEquipped[y]);
                 }
                 for(int j = 0; j < m_trainerTeamConfig.team[i].equipmentsEquippedAndLevels.Count; j++) {
@@ -348,8 +348,8 @@ namespace Solbevio.Cards {
                 ObjectAnimationBehaviour.AnimationType l_type = ObjectAnimationBehaviour.AnimationType.Start;
                 // Disappear animation starts at 1.65 s and drops at 1.7 s after the leader
                 // animation begins.
-                List<DelayedAction> l_delayedActions = new List<DelayedAction> { new DelayedAction { action = () => m_trainerCard.DisappearAnim.PlayList(), triggerPoint = DelayedAction.TriggerPoint.Start, delay = 1.65f },
-                    new DelayedAction { action = () => TryDrops(), triggerPoint = DelayedAction.TriggerPoint.Start, delay = 1.7f } };
+                List<DelayedAction> l_delayedActions = new List<DelayedAction> { new DelayedAction { action = () => m_trainerCard.DisappearAnim.PlayList(), triggerPoint = DelayedAction.TriggerPoint.AtStart, delay = 1.65f },
+                    new DelayedAction { action = () => TryDrops(), triggerPoint = DelayedAction.TriggerPoint.AtStart, delay = 1.7f } };
                 yield return l_objectBehavior.PlayAnimations(l_type, l_delayedActions);
                 yield return m_trainerCard.DisappearAnim.GetAnimCoroutine;
                 yield return new WaitForSeconds(0.5f);
@@ -368,7 +368,7 @@ namespace Solbevio.Cards {
             if(m_trainerTeamConfig != null && m_trainerTeamConfig.drops != null) {
                 for(int i = 0; i < m_trainerTeamConfig.drops.Length; i++) {
                     // Drops roll shiny only when the trainer card is Shiny.
-                    CardCreator.Instance.TryCreate(m_trainerTeamConfig.drops[i], transform.position, 0f, 2f, m_trainerCard.Rarity == CardRarity.Shiny);
+                    CardCreator.Instance.TryCreate(m_trainerTeamConfig.drops[i], transform.position, 0f, 2f, m_trainerCard.Rarity == CardRarity.FOIL);
                 }
             }
         }
@@ -523,14 +523,14 @@ namespace Solbevio.Cards {
 
             if(m_trainerTeamConfig != null) {
                 m_allTeamCount = m_trainerTeamConfig.team.Length;
-                if(m_trainerCard.CardBehavior.Config.Tag.HasFlag(CardTag.GymLeader)) {
+                if(m_trainerCard.CardBehavior.Config.Tag.HasFlag(CardTag.Gym)) {
                     // Gym leaders rebuild the remaining list from the team order, skipping
                     // defeated members: team of 5 with 2 defeated leaves the last 3.
                     m_allTeamCards = m_trainerTeamConfig.team.Skip(m_amountDefeated).Select(p_cardDataLevel => p_cardDataLevel.m_cardDataConfig).ToList();
                     if(m_isFighting) {
-                        Singleton<AudioManager>.Instance.PlayMusic(MusicID.gym);
+                        Singleton<AudioManager>.Instance.PlayMusic(MusicID.GYM_BATTLE);
                         if(IsGymLeader)
-                            Singleton<AudioManager>.Instance.ChangeState(MusicID.gym, 1);
+                            Singleton<AudioManager>.Instance.ChangeState(MusicID.GYM_BATTLE, 1);
                     }
                 }
 

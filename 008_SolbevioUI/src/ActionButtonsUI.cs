@@ -2,6 +2,7 @@ namespace Solbevio.UI
 {
     using FMODUnity;
     using Solbevio.Adaptors;
+    using LocalizedString = Solbevio.Adaptors.LocalizedString;
     using Solbevio.Audio;
     using Solbevio.GameMechanics;
     using Solbevio.Utilities;

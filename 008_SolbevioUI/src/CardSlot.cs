@@ -15,7 +15,6 @@ using Debug = UnityEngine.Debug;
 using Solbevio.Interfaces;
 using UnityEngine.EventSystems;
 using Solbevio.Save;
-using Solbevio.PopUp;
 using UnityEngine.InputSystem;
 using TMPro;
 using Solbevio.InputSystem;
@@ -423,7 +422,7 @@ namespace Solbevio.UI
 
                 m_cardBorderEffect.enabled = m_cardBorderEffect.sprite != null;
 
-                if (p_cardBehavior.Tag.Equals(CardTag.SOLBEVIO))
+                if (p_cardBehavior.Tag.Equals(CardTag.Solbevio))
                 {
                     m_levelText.text = m_fighterData.level.ToString();
                     m_lifeAmountText.text = p_currentHealth.ToString();
@@ -445,7 +444,7 @@ namespace Solbevio.UI
                 ? this.m_placeholderCardSlotImageSize
                 : this.m_standardCardSlotImageSize;
 
-            m_solbevioData.SetActive(p_cardBehavior.Tag.Equals(CardTag.SOLBEVIO));
+            m_solbevioData.SetActive(p_cardBehavior.Tag.Equals(CardTag.Solbevio));
 
             m_cardGroup.gameObject.SetActive(p_cardBehavior != null);
             m_stackCountGO.SetActive(p_cardBehavior != null && m_showCardStackCount);
@@ -662,7 +661,7 @@ namespace Solbevio.UI
         {
             // The card counts as conscious only while the unconscious overlay is hidden, so that
             // overlay must be kept in step with the fighter's state.
-            return m_cardBehavior != null && m_fighterUsable && m_cardBehavior.Tag.HasFlag(CardTag.SOLBEVIO) &&
+            return m_cardBehavior != null && m_fighterUsable && m_cardBehavior.Tag.HasFlag(CardTag.Solbevio) &&
                  !m_unconsciousGraphicsGO.activeSelf;
         }
 

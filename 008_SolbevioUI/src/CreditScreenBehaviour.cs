@@ -70,11 +70,11 @@ namespace Solbevio.UI
             EventSystem.current.SetSelectedGameObject(null);
             if (CreditValues.FROM_MENU)
             {
-                AudioManager.Instance.PlayMusic(MusicID.MenuMusic);
+                AudioManager.Instance.PlayMusic(MusicID.TITLE);
             }
             else
             {
-                AudioManager.Instance.PlayMusic(MusicID.Credit);
+                AudioManager.Instance.PlayMusic(MusicID.CREDITS);
             }
 
             // The fade-out reveals the screen; only from the menu does the back button appear and

@@ -14,7 +14,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.InputSystem;
 using TMPro;
-using Solbevio.PopUp;
 using Solbevio.Utilities;
 
 namespace Solbevio.UI
@@ -24,16 +23,16 @@ namespace Solbevio.UI
         [Header("References")]
         [SerializeField] private CanvasGroup m_canvasGroup;
         [SerializeField] private CanvasGroup m_bgCanvasGroup;
-        [SerializeField, ShowIf("m_type", TutorialWindowType.CharacterDialog)] private Localize m_nameLocalize;
+        [SerializeField, ShowIf("m_type", TutorialWindowType.DIALOG)] private Localize m_nameLocalize;
         [SerializeField] private TextMeshProUGUI m_dialogTMP;
         [SerializeField] private TextMeshProUGUI m_gamepadInputsText;
         [SerializeField] private InputActionReference[] m_gamepadInputsActions;
         [SerializeField] private LocalizedString m_gamepadInputsDescription;
         [SerializeField] private UIAnimationBehaviour m_appearDisappearAnim;
         [SerializeField] private UIAnimationBehaviour m_nextDialogAnim;
-        [SerializeField, ShowIf("m_type", TutorialWindowType.CharacterDialog)] private Image m_image;
-        [SerializeField, ShowIf("m_type", TutorialWindowType.PaperDialog)] private RectTransform m_contentPanel;
-        [SerializeField, ShowIf("m_type", TutorialWindowType.PaperDialog)] private List<InstructionPosition> m_instructionPositions;
+        [SerializeField, ShowIf("m_type", TutorialWindowType.DIALOG)] private Image m_image;
+        [SerializeField, ShowIf("m_type", TutorialWindowType.POP_UP)] private RectTransform m_contentPanel;
+        [SerializeField, ShowIf("m_type", TutorialWindowType.POP_UP)] private List<InstructionPosition> m_instructionPositions;
 
         [SerializeField] private Button m_skipButton;
         [SerializeField] private UIAnimationBehaviour m_skipButtonAnimation;
@@ -45,12 +44,12 @@ namespace Solbevio.UI
         [SerializeField] private EventReference m_nextSound;
 
         [Header("Dialogue Anim")]
-        [SerializeField, ShowIf("m_type", TutorialWindowType.CharacterDialog)] private float m_charDialogueAnimDuration;
-        [SerializeField, ShowIf("m_type", TutorialWindowType.CharacterDialog)] private float m_charDialogueAnimFinishSlowDown = 0.25f;
-        [SerializeField, ShowIf("m_type", TutorialWindowType.CharacterDialog)] private AnimationCurve m_charDialogueAnimSizeXCurve;
-        [SerializeField, ShowIf("m_type", TutorialWindowType.CharacterDialog)] private AnimationCurve m_charDialogueAnimSizeYCurve;
-        [SerializeField, ShowIf("m_type", TutorialWindowType.CharacterDialog)] private float m_charDialogueAnimRotation;
-        [SerializeField, ShowIf("m_type", TutorialWindowType.CharacterDialog)] private AnimationCurve m_charDialogueAnimRotationCurve;
+        [SerializeField, ShowIf("m_type", TutorialWindowType.DIALOG)] private float m_charDialogueAnimDuration;
+        [SerializeField, ShowIf("m_type", TutorialWindowType.DIALOG)] private float m_charDialogueAnimFinishSlowDown = 0.25f;
+        [SerializeField, ShowIf("m_type", TutorialWindowType.DIALOG)] private AnimationCurve m_charDialogueAnimSizeXCurve;
+        [SerializeField, ShowIf("m_type", TutorialWindowType.DIALOG)] private AnimationCurve m_charDialogueAnimSizeYCurve;
+        [SerializeField, ShowIf("m_type", TutorialWindowType.DIALOG)] private float m_charDialogueAnimRotation;
+        [SerializeField, ShowIf("m_type", TutorialWindowType.DIALOG)] private AnimationCurve m_charDialogueAnimRotationCurve;
         private Vector3 m_charImageScaleDefault;
         private bool m_skip;
 
@@ -93,7 +92,7 @@ namespace Solbevio.UI
             InputManager.ON_SKIP_DIALOG_SPECIAL.AddListener(Skip);
             m_skipButton.onClick.AddListener(Skip);
 
-            if (m_type == TutorialWindowType.CharacterDialog)
+            if (m_type == TutorialWindowType.DIALOG)
             {
                 // Captured on enable as the rest pose; the talking animation scales relative to
                 // this value.
@@ -143,7 +142,7 @@ namespace Solbevio.UI
         /// <summary>
         /// An empty dialog list does nothing: no coroutine starts and the canvas stays hidden.
         /// </summary>
-        public void StartDialog(DialogConfig p_dialogConfig, TutorialInstructionPosition p_position = TutorialInstructionPosition.CENTERED, int p_param = int.MinValue)
+        public void StartDialog(DialogConfig p_dialogConfig, TutorialInstructionPosition p_position = TutorialInstructionPosition.CENTER, int p_param = int.MinValue)
         {
             if (p_dialogConfig.Dialogs.Count == 0)
                 return;
@@ -166,7 +165,7 @@ namespace Solbevio.UI
         /// <summary>
         /// Same as the other overload, but first sizes the reverse mask to the given card bounds.
         /// </summary>
-        public void StartDialog(DialogConfig p_dialogConfig, Bounds p_cardBounds, TutorialInstructionPosition p_position = TutorialInstructionPosition.CENTERED, int p_param = int.MinValue)
+        public void StartDialog(DialogConfig p_dialogConfig, Bounds p_cardBounds, TutorialInstructionPosition p_position = TutorialInstructionPosition.CENTER, int p_param = int.MinValue)
         {
             if (p_dialogConfig.Dialogs.Count == 0)
                 return;
@@ -203,13 +202,13 @@ namespace Solbevio.UI
 
         void SetPosition(TutorialInstructionPosition p_position)
         {
-            if (m_type != TutorialWindowType.PaperDialog) return;
+            if (m_type != TutorialWindowType.POP_UP) return;
             m_contentPanel.localPosition = GetPosition(p_position);
         }
 
         void SetCharacter(DialogConfig p_dialogConfig, int p_id)
         {
-            if (m_type != TutorialWindowType.CharacterDialog) return;
+            if (m_type != TutorialWindowType.DIALOG) return;
             m_nameLocalize.SetTerm(p_dialogConfig.Character.NewCardName.mTerm);
             m_image.sprite = p_dialogConfig.GetCharacterPerDialog(p_id);
             m_image.SetNativeSize();
@@ -247,11 +246,11 @@ namespace Solbevio.UI
             IsInDialog.IN_DIALOG = true;
             
             OnStartDialog?.Invoke();
-            if (m_type == TutorialWindowType.CharacterDialog)
+            if (m_type == TutorialWindowType.DIALOG)
             {
                 SetCharacter(p_dialogConfig, 0);
             }
-            else if (m_type == TutorialWindowType.PaperDialog)
+            else if (m_type == TutorialWindowType.POP_UP)
             {
                 SetPosition(p_position);
             }
@@ -263,7 +262,7 @@ namespace Solbevio.UI
 
             for (int i = 0; i < p_dialogConfig.Dialogs.Count; i++)
             {
-                if (m_type == TutorialWindowType.CharacterDialog)
+                if (m_type == TutorialWindowType.DIALOG)
                 {
                     SetCharacter(p_dialogConfig, i);
                 }
@@ -308,12 +307,12 @@ namespace Solbevio.UI
                     }
                     else
                     {
-                        OnSetHighlight?.Invoke(m_type, HighlightType.None, null, CardTag.Card);
+                        OnSetHighlight?.Invoke(m_type, HighlightType.NONE, null, CardTag.None);
                     }
                 }
                 else
                 {
-                    OnSetHighlight?.Invoke(m_type, HighlightType.None, null, CardTag.Card);
+                    OnSetHighlight?.Invoke(m_type, HighlightType.NONE, null, CardTag.None);
                 }
 
                 // Input for a line is not enabled until the highlight animation finishes, unless
@@ -343,7 +342,7 @@ namespace Solbevio.UI
                     if (UIManager.Instance.InspectCardUI.IsActive)
                         UIManager.Instance.InspectCardUI.FinishCardInspect(false);
 
-                    if (m_type == TutorialWindowType.CharacterDialog)
+                    if (m_type == TutorialWindowType.DIALOG)
                     {
                         // The portrait animation time wraps every m_charDialogueAnimDuration; with
                         // a duration of 0 the modulo and the divisions below give NaN.
@@ -427,7 +426,7 @@ namespace Solbevio.UI
 
             // The skip flag is cleared before closing so it cannot carry into the next dialogue.
             m_skip = false;
-            OnSetHighlight?.Invoke(m_type, HighlightType.None, null, CardTag.Card);
+            OnSetHighlight?.Invoke(m_type, HighlightType.NONE, null, CardTag.None);
 
             SetSkipButtonHidden(false);
 

@@ -29,7 +29,7 @@ namespace Solbevio.UI
 
         private void Start()
         {
-            Singleton<AudioManager>.Instance.PlayMusic(MusicID.Extra);
+            Singleton<AudioManager>.Instance.PlayMusic(MusicID.CREDITS_END_SCREEN);
             StartCoroutine(EndScreenAnim());
         }
 
@@ -101,7 +101,7 @@ namespace Solbevio.UI
             // happens behind a covered screen.
             m_fadeAnm.PlayAnimations(UIAnimationType.ENTRY, () =>
             {
-                Singleton<AudioManager>.Instance.Stop(MusicID.Extra);
+                Singleton<AudioManager>.Instance.Stop(MusicID.CREDITS_END_SCREEN);
                 SceneManager.LoadScene("SCN_Menu", LoadSceneMode.Single);
             });
         }

@@ -51,7 +51,7 @@ namespace Solbevio.UI
             this.m_relativeSlot = p_equipmentSlot;
             
             m_cardNameTMP.text = m_currentEquipmentConfigAndLevel.Name;
-            m_cardMainArt.sprite = m_currentEquipmentConfigAndLevel.config.cardData.MainArt(CardRarity.Common);
+            m_cardMainArt.sprite = m_currentEquipmentConfigAndLevel.config.cardData.MainArt(CardRarity.NORMAL);
             // Placeholder art uses a different frame size from the final art.
             m_cardMainArt.rectTransform.sizeDelta = m_currentCardConfig.IsUsingPlaceholderArt ? m_placeholderCardSlotImageSize : m_standardCardSlotImageSize;
             

@@ -53,7 +53,7 @@ namespace Solbevio.UI
             _speedCurve = m_config.speedCurve;
         }
 
-        public void Show(Transform p_target, BattleCardDataConfig p_baseEvolution, BattleCardDataConfig p_evolution, CardRarity p_cardRarity = CardRarity.Common, System.Action p_onEnd = null)
+        public void Show(Transform p_target, BattleCardDataConfig p_baseEvolution, BattleCardDataConfig p_evolution, CardRarity p_cardRarity = CardRarity.NORMAL, System.Action p_onEnd = null)
         { 
             IsActive = true;
             InputManager.DisableKeyboardCommands();
@@ -75,7 +75,7 @@ namespace Solbevio.UI
             StartCoroutine(ShowEvolution(p_onEnd, p_target,  p_baseEvolution, p_evolution, p_cardRarity));
         }
 
-        private IEnumerator ShowEvolution(System.Action p_onEnd, Transform p_target, BattleCardDataConfig p_from, BattleCardDataConfig p_to, CardRarity p_cardRarity = CardRarity.Common)
+        private IEnumerator ShowEvolution(System.Action p_onEnd, Transform p_target, BattleCardDataConfig p_from, BattleCardDataConfig p_to, CardRarity p_cardRarity = CardRarity.NORMAL)
         {
             l_waitInput = true;
             Singleton<AudioManager>.Instance.PlayEvolutionSequence();
@@ -102,9 +102,9 @@ namespace Solbevio.UI
             
             yield return StartCoroutine(AnimChangingSilhouette());
 
-            // Epic rarity fades the whole image's alpha out. Other rarities fade the material tint
+            // SHINY rarity fades the whole image's alpha out. Other rarities fade the material tint
             // from black to a transparent colour, which reveals the art underneath.
-            if (p_cardRarity == CardRarity.Epic)
+            if (p_cardRarity == CardRarity.SHINY)
             {
                 Color l_startColor = this.baseEvolutionImage.color;
                 

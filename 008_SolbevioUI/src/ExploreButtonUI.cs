@@ -6,6 +6,7 @@ using System.Collections;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Solbevio.VFX.Animation;
 
 namespace Solbevio.UI
 {

@@ -282,11 +282,11 @@ namespace Solbevio.UI
 
             switch (p_upgradeType)
             {
-                case BackpackUpgradeType.SLOT_SOLBEVIO:
+                case BackpackUpgradeType.SOLBEVIO_SLOT_AMOUNT:
                     l_canUpgrade = m_currentBackpackSolbevioSlotAmount + p_amountToIncrease <= m_backpackSettings.MaxBackpackSolbevioSlotAmount;
                     break;
 
-                case BackpackUpgradeType.SLOT_ANY:
+                case BackpackUpgradeType.SLOT_AMOUNT:
                     l_canUpgrade = CurrentBackpackSlotAmount + p_amountToIncrease <= m_backpackSettings.MaxBackpackSlotAmount;
                     break;
 
@@ -318,12 +318,12 @@ namespace Solbevio.UI
         {
             switch (p_upgradeType)
             {
-                case BackpackUpgradeType.SLOT_SOLBEVIO:
+                case BackpackUpgradeType.SOLBEVIO_SLOT_AMOUNT:
                     m_currentBackpackSolbevioSlotAmount += p_amountToIncrease;
                     UpdateBackpackSlotAmount();
                     break;
 
-                case BackpackUpgradeType.SLOT_ANY:
+                case BackpackUpgradeType.SLOT_AMOUNT:
                     m_currentBackpackSlotAmount += p_amountToIncrease;
                     UpdateBackpackSlotAmount();
                     break;

@@ -113,7 +113,7 @@ namespace Solbevio.UI
         /// </summary>
         private void HandleControlSchemeChange(InputModeGlobal.InputMode p_mode)
         {
-            if (p_mode == InputModeGlobal.InputMode.Gamepad)
+            if (p_mode == InputModeGlobal.InputMode.GAMEPAD)
             {
                 if (m_anyUIOpened)
                 {

@@ -79,12 +79,12 @@ namespace Solbevio.UI
         private void OnDisable()
         {
             InputManager.ON_CHANGE_CONTROL_SCHEME.RemoveListener(HandleOnChangeControlScheme);
-            HandleOnChangeControlScheme(InputModeGlobal.InputMode.Keyboard);
+            HandleOnChangeControlScheme(InputModeGlobal.InputMode.KEYBOARD_MOUSE);
         }
 
         private void HandleOnChangeControlScheme(InputModeGlobal.InputMode p_mode)
         {
-            if (p_mode == InputModeGlobal.InputMode.Gamepad)
+            if (p_mode == InputModeGlobal.InputMode.GAMEPAD)
             {
                 OnGamepadEnter?.Invoke();
             }
@@ -93,7 +93,7 @@ namespace Solbevio.UI
                 OnGamepadExit?.Invoke();
             }
             
-            Apply(p_mode == InputModeGlobal.InputMode.Gamepad);
+            Apply(p_mode == InputModeGlobal.InputMode.GAMEPAD);
         }
 
         private string l_tempDescription;

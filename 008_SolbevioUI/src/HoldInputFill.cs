@@ -197,8 +197,8 @@ namespace Solbevio.UI
         {
             return p_mode switch
             {
-                InputModeGlobal.InputMode.Gamepad => m_activeOnGamepad,
-                InputModeGlobal.InputMode.KeyboardMouse => m_activeOnKeyboardMouse,
+                InputModeGlobal.InputMode.GAMEPAD => m_activeOnGamepad,
+                InputModeGlobal.InputMode.KEYBOARD_MOUSE => m_activeOnKeyboardMouse,
                 _ => false,
             };
         }

@@ -179,8 +179,8 @@ namespace Solbevio.UI
                     {
                         // Route cards take their route's name, equipment cards their localized
                         // item name, others their card name.
-                        l_name = p_cards[i].Tag.HasFlag(CardTag.RouteCard) ? p_routes.GetRouteByCard(p_cards[i]).FormatedRouteName
-                            : p_cards[i].Tag.HasFlag(CardTag.EquipmentCard) ? ItemConfigsLocalizationManager.Instance.GetNameByEquipmentCard(p_cards[i])
+                        l_name = p_cards[i].Tag.HasFlag(CardTag.Route) ? p_routes.GetRouteByCard(p_cards[i]).FormatedRouteName
+                            : p_cards[i].Tag.HasFlag(CardTag.Equipment) ? ItemConfigsLocalizationManager.Instance.GetNameByEquipmentCard(p_cards[i])
                             : (string)p_cards[i].NewCardName;
                         break;
                     }

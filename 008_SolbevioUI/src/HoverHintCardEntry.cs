@@ -22,7 +22,7 @@ namespace Solbevio.UI
             // Label reads as count then name, e.g. "3x" followed by the card name.
             m_nameTMP.text = $"{p_quantity}x {p_cardDataConfig.NewCardName}";
             // The icon always uses the common rarity art.
-            m_cardIcon.sprite = p_cardDataConfig.MainArt(Cards.CardRarity.Common);
+            m_cardIcon.sprite = p_cardDataConfig.MainArt(Cards.CardRarity.NORMAL);
         }
 
         /// <summary>

@@ -298,7 +298,7 @@ namespace Solbevio.UI
             // Damage effects fill {Amount} with the rounded-up absolute base value, so -2.3 shows
             // as "3". Other buffs use the config's amount text, and the placeholder stays
             // untouched when that text is empty.
-            if (p_statusEffect.buffType == StatusEffectConfig.StatusEffectBuffType.Damage)
+            if (p_statusEffect.buffType == StatusEffectConfig.StatusEffectBuffType.NEGATIVE)
             {
                 l_statusEffectdescription = l_statusEffectdescription.Replace("{Amount}", Mathf.CeilToInt(Mathf.Abs(p_baseValue)).ToString());
             }

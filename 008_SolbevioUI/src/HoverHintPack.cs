@@ -104,7 +104,7 @@ namespace Solbevio.UI
 
                         // Equipment cards take their display name from the localization manager
                         // instead of the card's own name.
-                        if (l_cardDataConfig.Tag.HasFlag(CardTag.EquipmentCard))
+                        if (l_cardDataConfig.Tag.HasFlag(CardTag.Equipment))
                         {
                             l_cardName = Singleton<ItemConfigsLocalizationManager>.Instance.GetNameByEquipmentCard(l_cardDataConfig as CardDataConfig);
                         }

@@ -98,7 +98,7 @@ namespace Solbevio.UI
                 // Both normal and last-solbevio tags go to the solbevio column; undiscovered
                 // entries show their name masked with '?'.
                 if (p_foundCards[i].Item1.Tag.HasFlag(CardTag.Solbevio) 
-                    || p_foundCards[i].Item1.Tag.HasFlag(CardTag.LastSolbevio))
+                    || p_foundCards[i].Item1.Tag.HasFlag(CardTag.Legendary))
                 {
                     l_stringSolbevios.AppendLine($"\\u2022 {(p_foundCards[i].Item2 ? p_foundCards[i].Item1.NewCardName : p_foundCards[i].Item1.NewCardName.ToString().ReplaceCharactersBy('?'))}");
                     l_solbevioCount++;

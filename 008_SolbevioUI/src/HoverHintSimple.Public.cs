@@ -206,7 +206,7 @@ namespace Solbevio.UI
             }
 
             m_trader = false;
-            if (p_cardDataConfig.Tag.HasFlag(CardTag.TraderCard))
+            if (p_cardDataConfig.Tag.HasFlag(CardTag.Trader))
             {
                 m_trader = true;
                 // For trader cards the passed text replaces the card description completely, even

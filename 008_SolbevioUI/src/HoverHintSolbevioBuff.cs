@@ -89,12 +89,12 @@ namespace Solbevio.UI {
             m_remainingTime = p_remainingTime;
 
             switch(p_operation) {
-                case StatusEffectConfig.StatusEffectOperation.Additive:
+                case StatusEffectConfig.StatusEffectOperation.ADD_VALUE:
                     SetIconAndColor(p_value > 0);
 
                     // These two attributes are stored as fractions: 0.15 shows as "+15%" and -0.1
                     // as "-10%".
-                    bool l_isPercentage = p_attribute == Attribute.CriticalChancePercentage || p_attribute == Attribute.DefensePercentage;
+                    bool l_isPercentage = p_attribute == Attribute.Critical_Chance || p_attribute == Attribute.Defense;
                     float l_adjustedValue = l_isPercentage ? p_value * 100f : p_value;
                     string l_suffix = l_isPercentage ? "%" : "";
 
@@ -102,21 +102,21 @@ namespace Solbevio.UI {
                     // get a '+' added.
                     m_effectTMP.text = l_adjustedValue > 0 ? $"+{l_adjustedValue:0}{l_suffix}" : $"{l_adjustedValue:0}{l_suffix}";
                     break;
-                case StatusEffectConfig.StatusEffectOperation.Multiplicative:
+                case StatusEffectConfig.StatusEffectOperation.MULTIPLY_VALUE:
                     SetIconAndColor(p_value > 0);
 
                     // Any positive factor counts as a buff here, even one below 1: 0.5 shows as
                     // "x0.50" in the buff color.
                     m_effectTMP.text = $"x{p_value:0.00}";
                     break;
-                case StatusEffectConfig.StatusEffectOperation.Percentage:
+                case StatusEffectConfig.StatusEffectOperation.HIT_PERCENTAGE:
                     // A factor above 1 is a buff: 1.2 shows as "120.00%", 0.8 as "80.00%" in the
                     // debuff color.
                     SetIconAndColor(p_value > 1);
                     
                     m_effectTMP.text = $"{p_value * 100f:0.00}%";
                     break;
-                case StatusEffectConfig.StatusEffectOperation.Set:
+                case StatusEffectConfig.StatusEffectOperation.SET_VALUE:
                     // Set is a buff only when it raises the attribute above its base value.
                     SetIconAndColor(p_value > p_baseValue);
                     
@@ -124,7 +124,7 @@ namespace Solbevio.UI {
                     break;
             }
 
-            if(p_attribute == Attribute.HealthPercentage || p_attribute == Attribute.HealthCurrent) {
+            if(p_attribute == Attribute.Health || p_attribute == Attribute.Current_Health) {
                 m_effectIcon.sprite = m_healthSprite;
             }
             else if(p_attribute == Attribute.Attack) {
@@ -136,10 +136,10 @@ namespace Solbevio.UI {
             else if(p_attribute == Attribute.TaskSpeed) {
                 m_effectIcon.sprite = m_taskSpeedSprite;
             }
-            else if(p_attribute == Attribute.DefensePercentage) {
+            else if(p_attribute == Attribute.Defense) {
                 m_effectIcon.sprite = m_defenseSprite;
             }
-            else if(p_attribute == Attribute.CriticalChancePercentage) {
+            else if(p_attribute == Attribute.Critical_Chance) {
                 m_effectIcon.sprite = m_criticalChanceSprite;
             }
         }

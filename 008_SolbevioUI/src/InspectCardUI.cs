@@ -125,7 +125,7 @@ namespace Solbevio.UI
         {
             if (m_currentCard == null) return;
             // The position of the clicked slot is passed along with the slot.
-            m_currentCard.HandleEquipmentSlotClicked(p_slot, p_slot.Equals(EquipmentSlot.Wear) ? m_equipmentWearSlot.transform.position : m_equipmentToolSlot.transform.position);
+            m_currentCard.HandleEquipmentSlotClicked(p_slot, p_slot.Equals(EquipmentSlot.WEAR) ? m_equipmentWearSlot.transform.position : m_equipmentToolSlot.transform.position);
         }
         
         public void Initialize()
@@ -223,7 +223,7 @@ namespace Solbevio.UI
             DisableAllHowToGetTemplates();
             ResetShowingElements();
 
-            if (m_currentCardBehaviour.Tag.Equals(CardTag.Enemy) || m_currentCardBehaviour.Tag.Equals(CardTag.Object) || m_currentCardBehaviour.Tag.Equals(CardTag.Player) || m_currentCardBehaviour.Tag.Equals(CardTag.MapStack))
+            if (m_currentCardBehaviour.Tag.Equals(CardTag.Enemy) || m_currentCardBehaviour.Tag.Equals(CardTag.Item) || m_currentCardBehaviour.Tag.Equals(CardTag.Player) || m_currentCardBehaviour.Tag.Equals(CardTag.MapStack))
             {
                 m_equipmentWearSlot.SetupWithNoEquipment();
                 m_equipmentToolSlot.SetupWithNoEquipment();
@@ -276,15 +276,15 @@ namespace Solbevio.UI
             {
                 // Each piece of equipment goes into the slot its config names. Any other slot
                 // value is logged and not shown.
-                if (p_equipments[i].config.slot.Equals(EquipmentSlot.Wear))
+                if (p_equipments[i].config.slot.Equals(EquipmentSlot.WEAR))
                 {
                     m_equipmentWearSlot.gameObject.SetActive(true);
-                    m_equipmentWearSlot.SetupWithEquipment(p_equipments[i], EquipmentSlot.Wear);
+                    m_equipmentWearSlot.SetupWithEquipment(p_equipments[i], EquipmentSlot.WEAR);
                 }
-                else if (p_equipments[i].config.slot.Equals(EquipmentSlot.Tool))
+                else if (p_equipments[i].config.slot.Equals(EquipmentSlot.TOOL))
                 {
                     m_equipmentToolSlot.gameObject.SetActive(true);
-                    m_equipmentToolSlot.SetupWithEquipment(p_equipments[i], EquipmentSlot.Tool);
+                    m_equipmentToolSlot.SetupWithEquipment(p_equipments[i], EquipmentSlot.TOOL);
                 }
                 else
                 {
@@ -426,7 +426,7 @@ namespace Solbevio.UI
 
             // Creature, object, player and map-stack cards show no how-to-get list. Returning here
             // leaves the templates disabled and skips the navigation coroutine.
-            if (p_card.Tag.Equals(CardTag.Enemy) || p_card.Tag.Equals(CardTag.Object) || p_card.Tag.Equals(CardTag.Player) || p_card.Tag.Equals(CardTag.MapStack)) return;
+            if (p_card.Tag.Equals(CardTag.Enemy) || p_card.Tag.Equals(CardTag.Item) || p_card.Tag.Equals(CardTag.Player) || p_card.Tag.Equals(CardTag.MapStack)) return;
 
             l_howToGetTempList.AddRange(m_consumableRecipes.GetAllRecipesThatMakeGivenCard(p_card));
             l_howToGetTempList.AddRange(m_plantingRecipes.GetAllRecipesThatMakeGivenCard(p_card));
@@ -993,11 +993,11 @@ namespace Solbevio.UI
 
         public void ReleaseEquipSlot(EquipmentSlot p_equipmentSlot)
         {
-            if (p_equipmentSlot.Equals(EquipmentSlot.Tool))
+            if (p_equipmentSlot.Equals(EquipmentSlot.TOOL))
             {
                 m_equipmentToolSlot.ReleaseSlot();
             }
-            else if (p_equipmentSlot.Equals(EquipmentSlot.Wear))
+            else if (p_equipmentSlot.Equals(EquipmentSlot.WEAR))
             {
                 m_equipmentWearSlot.ReleaseSlot();
             }

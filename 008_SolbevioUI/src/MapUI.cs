@@ -434,7 +434,7 @@ namespace Solbevio.UI
 
                 // A card tagged as both creature and route counts as a creature only; unfound
                 // entries show as "???".
-                if (p_foundCards[i].Item1.Tag.HasFlag(CardTag.Solbevio) || p_foundCards[i].Item1.Tag.HasFlag(CardTag.RarePossible))
+                if (p_foundCards[i].Item1.Tag.HasFlag(CardTag.Solbevio) || p_foundCards[i].Item1.Tag.HasFlag(CardTag.Legendary))
                 {
                     m_currentRouteSolbevios.Add(p_foundCards[i]);
                     m_currentRouteSolbevioNames.Add(p_foundCards[i].Item2 ? p_foundCards[i].Item1.NewCardName : "???");
@@ -573,7 +573,7 @@ namespace Solbevio.UI
 
             (CardDataConfig, bool) l_solbevio = m_currentRouteSolbevios[p_solbevioIndex];
 
-            m_solbevioImage.sprite = l_solbevio.Item1.MainArt(CardRarity.Common);
+            m_solbevioImage.sprite = l_solbevio.Item1.MainArt(CardRarity.NORMAL);
             m_solbevioNameText.text = l_solbevio.Item2 ? l_solbevio.Item1.NewCardName : "?";
             // Undiscovered creatures are drawn black as a silhouette, named "?".
             m_solbevioImage.color = l_solbevio.Item2 ? Color.white : Color.black;

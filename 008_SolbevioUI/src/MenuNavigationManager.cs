@@ -30,7 +30,7 @@ namespace Solbevio.UI
 
         private void HandleControlSchemeChange(InputModeGlobal.InputMode p_mode)
         {
-            if (p_mode == InputModeGlobal.InputMode.Gamepad)
+            if (p_mode == InputModeGlobal.InputMode.GAMEPAD)
             {
                 // Enabled before any branch, so every menu state, including a showing prompt, gets
                 // gamepad navigation.

@@ -159,7 +159,7 @@ namespace Solbevio.UI
             // The New Game button gets focus only when a gamepad is in use, the menu accepts input
             // and the save slots panel is closed. In every other case, mouse included, the save
             // slots panel's main selectable gets focus.
-            if (p_mode == InputModeGlobal.InputMode.gamepad && m_menuCanvasGroup.interactable && !m_saveSlotsUI.IsActive)
+            if (p_mode == InputModeGlobal.InputMode.GAMEPAD && m_menuCanvasGroup.interactable && !m_saveSlotsUI.IsActive)
             {
                 m_newGameButton.Select();
             }

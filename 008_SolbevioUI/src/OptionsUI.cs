@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using Solbevio.Localization;
+using LocalizationManager = Solbevio.Localization.LocalizationManager;
 using Solbevio.Utilities;
 using TMPro;
 using I2.Loc;

@@ -104,7 +104,7 @@ namespace Solbevio.UI
             {
                 if (m_1xText != null) m_1xText.gameObject.SetActive(false);
                 m_image.gameObject.SetActive(true);
-                m_image.sprite = m_recipeConfig.MainResult.MainArt(CardRarity.Common);
+                m_image.sprite = m_recipeConfig.MainResult.MainArt(CardRarity.NORMAL);
                 m_image.color = p_discovered ? m_discoveredColor : m_notDiscoveredColor;
             }
         }
@@ -133,7 +133,7 @@ namespace Solbevio.UI
             {
                 if (m_1xText != null) m_1xText.gameObject.SetActive(false);
                 m_image.gameObject.SetActive(true);
-                m_image.sprite = p_cardDataConfig.MainArt(CardRarity.Common);
+                m_image.sprite = p_cardDataConfig.MainArt(CardRarity.NORMAL);
                 m_image.color = p_discovered ? m_discoveredColor : m_notDiscoveredColor;
             }
         }

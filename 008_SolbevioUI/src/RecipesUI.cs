@@ -8,6 +8,7 @@ using Solbevio.Adaptors;
 using Solbevio.Data;
 using Solbevio.InputSystem;
 using Solbevio.Localization;
+using LocalizationManager = Solbevio.Localization.LocalizationManager;
 using Solbevio.SO;
 using Solbevio.Utilities;
 using TMPro;

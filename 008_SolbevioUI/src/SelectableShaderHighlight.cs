@@ -1,6 +1,7 @@
 using Solbevio.InputSystem;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Solbevio.VFX.Animation;
 
 namespace Solbevio.UI
 {

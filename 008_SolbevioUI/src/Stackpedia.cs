@@ -29,7 +29,7 @@ namespace Solbevio.UI
         #region Sub Classes
         
         /// <summary>
-        /// A page of entries that all share one element. Medal pages use Element.NONE.
+        /// A page of entries that all share one element. Medal pages use Element.None.
         /// </summary>
         [System.Serializable]
         private class Page
@@ -314,7 +314,7 @@ namespace Solbevio.UI
             // gets the fixed key 1000, so medal pages sort after the creature pages as long as
             // every creature Id is below 1000. Pages that share an Id key keep no guaranteed
             // order, because List.Sort is not stable.
-            m_pages.Sort((Page a, Page b) => (a.entries[0].battleCardConfig.Tag == CardTag.MEDAL ? 1000 : (a.entries[0].battleCardConfig as BattleCardDataConfig).Id).CompareTo(b.entries[0].battleCardConfig.Tag == CardTag.MEDAL ? 1000 : (b.entries[0].battleCardConfig as BattleCardDataConfig).Id));
+            m_pages.Sort((Page a, Page b) => (a.entries[0].battleCardConfig.Tag == CardTag.Badge ? 1000 : (a.entries[0].battleCardConfig as BattleCardDataConfig).Id).CompareTo(b.entries[0].battleCardConfig.Tag == CardTag.Badge ? 1000 : (b.entries[0].battleCardConfig as BattleCardDataConfig).Id));
 
             m_currentPage = 0;
             // This needs at least one bookmark element and at least two tabs, because the line
@@ -1321,8 +1321,8 @@ namespace Solbevio.UI
         {
             switch (p_state.config.InputMode)
             {
-                case TutorialEntryInputMode.GAMEPAD_ONLY: return InputManager.InGamepadMode;
-                case TutorialEntryInputMode.NON_GAMEPAD_ONLY: return !InputManager.InGamepadMode;
+                case TutorialEntryInputMode.GamepadOnly: return InputManager.InGamepadMode;
+                case TutorialEntryInputMode.KeyboardMouseOnly: return !InputManager.InGamepadMode;
                 default: return true;
             }
         }
@@ -1477,13 +1477,13 @@ namespace Solbevio.UI
                 }
                 else
                 {
-                    // Every non-creature entry goes under Element.NONE, whatever element its card
+                    // Every non-creature entry goes under Element.None, whatever element its card
                     // has.
-                    if (!stackpediaCatalogueGroups.ContainsKey(Element.NONE))
+                    if (!stackpediaCatalogueGroups.ContainsKey(Element.None))
                     {
-                        stackpediaCatalogueGroups[Element.NONE] = new List<StackpediaEntry>();
+                        stackpediaCatalogueGroups[Element.None] = new List<StackpediaEntry>();
                     }
-                    stackpediaCatalogueGroups[Element.NONE].Add(p_allEntries[i]);
+                    stackpediaCatalogueGroups[Element.None].Add(p_allEntries[i]);
                 }
             }
         }
@@ -1492,7 +1492,7 @@ namespace Solbevio.UI
         {
             List<Page> l_pages = new List<Page>();
             // Pages follow the declared order of the Element enum. Medals are grouped under
-            // Element.NONE, so where NONE sits in the enum decides where the medal pages land
+            // Element.None, so where None sits in the enum decides where the medal pages land
             // before the Id sort runs.
             Element[] l_elements = (Element[])Enum.GetValues(typeof(Element));
             foreach (Element l_element in l_elements)
@@ -1512,7 +1512,7 @@ namespace Solbevio.UI
                 // more entries than EntriesByPage leaves its earlier pages at the enum default,
                 // SOLBEVIO. If an element has no entries, its list exists but no page is added,
                 // and this indexing throws or tags a page that belongs to an earlier element.
-                if (l_pages[l_pages.Count - 1].entries[0].battleCardConfig.Tag == CardTag.MEDAL)
+                if (l_pages[l_pages.Count - 1].entries[0].battleCardConfig.Tag == CardTag.Badge)
                 {
                     l_pages[l_pages.Count - 1].pageType = StackpediaPageType.MEDALS;
                 }
@@ -1647,7 +1647,7 @@ namespace Solbevio.UI
                 SetContent(l_tempPage[0]);
             }
 
-            if (l_tempPage[0].battleCardConfig.Tag == CardTag.MEDAL)
+            if (l_tempPage[0].battleCardConfig.Tag == CardTag.Badge)
             {
                 SelectBottomTab(StackpediaPageType.MEDALS);
             }

@@ -131,7 +131,7 @@ namespace Solbevio.UI
             {
                 // Medal cards show the localized medal element as their name instead of the card
                 // name.
-                if(p_entry.battleCardConfig.Tag == CardTag.MEDAL)
+                if(p_entry.battleCardConfig.Tag == CardTag.Badge)
                 {
                     m_solbevioNameTMP.text = Singleton<ItemConfigsLocalizationManager>.Instance.GetMedalElement(p_entry.battleCardConfig.Element);
                 }
@@ -162,7 +162,7 @@ namespace Solbevio.UI
                 m_solbevioNumberPRT.SetActive(false);
             }
 
-            m_solbevioArtIMG.sprite = p_entry.battleCardConfig.MainArt(CardRarity.STAGE_1);
+            m_solbevioArtIMG.sprite = p_entry.battleCardConfig.MainArt(CardRarity.NORMAL);
             // Locked entries draw the art in black, leaving a silhouette.
             m_solbevioArtIMG.color = p_entry.isUnlocked ? Color.white : Color.black; 
         }

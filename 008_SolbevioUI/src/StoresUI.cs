@@ -211,8 +211,8 @@ namespace Solbevio.UI
             }
             
             // Assumes at least two stores in the catalogue; with fewer, index 1 throws.
-            Singleton<UIManager>.Instance.SetHighlightReference(Solbevio.SO.HighlightType.STORE_L, m_instantiatedStores[0].FrontImageRect);
-            Singleton<UIManager>.Instance.SetHighlightReference(Solbevio.SO.HighlightType.STORE_R, m_instantiatedStores[1].FrontImageRect);
+            Singleton<UIManager>.Instance.SetHighlightReference(Solbevio.SO.HighlightType.STORES_SELL, m_instantiatedStores[0].FrontImageRect);
+            Singleton<UIManager>.Instance.SetHighlightReference(Solbevio.SO.HighlightType.STORES_BUY, m_instantiatedStores[1].FrontImageRect);
 
             OnFinishInstantiateStores?.Invoke();
         }

@@ -58,7 +58,7 @@ namespace Solbevio.UI
             }
             // Always starts in the day layout, whatever the cycle's current state; this also sets
             // m_timeFill before UpdateTime first reads it.
-            HandleDayNightCycleChanged(DayNightCycleState.DAY);
+            HandleDayNightCycleChanged(DayNightCycleState.Day);
 
             ChangeTimeScaleTo(GameTime.TimeScale);
         }
@@ -78,10 +78,10 @@ namespace Solbevio.UI
         {
             // The fill target switches at once, but the sun and moon visuals swap only when the
             // entry animation finishes.
-            m_timeFill = p_newCycleState.Equals(DayNightCycleState.DAY) ? m_sunFill : m_moonFill;
+            m_timeFill = p_newCycleState.Equals(DayNightCycleState.Day) ? m_sunFill : m_moonFill;
             m_dayNightChangeAnimation.PlayAnimations(UIAnimationType.ENTRY, () => 
             { 
-                if (p_newCycleState.Equals(DayNightCycleState.DAY))
+                if (p_newCycleState.Equals(DayNightCycleState.Day))
                 {
                     m_sun.SetActive(true);
                     m_moon.SetActive(false);

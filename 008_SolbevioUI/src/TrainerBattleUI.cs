@@ -56,7 +56,7 @@ namespace Solbevio.UI
             }
 
             // Both cards always show their COMMON-rarity art, whatever rarity they actually have.
-            SetSprite(p_playerSprite.MainArt(CardRarity.COMMON), p_rivalSprite.MainArt(CardRarity.COMMON));
+            SetSprite(p_playerSprite.MainArt(CardRarity.NORMAL), p_rivalSprite.MainArt(CardRarity.NORMAL));
             
             base.Show(true, p_afterAction);
         }

@@ -11,7 +11,7 @@ using Solbevio.GameMechanics;
 using Solbevio.Interfaces;
 using Solbevio.InputSystem;
 using Solbevio.Localization;
-using Solbevio.PopUp;
+using LocalizationManager = Solbevio.Localization.LocalizationManager;
 using Solbevio.Save;
 using Solbevio.SO;
 using Solbevio.Utilities;
@@ -470,7 +470,7 @@ namespace Solbevio.UI
             OnNotifyToEnterToQueueEvolution?.Invoke(p_action);
         }
 
-        public void ShowEvolutionUI(Transform p_target, BattleCardDataConfig p_baseCardDataConfig, BattleCardDataConfig p_evolvedCardDataConfig, Action p_onEnd, CardRarity p_cardRarity = CardRarity.STACK)
+        public void ShowEvolutionUI(Transform p_target, BattleCardDataConfig p_baseCardDataConfig, BattleCardDataConfig p_evolvedCardDataConfig, Action p_onEnd, CardRarity p_cardRarity = CardRarity.NORMAL)
         {
             HideDefaultUI();
             m_evolutionUI.Show(p_target, p_baseCardDataConfig, p_evolvedCardDataConfig, p_cardRarity, p_onEnd);
@@ -717,7 +717,7 @@ namespace Solbevio.UI
             m_storeActionButtonGO.SetActive(true);
             m_actionButtonsParent.gameObject.SetActive(true);
 
-            InputManager.EnableCommand(InputManager.Command.ToggleShop);
+            InputManager.EnableCommand(InputManager.Command.StoresToggle);
 
             if (m_recipesUIWasShowing && InputModeGlobal.CURRENT_INPUT_MODE != InputModeGlobal.InputMode.GAMEPAD)
                 m_recipesUI.Show();
@@ -743,7 +743,7 @@ namespace Solbevio.UI
 
             m_actionButtonsParent.gameObject.SetActive(true);
 
-            InputManager.DisableCommand(InputManager.Command.ToggleShop);
+            InputManager.DisableCommand(InputManager.Command.StoresToggle);
 
             m_storesUI.Hide();
             m_timeUI.Show();
@@ -1248,11 +1248,11 @@ namespace Solbevio.UI
         public IEnumerator Load()
         {
             SaveHandlerManager.Instance.Load("UI_MANAGER_WAS_SHOWING_RECIPES_UI",
-                out m_recipesUIWasShowing);
+                ref m_recipesUIWasShowing);
             SaveHandlerManager.Instance.Load("UI_MANAGER_WAS_SHOWING_STORES_UI",
-                out m_storesUIWasShowing);
+                ref m_storesUIWasShowing);
             SaveHandlerManager.Instance.Load("UI_MANAGER_WAS_SHOWING_STACKPC_UI",
-                out m_stackPCUIWasShowing);
+                ref m_stackPCUIWasShowing);
 
             if (!m_recipesUIWasShowing || InputModeGlobal.CURRENT_INPUT_MODE == InputModeGlobal.InputMode.GAMEPAD)
                 m_recipesUI.Hide();

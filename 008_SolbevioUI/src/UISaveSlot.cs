@@ -159,7 +159,7 @@ namespace Solbevio.UI
             else
             {
                 // In load game mode.
-                if (InputModeGlobal.CURRENT_INPUT_MODE == InputModeGlobal.InputMode.MOUSE_KEYBOARD)
+                if (InputModeGlobal.CURRENT_INPUT_MODE == InputModeGlobal.InputMode.KEYBOARD_MOUSE)
                 {
                     if (m_loadSaveButton != null)
                     {
@@ -230,7 +230,7 @@ namespace Solbevio.UI
         /// </summary>
         private void OnChangeInput(InputModeGlobal.InputMode p_inputMode)
         {
-            if (p_inputMode == InputModeGlobal.InputMode.MOUSE_KEYBOARD)
+            if (p_inputMode == InputModeGlobal.InputMode.KEYBOARD_MOUSE)
             {
                 if (m_loadSaveButton != null)
                 {

@@ -301,7 +301,7 @@ namespace Solbevio.UI
             {
                 return;
             }
-            m_gamepadFocusPanel.PlayAnimations(p_mode == InputModeGlobal.InputMode.MOUSE_KEYBOARD ? UIAnimationType.LEAVE : UIAnimationType.ENTRY, null);
+            m_gamepadFocusPanel.PlayAnimations(p_mode == InputModeGlobal.InputMode.KEYBOARD_MOUSE ? UIAnimationType.LEAVE : UIAnimationType.ENTRY, null);
         }
     }
 }

@@ -64,11 +64,11 @@ public class DebugOptionUI : MonoBehaviour
 			{
 				// Reads the stored field rather than the parameter, so SetConfig must assign
 				// m_cardDataConfig before calling this.
-				if (m_cardDataConfig.Tag.HasFlag(CardTag.BP))
+				if (m_cardDataConfig.Tag.HasFlag(CardTag.Blueprint))
 				{
 					m_text.text = string.Format("BP: {0}", p_cardDataConfig.NewCardName);
 				}
-				else if (m_cardDataConfig.Tag.HasFlag(CardTag.ROUTE))
+				else if (m_cardDataConfig.Tag.HasFlag(CardTag.Route))
 				{
 					RouteDataConfig l_route = Singleton<CardCreator>.Instance.RouteCatalogue.GetRouteByCard(m_cardDataConfig);
 

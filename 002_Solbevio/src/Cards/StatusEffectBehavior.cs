@@ -160,7 +160,7 @@ namespace Solbevio.Cards
             {
                 if (l_addSE)
                 {
-                    AudioManager.Instance.Play(p_effect.buffType == StatusEffectConfig.StatusEffectBuffType.BUFF ? SFX.Buff : SFX.Debuff, m_fighter.transform.position);
+                    AudioManager.Instance.Play(p_effect.buffType == StatusEffectConfig.StatusEffectBuffType.POSITIVE ? SFX.Buff : SFX.Debuff, m_fighter.transform.position);
                 }
                 // The id is the list count at the time of adding; it forms the modifier key on the
                 // fighter.
@@ -290,7 +290,7 @@ namespace Solbevio.Cards
         }
 
         /// <summary>
-        /// Returns the first DEBUFF in list order, or null if there is none or a null entry comes
+        /// Returns the first NEGATIVE in list order, or null if there is none or a null entry comes
         /// first.
         /// </summary>
         public StatusEffectConfig.StatusEffectType? GetNegativeEffectType()
@@ -302,7 +302,7 @@ namespace Solbevio.Cards
                     return null;
                 }
                 
-                if (m_statusEffects[i].Config.buffType == StatusEffectConfig.StatusEffectBuffType.DEBUFF)
+                if (m_statusEffects[i].Config.buffType == StatusEffectConfig.StatusEffectBuffType.NEGATIVE)
                 {
                     return m_statusEffects[i].Config.statusEffectType;
                 }
@@ -421,21 +421,21 @@ namespace Solbevio.Cards
             {
                 m_fighter = p_fighter;
 
-                // On load an IMMEDIATE effect is not triggered again, and an INTERVAL coroutine is
+                // On load a ONCE effect is not triggered again, and an EVERY_X_TIME coroutine is
                 // not started here.
-                if (m_config.occurrence == StatusEffectConfig.StatusEffectOccurrence.IMMEDIATE)
+                if (m_config.occurrence == StatusEffectConfig.StatusEffectOccurrence.ONCE)
                 {
                     if (!p_load)
                     {
                         TriggerEffect();
                     }
                 }
-                else if (m_config.occurrence == StatusEffectConfig.StatusEffectOccurrence.HIT)
+                else if (m_config.occurrence == StatusEffectConfig.StatusEffectOccurrence.ON_HIT)
                 {
-                    // BLEED reacts when this fighter damages an opponent; every other HIT effect
+                    // LEECH reacts when this fighter damages an opponent; every other ON_HIT effect
                     // reacts when this fighter takes damage. Both subscribe and unsubscribe paths
                     // must follow the same rule.
-                    if (m_config.statusEffectType == StatusEffectConfig.StatusEffectType.BLEED)
+                    if (m_config.statusEffectType == StatusEffectConfig.StatusEffectType.LEECH)
                     {
                         p_fighter.OnDamageOpponent += OnHit;
                     }
@@ -462,7 +462,7 @@ namespace Solbevio.Cards
 
             public void ResumeAfterLoad()
             {
-                if (m_config.occurrence == StatusEffectConfig.StatusEffectOccurrence.INTERVAL)
+                if (m_config.occurrence == StatusEffectConfig.StatusEffectOccurrence.EVERY_X_TIME)
                 {
                     StartCoroutine();
                 }
@@ -488,7 +488,7 @@ namespace Solbevio.Cards
                 // subscription; RemoveEffect unsubscribing again has no further effect.
                 if (m_config.singleHit)
                 {
-                    if (m_config.statusEffectType == StatusEffectConfig.StatusEffectType.BLEED)
+                    if (m_config.statusEffectType == StatusEffectConfig.StatusEffectType.LEECH)
                     {
                         m_fighter.OnDamageOpponent -= OnHit;
                     }
@@ -500,7 +500,7 @@ namespace Solbevio.Cards
 
                 // Regeneration scales with the damage of the hit, e.g. 40 damage with a value of
                 // 0.25 gives 10.
-                if (m_config.operation == StatusEffectConfig.StatusEffectOperation.REGENERATION_DAMAGE)
+                if (m_config.operation == StatusEffectConfig.StatusEffectOperation.HIT_PERCENTAGE)
                 {
                     TriggerEffect(p_damage * m_value);
                 }
@@ -567,7 +567,7 @@ namespace Solbevio.Cards
             
             /// <summary>
             /// Int32.MinValue is a sentinel for "no value passed", so the stored m_value is used;
-            /// only the hit path with REGENERATION_DAMAGE passes a real value.
+            /// only the hit path with HIT_PERCENTAGE passes a real value.
             /// </summary>
             private void TriggerEffect(float p_value = Int32.MinValue)
             {
@@ -575,38 +575,38 @@ namespace Solbevio.Cards
                 l_attributes ??= new Attributes();
 
                 // The attributes are first filled with the neutral value of the operation
-                // (int.MinValue for REPLACE, 0 for ADD, 1 for MULTIPLY), so only the attribute
+                // (int.MinValue for SET_VALUE, 0 for ADD_VALUE, 1 for MULTIPLY_VALUE), so only the attribute
                 // chosen below differs from neutral when the modifier is applied.
                 switch (m_config.operation)
                 {
-                    case StatusEffectConfig.StatusEffectOperation.REPLACE : l_attributes.SetValues(int.MinValue); break;
-                    case StatusEffectConfig.StatusEffectOperation.ADD or StatusEffectConfig.StatusEffectOperation.REGENERATION_DAMAGE : l_attributes.SetValues(0); break;
-                    case StatusEffectConfig.StatusEffectOperation.MULTIPLY : l_attributes.SetValues(1); break;
+                    case StatusEffectConfig.StatusEffectOperation.SET_VALUE : l_attributes.SetValues(int.MinValue); break;
+                    case StatusEffectConfig.StatusEffectOperation.ADD_VALUE or StatusEffectConfig.StatusEffectOperation.HIT_PERCENTAGE : l_attributes.SetValues(0); break;
+                    case StatusEffectConfig.StatusEffectOperation.MULTIPLY_VALUE : l_attributes.SetValues(1); break;
                 }
                 
                 #region ATTRIBUTES
                 switch (m_config.attribute)
                 {
-                    case Solbevio.SO.Attribute.HEALTH : l_attributes.health = p_value > Int32.MinValue ? p_value : m_value;
+                    case Solbevio.SO.Attribute.Health : l_attributes.health = p_value > Int32.MinValue ? p_value : m_value;
                         // SOOT is weakened by the card's decrease percentage, e.g. value 20 with
                         // 0.25 gives 20 - 5 = 15.
                         if (m_config.statusEffectType == StatusEffectConfig.StatusEffectType.SOOT) { l_attributes.health -= l_attributes.health * m_fighter.ICard.GetSootDebuffDecreasePercentage(); }
                         break;
-                    case Solbevio.SO.Attribute.DEFENSE : l_attributes.defense = p_value > Int32.MinValue ? p_value : m_value;
+                    case Solbevio.SO.Attribute.Defense : l_attributes.defense = p_value > Int32.MinValue ? p_value : m_value;
                         if (m_config.statusEffectType == StatusEffectConfig.StatusEffectType.SOOT) { l_attributes.defense -= l_attributes.defense * m_fighter.ICard.GetSootDebuffDecreasePercentage(); }
                         break;
-                    case Solbevio.SO.Attribute.ATTACK : l_attributes.attack = p_value > Int32.MinValue ? p_value : m_value;
+                    case Solbevio.SO.Attribute.Attack : l_attributes.attack = p_value > Int32.MinValue ? p_value : m_value;
                         if (m_config.statusEffectType == StatusEffectConfig.StatusEffectType.SOOT) { l_attributes.attack -= l_attributes.attack * m_fighter.ICard.GetSootDebuffDecreasePercentage(); }
                         break;
-                    case Solbevio.SO.Attribute.SPEED : l_attributes.combatSpeed = p_value > Int32.MinValue ? p_value : m_value;
+                    case Solbevio.SO.Attribute.CombatSpeed : l_attributes.combatSpeed = p_value > Int32.MinValue ? p_value : m_value;
                         if (m_config.statusEffectType == StatusEffectConfig.StatusEffectType.SOOT) { l_attributes.combatSpeed -= l_attributes.combatSpeed * m_fighter.ICard.GetSootDebuffDecreasePercentage(); }
                         break;
-                    // SPECIAL writes into health on purpose; SetModifier reads health for SPECIAL
+                    // Current_Health writes into health on purpose; SetModifier reads health for Current_Health
                     // to decide between damage and heal.
-                    case Solbevio.SO.Attribute.SPECIAL : l_attributes.health = p_value > Int32.MinValue ? p_value : m_value;
+                    case Solbevio.SO.Attribute.Current_Health : l_attributes.health = p_value > Int32.MinValue ? p_value : m_value;
                         if (m_config.statusEffectType == StatusEffectConfig.StatusEffectType.SOOT) { l_attributes.health -= l_attributes.health * m_fighter.ICard.GetSootDebuffDecreasePercentage(); }
                         break;
-                    case Solbevio.SO.Attribute.CRITICAL : l_attributes.criticalChance = p_value > Int32.MinValue ? p_value : m_value;
+                    case Solbevio.SO.Attribute.Critical_Chance : l_attributes.criticalChance = p_value > Int32.MinValue ? p_value : m_value;
                         if (m_config.statusEffectType == StatusEffectConfig.StatusEffectType.SOOT) { l_attributes.criticalChance -= l_attributes.criticalChance * m_fighter.ICard.GetSootDebuffDecreasePercentage(); }
                         break;
                 }
@@ -623,12 +623,12 @@ namespace Solbevio.Cards
                 }
                 switch (m_config.operation)
                 {
-                    case StatusEffectConfig.StatusEffectOperation.REPLACE : p_fighter.AddAttributesSetModifier(p_id + m_id, l_attributes); break;
-                    case StatusEffectConfig.StatusEffectOperation.ADD or StatusEffectConfig.StatusEffectOperation.REGENERATION_DAMAGE :
-                        // SPECIAL under ADD or REGENERATION_DAMAGE applies directly as damage or
+                    case StatusEffectConfig.StatusEffectOperation.SET_VALUE : p_fighter.AddAttributesSetModifier(p_id + m_id, l_attributes); break;
+                    case StatusEffectConfig.StatusEffectOperation.ADD_VALUE or StatusEffectConfig.StatusEffectOperation.HIT_PERCENTAGE :
+                        // Current_Health under ADD_VALUE or HIT_PERCENTAGE applies directly as damage or
                         // healing instead of registering a modifier, so RemoveEffect has nothing
                         // to undo for it.
-                        if (m_config.attribute == Solbevio.SO.Attribute.SPECIAL)
+                        if (m_config.attribute == Solbevio.SO.Attribute.Current_Health)
                         {
                             // An unconscious fighter is neither damaged nor healed by this effect.
                             if (!p_fighter.Unconscious)
@@ -637,7 +637,7 @@ namespace Solbevio.Cards
                                 // -12.7 deals 12; zero or more heals, truncated to int.
                                 if (l_attributes.health < 0)
                                 {
-                                    p_fighter.TakeDamage((int)Mathf.Abs(l_attributes.health), Element.NONE, out var l_unconscious, out var l_attackStrength, 0, 0, false);
+                                    p_fighter.TakeDamage((int)Mathf.Abs(l_attributes.health), Element.None, out var l_unconscious, out var l_attackStrength, 0, 0, false);
                                 }
                                 else
                                 {
@@ -650,7 +650,7 @@ namespace Solbevio.Cards
                             p_fighter.AddAttributesModifier(p_id + m_id, l_attributes); 
                         }
                         break;
-                    case StatusEffectConfig.StatusEffectOperation.MULTIPLY : p_fighter.AddAttributesMultiplier(p_id + m_id, l_attributes); break;
+                    case StatusEffectConfig.StatusEffectOperation.MULTIPLY_VALUE : p_fighter.AddAttributesMultiplier(p_id + m_id, l_attributes); break;
                 }
             }
             
@@ -664,11 +664,11 @@ namespace Solbevio.Cards
                 // stays in the list.
                 RemoveEffect(p_callAction: false);
                 
-                if (m_config.occurrence == StatusEffectConfig.StatusEffectOccurrence.IMMEDIATE)
+                if (m_config.occurrence == StatusEffectConfig.StatusEffectOccurrence.ONCE)
                 {
                     TriggerEffect();
                 }
-                else if (m_config.occurrence == StatusEffectConfig.StatusEffectOccurrence.INTERVAL)
+                else if (m_config.occurrence == StatusEffectConfig.StatusEffectOccurrence.EVERY_X_TIME)
                 {
                     StartCoroutine();
                 }
@@ -702,14 +702,14 @@ namespace Solbevio.Cards
                 
                 switch (m_config.operation)
                 {
-                    case StatusEffectConfig.StatusEffectOperation.REPLACE:
+                    case StatusEffectConfig.StatusEffectOperation.SET_VALUE:
                         m_fighter.RemoveAttributesSetModifier(STATUS_EFFECT_ID + m_id);
                         break;
-                    case StatusEffectConfig.StatusEffectOperation.ADD :
-                    case StatusEffectConfig.StatusEffectOperation.REGENERATION_DAMAGE:
+                    case StatusEffectConfig.StatusEffectOperation.ADD_VALUE :
+                    case StatusEffectConfig.StatusEffectOperation.HIT_PERCENTAGE:
                         m_fighter.RemoveAttributesModifier(STATUS_EFFECT_ID + m_id, p_setHealthPercentage : p_setHealthPercentage);
                         break;
-                    case StatusEffectConfig.StatusEffectOperation.MULTIPLY:
+                    case StatusEffectConfig.StatusEffectOperation.MULTIPLY_VALUE:
                         m_fighter.RemoveAttributesMultiplier(STATUS_EFFECT_ID + m_id);
                         break;
                 }
@@ -719,9 +719,9 @@ namespace Solbevio.Cards
                     StopCoroutine();
                 }
 
-                if (m_config.occurrence == StatusEffectConfig.StatusEffectOccurrence.HIT)
+                if (m_config.occurrence == StatusEffectConfig.StatusEffectOccurrence.ON_HIT)
                 {
-                    if (m_config.statusEffectType == StatusEffectConfig.StatusEffectType.BLEED)
+                    if (m_config.statusEffectType == StatusEffectConfig.StatusEffectType.LEECH)
                     {
                         m_fighter.OnDamageOpponent -= OnHit;
                     }

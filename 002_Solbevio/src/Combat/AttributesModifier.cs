@@ -249,7 +249,7 @@ namespace Solbevio.Combat
                         return m_attributesSetter.defense;
                     else
                         return (p_baseValue + m_attributesModifier.defense) * m_attributesMultiplier.defense;
-                case Attribute.CriticalChance:
+                case Attribute.Critical_Chance:
                     if (m_attributesSetter.criticalChance > NEUTRAL_ATTRIBUTE_VALUE)
                         return m_attributesSetter.criticalChance;
                     else

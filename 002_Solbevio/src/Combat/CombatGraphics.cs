@@ -18,6 +18,7 @@ using Solbevio.GameMechanics;
 using Solbevio.UI;
 using LZTween;
 using Debug = UnityEngine.Debug;
+using Attribute = Solbevio.SO.Attribute;
 
 namespace Solbevio.Combat
 {
@@ -230,7 +231,7 @@ namespace Solbevio.Combat
         private PopUpBehavior m_popUpBehavior;
 
         [SerializeField]
-        private LocalizedString m_levelUpText;
+        private Adaptors.LocalizedString m_levelUpText;
 
         [Header("XP Bar")]
         [SerializeField]
@@ -886,28 +887,28 @@ namespace Solbevio.Combat
             if (p_attributesGained.health > 0)
             {
                 l_tempPopUpData2.IgnoreGameTimeScale = p_ignoreGameTimeScale;
-                l_tempPopUpData2.SetAttribute(PopUpType.ATTRIBUTE_UP, Attribute.HEALTH, p_attributesGained.health, 1);
+                l_tempPopUpData2.SetAttribute(PopUpType.ATTRIBUTE_UP, Attribute.Health, p_attributesGained.health, 1);
                 l_tempPopUpDataList.Add(l_tempPopUpData2);                
             }
 
             if (p_attributesGained.attack > 0)
             {
                 l_tempPopUpData3.IgnoreGameTimeScale = p_ignoreGameTimeScale;
-                l_tempPopUpData3.SetAttribute(PopUpType.ATTRIBUTE_UP, Attribute.ATTACK, p_attributesGained.attack, 1);
+                l_tempPopUpData3.SetAttribute(PopUpType.ATTRIBUTE_UP, Attribute.Attack, p_attributesGained.attack, 1);
                 l_tempPopUpDataList.Add(l_tempPopUpData3);                
             }
 
             if (p_attributesGained.combatSpeed > 0)
             {
                 l_tempPopUpData4.IgnoreGameTimeScale = p_ignoreGameTimeScale;
-                l_tempPopUpData4.SetAttribute(PopUpType.ATTRIBUTE_UP, Attribute.COMBAT_SPEED, p_attributesGained.combatSpeed, 1);
+                l_tempPopUpData4.SetAttribute(PopUpType.ATTRIBUTE_UP, Attribute.CombatSpeed, p_attributesGained.combatSpeed, 1);
                 l_tempPopUpDataList.Add(l_tempPopUpData4);                
             }
 
             if (p_attributesGained.taskSpeed > 0)
             {
                 l_tempPopUpData5.IgnoreGameTimeScale = p_ignoreGameTimeScale;
-                l_tempPopUpData5.SetAttribute(PopUpType.ATTRIBUTE_UP, Attribute.TASK_SPEED, p_attributesGained.taskSpeed, 1);
+                l_tempPopUpData5.SetAttribute(PopUpType.ATTRIBUTE_UP, Attribute.TaskSpeed, p_attributesGained.taskSpeed, 1);
                 l_tempPopUpDataList.Add(l_tempPopUpData5);                
             }
 
@@ -915,7 +916,7 @@ namespace Solbevio.Combat
             {
                 l_tempPopUpData7.IgnoreGameTimeScale = p_ignoreGameTimeScale;
                 // Critical chance is held as a fraction, so 0.05 shows as 5.
-                l_tempPopUpData7.SetAttribute(PopUpType.ATTRIBUTE_UP, Attribute.CRITICAL_CHANCE, p_attributesGained.criticalChance * 100f, 1);
+                l_tempPopUpData7.SetAttribute(PopUpType.ATTRIBUTE_UP, Attribute.Critical_Chance, p_attributesGained.criticalChance * 100f, 1);
                 l_tempPopUpDataList.Add(l_tempPopUpData7);                
             }
 
@@ -1063,14 +1064,14 @@ namespace Solbevio.Combat
             {
                 StatusEffectConfig l_config = m_currentFighter.StatusEffectBehaviour.StatusEffects[i].Item1;
 
-                if (l_config.statusEffectType == StatusEffectConfig.StatusEffectType.Soot)
+                if (l_config.statusEffectType == StatusEffectConfig.StatusEffectType.SOOT)
                 {
                     ResetStatusEffectParticleState(l_config);
                 }
                 
                 PlayStatusEffectParticle(l_config);
                 
-                if (l_config.statusEffectType == StatusEffectConfig.StatusEffectType.Soot)
+                if (l_config.statusEffectType == StatusEffectConfig.StatusEffectType.SOOT)
                 {
                     //Play rift
                     PlaySootRiftVFX();
@@ -1259,10 +1260,10 @@ namespace Solbevio.Combat
                 for (int j = 0; j < m_statusEffectParticles.Length; j++)
                 {
                     if (m_currentFighter.StatusEffectBehaviour.StatusEffects[i].Item1.occurrence ==
-                            StatusEffectConfig.StatusEffectOccurrence.PreAttack
+                            StatusEffectConfig.StatusEffectOccurrence.ON_HIT
                         && m_currentFighter.StatusEffectBehaviour.StatusEffects[i].Item1.buffType !=
-                            StatusEffectConfig.StatusEffectBuffType.Soot
-                        && m_statusEffectParticles[j].statusEffect == StatusEffectConfig.StatusEffectType.Envenomed)
+                            StatusEffectConfig.StatusEffectBuffType.SOOT
+                        && m_statusEffectParticles[j].statusEffect == StatusEffectConfig.StatusEffectType.ENVENOMED)
                     {
                         m_statusEffectParticles[j].OnTrigger?.Invoke();
 
@@ -1270,7 +1271,7 @@ namespace Solbevio.Combat
                         
                         for (int k = 0; k < l_opponents.Count; k++)
                         {
-                            l_opponents[k].CombatGraphics.PlayBadTriggerStatusEffect(StatusEffectConfig.StatusEffectType.Envenomed);
+                            l_opponents[k].CombatGraphics.PlayBadTriggerStatusEffect(StatusEffectConfig.StatusEffectType.ENVENOMED);
                         }
                     }
                 }
@@ -1309,9 +1310,9 @@ namespace Solbevio.Combat
                 for (int j = 0; j < m_statusEffectParticles.Length; j++)
                 {
                     if (m_currentFighter.StatusEffectBehaviour.StatusEffects[i].Item1.statusEffectType ==
-                            StatusEffectConfig.StatusEffectType.Spiky
+                            StatusEffectConfig.StatusEffectType.SPIKY
                         && m_statusEffectParticles[j].statusEffect ==
-                            StatusEffectConfig.StatusEffectType.Spiky)
+                            StatusEffectConfig.StatusEffectType.SPIKY)
                     {
                         m_statusEffectParticles[j].OnTrigger?.Invoke();
                     }
@@ -1360,7 +1361,7 @@ namespace Solbevio.Combat
 
         public void PlaySootRiftVFX()
         {
-            ElementParticles l_particlesPair = GetElementParticlesByElement(Element.SOOT);
+            ElementParticles l_particlesPair = GetElementParticlesByElement(Element.Soot);
             
             if (l_particlesPair == null)
             {
@@ -1448,9 +1449,9 @@ namespace Solbevio.Combat
             if (p_statusEffects.Count == 0)
             {
                 // no effect
-                HideEffect(StatusEffectConfig.StatusEffectBuffType.Positive);
-                HideEffect(StatusEffectConfig.StatusEffectBuffType.Negative);
-                HideEffect(StatusEffectConfig.StatusEffectBuffType.Soot);
+                HideEffect(StatusEffectConfig.StatusEffectBuffType.POSITIVE);
+                HideEffect(StatusEffectConfig.StatusEffectBuffType.NEGATIVE);
+                HideEffect(StatusEffectConfig.StatusEffectBuffType.SOOT);
                 return;
             }
 
@@ -1458,15 +1459,15 @@ namespace Solbevio.Combat
             
             for (int i = 0; i < p_statusEffects.Count; i++)
             {
-                if (p_statusEffects[i].Config.buffType == StatusEffectConfig.StatusEffectBuffType.Negative)
+                if (p_statusEffects[i].Config.buffType == StatusEffectConfig.StatusEffectBuffType.NEGATIVE)
                 {
                     l_hasNegative = true;
                 }
-                else if (p_statusEffects[i].Config.buffType == StatusEffectConfig.StatusEffectBuffType.Positive)
+                else if (p_statusEffects[i].Config.buffType == StatusEffectConfig.StatusEffectBuffType.POSITIVE)
                 {
                     l_hasPositive = true;
                 }
-                else if (p_statusEffects[i].Config.buffType == StatusEffectConfig.StatusEffectBuffType.Soot)
+                else if (p_statusEffects[i].Config.buffType == StatusEffectConfig.StatusEffectBuffType.SOOT)
                 {
                     l_hasSoot = true;
                 }
@@ -1475,22 +1476,22 @@ namespace Solbevio.Combat
             //Hide the types that have no effect
             if (!l_hasPositive)
             {
-                HideEffect(StatusEffectConfig.StatusEffectBuffType.Positive);
+                HideEffect(StatusEffectConfig.StatusEffectBuffType.POSITIVE);
             }
             
             if (!l_hasNegative)
             {
-                HideEffect(StatusEffectConfig.StatusEffectBuffType.Negative);   
+                HideEffect(StatusEffectConfig.StatusEffectBuffType.NEGATIVE);   
             }
             
             if (!l_hasSoot)
             {
-                HideEffect(StatusEffectConfig.StatusEffectBuffType.Soot);
+                HideEffect(StatusEffectConfig.StatusEffectBuffType.SOOT);
             }
 
             for (int i = 0; i < p_statusEffects.Count; i++)
             {
-                if (p_statusEffects[i].Config.buffType == StatusEffectConfig.StatusEffectBuffType.Positive)
+                if (p_statusEffects[i].Config.buffType == StatusEffectConfig.StatusEffectBuffType.POSITIVE)
                 {
                     if (!m_positiveStatusEffectIcons.gameObject.activeInHierarchy)
                     {
@@ -1517,7 +1518,7 @@ namespace Solbevio.Combat
                 {
                     // When the fighter is defeated, any non-positive effect hides the negative
                     // icon instead of showing it.
-                    if (m_currentFighter.State.HasFlag(SolbevioState.DEFEATED))
+                    if (m_currentFighter.State.HasFlag(SolbevioState.Unconscious))
                     {
                         HandleFighterDefeated();
                     }
@@ -1528,7 +1529,7 @@ namespace Solbevio.Combat
 
                         // Soot gets its own icon and coroutine and is shown only once while its
                         // icon stays active.
-                        if (p_statusEffects[i].Config.statusEffectType == StatusEffectConfig.StatusEffectType.Soot)
+                        if (p_statusEffects[i].Config.statusEffectType == StatusEffectConfig.StatusEffectType.SOOT)
                         {
                             PlayStatusEffectParticle(p_statusEffects[i].Config);
 
@@ -1577,7 +1578,7 @@ namespace Solbevio.Combat
         {
             switch (p_type)
             {
-                case StatusEffectConfig.StatusEffectBuffType.Positive:
+                case StatusEffectConfig.StatusEffectBuffType.POSITIVE:
                     if (m_positiveStatusEffectAnim.CurrentState == ObjectAnimationBehaviour.AnimationType.ENTRY)
                     {
                         m_isAnimatingPositiveStatusEffect = true;
@@ -1600,7 +1601,7 @@ namespace Solbevio.Combat
                         }   
                     }
                     break;
-                case StatusEffectConfig.StatusEffectBuffType.Negative:
+                case StatusEffectConfig.StatusEffectBuffType.NEGATIVE:
                     if (m_negativeStatusEffectAnim.CurrentState == ObjectAnimationBehaviour.AnimationType.ENTRY)
                     {
                         m_isAnimatingNegativeStatusEffect = true;
@@ -1622,7 +1623,7 @@ namespace Solbevio.Combat
                         }   
                     }
                     break;
-                case StatusEffectConfig.StatusEffectBuffType.Soot:
+                case StatusEffectConfig.StatusEffectBuffType.SOOT:
                     m_sootsStatusEffectIcons.gameObject.SetActive(false);
                     break;
             }

@@ -129,7 +129,7 @@ namespace Solbevio.Combat
         public Fighter AllySwappedOut => m_allySwappedOut;
         public StatusEffectBehavior StatusEffectBehaviour => m_statusEffectBehaviour;
         public SolbevioState State => m_state;
-        public Element Element => ICard != null ? ICard.Element : Element.NONE;
+        public Element Element => ICard != null ? ICard.Element : Element.None;
         public Vector3 CombatPosition => m_combatPosition;
         public Vector3 CombatIdlePosition => m_idlePosition;
 
@@ -188,7 +188,7 @@ namespace Solbevio.Combat
         [SerializeField, ReadOnly] AttributesModifier m_attributesModifier = new();
         Vector3 m_idlePosition;
         Vector3 m_opponentDirection;
-        SolbevioState m_state = SolbevioState.Active;
+        SolbevioState m_state = SolbevioState.Conscious;
         float m_combatSpeed;
         float m_turnProgress;
         float m_unconsciousTime;
@@ -380,8 +380,8 @@ namespace Solbevio.Combat
             else if (!m_attributesInitialized)
             {
                 m_baseAttributes.SetValues();
-                // Rare cards always take the top of every base range instead of rolling.
-                if (m_card.Rarity == CardRarity.Rare)
+                // SHINY cards always take the top of every base range instead of rolling.
+                if (m_card.Rarity == CardRarity.SHINY)
                 {
                     m_baseAttributes = new Attributes
                     {
@@ -491,14 +491,14 @@ namespace Solbevio.Combat
                 l_levelRange = Vector2Int.zero;
                 l_levelRange.x = 0;
                 l_levelRange.y = p_battleCardBehavior.BattleCardDataConfig.FirstEvolutionBattleCardData
-                    .EvolutionType == EvolutionType.LevelUp ?
+                    .EvolutionType == EvolutionType.Level ?
                     p_battleCardBehavior.BattleCardDataConfig.FirstEvolutionBattleCardData.LevelToEvolve :
                     l_levelRange.y;
                 l_baseAttributes += BattleCardBehavior.GetAtributesPerLevel(l_levelRange, p_battleCardBehavior.BattleCardDataConfig.FirstEvolutionBattleCardData, m_card.Rarity, false, true);
                 if (p_battleCardBehavior.BattleCardDataConfig.FirstEvolutionBattleCardData != p_battleCardBehavior.BattleCardDataConfig.BaseBattleCardData)
                 {
                     l_levelRange.x = l_levelRange.y;
-                    l_levelRange.y = p_battleCardBehavior.BattleCardDataConfig.BaseBattleCardData.EvolutionType == EvolutionType.LevelUp ?
+                    l_levelRange.y = p_battleCardBehavior.BattleCardDataConfig.BaseBattleCardData.EvolutionType == EvolutionType.Level ?
                         p_battleCardBehavior.BattleCardDataConfig.BaseBattleCardData.LevelToEvolve :
                         l_levelRange.y;
                     l_baseAttributes += BattleCardBehavior.GetAtributesPerLevel(l_levelRange, p_battleCardBehavior.BattleCardDataConfig.BaseBattleCardData, m_card.Rarity, false);
@@ -1063,42 +1063,42 @@ namespace Solbevio.Combat
             l_audio = l_resetRef;
             switch (Element)
             {
-                case Element.FIRE:
+                case Element.Fire:
                     if (p_attackStrength == AttackStrength.NORMAL && !IsStacka) l_audio = SFX.AttackFireNormal;
                     if (p_attackStrength == AttackStrength.STRONG || IsStacka) l_audio = SFX.AttackFireStrong;
                     if (p_attackStrength == AttackStrength.WEAK && !IsStacka) l_audio = SFX.AttackFireWeak;
                     break;
-                case Element.WATER:
+                case Element.Water:
                     if (p_attackStrength == AttackStrength.NORMAL && !IsStacka) l_audio = SFX.AttackWaterNormal;
                     if (p_attackStrength == AttackStrength.STRONG || IsStacka) l_audio = SFX.AttackWaterStrong;
                     if (p_attackStrength == AttackStrength.WEAK && !IsStacka) l_audio = SFX.AttackWaterWeak;
                     break;
-                case Element.NEUTRAL:
+                case Element.Neutral:
                     if (p_attackStrength == AttackStrength.NORMAL && !IsStacka) l_audio = SFX.AttackNeutralNormal;
                     if (p_attackStrength == AttackStrength.STRONG || IsStacka) l_audio = SFX.AttackSootStrong;
                     if (p_attackStrength == AttackStrength.WEAK && !IsStacka) l_audio = SFX.AttackNeutralWeak;
                     break;
-                case Element.THUNDER:
+                case Element.Thunder:
                     if (p_attackStrength == AttackStrength.NORMAL && !IsStacka) l_audio = SFX.AttackThunderNormal;
                     if (p_attackStrength == AttackStrength.STRONG || IsStacka) l_audio = SFX.AttackThunderStrong;
                     if (p_attackStrength == AttackStrength.WEAK && !IsStacka) l_audio = SFX.AttackThunderWeak;
                     break;
-                case Element.PLANT:
+                case Element.Plant:
                     if (p_attackStrength == AttackStrength.NORMAL && !IsStacka) l_audio = SFX.AttackPlantNormal;
                     if (p_attackStrength == AttackStrength.STRONG || IsStacka) l_audio = SFX.AttackPlantStrong;
                     if (p_attackStrength == AttackStrength.WEAK && !IsStacka) l_audio = SFX.AttackPlantWeak;
                     break;
-                case Element.ROCK:
+                case Element.Rock:
                     if (p_attackStrength == AttackStrength.NORMAL && !IsStacka) l_audio = SFX.AttackRockNormal;
                     if (p_attackStrength == AttackStrength.STRONG || IsStacka) l_audio = SFX.AttackRockStrong;
                     if (p_attackStrength == AttackStrength.WEAK && !IsStacka) l_audio = SFX.AttackRockWeak;
                     break;
-                case Element.AETHER:
+                case Element.Aether:
                     if (p_attackStrength == AttackStrength.NORMAL && !IsStacka) l_audio = SFX.AttackAetherNormal;
                     if (p_attackStrength == AttackStrength.STRONG || IsStacka) l_audio = SFX.AttackAetherStrong;
                     if (p_attackStrength == AttackStrength.WEAK && !IsStacka) l_audio = SFX.AttackAetherWeak;
                     break;
-                case Element.SOOT:
+                case Element.Soot:
                     if (p_attackStrength == AttackStrength.NORMAL && !IsStacka) l_audio = SFX.AttackSootNormal;
                     if (p_attackStrength == AttackStrength.STRONG || IsStacka) l_audio = SFX.AttackSootStrong;
                     if (p_attackStrength == AttackStrength.WEAK && !IsStacka) l_audio = SFX.AttackSootWeak;
@@ -1117,13 +1117,13 @@ namespace Solbevio.Combat
         /// </summary>
         private void DamageOpponent()
         {
-            m_triggerBehaviour.Trigger(TriggerID.OnAttackPerformed);
+            m_triggerBehaviour.Trigger(TriggerID.HIT);
             l_opponents = GetOpponent();
             for (int i = 0; i < l_opponents.Count; i++)
             {
                 l_damage = l_opponents[i].TakeDamage(m_attackPower, Element, out bool l_defeated, out l_attackStrength, GetCriticalDamageMod(), m_bonusDamageAgainstSoot, true);
                 if (l_defeated)
-                    m_triggerBehaviour.Trigger(TriggerID.OnTargetDefeated);
+                    m_triggerBehaviour.Trigger(TriggerID.DEFEAT_ENEMY);
 
                 OnDamageOpponent?.Invoke(l_damage);
             }
@@ -1137,7 +1137,7 @@ namespace Solbevio.Combat
         /// </summary>
         public void DamageOpponent(int p_amount)
         {
-            m_triggerBehaviour.Trigger(TriggerID.OnAttackPerformed);
+            m_triggerBehaviour.Trigger(TriggerID.HIT);
             l_opponents = GetOpponent();
             for (int i = 0; i < l_opponents.Count; i++)
             {
@@ -1148,7 +1148,7 @@ namespace Solbevio.Combat
                 l_damage = l_opponents[i].TakeDamage(p_amount, Element, out bool l_defeated, out AttackStrength l_attackStrength, GetCriticalDamageMod(), m_bonusDamageAgainstSoot, true);
                 m_audioPlayer?.Play(GetCombatAudio(l_attackStrength));
                 if (l_defeated)
-                    m_triggerBehaviour.Trigger(TriggerID.OnTargetDefeated);
+                    m_triggerBehaviour.Trigger(TriggerID.DEFEAT_ENEMY);
                 OnDamageOpponent?.Invoke(l_damage);
             }
             ManageStackaSound();
@@ -1191,12 +1191,12 @@ namespace Solbevio.Combat
         {
             p_defeated = false;
             if (p_solbevioAttack)
-                m_triggerBehaviour.Trigger(TriggerID.OnTargetOfSolbevioAttack);
-            m_triggerBehaviour.Trigger(TriggerID.OnDamageTaken);
+                m_triggerBehaviour.Trigger(TriggerID.GET_HIT_BY_SOLBEVIO);
+            m_triggerBehaviour.Trigger(TriggerID.GET_HIT);
 
             l_elementMultiplier = ElementMultiplier(p_element, Element);
 
-            if (m_card.Element != Element.SOOT)
+            if (m_card.Element != Element.Soot)
                 p_damageAgainstSoot = 0;
 
             // The soot bonus is added before the element multiplier, so the multiplier scales it
@@ -1265,7 +1265,7 @@ namespace Solbevio.Combat
                 p_defeated = true;
                 if (IsStacka)
                     PlaySolbevioSound();
-                m_triggerBehaviour.Trigger(TriggerID.OnDefeated);
+                m_triggerBehaviour.Trigger(TriggerID.WHEN_DEFEATED);
                 ICard.RemoveCardsAttachedAndEndTasks();
                 Die();
             }
@@ -1311,7 +1311,7 @@ namespace Solbevio.Combat
             // Determine if the critical strike occurs
             if (m_criticalChance > m_rand)
             {
-                m_triggerBehaviour.Trigger(TriggerID.OnCheckCriticalHit);
+                m_triggerBehaviour.Trigger(TriggerID.CRITICAL_HIT);
                 Singleton<AudioManager>.Instance.Play(SFX.CriticalAttack, transform.position);
 
                 return l_criticalMod;
@@ -1355,7 +1355,7 @@ namespace Solbevio.Combat
         public void Heal(int p_amount, PopUpType p_healOrigin, bool p_shouldTrigger = true, bool p_removeSootEffect = false)
         {
             if (p_removeSootEffect)
-                m_statusEffectBehaviour.RemoveAllEffectsOfType(StatusEffectConfig.StatusEffectType.Soot);
+                m_statusEffectBehaviour.RemoveAllEffectsOfType(StatusEffectConfig.StatusEffectType.SOOT);
 
             m_currentHealth.value = Mathf.Min(m_maxHealth, m_currentHealth.value + p_amount);
             OnChangeHealth?.Invoke(m_currentHealth.value, m_maxHealth);
@@ -1366,7 +1366,7 @@ namespace Solbevio.Combat
                 Revive();
             }
             if (p_shouldTrigger)
-                m_triggerBehaviour.Trigger(TriggerID.OnHeal);
+                m_triggerBehaviour.Trigger(TriggerID.HEAL);
 
             m_audioPlayer?.Play(SFX.Heal);
         }
@@ -1536,7 +1536,7 @@ namespace Solbevio.Combat
             // a pattern length of 3 with evolve level 10 maps level 11 to 0 and level 14 to 0
             // again.
             l_levelIndex = m_battleCardBehavior.BattleCardDataConfig.IsEvolution
-                && m_battleCardBehavior.BattleCardDataConfig.BaseBattleCardData.EvolutionType == EvolutionType.LevelUp
+                && m_battleCardBehavior.BattleCardDataConfig.BaseBattleCardData.EvolutionType == EvolutionType.Level
                 ? (m_level - m_battleCardBehavior.BattleCardDataConfig.BaseBattleCardData.LevelToEvolve - 1) % l_loop
                 : (m_level - 1) % l_loop;
 
@@ -1546,7 +1546,7 @@ namespace Solbevio.Combat
 
             Singleton<AudioManager>.Instance?.Play(SFX.LevelUpNotif, false);
 
-            m_triggerBehaviour.Trigger(TriggerID.OnLevelUp);
+            m_triggerBehaviour.Trigger(TriggerID.LEVEL_UP);
         }
 
         public void EvolveByItem(BattleCardDataConfig p_evolveTo)
@@ -1580,7 +1580,7 @@ namespace Solbevio.Combat
 
         private void DefeatIfPureSoot(Fighter p_fighter)
         {
-            if (m_card.CardBehavior.Config.Element.HasFlag(Element.SOOT))
+            if (m_card.CardBehavior.Config.Element.HasFlag(Element.Soot))
                 Die();
         }
 
@@ -1600,24 +1600,24 @@ namespace Solbevio.Combat
                 if (m_ownedByTrainer)
                 {
                     OnDefeat?.Invoke(this);
-                    m_audioPlayer.Play(CardAudioID.Dissipate);
+                    m_audioPlayer.Play(CardAudioID.KNOCKOUT_SEQUENCE);
                     m_defeatRightSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear,
                         new List<DelayedAction> { new()
                         {
                             action = () =>
                                 {
-                                m_audioPlayer.Stop(CardAudioID.Dissipate);
+                                m_audioPlayer.Stop(CardAudioID.KNOCKOUT_SEQUENCE);
                                 m_unconsciousController.SkipUnconsciousTimer();
                                 PlaySolbevioSound();
                                 VerifyEndCombat();
                                 },
-                            triggerPoint=DelayedAction.TriggerPoint.End,
+                            triggerPoint=DelayedAction.TriggerPoint.AfterFinishing,
                             delay = 0.65f
                         } });
                     return;
                 }
 
-                m_audioPlayer.Play(CardAudioID.Dissipate);
+                m_audioPlayer.Play(CardAudioID.KNOCKOUT_SEQUENCE);
                 OnDefeat?.Invoke(this);
                 m_defeatRightSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear, () =>
                 {
@@ -1628,7 +1628,7 @@ namespace Solbevio.Combat
                         CallOnDefeatStacka();
                         VerifyEndCombat();
                     }
-                    else if (m_card.CardBehavior.Config.Element.HasFlag(Element.SOOT))
+                    else if (m_card.CardBehavior.Config.Element.HasFlag(Element.Soot))
                     {
                         m_card.Despawn(null, true, true);
                         PlaySolbevioSound();
@@ -1650,9 +1650,9 @@ namespace Solbevio.Combat
             else
             {
                 if (m_card.AreAllSolbeviosKnockedOut())
-                    m_audioPlayer.Play(CardAudioID.BlackOut);
+                    m_audioPlayer.Play(CardAudioID.KNOCKOUT_SEQUENCE_PLAYER_SLOW_MOTION);
                 else
-                    m_audioPlayer.Play(CardAudioID.Knockout);
+                    m_audioPlayer.Play(CardAudioID.KNOCKOUT_SEQUENCE_PLAYER);
 
                 m_defeatLeftSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear,
                 new List<DelayedAction> { new()
@@ -1662,7 +1662,7 @@ namespace Solbevio.Combat
                         if (CombatGraphics.IsUnconscious)
                             CombatGraphics.SetUnconscious();
                     },
-                    triggerPoint=DelayedAction.TriggerPoint.End,
+                    triggerPoint=DelayedAction.TriggerPoint.AfterFinishing,
                     delay = 0.75f
                 },
                     new()
@@ -1673,7 +1673,7 @@ namespace Solbevio.Combat
                             VerifyEndCombat();
                             OnDefeat?.Invoke(this);
                         },
-                        triggerPoint = DelayedAction.TriggerPoint.Start,
+                        triggerPoint = DelayedAction.TriggerPoint.AtStart,
                         delay = 0
                     } });
             }
@@ -1758,10 +1758,10 @@ namespace Solbevio.Combat
         {
             if (OwnedByPlayer)
             {
-                m_audioPlayer.Stop(CardAudioID.Knockout);
-                m_audioPlayer.Stop(CardAudioID.BlackOut);
+                m_audioPlayer.Stop(CardAudioID.KNOCKOUT_SEQUENCE_PLAYER);
+                m_audioPlayer.Stop(CardAudioID.KNOCKOUT_SEQUENCE_PLAYER_SLOW_MOTION);
             }
-            m_state = SolbevioState.Active;
+            m_state = SolbevioState.Conscious;
         }
 
         public void AddAttributesModifier(string p_key, Attributes p_modifier)
@@ -1804,7 +1804,7 @@ namespace Solbevio.Combat
             m_level = p_level;
 
             p_evolved = m_battleCardBehavior.BattleCardDataConfig.CanEvolve
-                && m_battleCardBehavior.BattleCardDataConfig.EvolutionType == EvolutionType.LevelUp
+                && m_battleCardBehavior.BattleCardDataConfig.EvolutionType == EvolutionType.Level
                  && !(m_level < m_battleCardBehavior.BattleCardDataConfig.LevelToEvolve);
 
             // The ability unlock waits for the evolution card UI to close. A coroutine cannot
@@ -1907,7 +1907,7 @@ namespace Solbevio.Combat
             m_combatSpeed = m_attributesModifier.AppliedToBase(l_baseCombatSpeedInLevel, SO.Attribute.CombatSpeed);
             m_taskSpeed = m_attributesModifier.AppliedToBase(l_baseTaskSpeedInLevel, SO.Attribute.TaskSpeed);
             m_defense = m_attributesModifier.AppliedToBase(l_baseDefenseInLevel, SO.Attribute.Defense);
-            m_criticalChance = m_attributesModifier.AppliedToBase(l_baseCriticalChanceInLevel, SO.Attribute.Critical);
+            m_criticalChance = m_attributesModifier.AppliedToBase(l_baseCriticalChanceInLevel, SO.Attribute.Critical_Chance);
 
             if (m_currentHealth.value > 0 & p_setHealtPercentage)
                 m_currentHealth.value = Mathf.Max(Mathf.RoundToInt(l_healthPercentage * m_maxHealth), 1);
@@ -2093,7 +2093,7 @@ namespace Solbevio.Combat
             m_ownerID = -1;
             OnDefeatStacka = null;
             m_stackaDropped = false;
-            m_state = SolbevioState.Active;
+            m_state = SolbevioState.Conscious;
             m_bonusDamageAgainstSoot = 0;
             m_animatingAttack = false;
             m_animatingDefeat = false;
@@ -2101,9 +2101,9 @@ namespace Solbevio.Combat
             IsAnimatingCapture = false;
             m_attributesModifier.Clear();
             m_statusEffectBehaviour.RemoveAllEffects(true);
-            m_audioPlayer.Stop(CardAudioID.Dissipate);
-            m_audioPlayer.Stop(CardAudioID.Knockout);
-            m_audioPlayer.Stop(CardAudioID.BlackOut);
+            m_audioPlayer.Stop(CardAudioID.KNOCKOUT_SEQUENCE);
+            m_audioPlayer.Stop(CardAudioID.KNOCKOUT_SEQUENCE_PLAYER);
+            m_audioPlayer.Stop(CardAudioID.KNOCKOUT_SEQUENCE_PLAYER_SLOW_MOTION);
             if (m_movementBehaviour != null)
                 m_movementBehaviour.ResetInstance();
             if (m_combatGraphics != null)

@@ -125,7 +125,7 @@ namespace Solbevio.Combat
 
             // The m_isMoving check keeps a new step from starting while the previous coroutine is
             // still running.
-            if (m_isActive && _movementAttributesConfig.pattern != MovementPattern.STILL && !m_isMoving)
+            if (m_isActive && _movementAttributesConfig.pattern != MovementPattern.None && !m_isMoving)
             {
                 UpdateMove();
             }
@@ -144,14 +144,14 @@ namespace Solbevio.Combat
             // after inspection ends.
             if (m_ellapsedDelayToMove > m_delayToMove && !m_isInspectingCard)
             {
-                // Set before choosing the pattern; any pattern other than RANDOM or FLEE leaves
+                // Set before choosing the pattern; any pattern other than ChaseNearest or EscapeNearest leaves
                 // this true with no coroutine to clear it, which stops further steps.
                 m_isMoving = true;
                 switch (_movementAttributesConfig.pattern)
                 {
-                    case MovementPattern.RANDOM:
+                    case MovementPattern.ChaseNearest:
                         MoveTowardsNearestTarget(); break;
-                    case MovementPattern.FLEE:
+                    case MovementPattern.EscapeNearest:
                         MoveAwayFromNearestTarget(); break;
                 }
 
@@ -173,7 +173,7 @@ namespace Solbevio.Combat
             l_nearestOpponent = null;
             // Creatures with the SOOT element look first for targets doing a purification task and
             // otherwise fall back to the usual nearest-target search.
-            if (m_fighter.ICard.CardBehavior.Config.Element.HasFlag(Element.SOOT))
+            if (m_fighter.ICard.CardBehavior.Config.Element.HasFlag(Element.Soot))
             {
                 l_nearestOpponent = FindSootNearestOpponent();
             }
@@ -282,7 +282,7 @@ namespace Solbevio.Combat
             m_isMoving = false;
 
             // Only the approach pattern tries to start combat after arriving; fleeing never does.
-            if (_movementAttributesConfig.pattern == MovementPattern.RANDOM)
+            if (_movementAttributesConfig.pattern == MovementPattern.ChaseNearest)
             {
                 m_fighter.TryStartCombat();
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using UnityEngine;
 using I2.Loc;
+using LocalizedString = I2.Loc.LocalizedString;
 using TMPro;
 using NaughtyAttributes;
 using Solbevio.GameMechanics;

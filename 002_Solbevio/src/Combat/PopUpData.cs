@@ -98,7 +98,7 @@ namespace Solbevio.Combat
 		private void ResetValues()
 		{
             Type = PopUpType.NONE;
-            Attribute = Attribute.STRENGHT;
+            Attribute = Attribute.None;
             Amount = float.MinValue;
             Message = string.Empty;
             Ability = null;

@@ -1,4 +1,4 @@
-using Solbevio.Cards.StatusEffectBehavior;
+using static Solbevio.Cards.StatusEffectBehavior;
 using Solbevio.GameMechanics;
 using Solbevio.SO;
 using Solbevio.Utilities;
@@ -70,7 +70,7 @@ namespace Solbevio.Combat
         {
             // SOOT_RIFT cooldowns are frozen while exploring that rift; every other effect
             // advances with game time.
-            if (p_effect.Config.statusEffectType == StatusEffectConfig.StatusEffectType.SOOT_RIFT && IsExploring.SOOT_RIFT)
+            if (p_effect.Config.statusEffectType == StatusEffectConfig.StatusEffectType.SOOT && IsExploring.SOOT_RIFT)
                 return 0.0f;
             else
                 return GameTime.DeltaTime;

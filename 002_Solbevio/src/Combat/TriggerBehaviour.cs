@@ -104,37 +104,37 @@ namespace Solbevio.Combat
         {
             switch (p_triggerID)
             {
-                case TriggerID.ON_HIT_OPPONENT:
+                case TriggerID.HIT:
                     return OnHitOpponentTrigger;
 
-                case TriggerID.ON_GET_HIT:
+                case TriggerID.GET_HIT:
                     return OnGetHitTrigger;
 
-                case TriggerID.ON_GET_HIT_BY_SOLBEVIO:
+                case TriggerID.GET_HIT_BY_SOLBEVIO:
                     return OnGetHitBySolbevioTrigger;
 
-                case TriggerID.ON_CONSUME_ITEM:
+                case TriggerID.CONSUME_ITEM:
                     return OnConsumeItemTrigger;
 
-                case TriggerID.ON_STACK_WITH_RECIPE:
+                case TriggerID.STACK_WITH_RECIPE:
                     return OnStackWithRecipeTrigger;
 
-                case TriggerID.ON_HEAL:
+                case TriggerID.HEAL:
                     return OnHealTrigger;
 
-                case TriggerID.ON_DEFEAT_ENEMY:
+                case TriggerID.DEFEAT_ENEMY:
                     return OnDefeatEnemyTrigger;
 
-                case TriggerID.ON_APPLY_STATUS_EFFECT:
+                case TriggerID.APPLY_STATUS_EFFECT:
                     return OnApplyStatusEffectTrigger;
 
-                case TriggerID.ON_LEVEL_UP:
+                case TriggerID.LEVEL_UP:
                     return OnLevelUpTrigger;
 
-                case TriggerID.ON_CRIT:
+                case TriggerID.CRITICAL_HIT:
                     return OnCritTrigger;
 
-                case TriggerID.ON_DEFEATED:
+                case TriggerID.WHEN_DEFEATED:
                     return OnDefeatedTrigger;
             }
 
@@ -152,12 +152,12 @@ namespace Solbevio.Combat
         {
             // The ending phase fires before the starting one, so effects tied to the old phase
             // stop before the new ones begin.
-            if (p_state == DayNightCycleState.DAY)
+            if (p_state == DayNightCycleState.Day)
             {
                 EndNightTrigger?.Invoke();
                 StartDayTrigger?.Invoke();
             }
-            else if (p_state == DayNightCycleState.NIGHT)
+            else if (p_state == DayNightCycleState.Night)
             {
                 EndDayTrigger?.Invoke();
                 StartNightTrigger?.Invoke();

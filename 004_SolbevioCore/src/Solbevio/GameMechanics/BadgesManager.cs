@@ -70,7 +70,7 @@ namespace Solbevio.GameMechanics
                 {
                     if (!m_loadedBadges.Contains(m_allTimeBadges[i]))
                     {
-                        Singleton<CardCreator>.Instance.Create(m_allTimeBadges[i], Vector3.zero, 0f, 2f, p_free: true, p_show: false, p_failContextTip: false);    
+                        Singleton<CardCreator>.Instance.Create(m_allTimeBadges[i], Vector3.zero, 0f, 2f, p_anim: false);    
                     }
                 }
             }
@@ -80,7 +80,7 @@ namespace Solbevio.GameMechanics
         {
             // Only cards tagged BADGE count. CardBehavior may be null, and the null-conditional
             // makes such a card fall through instead of throwing.
-            if (p_card != null && p_card.CardBehavior?.Tag == CardTag.BADGE)
+            if (p_card != null && p_card.CardBehavior?.Tag == CardTag.Badge)
                 TryAddBadge(p_card.CardBehavior.Config);
         }
 
@@ -153,7 +153,7 @@ namespace Solbevio.GameMechanics
 
         private void DebugAddBadge(CardDataConfig p_badge)
         {
-            CardCreator.Instance.Create(p_badge, Vector3.zero, 0f, 2f, p_free: true, p_show: false, p_failContextTip: false);
+            CardCreator.Instance.Create(p_badge, Vector3.zero, 0f, 2f, p_anim: false);
         }
 
         #region ISave & ILoad implementation

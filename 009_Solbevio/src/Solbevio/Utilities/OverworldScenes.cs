@@ -56,7 +56,8 @@ namespace Solbevio.Utilities
         {
             NONE,
             GAMEPAD,
-            KEYBOARD_MOUSE
+            KEYBOARD_MOUSE,
+            TUTORIAL
         }
         public static InputMode CURRENT_INPUT_MODE;
     }

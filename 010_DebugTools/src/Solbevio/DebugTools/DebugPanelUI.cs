@@ -390,7 +390,7 @@ namespace Solbevio.DebugTools
 
 			for (int i = 0; i < p_quantity; i++)
 			{
-				Singleton<CardCreator>.Instance.Create(p_cardConfig, Board.Current.transform.position, 0, 0, soot: l_soot, foil: l_foil, friendly: l_friendly, shiny: l_shiny, golden: l_golden);
+				Singleton<CardCreator>.Instance.Create(p_cardConfig, Board.Current.transform.position, 0, 0, p_forceSoot: l_soot, p_forceFoil: l_foil, p_pacified: l_friendly, p_forceShiny: l_shiny, p_forceGolden: l_golden);
 			}
 		}
 

@@ -1,0 +1,8 @@
+namespace Solbevio.GameMechanics
+{
+    public enum DayNightCycleState
+    {
+        Day,
+        Night
+    }
+}
