@@ -246,7 +246,7 @@ namespace Solbevio.SO
         /// <summary>
         /// The level is passed straight to DataInLevel, and it is not checked here.
         /// </summary>
-        public string GetDescriptioneByEquipmentCard(CardDataConfig p_cardData, int p_level)
+        public string GetDescriptioneByEquipmentCard(CardDataConfig p_cardData, int p_level = 0)
         {
             for (int i = 0; i < m_equipmentReferences.Count; i++)
             {
@@ -256,7 +256,7 @@ namespace Solbevio.SO
 
             return string.Empty;
         }
-        public string GetNameByEquipmentCard(CardDataConfig p_cardData, int p_level)
+        public string GetNameByEquipmentCard(CardDataConfig p_cardData, int p_level = 0)
         {
             for (int i = 0; i < m_equipmentReferences.Count; i++)
             {

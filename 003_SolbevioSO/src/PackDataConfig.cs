@@ -86,7 +86,7 @@ namespace Solbevio.SO
                 // can be picked.
                 RandomReward randomReward = l_validBlueprints[Random.Range(0, l_validBlueprints.Count)];
                 results.Add(randomReward);
-                RegisterRevealedCard?.Invoke(this, randomReward.rewardData);
+                RegisterRevealedCard?.Invoke(this, (CardDataConfig)randomReward.rewardData);
                 randomProbabilityQuantity--;
             }
             // forcing first card on first bought pack from shop to be idea

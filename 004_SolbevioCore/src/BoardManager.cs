@@ -1598,7 +1598,7 @@ namespace Solbevio.Core
             {
                 yield return null;
             }
-            ExplorationManager.Instance.StartAutofill();
+            ExplorationManager.Instance.StartAutofill(null);
         }
 
         private void BringHousedSolbevioToHub(bool p_includeBackpacked)

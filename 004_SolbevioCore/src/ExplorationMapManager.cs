@@ -564,7 +564,7 @@ namespace Solbevio.Core
                     }, true);
 
                     AudioManager.Instance.Play(SFX.SootRouteAppear);
-                    yield return l_sootPoint.BecameSootAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.CHARACTER_VISIBILITY_ANIMATION, () =>
+                    yield return l_sootPoint.BecameSootAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () =>
                     {
                         l_sootPoint.TurnSoot();
                         // The list is read through the loop variable i inside the callback. This
@@ -783,7 +783,7 @@ namespace Solbevio.Core
                 IsExploring.ENTERING_RIFT = true;
                 UIManager.Instance.ExploreUI.SetStateBeforeSoot();
                 ExplorationManager.Instance.currentSootRoute = p_route;
-                UIManager.Instance.ExploreUI.ShowExplorePreparation(false, displayBackground: true);
+                UIManager.Instance.ExploreUI.ShowExplorePreparation(false, p_sootRift: true);
             }
             else
             {

@@ -200,7 +200,7 @@ namespace Solbevio.Core
                     else
                     {
                         Singleton<AudioManager>.Instance.Play(SFX.CannotFollowRoute);
-                        m_cannotMoveToAnimations.PlayAnimations(ObjectAnimationBehaviour.AnimationType.FROM_INITIAL_TO_FINAL, null);
+                        m_cannotMoveToAnimations.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, null);
                     }
                 }
                 // Set even when the move is refused, so a held button doesn't replay the refusal
@@ -276,17 +276,17 @@ namespace Solbevio.Core
             if (p_state)
             {
                 m_arrowEnableDisableAnimations
-                    .PlayAnimations(ObjectAnimationBehaviour.AnimationType.FROM_INITIAL_TO_FINAL,
+                    .PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY,
                     () =>
                     {
                         m_arrowLoopAnimations
-                        .PlayAnimations(ObjectAnimationBehaviour.AnimationType.FROM_INITIAL_TO_FINAL);
+                        .PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
                     });
             }
             else
             {
                 m_arrowEnableDisableAnimations
-                    .PlayAnimations(ObjectAnimationBehaviour.AnimationType.FROM_FINAL_TO_INITIAL,
+                    .PlayAnimations(ObjectAnimationBehaviour.AnimationType.EXIT,
                     () =>
                     {
                         m_arrowLoopAnimations.StopAllCoroutines();
@@ -489,13 +489,13 @@ namespace Solbevio.Core
                 Singleton<AudioManager>.Instance.Play(m_paperHoverOn, transform.position);
                 Singleton<UIManager>.Instance.MapUI.ShowRouteHint(m_routeDataConfig, m_cardsToBeFound,
                     Singleton<CardCreator>.Instance.RouteCatalogue, PointIsSoot, GetEventDescription());
-                m_hoverAnimations.PlayAnimations(ObjectAnimationBehaviour.AnimationType.FROM_INITIAL_TO_FINAL);
+                m_hoverAnimations.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
             }
             else
             {
                 m_hovered = false;
                 Singleton<AudioManager>.Instance.Play(m_paperHoverOff, transform.position);
-                m_hoverAnimations.PlayAnimations(ObjectAnimationBehaviour.AnimationType.FROM_FINAL_TO_INITIAL);
+                m_hoverAnimations.PlayAnimations(ObjectAnimationBehaviour.AnimationType.EXIT);
             }
         }
 
@@ -511,7 +511,7 @@ namespace Solbevio.Core
                 Singleton<AudioManager>.Instance.Play(SFX.RouteSelect, transform.position);
                 m_isSelected = true;
                 if (!m_routeSelectedAnimation.Animating)
-                    m_routeSelectedAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.FROM_INITIAL_TO_FINAL);
+                    m_routeSelectedAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
                 Singleton<UIManager>.Instance.MapUI.SetGoToRouteButtonState(true);
                 OnClick?.Invoke(this);
             }
@@ -521,7 +521,7 @@ namespace Solbevio.Core
                 {
                     Singleton<AudioManager>.Instance.Play(SFX.CannotFollowRoute, transform.position);
                     Singleton<UIManager>.Instance.MapUI.SetGoToRouteButtonState(false);
-                    m_cannotMoveToAnimations.PlayAnimations(ObjectAnimationBehaviour.AnimationType.FROM_INITIAL_TO_FINAL);
+                    m_cannotMoveToAnimations.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
                     OnClick?.Invoke(this);
                 }
             }
@@ -531,7 +531,7 @@ namespace Solbevio.Core
         {
             m_isSelected = false;
             if (!m_routeSelectedAnimation.Animating)
-                m_routeSelectedAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.FROM_FINAL_TO_INITIAL);
+                m_routeSelectedAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.EXIT);
         }
 
         [Button(null, EButtonEnableMode.Always)]
@@ -558,11 +558,11 @@ namespace Solbevio.Core
                 Singleton<ExplorationManager>.Instance.SetAsAlreadyEnabled(m_routeDataConfig);
                 m_enabled = true;
                 m_arrowEnableDisableAnimations
-                    .PlayAnimations(ObjectAnimationBehaviour.AnimationType.FROM_INITIAL_TO_FINAL,
+                    .PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY,
                     () =>
                     {
                         m_arrowLoopAnimations
-                        .PlayAnimations(ObjectAnimationBehaviour.AnimationType.FROM_INITIAL_TO_FINAL);
+                        .PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
                     });
             }
             // Called only to refresh the cached m_canMoveTo before it can be saved; the result is
@@ -751,7 +751,7 @@ namespace Solbevio.Core
         public void TriggerBlockerRemovedAnimation(Action p_afterAction)
         {
             Singleton<AudioManager>.Instance.Play(SFX.BlockerRemoved);
-            m_blockerRemovedAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.FROM_INITIAL_TO_FINAL, () =>
+            m_blockerRemovedAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () =>
             {
                 p_afterAction?.Invoke();
             });
@@ -803,7 +803,7 @@ namespace Solbevio.Core
         public void TriggerPointUnlockedAnimation(Action p_afterAction = null)
         {
             Singleton<AudioManager>.Instance.Play(SFX.RouteUnlock);
-            m_routeUnlockedAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.FROM_INITIAL_TO_FINAL, () =>
+            m_routeUnlockedAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () =>
             {
                 p_afterAction?.Invoke();
             });

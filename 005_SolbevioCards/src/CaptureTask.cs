@@ -155,11 +155,11 @@ namespace Solbevio.Cards
             
             onStartCompleteCapture?.Invoke(m_card);
             
-            m_captureAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Entrer, () =>
+            m_captureAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () =>
             {
-                m_captureAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Exit, () =>
+                m_captureAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.EXIT, () =>
                 {
-                    m_appearAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Exit, () =>
+                    m_appearAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.EXIT, () =>
                     {
                         // The fighter's base attributes are copied before DefineCardData redefines
                         // the card, so the captured card keeps its stats.

@@ -497,7 +497,7 @@ namespace Solbevio.Cards
         {
             if (!p_reset)
             {
-                m_appearAnim?.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Enter, () => 
+                m_appearAnim?.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () => 
                 {
                     m_draggable.SetEnabled(true);
                     p_action?.Invoke();
@@ -505,7 +505,7 @@ namespace Solbevio.Cards
             }
             else
             {
-                m_appearAnim?.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Reset, () => 
+                m_appearAnim?.PlayAnimations(ObjectAnimationBehaviour.AnimationType.EXIT, () => 
                 {
                     m_draggable.SetEnabled(true);
                     p_action?.Invoke();
@@ -1383,7 +1383,7 @@ namespace Solbevio.Cards
         {
             Draggable.SetEnabled(false);
             Graphics.SortingToTop();
-            m_purificationAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Enter, () =>
+            m_purificationAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () =>
             {
                 Graphics.SortingToDefault();
                 Draggable.SetEnabled(true);
@@ -1403,7 +1403,7 @@ namespace Solbevio.Cards
             {
                 Draggable.SetEnabled(false);
                 Graphics.SortingToTop();
-                m_purificationAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Enter, () =>
+                m_purificationAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () =>
                 {
                     Graphics.SortingToDefault();
                     Draggable.SetEnabled(true);
@@ -1516,7 +1516,7 @@ namespace Solbevio.Cards
             if (p_anim && m_appearAnim != null && !m_appearAnim.Animating)
             {
                 m_draggable.SetEnabled(false);
-                m_appearAnim?.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Enter, () =>
+                m_appearAnim?.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () =>
                 {
                     m_draggable.SetEnabled(true);
                     OnFinishAppearAnim?.Invoke(this);

@@ -876,7 +876,7 @@ namespace Solbevio.Cards
                     {
                         m_newCardIcon.SetInitialTransforms();
                         m_newCardIcon.gameObject.SetActive(true);
-                        m_newCardIcon.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Entery);
+                        m_newCardIcon.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
                     }
                     else
                     {
@@ -896,7 +896,7 @@ namespace Solbevio.Cards
             {
                 if (m_newCardIcon.gameObject.activeSelf && m_newCardIcon.Animating == false)
                 {
-                    m_newCardIcon.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Exit, () =>
+                    m_newCardIcon.PlayAnimations(ObjectAnimationBehaviour.AnimationType.EXIT, () =>
                     {
                         m_newCardIcon.gameObject.SetActive(false);
                     });
@@ -936,7 +936,7 @@ namespace Solbevio.Cards
             {
                 m_eventCardIcon.SetInitialTransforms();
                 m_eventCardIcon.gameObject.SetActive(true);
-                m_eventCardIcon.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Entery);
+                m_eventCardIcon.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
             }
             else
             {
@@ -944,7 +944,7 @@ namespace Solbevio.Cards
                 // cut short. The icon is hidden when the exit completes.
                 if (m_eventCardIcon.gameObject.activeSelf && m_eventCardIcon.Animating == false)
                 {
-                    m_eventCardIcon.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Exit, () =>
+                    m_eventCardIcon.PlayAnimations(ObjectAnimationBehaviour.AnimationType.EXIT, () =>
                     {
                         m_eventCardIcon.gameObject.SetActive(false);
                     });

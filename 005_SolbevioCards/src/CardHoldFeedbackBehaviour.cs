@@ -262,7 +262,7 @@ namespace Solbevio.Cards
             m_iconRenderer.color = p_type == HoldActionType.Sell ? m_sellColor : m_backpackColor;
 
             m_showHideAnimation.StopAllCoroutines();
-            m_showHideAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTER);
+            m_showHideAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
             Color feedbackColor = p_type == HoldActionType.Sell ? m_sellColor : m_backpackColor;
             feedbackColor.a = m_colorFeedbackAlpha;
             StartColorFeedback(feedbackColor);
@@ -341,7 +341,7 @@ namespace Solbevio.Cards
             m_fillCoroutine = null;
             m_isHolding = false;
             StopColorFeedback();
-            m_holdCompleteAnimation?.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTER);
+            m_holdCompleteAnimation?.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
         }
 
         private IEnumerator EmptyCoroutine()

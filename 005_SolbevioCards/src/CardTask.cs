@@ -1087,9 +1087,9 @@ namespace Solbevio.Cards
             m_progress.value = 0f;
             m_progressBarFillRT.sizeDelta = new Vector2(0f, m_progressBarFillRT.sizeDelta.y);
 
-            if (m_taskAnimations.m_currentState.Equals(UIAnimationType.HIDE))
+            if (m_taskAnimations.m_currentState.Equals(UIAnimationType.LEAVE))
             {
-                m_taskAnimations.PlayAnimations(UIAnimationType.SHOW, null);
+                m_taskAnimations.PlayAnimations(UIAnimationType.ENTRY, null);
             }
             SetupIconBasedOnTaskType(p_recipeConfig.taskActionType);
 
@@ -1236,11 +1236,11 @@ namespace Solbevio.Cards
             {
                 // A completed task blinks the bar then hides before despawning; an instant stop,
                 // an already hidden bar or an inactive object despawns at once.
-                if (!p_instant && m_taskAnimations.m_currentState.Equals(UIAnimationType.SHOW) && gameObject.activeInHierarchy)
+                if (!p_instant && m_taskAnimations.m_currentState.Equals(UIAnimationType.ENTRY) && gameObject.activeInHierarchy)
                 {
                     ProgressBarInstancedMaterial.SetFloat("_Strength", 0f);
                     m_progressBarFillIMG.material = ProgressBarInstancedMaterial;
-                    m_blinkProgressBarAnimation.PlayAnimations(UIAnimationType.SHOW, () => m_taskAnimations.PlayAnimations(UIAnimationType.HIDE, () => DestroyTask()));
+                    m_blinkProgressBarAnimation.PlayAnimations(UIAnimationType.ENTRY, () => m_taskAnimations.PlayAnimations(UIAnimationType.LEAVE, () => DestroyTask()));
                     return;
                 }
 
@@ -1248,9 +1248,9 @@ namespace Solbevio.Cards
                 return;
             }
 
-            if (!p_instant && m_taskAnimations.m_currentState.Equals(UIAnimationType.SHOW) && gameObject.activeInHierarchy)
+            if (!p_instant && m_taskAnimations.m_currentState.Equals(UIAnimationType.ENTRY) && gameObject.activeInHierarchy)
             {
-                m_taskAnimations.PlayAnimations(UIAnimationType.HIDE, () => DestroyTask());
+                m_taskAnimations.PlayAnimations(UIAnimationType.LEAVE, () => DestroyTask());
             }
             else
             {
@@ -1328,11 +1328,11 @@ namespace Solbevio.Cards
         {
             m_taskAnimations.StopAllAnimations();
             m_taskAnimations.SetFinalTransforms();
-            m_taskAnimations.m_currentState = Solbevio.UI.UIAnimationType.HIDE;
+            m_taskAnimations.m_currentState = Solbevio.UI.UIAnimationType.LEAVE;
 
             m_blinkProgressBarAnimation.StopAllAnimations();
             m_blinkProgressBarAnimation.SetFinalTransforms();
-            m_blinkProgressBarAnimation.m_currentState = Solbevio.UI.UIAnimationType.HIDE;
+            m_blinkProgressBarAnimation.m_currentState = Solbevio.UI.UIAnimationType.LEAVE;
         }
 
         /// <summary>

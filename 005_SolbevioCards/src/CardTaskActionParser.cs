@@ -945,7 +945,7 @@ namespace Solbevio.Cards
                     PassiveAbilities = new List<AbilityConfig>(l_eggPassiveAbilities),
                     ActiveAbilities = new List<AbilityConfig>(l_eggActiveAbilities)
                 };
-                CardCreator.Instance.CreateInNextFrame(p_recipeConfig.GetEgg(l_eggConfig.Element), true, p_head.transform.position, eggStats: l_eggStats);
+                CardCreator.Instance.CreateInNextFrame(p_recipeConfig.GetEgg(l_eggConfig.Element), true, p_head.transform.position, p_eggStats: l_eggStats);
 
                 // Every card in the stack is detached, going from the end. The egg is created at
                 // the head's position in the next frame.

@@ -177,12 +177,12 @@ namespace Solbevio.Cards
 
 		protected virtual void OnHoverEnter()
 		{
-			m_currentHoverAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Enter, null);
+			m_currentHoverAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, null);
 		}
 
 		protected virtual void OnHoverExit()
 		{
-			m_currentHoverAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Exit, null);
+			m_currentHoverAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.EXIT, null);
 		}
 
 		protected virtual void OnClick()

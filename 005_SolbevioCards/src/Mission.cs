@@ -151,7 +151,7 @@ namespace Solbevio.Cards
 
             m_isTimeRunning = true;
 
-            m_progressClockAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.SPAWN, () =>
+            m_progressClockAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () =>
             {
                 // A zero position means there is no saved position to restore. The tiny random x
                 // offset keeps cards restored to the same saved spot from overlapping exactly.
@@ -300,7 +300,7 @@ namespace Solbevio.Cards
             // Timed missions first play the clock's despawn animation, then wait briefly before
             // the completion animation.
             if (MissionDataConfig != null && MissionDataConfig.hasTimeLimit)
-                m_progressClockAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.DESPAWN, ()=> StartCoroutine(WaitToTriggerMissionCompleteAnim()));
+                m_progressClockAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.EXIT, ()=> StartCoroutine(WaitToTriggerMissionCompleteAnim()));
             else
                 MissionCompleteAnimation();
         }
@@ -313,7 +313,7 @@ namespace Solbevio.Cards
 
         private void MissionCompleteAnimation()
         {
-            m_missionCard.MissionCompletedAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.SPAWN, new List<DelayedAction>
+            m_missionCard.MissionCompletedAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, new List<DelayedAction>
             {
                 new DelayedAction() { action = ()=> 
                 {
@@ -456,9 +456,9 @@ namespace Solbevio.Cards
 
             // If the clock is still showing, its despawn animation plays before the card is
             // removed.
-            if (m_progressClockAnimation.CurrentState.Equals(ObjectAnimationBehaviour.AnimationType.SPAWN))
+            if (m_progressClockAnimation.CurrentState.Equals(ObjectAnimationBehaviour.AnimationType.ENTRY))
             {
-                m_progressClockAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.DESPAWN, null);
+                m_progressClockAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.EXIT, null);
                 StartCoroutine(WaitToTriggerDespawn());
             }
             else

@@ -225,7 +225,7 @@ namespace Solbevio.Cards
 			if (m_appearAnim != null && !m_appearAnim.Animating)
             {
 				m_draggable.SetEnabled(false);
-				m_appearAnim?.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Enter, () => { m_draggable.SetEnabled(true); });
+				m_appearAnim?.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () => { m_draggable.SetEnabled(true); });
 			}
             else
             {
@@ -237,11 +237,11 @@ namespace Solbevio.Cards
         {
             if (!p_reset)
             {
-				m_appearAnim?.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Enter, () => { m_draggable.SetEnabled(true); });
+				m_appearAnim?.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () => { m_draggable.SetEnabled(true); });
 			}
             else
             {
-				m_appearAnim?.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear, () => { m_draggable.SetEnabled(true); });
+				m_appearAnim?.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () => { m_draggable.SetEnabled(true); });
 			}
 		}
 

@@ -229,7 +229,7 @@ namespace Solbevio.Cards
                 p_cardReceived.CardBehavior.Config.Tag.HasFlag(CardTag.Money) &&
                 p_cardReceived.Stackable.StackHasOnlyMoney())
             {
-                m_blinkAnimation.PlayAnimations(UIAnimationType.Entrey);
+                m_blinkAnimation.PlayAnimations(UIAnimationType.ENTRY);
                 TryUpdateAvailability();
                 SpendForPack(p_cardReceived.Stackable);
             }
@@ -237,7 +237,7 @@ namespace Solbevio.Cards
             {
                 if (m_acceptSellable && p_cardReceived.Stackable.GetHeadOfStack()?.CardTask == null)
                 {
-                    m_blinkAnimation.PlayAnimations(UIAnimationType.Entrey);
+                    m_blinkAnimation.PlayAnimations(UIAnimationType.ENTRY);
                     SellStack(p_cardReceived.Stackable);
                 }
             }
@@ -558,12 +558,12 @@ namespace Solbevio.Cards
 
                 // If the hover ended while the enter animation played, the exit is queued after
                 // m_leaveHoverTiming so the state ends up matching IsHovered.
-                m_hoverAnimation.PlayAnimations(UIAnimationType.Entrey, () =>
+                m_hoverAnimation.PlayAnimations(UIAnimationType.ENTRY, () =>
                 {
                     if (!IsHovered)
                     {
                         if (m_waitToHoverCoroutine != null) { StopCoroutine(m_waitToHoverCoroutine); }
-                        m_waitToHoverCoroutine = StartCoroutine(WaitToHover(UIAnimationType.Exit));
+                        m_waitToHoverCoroutine = StartCoroutine(WaitToHover(UIAnimationType.LEAVE));
                     }
                 });
             }
@@ -583,12 +583,12 @@ namespace Solbevio.Cards
 
                 // Mirror of the enter case: a hover regained during the exit animation replays the
                 // enter animation.
-                m_hoverAnimation.PlayAnimations(UIAnimationType.Exit, () =>
+                m_hoverAnimation.PlayAnimations(UIAnimationType.LEAVE, () =>
                 {
                     if (IsHovered)
                     {
                         if (m_waitToHoverCoroutine != null) { StopCoroutine(m_waitToHoverCoroutine); }
-                        m_waitToHoverCoroutine = StartCoroutine(WaitToHover(UIAnimationType.Entrey));
+                        m_waitToHoverCoroutine = StartCoroutine(WaitToHover(UIAnimationType.ENTRY));
                     }
                 });
             }
@@ -622,9 +622,9 @@ namespace Solbevio.Cards
                 m_waitToHoverCoroutine = null;
             }
 
-            m_titleFocusAnimations?.PlayAnimations(UIAnimationType.Exit);
+            m_titleFocusAnimations?.PlayAnimations(UIAnimationType.LEAVE);
 
-            m_hoverAnimation.PlayAnimations(UIAnimationType.Exit);
+            m_hoverAnimation.PlayAnimations(UIAnimationType.LEAVE);
         }
 
         public void ForceEnterAnimations()
@@ -643,7 +643,7 @@ namespace Solbevio.Cards
                 m_waitToHoverCoroutine = null;
             }
 
-            m_hoverAnimation.PlayAnimations(UIAnimationType.Entrey);
+            m_hoverAnimation.PlayAnimations(UIAnimationType.ENTRY);
         }
 
 
@@ -1036,7 +1036,7 @@ namespace Solbevio.Cards
             }
 
             m_titleFocused = p_state;
-            m_titleFocusAnimations.PlayAnimations(p_state ? UIAnimationType.Entrey : UIAnimationType.Exit);
+            m_titleFocusAnimations.PlayAnimations(p_state ? UIAnimationType.ENTRY : UIAnimationType.LEAVE);
 
             if (Singleton<UIManager>.Instance.StoresUI.FocusAlsoTriggerStoreHover)
             {

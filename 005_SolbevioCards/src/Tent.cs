@@ -220,7 +220,7 @@ namespace Solbevio.Cards
                 m_tentText.localPosition = m_openCoverTextPosition;
                 m_tentText.localScale = m_openCoverTextScale;
                 m_draggable.ShowStackHoverIndicator(true);
-                m_openCloseAnimations.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear);
+                m_openCloseAnimations.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
             }
         }
 
@@ -294,7 +294,7 @@ namespace Solbevio.Cards
 
             // This callback runs once per card. It stores the card, opens the storage screen if it
             // is closed, and closes the tent. Only the first close has any effect.
-            m_storeCardOnTentAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear, () =>
+            m_storeCardOnTentAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () =>
             {
                 p_card.PutOnStackPC(true);
                 if (!Singleton<UIManager>.Instance.StackPcUI.IsOpen)
@@ -323,7 +323,7 @@ namespace Solbevio.Cards
                 m_tentText.localScale = m_closedCoverTextScale;
                 if (p_closedViaAnim) m_draggable.ShowHoverIndicator(false);
                 else m_draggable.ShowInteractionIndicator(true);
-                m_openCloseAnimations.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Disappear);
+                m_openCloseAnimations.PlayAnimations(ObjectAnimationBehaviour.AnimationType.EXIT);
             }
         }
 

@@ -345,7 +345,7 @@ namespace Solbevio.Cards {
 
             if(IsGymLeader) {
                 ObjectAnimationBehaviour l_objectBehavior = m_trainerCard.LeaderDefeatedAnimation;
-                ObjectAnimationBehaviour.AnimationType l_type = ObjectAnimationBehaviour.AnimationType.Start;
+                ObjectAnimationBehaviour.AnimationType l_type = ObjectAnimationBehaviour.AnimationType.ENTRY;
                 // Disappear animation starts at 1.65 s and drops at 1.7 s after the leader
                 // animation begins.
                 List<DelayedAction> l_delayedActions = new List<DelayedAction> { new DelayedAction { action = () => m_trainerCard.DisappearAnim.PlayList(), triggerPoint = DelayedAction.TriggerPoint.AtStart, delay = 1.65f },

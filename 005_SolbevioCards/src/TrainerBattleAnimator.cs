@@ -99,7 +99,7 @@ namespace Solbevio.Cards
                 //Hack Adicao do audio
                 Singleton<AudioManager>.Instance.Play(SFX.StartTrainerBattleNotif);
                 
-                _opponentTrainer.Card.AlertAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Entrer);
+                _opponentTrainer.Card.AlertAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
 
                 // The end callback and the summon are timed separately, so with the default values
                 // (0.5 and 0.3) the team summon starts before the intro end callback fires.

@@ -90,7 +90,7 @@ namespace Solbevio.UI
             // The first shake entry is pointed at the target card for this run, which changes the
             // shared animation setup.
             m_shakeCardAnim.entryUiAnimationsList[0].element = p_target.gameObject;
-            yield return m_shakeCardAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Entry);
+            yield return m_shakeCardAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
             
             l_time = 0;
 

@@ -29,7 +29,7 @@ namespace Solbevio.UI {
             m_descriptionTMP.text = l_tempDesc;
             
             // p_storedCards must not be null; an empty list is passed on as an empty array.
-            m_stackCardListTMP.text = ListedCards(p_storedCards.ToArray());
+            m_stackCardListTMP.text = ListedCards(p_storedCards.ToArray(), null);
 
             m_canvasGroup.alpha = 1f;
         }

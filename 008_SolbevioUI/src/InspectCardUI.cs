@@ -554,7 +554,7 @@ namespace Solbevio.UI
             if (!CanAccessStackpedia.CAN_ACCESS) return;
             
             FinishCardInspect(true);
-            Singleton<UIManager>.Instance.OpenStackpedia(true);
+            Singleton<UIManager>.Instance.OpenStackpedia(true, false);
             // The page is chosen from the card's config. This runs after FinishCardInspect, which
             // can clear m_currentCardBehaviour only from an animation callback.
             Singleton<UIManager>.Instance.Stackpedia.GoToPageByEntry(m_currentCardBehaviour.Config as BattleCardDataConfig);

@@ -19,6 +19,7 @@ public static class ES3
     private static readonly JsonSerializer s_serializer = JsonSerializer.Create(new JsonSerializerSettings
     {
         TypeNameHandling = TypeNameHandling.Auto,
+        ObjectCreationHandling = ObjectCreationHandling.Replace,
         ContractResolver = new UnityContractResolver(),
         Converters = { new UnityObjectConverter() },
     });
@@ -166,6 +167,7 @@ public static class ES3
     }
 
     // As Unity serializes: public fields and [SerializeField] private fields, and properties with a public setter; Unity's structs (Vector3, Color…) by their fields only.
+    // Private fields marked [ES3Serializable], or with the game's own save mark (an attribute named SaveSerializable), are written too.
     private class UnityContractResolver : DefaultContractResolver
     {
         protected override List<MemberInfo> GetSerializableMembers(Type objectType)
@@ -177,11 +179,22 @@ public static class ES3
             {
                 foreach (FieldInfo l_field in l_type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (l_field.IsDefined(typeof(SerializeField), true) && !l_members.Contains(l_field))
+                    if ((l_field.IsDefined(typeof(SerializeField), true) || IsSaveMarked(l_field)) && !l_members.Contains(l_field))
                         l_members.Add(l_field);
                 }
             }
             return l_members;
+        }
+
+        private static bool IsSaveMarked(FieldInfo p_field)
+        {
+            foreach (object l_attribute in p_field.GetCustomAttributes(true))
+            {
+                string l_name = l_attribute.GetType().Name;
+                if (l_name == "ES3Serializable" || l_name == "SaveSerializable" || l_name == "SaveSerializableAttribute")
+                    return true;
+            }
+            return false;
         }
 
         protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)

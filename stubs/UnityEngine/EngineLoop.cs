@@ -54,10 +54,13 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.BeginFrame();
+            UnityEngine.InputSystem.InputSystem.Update();
             RunStarts();
+            Physics2D.Simulate(Time.deltaTime);
             RunUpdates(false);
             RunInvokes();
             RunCoroutines(false);
+            RunStarts();
             RunUpdates(true);
             RunCoroutines(true);
             RunDestroys();
@@ -122,6 +125,7 @@ namespace UnityEngine
                     foreach (Type l_needed in new[] { l_req.m_Type0, l_req.m_Type1, l_req.m_Type2 })
                         if (l_needed != null && !l_needed.IsAbstract && p_go.GetComponent(l_needed) == null) CreateComponent(p_go, l_needed);
             Component l_component = (Component)Activator.CreateInstance(p_type, true);
+            SerializedFields.Fill(l_component);
             l_component.gameObject = p_go;
             p_go.m_components.Add(l_component);
             if (l_component is MonoBehaviour l_mb) s_behaviours.Add(l_mb);
@@ -512,6 +516,7 @@ namespace UnityEngine
             if (!typeof(ScriptableObject).IsAssignableFrom(p_type) || p_type.IsAbstract)
                 throw new ArgumentException("'" + p_type + "' is not a concrete ScriptableObject type.");
             ScriptableObject l_asset = (ScriptableObject)Activator.CreateInstance(p_type, true);
+            SerializedFields.Fill(l_asset);
             l_asset.name = "";
             return l_asset;
         }

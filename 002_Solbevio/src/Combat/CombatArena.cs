@@ -143,7 +143,7 @@ namespace Solbevio.Combat
             if (allies.Count == 1)
             {
                 ResetSlotIndicators();
-                m_appearDisappearAnimations.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear);
+                m_appearDisappearAnimations.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
             }
         }
 

@@ -710,7 +710,7 @@ namespace Solbevio.Combat
                 if ((m_ownedByPlayer && m_combatArena.enemy == null) ||
                     (!OwnedByPlayer && m_combatArena.allies.Count == 0))
                 {
-                    m_combatArena.AppearDisappearAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Disappear);
+                    m_combatArena.AppearDisappearAnimation.PlayAnimations(ObjectAnimationBehaviour.AnimationType.EXIT);
                     Singleton<InstantiatorManager>.Instance.Destroy(m_combatArena, m_combatArena.gameObject, m_disappearArenaTiming);
                     m_animatingDefeat = false;
                 }
@@ -849,9 +849,9 @@ namespace Solbevio.Combat
         private IEnumerator PrepareAttackCoroutine()
         {
             if (OwnedByPlayer)
-                m_leanToAttackLeftSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear);
+                m_leanToAttackLeftSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
             else
-                m_leanToAttackRightSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear);
+                m_leanToAttackRightSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
 
             float l_elapsedTime = 0;
 
@@ -973,9 +973,9 @@ namespace Solbevio.Combat
         private void AnimateAttackReturn()
         {
             if (OwnedByPlayer)
-                m_leanBackFromAttackLeftSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear);
+                m_leanBackFromAttackLeftSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
             else
-                m_leanBackFromAttackRightSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear);
+                m_leanBackFromAttackRightSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
 
             StartCoroutine(AttackReturnCoroutine());
         }
@@ -983,9 +983,9 @@ namespace Solbevio.Combat
         private IEnumerator AttackReturnCoroutine()
         {
             if (OwnedByPlayer)
-                m_leanBackFromAttackLeftSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear);
+                m_leanBackFromAttackLeftSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
             else
-                m_leanBackFromAttackRightSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear);
+                m_leanBackFromAttackRightSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY);
 
             float l_elapsedTime = 0;
 
@@ -1236,9 +1236,9 @@ namespace Solbevio.Combat
 
             m_isReceivingDamage = true;
             if (OwnedByPlayer)
-                m_receiveAttackLeftSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear, () => m_isReceivingDamage = false);
+                m_receiveAttackLeftSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () => m_isReceivingDamage = false);
             else
-                m_receiveAttackRightSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear, () => m_isReceivingDamage = false);
+                m_receiveAttackRightSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () => m_isReceivingDamage = false);
 
             // Health never goes below zero. Knock-out is detected further down by an exact
             // comparison with 0.
@@ -1601,7 +1601,7 @@ namespace Solbevio.Combat
                 {
                     OnDefeat?.Invoke(this);
                     m_audioPlayer.Play(CardAudioID.KNOCKOUT_SEQUENCE);
-                    m_defeatRightSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear,
+                    m_defeatRightSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY,
                         new List<DelayedAction> { new()
                         {
                             action = () =>
@@ -1619,7 +1619,7 @@ namespace Solbevio.Combat
 
                 m_audioPlayer.Play(CardAudioID.KNOCKOUT_SEQUENCE);
                 OnDefeat?.Invoke(this);
-                m_defeatRightSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear, () =>
+                m_defeatRightSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY, () =>
                 {
                     if (m_card.CardBehavior.Config is StackaCardDataConfig)
                     {
@@ -1654,7 +1654,7 @@ namespace Solbevio.Combat
                 else
                     m_audioPlayer.Play(CardAudioID.KNOCKOUT_SEQUENCE_PLAYER);
 
-                m_defeatLeftSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.Appear,
+                m_defeatLeftSideAnim.PlayAnimations(ObjectAnimationBehaviour.AnimationType.ENTRY,
                 new List<DelayedAction> { new()
                 {
                     action=()=>

@@ -335,7 +335,7 @@ namespace Solbevio
             // Only the first card in the set-free slot is considered.
             l_setFreeCard = m_setFreeSlot.CardsGOs[0].Item1;
             // Cards whose config forbids it are bounced back at once without a prompt.
-            if (l_setFreeCard.CardBehavior.Config.PreventSetFree)
+            if (l_setFreeCard.CardBehavior.Config is BattleCardDataConfig { PreventSetFree: true })
             {
                 CancelSetFree();
                 return;
