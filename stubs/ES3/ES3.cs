@@ -21,7 +21,7 @@ public static class ES3
         TypeNameHandling = TypeNameHandling.Auto,
         ObjectCreationHandling = ObjectCreationHandling.Replace,
         ContractResolver = new UnityContractResolver(),
-        Converters = { new UnityObjectConverter() },
+        Converters = { new UnityObjectConverter(), new ObjectKeyDictionaryConverter() },
     });
 
     public static void Save<T>(string key, T value) => Save(key, value, DefaultFilePath);
@@ -166,6 +166,41 @@ public static class ES3
         }
     }
 
+    // A dictionary keyed by assets is written as [id, value] pairs, since JSON keys are text.
+    private class ObjectKeyDictionaryConverter : JsonConverter
+    {
+        public override bool CanConvert(Type objectType) =>
+            objectType.IsGenericType && objectType.GetGenericTypeDefinition() == typeof(Dictionary<,>) && typeof(UnityEngine.Object).IsAssignableFrom(objectType.GetGenericArguments()[0]);
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            writer.WriteStartArray();
+            foreach (System.Collections.DictionaryEntry l_entry in (System.Collections.IDictionary)value)
+            {
+                writer.WriteStartArray();
+                writer.WriteValue(ES3ReferenceMgrBase.Current.Add((UnityEngine.Object)l_entry.Key));
+                serializer.Serialize(writer, l_entry.Value, value.GetType().GetGenericArguments()[1]);
+                writer.WriteEndArray();
+            }
+            writer.WriteEndArray();
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            if (reader.TokenType == JsonToken.Null)
+                return null;
+            System.Collections.IDictionary l_dictionary = (System.Collections.IDictionary)Activator.CreateInstance(objectType);
+            Type l_valueType = objectType.GetGenericArguments()[1];
+            foreach (JToken l_pair in JArray.Load(reader))
+            {
+                UnityEngine.Object l_key = ES3ReferenceMgrBase.Current.Get((long)l_pair[0]);
+                if (l_key != null)
+                    l_dictionary[l_key] = l_pair[1].ToObject(l_valueType, serializer);
+            }
+            return l_dictionary;
+        }
+    }
+
     // As Unity serializes: public fields and [SerializeField] private fields, and properties with a public setter; Unity's structs (Vector3, Color…) by their fields only.
     // Private fields marked [ES3Serializable], or with the game's own save mark (an attribute named SaveSerializable), are written too.
     private class UnityContractResolver : DefaultContractResolver
@@ -174,7 +209,7 @@ public static class ES3
         {
             List<MemberInfo> l_members = base.GetSerializableMembers(objectType);
             bool l_unityStruct = objectType.IsValueType && objectType.Namespace == "UnityEngine";
-            l_members.RemoveAll(m => m is PropertyInfo l_property && (l_unityStruct || l_property.GetSetMethod() == null));
+            l_members.RemoveAll(m => m is PropertyInfo l_property && (l_unityStruct || l_property.GetSetMethod() == null) || m is FieldInfo l_field && typeof(Delegate).IsAssignableFrom(l_field.FieldType));
             for (Type l_type = objectType; l_type != null && l_type != typeof(object); l_type = l_type.BaseType)
             {
                 foreach (FieldInfo l_field in l_type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

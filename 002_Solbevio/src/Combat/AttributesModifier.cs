@@ -206,9 +206,9 @@ namespace Solbevio.Combat
             while (l_enumerator.MoveNext())
             {
                 // Each entry overwrites the previous one, so with several setters only the last
-                // one enumerated wins, and dictionary order decides which. This line also assigns
-                // the stored instance itself rather than a copy.
-                m_attributesSetter = l_enumerator.Current.Value;
+                // one enumerated wins, and dictionary order decides which. A copy is kept, so the
+                // reset above does not wipe the stored setter.
+                m_attributesSetter = new Attributes(l_enumerator.Current.Value);
             }
         }
 
