@@ -22,6 +22,8 @@ namespace UnityEngine
     {
         private List<Keyframe> m_keys = new List<Keyframe>();
 
+        public AnimationCurve() { }
+
         public AnimationCurve(params Keyframe[] p_keys) { keys = p_keys; }
 
         public Keyframe[] keys

@@ -102,7 +102,7 @@ namespace UnityEngine
             foreach (GameObject l_go in s_objects)
             {
                 if (l_go.m_destroyed || (!p_includeInactive && !l_go.activeInHierarchy)) continue;
-                if (l_go is T l_goT) { l_found.Add(l_goT); continue; }
+                if (l_go is T l_goT) l_found.Add(l_goT);
                 foreach (Component l_c in l_go.m_components)
                     if (l_c is T l_t && !l_c.m_destroyed) l_found.Add(l_t);
             }
