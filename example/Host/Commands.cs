@@ -1,0 +1,198 @@
+// The host's part: typed input lines, fed to the engine stand-in as the player's keys, pointer and waits.
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+
+namespace Solbevio.Example.Host
+{
+    public static class Commands
+    {
+        private const string HELP = "commands: show | key <name> | press <path> | release <path> | move <x> <y> | move-screen <x> <y> | "
+            + "click <x> <y> | click <UI object name or path> | drag <x1> <y1> <x2> <y2> | wait <seconds> | frames <n> | load <scene> | quit";
+
+        private static Vector2 s_screen = new Vector2(Screen.width / 2f, Screen.height / 2f);
+
+        /// <summary>
+        /// Runs the lines until the input ends, "quit", or the game asks to quit.
+        /// </summary>
+        public static void Run(TextReader p_in, TextWriter p_out)
+        {
+            string l_line;
+            while (!Application.QuitRequested && (l_line = p_in.ReadLine()) != null)
+            {
+                l_line = l_line.Trim();
+                if (l_line.Length == 0 || l_line.StartsWith("#"))
+                {
+                    continue;
+                }
+                p_out.WriteLine("> " + l_line);
+                if (!Execute(l_line, p_out))
+                {
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// One command; false after "quit".
+        /// </summary>
+        public static bool Execute(string p_line, TextWriter p_out)
+        {
+            string[] l_args = p_line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            string l_rest = p_line.Substring(l_args[0].Length).Trim();
+            try
+            {
+                switch (l_args[0].ToLowerInvariant())
+                {
+                    case "show":
+                        ScreenPrinter.Print(p_out);
+                        break;
+                    case "key":
+                        InputHost.Press(l_rest);
+                        EngineLoop.Frames(2);
+                        InputHost.Release(l_rest);
+                        EngineLoop.Frames(2);
+                        break;
+                    case "press":
+                        InputHost.Press(l_rest);
+                        EngineLoop.Frames(1);
+                        break;
+                    case "release":
+                        InputHost.Release(l_rest);
+                        EngineLoop.Frames(1);
+                        break;
+                    case "move":
+                        MoveScreen(WorldToScreen(Num(l_args, 1), Num(l_args, 2)));
+                        EngineLoop.Frames(1);
+                        break;
+                    case "move-screen":
+                        MoveScreen(new Vector2(Num(l_args, 1), Num(l_args, 2)));
+                        EngineLoop.Frames(1);
+                        break;
+                    case "click":
+                        if (l_args.Length == 3 && IsNum(l_args[1]) && IsNum(l_args[2]))
+                        {
+                            ClickWorld(Num(l_args, 1), Num(l_args, 2));
+                        }
+                        else
+                        {
+                            ClickUI(l_rest, p_out);
+                        }
+                        break;
+                    case "drag":
+                        Drag(WorldToScreen(Num(l_args, 1), Num(l_args, 2)), WorldToScreen(Num(l_args, 3), Num(l_args, 4)));
+                        break;
+                    case "wait":
+                        EngineLoop.RunSeconds(Num(l_args, 1));
+                        break;
+                    case "frames":
+                        EngineLoop.Frames((int)Num(l_args, 1));
+                        break;
+                    case "load":
+                        UnityEngine.SceneManagement.SceneManager.LoadScene(l_rest);
+                        EngineLoop.Frames(2);
+                        break;
+                    case "quit":
+                        return false;
+                    default:
+                        p_out.WriteLine(HELP);
+                        break;
+                }
+            }
+            catch (Exception l_e) when (l_e is ArgumentException || l_e is FormatException || l_e is IndexOutOfRangeException)
+            {
+                p_out.WriteLine("! " + l_e.Message);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// A world position on the screen, through the main camera (the screen's middle when there is none).
+        /// </summary>
+        public static Vector2 WorldToScreen(float p_x, float p_y)
+        {
+            Camera l_camera = Camera.main;
+            if (l_camera == null)
+            {
+                return new Vector2(Screen.width / 2f + p_x, Screen.height / 2f + p_y);
+            }
+            Vector3 l_screen = l_camera.WorldToScreenPoint(new Vector3(p_x, p_y, 0f));
+            return new Vector2(l_screen.x, l_screen.y);
+        }
+
+        // The pointer over the world: the UI event system sees no UI object under it.
+        private static void MoveScreen(Vector2 p_screen)
+        {
+            s_screen = p_screen;
+            InputHost.MovePointer(p_screen);
+            EventSystem.current?.PointerMove(null, p_screen);
+        }
+
+        private static void ClickWorld(float p_x, float p_y)
+        {
+            MoveScreen(WorldToScreen(p_x, p_y));
+            EngineLoop.Frames(1);
+            EventSystem.current?.PointerDown(PointerEventData.InputButton.Left);
+            InputHost.Press("<Mouse>/leftButton");
+            EngineLoop.Frames(2);
+            EventSystem.current?.PointerUp(PointerEventData.InputButton.Left);
+            InputHost.Release("<Mouse>/leftButton");
+            EngineLoop.Frames(2);
+        }
+
+        // A click onto a UI object through the event system: its pointer handlers (a Button's onClick) run.
+        private static void ClickUI(string p_target, TextWriter p_out)
+        {
+            GameObject l_target = SceneWiring.Find(p_target);
+            if (l_target == null || !l_target.activeInHierarchy)
+            {
+                p_out.WriteLine("! no active object '" + p_target + "'");
+                return;
+            }
+            EventSystem l_events = EventSystem.current;
+            if (l_events == null)
+            {
+                p_out.WriteLine("! no EventSystem");
+                return;
+            }
+            l_events.PointerMove(l_target, s_screen);
+            EngineLoop.Frames(1);
+            l_events.PointerDown(PointerEventData.InputButton.Left);
+            EngineLoop.Frames(1);
+            l_events.PointerUp(PointerEventData.InputButton.Left);
+            EngineLoop.Frames(2);
+        }
+
+        // Cards are dragged by holding the button and moving over several frames.
+        private static void Drag(Vector2 p_from, Vector2 p_to)
+        {
+            const int STEPS = 10;
+            MoveScreen(p_from);
+            EngineLoop.Frames(1);
+            InputHost.Press("<Mouse>/leftButton");
+            EngineLoop.Frames(3);
+            for (int i = 1; i <= STEPS; i++)
+            {
+                MoveScreen(Vector2.Lerp(p_from, p_to, i / (float)STEPS));
+                EngineLoop.Frames(1);
+            }
+            EngineLoop.Frames(2);
+            InputHost.Release("<Mouse>/leftButton");
+            EngineLoop.Frames(3);
+        }
+
+        private static bool IsNum(string p_s) => float.TryParse(p_s, NumberStyles.Float, CultureInfo.InvariantCulture, out _);
+
+        private static float Num(string[] p_args, int p_index)
+        {
+            if (p_index >= p_args.Length)
+            {
+                throw new ArgumentException("missing argument " + p_index + " for '" + p_args[0] + "'");
+            }
+            return float.Parse(p_args[p_index], NumberStyles.Float, CultureInfo.InvariantCulture);
+        }
+    }
+}

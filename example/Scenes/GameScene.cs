@@ -1,0 +1,573 @@
+// The host's part: the "Game" scene: the objects that the scene holds (camera, boards, the managers and the UI
+// screens), their serialized references and data, activated once wired so that Awake reads set fields.
+using System.Collections.Generic;
+using Solbevio.Example.Host;
+using UnityEngine;
+
+namespace Solbevio.Example.Scenes
+{
+    public static class GameScene
+    {
+        public const string NAME = "Game";
+
+        private static readonly string[] MANAGERS =
+        {
+            // The save handler (kept from the menu), the event system, camera, audio and input come from the menu's
+            // builders; the others first: the later ones find them in their Awake.
+            "ManagersNotifier", "InstantiatorManager", "GameDataManager", "GameTime", "DayNightCycle",
+            "QueueManager", "LocalizationManager", "ItemConfigsLocalizationManager", "InputSpriteMatcher",
+            "CardRarityManager", "AbilityCooldownManager", "SootDestructionCooldownManager", "StatusEffectCooldownManager",
+            "CardCreator", "CardsInBoardManager", "CardTaskManager", "DraggableManager", "TeamManager", "InfoCardsManager",
+            "RouteMechanicsManager", "SootManager", "CameraBehaviour", "CameraMoveEnabler", "ExplorationManager",
+            "ExplorationMapManager", "MissionManager", "EventsManager", "BadgesManager", "AchievementsManager",
+            "TutorialManager", "GameManager", "BoardManager",
+        };
+
+        private static readonly string[] UI_MANAGERS =
+        {
+            "UIManager", "UIScreenFade", "Prompt", "ScreenText", "GameUINavigationManager", "DayNightVisualManager",
+            "PackStoreNavigationBehavior",
+        };
+
+        private static readonly Dictionary<string, Component> s_parts = new Dictionary<string, Component>();
+
+        public static Component Part(string p_type) => s_parts.TryGetValue(p_type, out Component l_c) ? l_c : null;
+
+        public static void Build()
+        {
+            if (Assets.Loaded.Count == 0)
+            {
+                Assets.LoadAll(Assets.DataDir);
+            }
+            Prefabs.Build();
+            s_parts.Clear();
+
+            MenuScene.BuildPersistent();
+            MenuScene.BuildBasics(NAME);
+            Camera l_cam = Camera.main;
+
+            GameObject l_root = SceneWiring.NewObject("Game");
+
+            GameObject l_boards = SceneWiring.Child("Boards", l_root.transform, false);
+            Component l_hub = Board(l_boards, "HubBoard", new Vector3(0f, 0f, 0f));
+            Component l_routeA = Board(l_boards, "RouteBoardA", new Vector3(100f, 0f, 0f));
+            Component l_routeB = Board(l_boards, "RouteBoardB", new Vector3(200f, 0f, 0f));
+
+            GameObject l_walls = SceneWiring.Child("GameStartWalls", l_root.transform, false);
+            GameObject l_initializerGo = SceneWiring.Child("GameInitializer", l_root.transform, false);
+            Component l_initializer = SceneWiring.Add(l_initializerGo, "GameInitializer");
+
+            GameObject l_canvas = SceneWiring.Child("Canvas", l_root.transform, true);
+            l_canvas.AddComponent<Canvas>();
+            GameObject l_worldCanvas = SceneWiring.Child("WorldCanvas", l_root.transform, true);
+            l_worldCanvas.AddComponent<Canvas>();
+            foreach (string l_type in UI_MANAGERS)
+            {
+                Manager(l_canvas.transform, l_type, true);
+            }
+
+            GameObject l_managers = SceneWiring.Child("Managers", l_root.transform, false);
+            foreach (string l_type in MANAGERS)
+            {
+                Manager(l_managers.transform, l_type, false);
+            }
+            SceneWiring.Add(SceneWiring.Child("TrainerBattleAnimator", l_root.transform, false), "TrainerBattleAnimator");
+
+            // References between the scene's own objects.
+            Component l_board = Part("BoardManager");
+            SceneWiring.Set(l_board, "m_gameInitializer", l_initializer);
+            SceneWiring.Set(l_board, "m_hubBoard", l_hub);
+            SceneWiring.Set(l_board, "m_routeBoardA", l_routeA);
+            SceneWiring.Set(l_board, "m_routeBoardB", l_routeB);
+            SceneWiring.Set(Part("TutorialManager"), "m_gameInitializer", l_initializer);
+            SceneWiring.Set(Part("CameraBehaviour"), "m_mainCamera", l_cam);
+            SceneWiring.Set(l_initializer, "m_gameStartWalls", l_walls);
+            SceneWiring.Set(Part("UIManager"), "m_mainCanvasRectTransform", l_canvas.transform);
+            SceneWiring.Set(Part("UIManager"), "m_worldCanvasRectTransform", l_worldCanvas.transform);
+
+            SetPrefabs();
+            SetDesign(l_initializer);
+            GameData.SetScene(l_initializer);
+
+            SceneWiring.AutoWire(l_root);
+            GameData.FillSettings(l_root);
+            GameData.SetScreens(l_root);
+            OneOfEachScreen(l_root);
+            FadeParts();
+            Walls(l_hub);
+            Walls(l_routeA);
+            Walls(l_routeB);
+            ExplorationMap(l_root);
+            GameData.Materials(l_root);
+
+            l_root.SetActive(true);
+        }
+
+        /// <summary>
+        /// The scene holds each of UIManager's screens once: a reference that AutoWire met elsewhere first and made a
+        /// second one for points at UIManager's, and the copy goes. The menu's screen is not in this scene.
+        /// </summary>
+        private static void OneOfEachScreen(GameObject p_root)
+        {
+            Component l_ui = Part("UIManager");
+            Dictionary<System.Type, Component> l_screens = new Dictionary<System.Type, Component>();
+            foreach (System.Reflection.FieldInfo l_field in l_ui.GetType().GetFields(DECLARED))
+            {
+                if (l_field.GetValue(l_ui) is Component l_screen && l_screen != null && !(l_screen is Transform) && l_screen.GetType().Namespace == "Solbevio.UI")
+                {
+                    l_screens[l_screen.GetType()] = l_screen;
+                }
+            }
+            List<GameObject> l_copies = new List<GameObject>();
+            foreach (Component l_component in p_root.GetComponentsInChildren<Component>(true))
+            {
+                for (System.Type l_t = l_component.GetType(); l_t != null && l_t.Assembly != typeof(Component).Assembly; l_t = l_t.BaseType)
+                {
+                    foreach (System.Reflection.FieldInfo l_field in l_t.GetFields(DECLARED))
+                    {
+                        if (!(l_field.GetValue(l_component) is Component l_value) || l_value == null)
+                        {
+                            continue;
+                        }
+                        if (l_value.GetType().Name == "MenuUI")
+                        {
+                            l_field.SetValue(l_component, null);
+                            l_copies.Add(l_value.gameObject);
+                        }
+                        else if (l_screens.TryGetValue(l_value.GetType(), out Component l_one) && l_one != l_value && l_component != l_ui)
+                        {
+                            l_field.SetValue(l_component, l_one);
+                            l_copies.Add(l_value.gameObject);
+                        }
+                    }
+                }
+            }
+            foreach (GameObject l_copy in l_copies)
+            {
+                if (l_copy != null)
+                {
+                    Object.DestroyImmediate(l_copy);
+                }
+            }
+        }
+
+        private const System.Reflection.BindingFlags DECLARED = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+            | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+
+        // The fade's text, loading image and autosave text are parts of the fade image, so they go with it.
+        private static void FadeParts()
+        {
+            Component l_fade = Part("UIScreenFade");
+            Component l_image = SceneWiring.Get<Component>(l_fade, "m_fadeImage");
+            if (l_image == null)
+            {
+                return;
+            }
+            foreach (string l_field in new[] { "m_text", "m_loadingImage", "m_autoSaveText" })
+            {
+                object l_part = SceneWiring.Get(l_fade, l_field);
+                Transform l_t = l_part is GameObject l_go ? l_go.transform : (l_part as Component)?.transform;
+                l_t?.SetParent(l_image.transform, false);
+            }
+        }
+
+        /// <summary>
+        /// The first live component of that type under the root (the screens that AutoWire made).
+        /// </summary>
+        public static Component Find(GameObject p_root, string p_type)
+        {
+            System.Type l_type = Assets.FindType(p_type);
+            foreach (Component l_c in p_root.GetComponentsInChildren<Component>(true))
+            {
+                if (l_type != null && l_type.IsInstanceOfType(l_c))
+                {
+                    return l_c;
+                }
+            }
+            return null;
+        }
+
+        private static Component Manager(Transform p_parent, string p_type, bool p_ui)
+        {
+            GameObject l_go = SceneWiring.Child(p_type, p_parent, p_ui);
+            Component l_component = SceneWiring.Add(l_go, p_type);
+            if (l_component != null)
+            {
+                s_parts[p_type] = l_component;
+            }
+            return l_component;
+        }
+
+        private static Component Board(GameObject p_parent, string p_name, Vector3 p_position)
+        {
+            GameObject l_go = SceneWiring.Child(p_name, p_parent.transform, false);
+            l_go.transform.position = p_position;
+            return SceneWiring.Add(l_go, "Board");
+        }
+
+        // The walls that AutoWire made for a board: tagged and layered as the push code reads them.
+        private static void Walls(Component p_board)
+        {
+            foreach (string l_field in new[] { "m_leftWall", "m_rightWall", "m_topWall", "m_bottomWall" })
+            {
+                if (SceneWiring.Get(p_board, l_field) is BoxCollider2D l_wall)
+                {
+                    l_wall.gameObject.tag = "Wall";
+                    l_wall.gameObject.layer = LayerMask.NameToLayer("Wall");
+                }
+            }
+        }
+
+        private static void SetPrefabs()
+        {
+            Component l_creator = Part("CardCreator");
+            SceneWiring.Set(l_creator, "m_cardPrefab", Prefabs.Get<Solbevio.Cards.Card>("PRF_Card"));
+            SceneWiring.Set(l_creator, "m_battleCardPrefab", Prefabs.Get<Solbevio.Cards.Card>("PRF_BattleCard"));
+            SceneWiring.Set(l_creator, "m_stackaCardPrefab", Prefabs.Get<Solbevio.Cards.Card>("PRF_StackaCard"));
+            SceneWiring.Set(l_creator, "m_packPrefab", Prefabs.Get<Solbevio.Cards.Pack>("PRF_Pack"));
+            SceneWiring.Set(l_creator, "m_tentPrefab", Prefabs.Get<Solbevio.Cards.Tent>("PRF_Tent"));
+            SceneWiring.Set(l_creator, "m_housePrefab", Prefabs.Get<Solbevio.Cards.TeamMemberHouse>("PRF_House"));
+            SceneWiring.Set(l_creator, "m_routeBlockPrefab", Prefabs.Get<Solbevio.Cards.RouteBlock>("PRF_RouteBlock"));
+            SceneWiring.Set(l_creator, "m_trainerPrefab", Prefabs.Get<Solbevio.Cards.Trainer>("PRF_Trainer"));
+            SceneWiring.Set(l_creator, "m_traderPrefab", Prefabs.Get<Solbevio.Cards.Trader>("PRF_Trader"));
+            SceneWiring.Set(l_creator, "m_gymPrefab", Prefabs.Get<Solbevio.Cards.Trainer>("PRF_Gym"));
+            SceneWiring.Set(l_creator, "m_missionPrefab", Prefabs.Get<Solbevio.Cards.Mission>("PRF_Mission"));
+            SceneWiring.Set(l_creator, "m_equipmentPrefab", Prefabs.Get<Solbevio.Cards.Equipment>("PRF_Equipment"));
+            SceneWiring.Set(l_creator, "m_storagePrefab", Prefabs.Get<Solbevio.Cards.Storage>("PRF_Storage"));
+            SceneWiring.Set(l_creator, "m_radioComponentPrefab", Prefabs.Get<Solbevio.Cards.RadioComponent>("PRF_Radio"));
+            Component l_tasks = Part("CardTaskManager");
+            SceneWiring.Set(l_tasks, "m_cardTaskPrefab", Prefabs.Get<Solbevio.Cards.CardTask>("PRF_CardTask"));
+            SceneWiring.Set(l_tasks, "m_captureTaskPrefab", Prefabs.Get<Solbevio.Cards.CaptureTask>("PRF_CaptureTask"));
+        }
+
+        // The intro's layout on the hub board, and the camera's.
+        private static void SetDesign(Component p_initializer)
+        {
+            SceneWiring.Set(p_initializer, "m_introProfessorPosition", new Vector3(0f, -2.5f, 0f));
+            SceneWiring.Set(p_initializer, "m_introTrainerYPosition", 1.5f);
+            SceneWiring.Set(p_initializer, "m_houseCardPosition", new Vector3(0f, -2.5f, 0f));
+            SceneWiring.Set(p_initializer, "m_professorCardPosition", new Vector3(-4f, 2f, 0f));
+            SceneWiring.Set(p_initializer, "m_trainerCardPosition", new Vector3(-2f, 2f, 0f));
+            SceneWiring.Set(p_initializer, "m_trainerCardsSpan", 4f);
+            SceneWiring.Set(p_initializer, "m_packPosition", new Vector3(3f, -2.5f, 0f));
+            SceneWiring.Set(p_initializer, "m_cameraPosition", new Vector3(0f, 0f, 0f));
+            SceneWiring.Set(p_initializer, "m_cameraOrthoSize", 5f);
+            SceneWiring.Set(p_initializer, "m_solbevioCardsSpan", 4f);
+
+            Component l_camera = Part("CameraBehaviour");
+            SceneWiring.Set(l_camera, "m_minOrthoSize", 3f);
+            SceneWiring.Set(l_camera, "m_maxOrthoSize", 8f);
+            SceneWiring.Set(l_camera, "m_mapMinOrthoSize", 3f);
+            SceneWiring.Set(l_camera, "m_focusObjectTime", 0.5f);
+            SceneWiring.Set(l_camera, "m_zoomAnimationDuration", 0.3f);
+            SceneWiring.Set(l_camera, "m_moveLerpIntensity", 10f);
+            SceneWiring.Set(l_camera, "m_focusCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+
+            Component l_creator = Part("CardCreator");
+            SceneWiring.Set(l_creator, "m_autoStackRange", 1f);
+        }
+
+        // The exploration map: the hub point and one route point, joined by a route.
+        private static void ExplorationMap(GameObject p_root)
+        {
+            Component l_map = Part("ExplorationMapManager");
+            if (l_map == null)
+            {
+                return;
+            }
+            GameObject l_panel = SceneWiring.Get<GameObject>(l_map, "m_mapPanel");
+            Transform l_parent = l_panel != null ? l_panel.transform : l_map.transform;
+            List<string> l_routes = GameData.MapRoutes;
+            System.Type l_pointType = Assets.FindType("ExplorationPointBehaviour");
+            System.Type l_listType = typeof(List<>).MakeGenericType(l_pointType);
+            System.Collections.IList l_points = (System.Collections.IList)System.Activator.CreateInstance(l_listType);
+            for (int i = 0; i < l_routes.Count; i++)
+            {
+                GameObject l_go = SceneWiring.NewObject("Point_" + l_routes[i], l_parent);
+                l_go.transform.localPosition = new Vector3(i * 3f, 0f, 0f);
+                l_go.AddComponent<CircleCollider2D>();
+                Component l_point = l_go.AddComponent(l_pointType);
+                SceneWiring.Set(l_point, "m_routeDataConfig", GameData.Asset(typeof(Solbevio.SO.RouteDataConfig), l_routes[i]));
+                SceneWiring.Set(l_point, "m_hubRouteConfig", GameData.Asset(typeof(Solbevio.SO.RouteDataConfig), l_routes[0]));
+                SceneWiring.AutoWire(l_go);
+                l_go.SetActive(true);
+                l_points.Add(l_point);
+            }
+            for (int i = 0; i < l_points.Count; i++)
+            {
+                System.Collections.IList l_connected = (System.Collections.IList)System.Activator.CreateInstance(l_listType);
+                for (int j = 0; j < l_points.Count; j++)
+                {
+                    if (j != i)
+                    {
+                        l_connected.Add(l_points[j]);
+                    }
+                }
+                SceneWiring.Set(l_points[i], "ConnectedPoints", l_connected);
+            }
+            SceneWiring.Set(l_map, "m_points", l_points);
+        }
+    }
+}
+
+namespace Solbevio.Example.Scenes
+{
+    /// <summary>
+    /// Which assets of data/ the Game scene's objects hold: by name where the scene picks one, and every settings
+    /// asset of a type that data/ has only one of.
+    /// </summary>
+    public static class GameData
+    {
+        private const System.Reflection.BindingFlags DECLARED = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+            | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+
+        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1" };
+
+        public static T Get<T>(string p_name) where T : ScriptableObject => (T)Asset(typeof(T), p_name);
+
+        public static ScriptableObject Asset(System.Type p_type, string p_name)
+        {
+            foreach (ScriptableObject l_asset in Assets.Loaded)
+            {
+                if (l_asset.name == p_name && p_type.IsInstanceOfType(l_asset))
+                {
+                    return l_asset;
+                }
+            }
+            Debug.LogWarning("GameData: no " + p_type.Name + " '" + p_name + "' in data/.");
+            return null;
+        }
+
+        /// <summary>
+        /// Sets a field to the named asset (of the field's type), or to a list of them.
+        /// </summary>
+        public static void Ref(Component p_target, string p_field, params string[] p_names)
+        {
+            System.Reflection.FieldInfo l_field = p_target == null ? null : Assets.FindField(p_target.GetType(), p_field);
+            if (l_field == null)
+            {
+                Debug.LogError("GameData: no field '" + p_field + "' in " + (p_target == null ? "null" : p_target.GetType().Name) + ".");
+                return;
+            }
+            System.Type l_type = l_field.FieldType;
+            if (l_type.IsGenericType && l_type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                System.Collections.IList l_list = (System.Collections.IList)System.Activator.CreateInstance(l_type);
+                foreach (string l_name in p_names)
+                {
+                    l_list.Add(Asset(l_type.GetGenericArguments()[0], l_name));
+                }
+                l_field.SetValue(p_target, l_list);
+                return;
+            }
+            l_field.SetValue(p_target, Asset(l_type, p_names[0]));
+        }
+
+        public static void SetScene(Component p_initializer)
+        {
+            Ref(p_initializer, "m_trainers", "CAT_Trainers");
+            Ref(p_initializer, "m_initialSolbevios", "CAT_InitialSolbevios");
+            Ref(p_initializer, "m_professor1Config", "CRD_Professor_Intro1");
+            Ref(p_initializer, "m_professor2Config", "CRD_Professor_Intro2");
+            Ref(p_initializer, "m_professor3Config", "CRD_Professor_Intro3");
+            Ref(p_initializer, "m_professor4Config", "CRD_Professor_Intro4");
+            Ref(p_initializer, "m_gameProfessorCard", "CRD_Professor");
+            Ref(p_initializer, "m_hpSkewerConfig", "CRD_HpSkewer");
+            Ref(p_initializer, "m_itemsToEndTaskTutorial", "CRD_Berry", "CRD_Wood");
+            Ref(p_initializer, "m_houseCardDataConfig", "CRD_House");
+            Ref(p_initializer, "m_tutorialPackConfig", "PCK_Tutorial");
+            Ref(p_initializer, "m_initialPackConfig", "PCK_Initial");
+
+            Ref(GameScene.Part("BoardManager"), "m_hubRoute", "RTE_Hub");
+            Component l_exploration = GameScene.Part("ExplorationManager");
+            Ref(l_exploration, "m_hubRoute", "RTE_Hub");
+            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1");
+
+            Component l_tutorial = GameScene.Part("TutorialManager");
+            Ref(l_tutorial, "m_introSteps", "TUT_Intro_Welcome");
+            Ref(l_tutorial, "m_trainerChoiceStep", "TUT_Intro_TrainerChoice");
+            Ref(l_tutorial, "m_solbevioChoiceStep", "TUT_Intro_SolbevioChoice");
+            Ref(l_tutorial, "m_sellStoreConfig", "STR_Sell");
+            Ref(l_tutorial, "m_dawnOfAdventureConfig", "STR_DawnOfAdventure");
+            SceneWiring.Set(l_tutorial, "m_allUnblocked", Blocks(false));
+            SceneWiring.Set(l_tutorial, "currentBlocks", Blocks(false));
+
+            Component l_creator = GameScene.Part("CardCreator");
+            Ref(l_creator, "m_moneyCard", "CRD_Coin");
+            Ref(l_creator, "m_moneyCards", "CRD_Coin");
+            Ref(l_creator, "m_firstPackIdeaCard", "CRD_Idea_HpSkewer");
+            Ref(l_creator, "m_missionCard", "CRD_Mission");
+            Ref(l_creator, "m_cardBaseEnemy", "CBS_Red");
+
+            Ref(GameScene.Part("MissionManager"), "m_firstMissionRewardConfig", "MIS_FirstMission");
+
+            // The scene's texts (terms of data/Localization/terms.json).
+            Component l_fade = GameScene.Part("UIScreenFade");
+            Text(l_fade, "m_loadingText", "UI/Loading");
+            Text(l_fade, "m_clickToContinueText", "UI/PressAnyButton");
+            Component l_game = GameScene.Part("GameManager");
+            Text(l_game, "m_yesText", "UI/Yes");
+            Text(l_game, "m_notText", "UI/No");
+            Text(l_game, "m_saveErrorText", "UI/SaveError");
+            Component l_creator2 = GameScene.Part("CardCreator");
+            SceneWiring.Set(l_creator2, "m_newWildSolbevioDescription", "Cards/WildSolbevio/Description");
+        }
+
+        /// <summary>
+        /// The screens' and other parts' data that the scene picks by name.
+        /// </summary>
+        public static void SetScreens(GameObject p_root)
+        {
+            Component l_stackpedia = GameScene.Find(p_root, "Stackpedia");
+            if (l_stackpedia != null)
+            {
+                Ref(l_stackpedia, "m_initialSolbevios", "CAT_InitialSolbevios");
+            }
+            Ref(GameScene.Part("ItemConfigsLocalizationManager"), "m_trainerCards", "CRD_Trainer_1", "CRD_Trainer_2", "CRD_Trainer_3");
+            Component l_options = GameScene.Find(p_root, "OptionsUI");
+            if (l_options != null)
+            {
+                Ref(l_options, "m_comicoMasterFont", "FNT_Comico");
+                Ref(l_options, "m_patrickMasterFont", "FNT_Patrick");
+                SceneWiring.Set(l_options, "m_comicoFontTypeArray", new[] { Get<TMPro.TMP_FontAsset>("FNT_Comico_1"), Get<TMPro.TMP_FontAsset>("FNT_Comico_2") });
+                SceneWiring.Set(l_options, "m_patrickFontTypeArray", new[] { Get<TMPro.TMP_FontAsset>("FNT_Patrick_1"), Get<TMPro.TMP_FontAsset>("FNT_Patrick_2") });
+            }
+            // The recipe book lists its entries from a first entry under the list (the others are copies of it).
+            Component l_recipes = GameScene.Find(p_root, "RecipesUI");
+            Transform l_entries = l_recipes == null ? null : SceneWiring.Get<Transform>(l_recipes, "m_recipeEntriesParent");
+            if (l_entries != null && l_entries.childCount == 0)
+            {
+                GameObject l_entryGo = SceneWiring.Child("RecipeEntry", l_entries);
+                Component l_entry = SceneWiring.Add(l_entryGo, "RecipeEntry");
+                SceneWiring.AutoWire(l_entryGo);
+                System.Collections.IList l_list = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(l_entry.GetType()));
+                l_list.Add(l_entry);
+                SceneWiring.Set(l_recipes, "m_recipeEntries", l_list);
+            }
+            Component l_stores = GameScene.Find(p_root, "StoresUI");
+            if (l_stores != null)
+            {
+                SceneWiring.Set(l_stores, "storePrefab", Prefabs.Get("PRF_StoreUI"));
+                // The carousel's six slot markers, left to right.
+                RectTransform[] l_slots = new RectTransform[6];
+                for (int i = 0; i < l_slots.Length; i++)
+                {
+                    l_slots[i] = (RectTransform)SceneWiring.Child("Slot" + i, l_stores.transform, true).transform;
+                    l_slots[i].localPosition = new Vector3((i - 2.5f) * 300f, 0f, 0f);
+                }
+                SceneWiring.Set(l_stores, "slotPositions", l_slots);
+            }
+            Component l_player = GameScene.Find(p_root, "ExplorationPlayerBehaviour");
+            if (l_player != null)
+            {
+                Ref(l_player, "m_maleTrainerConfig", "CRD_Trainer_2");
+                Ref(l_player, "m_femaleTrainerConfig", "CRD_Trainer_1");
+            }
+        }
+
+        /// <summary>
+        /// Sets a localized text field (I2's or the game's LocalizedString) to a term.
+        /// </summary>
+        public static void Text(Component p_target, string p_field, string p_term)
+        {
+            System.Reflection.FieldInfo l_field = p_target == null ? null : Assets.FindField(p_target.GetType(), p_field);
+            if (l_field == null)
+            {
+                Debug.LogError("GameData: no text field '" + p_field + "'.");
+                return;
+            }
+            l_field.SetValue(p_target, Assets.Convert(new Newtonsoft.Json.Linq.JValue(p_term), l_field.FieldType, p_field, null));
+        }
+
+        /// <summary>
+        /// A block set that sets every element, to the given blocked state.
+        /// </summary>
+        public static Solbevio.SO.BlockElements Blocks(bool p_blocked)
+        {
+            Solbevio.SO.BlockElements l_blocks = new Solbevio.SO.BlockElements();
+            foreach (System.Reflection.FieldInfo l_field in typeof(Solbevio.SO.BlockElements).GetFields(DECLARED))
+            {
+                if (l_field.FieldType != typeof(bool))
+                {
+                    continue;
+                }
+                bool l_isSetter = l_field.Name.StartsWith("<Set");
+                // The states read as "enabled" (accessible, on) except the card-hover block.
+                bool l_state = l_field.Name.StartsWith("<BlockCardHoverState") ? p_blocked : !p_blocked;
+                l_field.SetValue(l_blocks, l_isSetter || l_state);
+            }
+            return l_blocks;
+        }
+
+        /// <summary>
+        /// Fills each null reference to a settings asset (a ScriptableObject type of which data/ holds exactly one) on
+        /// the components under p_root; debug fields stay empty.
+        /// </summary>
+        public static void FillSettings(GameObject p_root)
+        {
+            foreach (Component l_component in p_root.GetComponentsInChildren<Component>(true))
+            {
+                for (System.Type l_t = l_component.GetType(); l_t != null && l_t.Assembly != typeof(Component).Assembly; l_t = l_t.BaseType)
+                {
+                    foreach (System.Reflection.FieldInfo l_field in l_t.GetFields(DECLARED))
+                    {
+                        if (!typeof(ScriptableObject).IsAssignableFrom(l_field.FieldType) || l_field.Name.ToLowerInvariant().Contains("debug")
+                            || (!l_field.IsPublic && !l_field.IsDefined(typeof(SerializeField), true)))
+                        {
+                            continue;
+                        }
+                        if (l_field.GetValue(l_component) is Object l_set && l_set != null)
+                        {
+                            continue;
+                        }
+                        ScriptableObject l_only = Only(l_field.FieldType);
+                        if (l_only != null)
+                        {
+                            l_field.SetValue(l_component, l_only);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gives each renderer without one a material of its own, as the renderers of a scene or prefab have.
+        /// </summary>
+        public static void Materials(GameObject p_root)
+        {
+            foreach (Renderer l_renderer in p_root.GetComponentsInChildren<Renderer>(true))
+            {
+                if (l_renderer.sharedMaterial == null)
+                {
+                    l_renderer.sharedMaterial = new Material((Shader)null) { name = "Placeholder" };
+                }
+            }
+            // A text's material is its font's, which every text in a scene has.
+            foreach (TMPro.TMP_Text l_text in p_root.GetComponentsInChildren<TMPro.TMP_Text>(true))
+            {
+                if (l_text.fontSharedMaterial == null)
+                {
+                    l_text.fontSharedMaterial = new Material((Shader)null) { name = "Placeholder Font Material" };
+                }
+            }
+        }
+
+        private static ScriptableObject Only(System.Type p_type)
+        {
+            ScriptableObject l_found = null;
+            foreach (ScriptableObject l_asset in Assets.Loaded)
+            {
+                if (!p_type.IsInstanceOfType(l_asset))
+                {
+                    continue;
+                }
+                if (l_found != null)
+                {
+                    return null;
+                }
+                l_found = l_asset;
+            }
+            return l_found;
+        }
+    }
+}

@@ -1,0 +1,326 @@
+// The host's part: the prefabs that the game instantiates (cards, packs, tasks, the parts that card tags add), built
+// as a prefab asset would hold them: inactive GameObject trees kept across scene loads, with their components and
+// children wired, the 2D colliders on the layers that the drag and stack code queries.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Solbevio.Cards;
+using Solbevio.Combat;
+using Solbevio.Example.Host;
+using UnityEngine;
+
+namespace Solbevio.Example.Scenes
+{
+    public static class Prefabs
+    {
+        /// <summary>
+        /// Card size in world units: the colliders that drag, stack and push test.
+        /// </summary>
+        private static readonly Vector2 CARD_SIZE = new Vector2(1.4f, 2f);
+
+        private const BindingFlags DECLARED = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        private static GameObject s_holder;
+        private static readonly Dictionary<string, GameObject> s_built = new Dictionary<string, GameObject>();
+
+        public static GameObject Get(string p_name) => s_built.TryGetValue(p_name, out GameObject l_go) ? l_go : null;
+
+        public static T Get<T>(string p_name) where T : Component => Get(p_name)?.GetComponent<T>();
+
+        /// <summary>
+        /// The named layers that the game's code asks for by name.
+        /// </summary>
+        public static void FillLayers()
+        {
+            SetLayer(8, "CardDrag");
+            SetLayer(9, "Drag");
+            SetLayer(10, "Card");
+            SetLayer(11, "Combat");
+            SetLayer(12, "Wall");
+        }
+
+        private static void SetLayer(int p_index, string p_name)
+        {
+            if (LayerMask.NameToLayer(p_name) < 0)
+            {
+                LayerMask.LayerNames[p_index] = p_name;
+            }
+        }
+
+        /// <summary>
+        /// Builds every prefab once (after the data is loaded) and registers each by name.
+        /// </summary>
+        public static void Build()
+        {
+            if (s_holder != null)
+            {
+                return;
+            }
+            FillLayers();
+            s_holder = new GameObject("Prefabs");
+            s_holder.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(s_holder);
+
+            Register("PRF_Card", MakeCard("PRF_Card", false));
+            Register("PRF_BattleCard", MakeCard("PRF_BattleCard", true));
+            Register("PRF_StackaCard", MakeCard("PRF_StackaCard", true));
+            Register("PRF_Pack", MakePack());
+            Register("PRF_Trainer", MakeSimple("PRF_Trainer", typeof(Trainer)));
+            Register("PRF_Gym", MakeSimple("PRF_Gym", typeof(Trainer)));
+            Register("PRF_Trader", MakeSimple("PRF_Trader", typeof(Trader)));
+            Register("PRF_House", MakeSimple("PRF_House", typeof(TeamMemberHouse)));
+            Register("PRF_RouteBlock", MakeSimple("PRF_RouteBlock", typeof(RouteBlock)));
+            Register("PRF_Mission", MakeSimple("PRF_Mission", typeof(Mission)));
+            Register("PRF_Equipment", MakeSimple("PRF_Equipment", typeof(Equipment)));
+            Register("PRF_Storage", MakeSimple("PRF_Storage", typeof(Storage)));
+            Register("PRF_Radio", MakeSimple("PRF_Radio", typeof(RadioComponent)));
+            Register("PRF_Tent", MakeSimple("PRF_Tent", typeof(Tent)));
+            Register("PRF_CardTask", MakeSimple("PRF_CardTask", typeof(CardTask), true));
+            GameData.Ref(Get<CardTask>("PRF_CardTask"), "m_missionCardDataConfig", "CRD_Mission");
+            Register("PRF_CaptureTask", MakeSimple("PRF_CaptureTask", typeof(CaptureTask), true));
+            Register("PRF_CombatArena", MakeArena());
+            Register("PRF_StoreUI", MakeStoreUI());
+        }
+
+        private static void Register(string p_name, GameObject p_prefab)
+        {
+            s_built[p_name] = p_prefab;
+            Assets.RegisterPrefab(p_name, p_prefab);
+        }
+
+        private static GameObject Root(string p_name, bool p_ui = false)
+        {
+            GameObject l_go = p_ui ? new GameObject(p_name, typeof(RectTransform)) : new GameObject(p_name);
+            l_go.transform.SetParent(s_holder.transform, false);
+            return l_go;
+        }
+
+        /// <summary>
+        /// A card: the body (push collider, rigidbody, behaviours) on the root, the drag and stack collider on a child
+        /// in "CardDrag", the art on a "Graphics" child (the card scales it on enable), the fighter on its own child.
+        /// </summary>
+        private static GameObject MakeCard(string p_name, bool p_battle)
+        {
+            GameObject l_root = Root(p_name);
+            l_root.layer = LayerMask.NameToLayer("Card");
+            l_root.AddComponent<Rigidbody2D>().linearDamping = 10f;
+            BoxCollider2D l_body = l_root.AddComponent<BoxCollider2D>();
+            l_body.size = CARD_SIZE;
+
+            GameObject l_drag = Child("Drag", l_root);
+            l_drag.layer = LayerMask.NameToLayer("CardDrag");
+            BoxCollider2D l_dragCollider = l_drag.AddComponent<BoxCollider2D>();
+            l_dragCollider.size = CARD_SIZE;
+            Stackable l_stackable = l_drag.AddComponent<Stackable>();
+
+            GameObject l_graphics = Child("Graphics", l_root);
+            CardGraphics l_cardGraphics = l_graphics.AddComponent<CardGraphics>();
+            SceneWiring.Set(l_cardGraphics, "m_cardObject", Child("CardObject", l_graphics));
+
+            Card l_card = l_root.AddComponent<Card>();
+            Draggable l_draggable = l_root.AddComponent<Draggable>();
+            CardCollision l_collision = l_root.AddComponent<CardCollision>();
+            foreach (string l_type in new[] { "TransformAnimator", "CardAudioPlayer", "CardSootBehavior", "EquipmentBehavior",
+                         "RouteMechanicsBehavior", "CardWobbleEffectBehaviour", "CardHoldFeedbackBehaviour" })
+            {
+                SceneWiring.Add(l_root, l_type);
+            }
+            if (p_battle)
+            {
+                // A creature: its abilities on the card, its fighter (combat collider, triggers, movement, status
+                // effects, graphics) on a child.
+                SceneWiring.Add(l_root, "AbilityBehaviour");
+                GameObject l_fighterGo = Child("Fighter", l_root);
+                l_fighterGo.layer = LayerMask.NameToLayer("Combat");
+                l_fighterGo.AddComponent<BoxCollider2D>().size = CARD_SIZE;
+                l_fighterGo.AddComponent<Fighter>();
+                foreach (string l_type in new[] { "TriggerBehaviour", "CombatGraphics", "MovementBehaviour", "StatusEffectBehavior", "UnconsciousController" })
+                {
+                    SceneWiring.Add(l_fighterGo, l_type);
+                }
+            }
+
+            SceneWiring.Set(l_draggable, "m_collider2D", l_dragCollider);
+            SceneWiring.Set(l_stackable, "m_collider", l_dragCollider);
+            SceneWiring.Set(l_collision, "m_collider", l_body);
+            SceneWiring.Set(l_card, "m_layer", (LayerMask)LayerMask.GetMask("CardDrag"));
+            SceneWiring.Set(l_collision, "m_collisionLayer", (LayerMask)LayerMask.GetMask("Card", "Wall"));
+            SceneWiring.Set(l_stackable, "m_offsetFromParent", -0.4f);
+            SceneWiring.Set(l_stackable, "m_followParentDelay", 0.05f);
+            SceneWiring.Set(l_stackable, "m_maxStackSize", 30);
+            SceneWiring.Set(l_draggable, "m_dragDepth", -1f);
+            GameData.Ref(l_card, "m_inactiveStackDataConfig", "STK_Inactive");
+            GameData.Ref(l_stackable, "m_solbevioStackDataConfig", "STK_Solbevio");
+            GameData.Ref(l_stackable, "m_inactiveStackDataConfig", "STK_Inactive");
+            GameData.Ref(l_cardGraphics, "m_greyCardBase", "CBS_Grey");
+            GameData.Ref(l_cardGraphics, "m_redCardBase", "CBS_Red");
+            GameData.Ref(l_cardGraphics, "m_originalCardBase", "CBS_Default");
+            Finish(l_root);
+            return l_root;
+        }
+
+        private static GameObject MakePack()
+        {
+            GameObject l_root = Root("PRF_Pack");
+            l_root.layer = LayerMask.NameToLayer("Card");
+            l_root.AddComponent<Rigidbody2D>().linearDamping = 10f;
+            BoxCollider2D l_body = l_root.AddComponent<BoxCollider2D>();
+            l_body.size = CARD_SIZE;
+
+            GameObject l_drag = Child("Drag", l_root);
+            l_drag.layer = LayerMask.NameToLayer("CardDrag");
+            BoxCollider2D l_dragCollider = l_drag.AddComponent<BoxCollider2D>();
+            l_dragCollider.size = CARD_SIZE;
+
+            Pack l_pack = l_root.AddComponent<Pack>();
+            Draggable l_draggable = l_root.AddComponent<Draggable>();
+            CardCollision l_collision = l_root.AddComponent<CardCollision>();
+            SceneWiring.Add(l_root, "CardAudioPlayer");
+            SceneWiring.Add(l_root, "CardWobbleEffectBehaviour");
+            Child("Graphics", l_root).AddComponent<PackGraphics>();
+
+            SceneWiring.Set(l_draggable, "m_collider2D", l_dragCollider);
+            SceneWiring.Set(l_collision, "m_collider", l_body);
+            SceneWiring.Set(l_collision, "m_collisionLayer", (LayerMask)LayerMask.GetMask("Card", "Wall"));
+            SceneWiring.Set(l_draggable, "m_dragDepth", -1f);
+            GameData.Ref(l_pack, "m_missionCard", "CRD_Mission");
+            SceneWiring.Set(l_pack, "m_createCardMinOffset", 0.5f);
+            SceneWiring.Set(l_pack, "m_createCardMaxOffset", 2f);
+            SceneWiring.Set(l_pack, "m_clickTimeLimit", 0.3f);
+            SceneWiring.Set(l_pack, "m_clickDisambiguationDistance", 0.2f);
+            Finish(l_root);
+            return l_root;
+        }
+
+        private static GameObject MakeArena()
+        {
+            GameObject l_root = Root("PRF_CombatArena");
+            l_root.tag = "CombatArena";
+            l_root.layer = LayerMask.NameToLayer("Card");
+            l_root.AddComponent<BoxCollider2D>().size = new Vector2(4f, 3f);
+            l_root.AddComponent<CombatArena>();
+            Finish(l_root);
+            return l_root;
+        }
+
+        // A store's page in the stores window: its graphics on a child of the page.
+        private static GameObject MakeStoreUI()
+        {
+            GameObject l_root = Root("PRF_StoreUI", true);
+            GameObject l_graphics = new GameObject("Graphics", typeof(RectTransform));
+            l_graphics.transform.SetParent(l_root.transform, false);
+            SceneWiring.Add(l_graphics, "PackStoreUIGraphics");
+            Finish(l_root);
+            return l_root;
+        }
+
+        private static GameObject MakeSimple(string p_name, Type p_type, bool p_ui = false)
+        {
+            GameObject l_root = Root(p_name, p_ui);
+            l_root.AddComponent(p_type);
+            Finish(l_root);
+            return l_root;
+        }
+
+        private static GameObject Child(string p_name, GameObject p_parent)
+        {
+            GameObject l_go = new GameObject(p_name);
+            l_go.transform.SetParent(p_parent.transform, false);
+            return l_go;
+        }
+
+        /// <summary>
+        /// Points each null reference at the part of this prefab that has its type, then lets the scene wiring make the
+        /// rest (art, texts, animations) and fills the data settings.
+        /// </summary>
+        private static void Finish(GameObject p_root)
+        {
+            WireLocal(p_root);
+            List<Component> l_own = new List<Component>(p_root.GetComponentsInChildren<Component>(true));
+            SceneWiring.AutoWire(p_root);
+            Rewire(p_root, l_own);
+            GameData.FillSettings(p_root);
+            GameData.Materials(p_root);
+        }
+
+        public static void WireLocal(GameObject p_root)
+        {
+            Component[] l_parts = p_root.GetComponentsInChildren<Component>(true);
+            foreach (Component l_component in l_parts)
+            {
+                for (Type l_t = l_component.GetType(); l_t != null && l_t.Assembly != typeof(Component).Assembly; l_t = l_t.BaseType)
+                {
+                    foreach (FieldInfo l_field in l_t.GetFields(DECLARED))
+                    {
+                        if (l_field.IsInitOnly || (!l_field.IsPublic && !l_field.IsDefined(typeof(SerializeField), true)))
+                        {
+                            continue;
+                        }
+                        if (!typeof(Component).IsAssignableFrom(l_field.FieldType) || l_field.GetValue(l_component) is UnityEngine.Object l_set && l_set != null)
+                        {
+                            continue;
+                        }
+                        Component l_found = Find(l_parts, l_field.FieldType, l_component.gameObject);
+                        if (l_found != null)
+                        {
+                            l_field.SetValue(l_component, l_found);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The parts that AutoWire made for references to this prefab's own parts (a card's Draggable, Fighter...) are
+        /// dropped: those references point at the prefab's own part.
+        /// </summary>
+        private static void Rewire(GameObject p_root, List<Component> p_own)
+        {
+            Component[] l_own = p_own.ToArray();
+            HashSet<GameObject> l_made = new HashSet<GameObject>();
+            foreach (Component l_component in p_root.GetComponentsInChildren<Component>(true))
+            {
+                for (Type l_t = l_component.GetType(); l_t != null && l_t.Assembly != typeof(Component).Assembly; l_t = l_t.BaseType)
+                {
+                    foreach (FieldInfo l_field in l_t.GetFields(DECLARED))
+                    {
+                        if (!typeof(Component).IsAssignableFrom(l_field.FieldType) || typeof(Transform).IsAssignableFrom(l_field.FieldType)
+                            || !(l_field.GetValue(l_component) is Component l_value) || p_own.Contains(l_value))
+                        {
+                            continue;
+                        }
+                        Component l_found = Find(l_own, l_field.FieldType, l_component.gameObject);
+                        if (l_found != null && l_found.GetType() == l_value.GetType())
+                        {
+                            l_field.SetValue(l_component, l_found);
+                            l_made.Add(l_value.gameObject);
+                        }
+                    }
+                }
+            }
+            foreach (GameObject l_go in l_made)
+            {
+                UnityEngine.Object.DestroyImmediate(l_go);
+            }
+        }
+
+        // The part of that type on the same object first, then anywhere in the prefab (the root's first).
+        private static Component Find(Component[] p_parts, Type p_type, GameObject p_near)
+        {
+            Component l_any = null;
+            foreach (Component l_part in p_parts)
+            {
+                if (!p_type.IsInstanceOfType(l_part) || l_part is Transform)
+                {
+                    continue;
+                }
+                if (l_part.gameObject == p_near)
+                {
+                    return l_part;
+                }
+                l_any ??= l_part;
+            }
+            return l_any;
+        }
+    }
+}
