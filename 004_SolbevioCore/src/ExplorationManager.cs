@@ -622,7 +622,7 @@ namespace Solbevio.Core
                     // without any kept tag are despawned and stay in the rift.
                     for (int i = l_cardsToBring.Count - 1; i >= 0; i--)
                     {
-                        if(!l_cardsToBring[i].CardBehavior.Tag.HasFlag(CardTag.Player) &&
+                        if(!l_cardsToBring[i].CardBehavior.Tag.HasFlag(CardTag.Solbevio) &&
                            !l_cardsToBring[i].CardBehavior.Tag.HasFlag(CardTag.Egg) &&
                            !l_cardsToBring[i].CardBehavior.Tag.HasFlag(CardTag.Cigogne) &&
                            !l_cardsToBring[i].CardBehavior.Tag.HasFlag(CardTag.Equipment) &&
@@ -1178,7 +1178,7 @@ namespace Solbevio.Core
                         
                         // Unlike the rift exit, StackBadge is not on this list, and dropped cards
                         // are only taken off the list, not despawned.
-                        if(!l_cardsToBring[i].CardBehavior.Tag.HasFlag(CardTag.Player) &&
+                        if(!l_cardsToBring[i].CardBehavior.Tag.HasFlag(CardTag.Solbevio) &&
                            !l_cardsToBring[i].CardBehavior.Tag.HasFlag(CardTag.Egg) &&
                            !l_cardsToBring[i].CardBehavior.Tag.HasFlag(CardTag.Cigogne) &&
                            !l_cardsToBring[i].CardBehavior.Tag.HasFlag(CardTag.Equipment) &&

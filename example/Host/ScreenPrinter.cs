@@ -1,5 +1,5 @@
-// The host's part: prints what the screen shows: the UI texts that are visible and the cards on each board with
-// their stacks. Cards are read through the game's Card/Stackable API by name, so this builds while Card is left out.
+// The host's part: prints what the screen shows: the UI texts that are visible and the cards and packs on each board,
+// cards with their stacks. The game's types are read by name, so this builds while a part of the game is left out.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,11 +22,12 @@ namespace Solbevio.Example.Host
             {
                 PrintTexts(l_root.transform, p_out);
             }
-            PrintCards(p_out);
+            PrintBoards(p_out);
             p_out.WriteLine("---");
         }
 
-        // Texts active in the hierarchy with some text, not under a CanvasGroup faded out, in hierarchy order.
+        // Enabled texts with some text, in hierarchy order, but none under an inactive object, a CanvasGroup faded
+        // out or a hidden window; a card's or a pack's own texts are printed with the boards.
         private static void PrintTexts(Transform p_transform, TextWriter p_out)
         {
             if (!p_transform.gameObject.activeInHierarchy)
@@ -38,9 +39,7 @@ namespace Solbevio.Example.Host
             {
                 return;
             }
-            // A card's own texts are printed with the cards.
-            Type l_cardType = Assets.FindType("Solbevio.Cards.Card");
-            if (l_cardType != null && p_transform.GetComponent(l_cardType) != null)
+            if (IsOnBoard(p_transform) || IsHiddenWindow(p_transform))
             {
                 return;
             }
@@ -59,24 +58,63 @@ namespace Solbevio.Example.Host
             }
         }
 
-        private static void PrintCards(TextWriter p_out)
+        private static bool IsOnBoard(Transform p_transform)
+        {
+            Type l_card = Assets.FindType("Solbevio.Cards.Card");
+            Type l_pack = Assets.FindType("Solbevio.Cards.Pack");
+            return (l_card != null && p_transform.GetComponent(l_card) != null) || (l_pack != null && p_transform.GetComponent(l_pack) != null);
+        }
+
+        // A UIWindow keeps its shown state in IsActive (Show, Hide and ToggleWindow set it; OptionsUI clears it when
+        // it closes through its own animation). Two windows don't use it: MenuUI is never opened as a window (the
+        // menu is on screen while the flag stays false), and PreparationUI shows and hides only by playing its
+        // enable/disable animations, so there the animation's state (entry: shown) is the window's state.
+        private static bool IsHiddenWindow(Transform p_transform)
+        {
+            Type l_windowType = Assets.FindType("Solbevio.UI.UIWindow");
+            Component l_window = l_windowType != null ? p_transform.GetComponent(l_windowType) : null;
+            if (l_window == null)
+            {
+                return false;
+            }
+            switch (l_window.GetType().Name)
+            {
+                case "MenuUI":
+                    return false;
+                case "PreparationUI":
+                    object l_animations = Read(l_window, "EnableDisableAnimations");
+                    return l_animations != null && !Equals(Read(l_animations, "Animating"), true) && Read(l_animations, "m_currentState")?.ToString() != "ENTRY";
+                default:
+                    return !Equals(Read(l_window, "IsActive"), true);
+            }
+        }
+
+        // The cards (each stack once, from its head) and the packs, by the board (root object) that holds them.
+        private static void PrintBoards(TextWriter p_out)
         {
             Type l_cardType = Assets.FindType("Solbevio.Cards.Card");
-            if (l_cardType == null)
-            {
-                return;
-            }
-            SortedDictionary<string, List<Component>> l_byBoard = new SortedDictionary<string, List<Component>>(StringComparer.Ordinal);
+            Type l_packType = Assets.FindType("Solbevio.Cards.Pack");
+            SortedDictionary<string, List<string>> l_byBoard = new SortedDictionary<string, List<string>>(StringComparer.Ordinal);
             foreach (Transform l_t in UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.InstanceID))
             {
-                Component l_card = l_t.GetComponent(l_cardType);
-                if (l_card == null)
+                Component l_card = l_cardType != null ? l_t.GetComponent(l_cardType) : null;
+                Component l_pack = l_packType != null ? l_t.GetComponent(l_packType) : null;
+                string l_line;
+                if (l_card != null)
                 {
-                    continue;
+                    // Only the head of each stack starts a line; the rest are listed in its stack.
+                    if (Read(Read(l_card, "Stackable"), "Parent") is UnityEngine.Object l_parent && l_parent != null)
+                    {
+                        continue;
+                    }
+                    l_line = Describe(l_card) + At(l_t) + Stack(l_card, l_cardType);
                 }
-                // Only the head of each stack starts a line; the rest are listed in its stack.
-                object l_stackable = Read(l_card, "Stackable");
-                if (Read(l_stackable, "Parent") is UnityEngine.Object l_parent && l_parent != null)
+                else if (l_pack != null)
+                {
+                    string l_config = Read(l_pack, "PackDataConfig") is UnityEngine.Object l_c && l_c != null ? l_c.name : "?";
+                    l_line = l_t.name + " pack " + l_config + " (" + Read(l_pack, "m_remainingCards") + " left)" + At(l_t);
+                }
+                else
                 {
                     continue;
                 }
@@ -86,34 +124,36 @@ namespace Solbevio.Example.Host
                     l_root = l_root.parent;
                 }
                 string l_board = l_root == l_t ? "(no board)" : l_root.name;
-                if (!l_byBoard.TryGetValue(l_board, out List<Component> l_list))
+                if (!l_byBoard.TryGetValue(l_board, out List<string> l_lines))
                 {
-                    l_byBoard[l_board] = l_list = new List<Component>();
+                    l_byBoard[l_board] = l_lines = new List<string>();
                 }
-                l_list.Add(l_card);
+                l_lines.Add(l_line);
             }
-            foreach (KeyValuePair<string, List<Component>> l_board in l_byBoard)
+            foreach (KeyValuePair<string, List<string>> l_board in l_byBoard)
             {
                 p_out.WriteLine("board " + l_board.Key + ":");
-                foreach (Component l_card in l_board.Value)
+                foreach (string l_line in l_board.Value)
                 {
-                    Vector3 l_pos = l_card.transform.position;
-                    string l_line = "  " + Describe(l_card) + " at (" + F(l_pos.x) + ", " + F(l_pos.y) + ")";
-                    List<string> l_stack = new List<string>();
-                    object l_child = Read(Read(l_card, "Stackable"), "Child");
-                    for (int l_guard = 0; l_child is Component l_c && l_c != null && l_guard < 100; l_guard++)
-                    {
-                        Component l_childCard = l_c.GetComponent(l_cardType);
-                        l_stack.Add(l_childCard != null ? Describe(l_childCard) : l_c.name);
-                        l_child = Read(l_c, "Child");
-                    }
-                    if (l_stack.Count > 0)
-                    {
-                        l_line += " stack: [" + string.Join(", ", l_stack) + "]";
-                    }
-                    p_out.WriteLine(l_line);
+                    p_out.WriteLine("  " + l_line);
                 }
             }
+        }
+
+        private static string At(Transform p_transform) => " at (" + F(p_transform.position.x) + ", " + F(p_transform.position.y) + ")";
+
+        // " stack: [<card>, ...]" for the cards stacked under a head, or "".
+        private static string Stack(Component p_head, Type p_cardType)
+        {
+            List<string> l_stack = new List<string>();
+            object l_child = Read(Read(p_head, "Stackable"), "Child");
+            for (int l_guard = 0; l_child is Component l_c && l_c != null && l_guard < 100; l_guard++)
+            {
+                Component l_childCard = l_c.GetComponent(p_cardType);
+                l_stack.Add(l_childCard != null ? Describe(l_childCard) : l_c.name);
+                l_child = Read(l_c, "Child");
+            }
+            return l_stack.Count > 0 ? " stack: [" + string.Join(", ", l_stack) + "]" : "";
         }
 
         // "<object name> <config name> \"<title>\""

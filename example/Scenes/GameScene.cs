@@ -25,7 +25,7 @@ namespace Solbevio.Example.Scenes
 
         private static readonly string[] UI_MANAGERS =
         {
-            "UIManager", "UIScreenFade", "Prompt", "ScreenText", "GameUINavigationManager", "DayNightVisualManager",
+            "UIManager", "UIScreenFade", "ScreenText", "GameUINavigationManager", "DayNightVisualManager",
             "PackStoreNavigationBehavior",
         };
 
@@ -65,6 +65,8 @@ namespace Solbevio.Example.Scenes
             {
                 Manager(l_canvas.transform, l_type, true);
             }
+            // The yes/no prompt, over the screens, with its answer buttons wired as in the menu.
+            s_parts["Prompt"] = MenuScene.BuildPrompt(l_canvas.transform);
 
             GameObject l_managers = SceneWiring.Child("Managers", l_root.transform, false);
             foreach (string l_type in MANAGERS)
@@ -93,6 +95,7 @@ namespace Solbevio.Example.Scenes
             GameData.FillSettings(l_root);
             GameData.SetScreens(l_root);
             OneOfEachScreen(l_root);
+            GameData.PauseMenu();
             FadeParts();
             Walls(l_hub);
             Walls(l_routeA);
@@ -321,6 +324,14 @@ namespace Solbevio.Example.Scenes
         private const System.Reflection.BindingFlags DECLARED = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
             | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
 
+        /// <summary>
+        /// The asset that the scene's fields hold for a settings type of which data/ has several.
+        /// </summary>
+        private static readonly Dictionary<string, string> DEFAULTS = new Dictionary<string, string>
+        {
+            { "RecipesCatalogueConfig", "RCT_Hub" },
+        };
+
         public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1" };
 
         public static T Get<T>(string p_name) where T : ScriptableObject => (T)Asset(typeof(T), p_name);
@@ -373,7 +384,8 @@ namespace Solbevio.Example.Scenes
             Ref(p_initializer, "m_professor4Config", "CRD_Professor_Intro4");
             Ref(p_initializer, "m_gameProfessorCard", "CRD_Professor");
             Ref(p_initializer, "m_hpSkewerConfig", "CRD_HpSkewer");
-            Ref(p_initializer, "m_itemsToEndTaskTutorial", "CRD_Berry", "CRD_Wood");
+            // The task step ends when a task uses up the berry bush (the trainer gathers from it).
+            Ref(p_initializer, "m_itemsToEndTaskTutorial", "CRD_BerryBush");
             Ref(p_initializer, "m_houseCardDataConfig", "CRD_House");
             Ref(p_initializer, "m_tutorialPackConfig", "PCK_Tutorial");
             Ref(p_initializer, "m_initialPackConfig", "PCK_Initial");
@@ -466,6 +478,35 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
+        /// The pause menu: each button's label is the text inside it, set from its term (as the scene's Localize
+        /// components do); the quit label carries the Localize that UIManager switches between quit and save-and-quit.
+        /// </summary>
+        public static void PauseMenu()
+        {
+            Component l_ui = GameScene.Part("UIManager");
+            Component l_pause = SceneWiring.Get<Component>(l_ui, "m_pauseUI");
+            foreach (string l_button in new[] { "Resume", "Stackpedia", "Save", "Options", "MainMenu", "Quit" })
+            {
+                string l_field = "m_" + char.ToLowerInvariant(l_button[0]) + l_button.Substring(1) + "Button";
+                TMPro.TextMeshProUGUI l_label = SceneWiring.Get<UnityEngine.UI.Button>(l_pause, l_field).GetComponentInChildren<TMPro.TextMeshProUGUI>(true);
+                Object.DestroyImmediate(SceneWiring.Get<Component>(l_pause, l_field + "Text").gameObject);
+                SceneWiring.Set(l_pause, l_field + "Text", l_label);
+                l_label.text = I2.Loc.LocalizationManager.GetTranslation("Pause/" + l_button);
+                if (l_button == "Quit")
+                {
+                    Object.DestroyImmediate(SceneWiring.Get<Component>(l_pause, "m_quitGameButtonLocalize").gameObject);
+                    SceneWiring.Set(l_pause, "m_quitGameButtonLocalize", l_label.gameObject.AddComponent<I2.Loc.Localize>());
+                }
+            }
+            SceneWiring.Get<TMPro.TextMeshProUGUI>(l_pause, "m_pauseTitleText").text = I2.Loc.LocalizationManager.GetTranslation("Pause/Title");
+            Text(l_pause, "m_pauseTitleLocalizedText", "Pause/Title");
+            Text(l_pause, "m_confirmBackToMenuLocalizedText", "Pause/ConfirmBackToMenu");
+            Text(l_pause, "m_confirmClosingGameLocalizedText", "Pause/ConfirmQuit");
+            Text(l_ui, "m_quitText", "Pause/Quit");
+            Text(l_ui, "m_quitAndSaveText", "Pause/SaveAndQuit");
+        }
+
+        /// <summary>
         /// Sets a localized text field (I2's or the game's LocalizedString) to a term.
         /// </summary>
         public static void Text(Component p_target, string p_field, string p_term)
@@ -500,8 +541,8 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
-        /// Fills each null reference to a settings asset (a ScriptableObject type of which data/ holds exactly one) on
-        /// the components under p_root; debug fields stay empty.
+        /// Fills each null reference to a settings asset (a ScriptableObject type of which data/ holds exactly one, or
+        /// its DEFAULTS entry) on the components under p_root; debug fields stay empty.
         /// </summary>
         public static void FillSettings(GameObject p_root)
         {
@@ -521,6 +562,10 @@ namespace Solbevio.Example.Scenes
                             continue;
                         }
                         ScriptableObject l_only = Only(l_field.FieldType);
+                        if (l_only == null && DEFAULTS.TryGetValue(l_field.FieldType.Name, out string l_default))
+                        {
+                            l_only = Asset(l_field.FieldType, l_default);
+                        }
                         if (l_only != null)
                         {
                             l_field.SetValue(l_component, l_only);

@@ -68,7 +68,7 @@ namespace Solbevio.Example.Scenes
             Register("PRF_Trainer", MakeSimple("PRF_Trainer", typeof(Trainer)));
             Register("PRF_Gym", MakeSimple("PRF_Gym", typeof(Trainer)));
             Register("PRF_Trader", MakeSimple("PRF_Trader", typeof(Trader)));
-            Register("PRF_House", MakeSimple("PRF_House", typeof(TeamMemberHouse)));
+            Register("PRF_House", MakeHouse());
             Register("PRF_RouteBlock", MakeSimple("PRF_RouteBlock", typeof(RouteBlock)));
             Register("PRF_Mission", MakeSimple("PRF_Mission", typeof(Mission)));
             Register("PRF_Equipment", MakeSimple("PRF_Equipment", typeof(Equipment)));
@@ -116,6 +116,10 @@ namespace Solbevio.Example.Scenes
             GameObject l_graphics = Child("Graphics", l_root);
             CardGraphics l_cardGraphics = l_graphics.AddComponent<CardGraphics>();
             SceneWiring.Set(l_cardGraphics, "m_cardObject", Child("CardObject", l_graphics));
+            // A house card shows one slot per resident (the data's houses have one).
+            GameObject l_houseSlots = Child("HouseSlots", l_graphics);
+            SceneWiring.Set(l_cardGraphics, "m_houseSlotGraphicsParent", l_houseSlots);
+            SceneWiring.Set(l_cardGraphics, "HouseSlotGraphics", new List<HouseSlotGraphic> { Child("HouseSlot", l_houseSlots).AddComponent<HouseSlotGraphic>() });
 
             Card l_card = l_root.AddComponent<Card>();
             Draggable l_draggable = l_root.AddComponent<Draggable>();
@@ -134,10 +138,15 @@ namespace Solbevio.Example.Scenes
                 l_fighterGo.layer = LayerMask.NameToLayer("Combat");
                 l_fighterGo.AddComponent<BoxCollider2D>().size = CARD_SIZE;
                 l_fighterGo.AddComponent<Fighter>();
-                foreach (string l_type in new[] { "TriggerBehaviour", "CombatGraphics", "MovementBehaviour", "StatusEffectBehavior", "UnconsciousController" })
+                foreach (string l_type in new[] { "TriggerBehaviour", "CombatGraphics", "MovementBehaviour", "StatusEffectBehavior" })
                 {
                     SceneWiring.Add(l_fighterGo, l_type);
                 }
+                // The knocked-out stars turn around a pivot; the controller sizes them from the first star.
+                Component l_unconscious = SceneWiring.Add(l_fighterGo, "UnconsciousController");
+                GameObject l_pivot = Child("PivotStars", l_fighterGo);
+                SceneWiring.Set(l_unconscious, "m_pivotStarts", l_pivot.transform);
+                SceneWiring.Set(l_unconscious, "m_stars", new List<Transform> { Child("Star", l_pivot).transform });
             }
 
             SceneWiring.Set(l_draggable, "m_collider2D", l_dragCollider);
@@ -203,13 +212,28 @@ namespace Solbevio.Example.Scenes
             return l_root;
         }
 
-        // A store's page in the stores window: its graphics on a child of the page.
+        // A store's page in the stores window: the store (PackStore, read from the page's root) and its graphics
+        // on a child of the page. A prefab holds no scene screen, so the store's ExploreUI stays empty.
         private static GameObject MakeStoreUI()
         {
             GameObject l_root = Root("PRF_StoreUI", true);
             GameObject l_graphics = new GameObject("Graphics", typeof(RectTransform));
             l_graphics.transform.SetParent(l_root.transform, false);
             SceneWiring.Add(l_graphics, "PackStoreUIGraphics");
+            PackStore l_store = l_root.AddComponent<PackStore>();
+            GameData.Ref(l_store, "m_sellStoreConfig", "STR_Sell");
+            Finish(l_root);
+            UnityEngine.Object.DestroyImmediate(SceneWiring.Get<Component>(l_store, "m_exploreUI").gameObject);
+            SceneWiring.Set(l_store, "m_exploreUI", null);
+            return l_root;
+        }
+
+        // A house: one link line (house to resident) per slot of the data's houses.
+        private static GameObject MakeHouse()
+        {
+            GameObject l_root = Root("PRF_House");
+            TeamMemberHouse l_house = l_root.AddComponent<TeamMemberHouse>();
+            SceneWiring.Set(l_house, "m_linkLines", new List<LineRenderer> { Child("LinkLine", l_root).AddComponent<LineRenderer>() });
             Finish(l_root);
             return l_root;
         }

@@ -420,9 +420,9 @@ namespace Solbevio.Combat
                 m_criticalChance = p_battleCardBehavior.CriticalInLevel(m_baseAttributes.criticalChance, m_level, l_levelThatEvolved);
             }
 
-            // Player ownership comes from the Player tag, or from the Portable tag on any card
+            // Player ownership comes from the Solbevio tag (wild ones carry WildSolbevio), or from the Portable tag on any card
             // that is not a stacka.
-            m_ownedByPlayer = m_battleCardBehavior.Tag.HasFlag(CardTag.Player) ||
+            m_ownedByPlayer = m_battleCardBehavior.Tag.HasFlag(CardTag.Solbevio) ||
                               (m_battleCardBehavior.Tag.HasFlag(CardTag.Portable) && m_battleCardBehavior.BattleCardDataConfig is not StackaCardDataConfig);
 
             if (m_ownedByPlayer)
@@ -593,7 +593,7 @@ namespace Solbevio.Combat
                     }
 
                     if (l_combatColliders[i].transform.parent.TryGetComponent(out l_card) &&
-                        l_card.CardBehavior.Tag.HasFlag(CardTag.Player))
+                        l_card.CardBehavior.Tag.HasFlag(CardTag.Solbevio))
                         l_card.FinishPurificationTask();
                 }
             }
@@ -2200,7 +2200,7 @@ namespace Solbevio.Combat
             m_baseAttributes.taskSpeed = m_taskSpeed;
             m_baseAttributes.criticalChance = m_criticalChance;
 
-            m_ownedByPlayer = Behavior.Tag.HasFlag(CardTag.Player) ||
+            m_ownedByPlayer = Behavior.Tag.HasFlag(CardTag.Solbevio) ||
                               (Behavior.Tag.HasFlag(CardTag.Portable) && Behavior.BattleCardDataConfig is not StackaCardDataConfig);
 
             m_unconsciousTime = Behavior.BattleCardDataConfig.UnconsciousTime;
