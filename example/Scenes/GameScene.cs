@@ -434,6 +434,7 @@ namespace Solbevio.Example.Scenes
             if (l_stackpedia != null)
             {
                 Ref(l_stackpedia, "m_initialSolbevios", "CAT_InitialSolbevios");
+                StackpediaBook(l_stackpedia);
             }
             Ref(GameScene.Part("ItemConfigsLocalizationManager"), "m_trainerCards", "CRD_Trainer_1", "CRD_Trainer_2", "CRD_Trainer_3");
             Component l_options = GameScene.Find(p_root, "OptionsUI");
@@ -475,6 +476,69 @@ namespace Solbevio.Example.Scenes
                 Ref(l_player, "m_maleTrainerConfig", "CRD_Trainer_2");
                 Ref(l_player, "m_femaleTrainerConfig", "CRD_Trainer_1");
             }
+        }
+
+        /// <summary>
+        /// Entry widgets on a Stackpedia page: the book's page size (EntriesByPage counts them).
+        /// </summary>
+        private const int STACKPEDIA_ENTRIES_BY_PAGE = 9;
+
+        /// <summary>
+        /// The Stackpedia's page parts: the entry widgets of a page, a bookmark tab per element of the catalogue's
+        /// Solbevios, an icon each for the strong and weak element, a route slot per route and an ability slot per
+        /// ability that an entry can list.
+        /// </summary>
+        private static void StackpediaBook(Component p_book)
+        {
+            Solbevio.SO.StackpediaCatalogueConfig l_catalogue = SceneWiring.Get<Solbevio.SO.StackpediaCatalogueConfig>(p_book, "m_stackpediaCatalogue");
+            // The page comes before the book in the scene, so its widgets are awake (their Selectable read) when the
+            // book's Awake draws the first page.
+            GameObject l_page = SceneWiring.Child("StackpediaPage", p_book.transform.parent);
+            l_page.transform.SetSiblingIndex(p_book.transform.GetSiblingIndex());
+            List<Solbevio.UI.StackpediaEntryUI> l_entries = new List<Solbevio.UI.StackpediaEntryUI>();
+            for (int i = 0; i < STACKPEDIA_ENTRIES_BY_PAGE; i++)
+            {
+                // An entry is a button (the widget reads its Selectable on its own object).
+                GameObject l_entryGo = SceneWiring.Child("Entry" + i, l_page.transform);
+                Solbevio.UI.StackpediaEntryUI l_entry = l_entryGo.AddComponent<Solbevio.UI.StackpediaEntryUI>();
+                SceneWiring.Set(l_entry, "m_button", l_entryGo.AddComponent<UnityEngine.UI.Button>());
+                l_entries.Add(l_entry);
+            }
+            List<Solbevio.SO.Element> l_elements = new List<Solbevio.SO.Element>();
+            int l_abilities = 0;
+            foreach (Solbevio.SO.StackpediaEntry l_entry in l_catalogue.entries)
+            {
+                if (!l_elements.Contains(l_entry.battleCardConfig.Element))
+                {
+                    l_elements.Add(l_entry.battleCardConfig.Element);
+                }
+                l_abilities = Mathf.Max(l_abilities, new Solbevio.SO.StackpediaEntry(l_entry).abilities.Count);
+            }
+            l_elements.Sort();
+            Solbevio.UI.StackpediaBookmark[] l_tabs = new Solbevio.UI.StackpediaBookmark[l_elements.Count];
+            for (int i = 0; i < l_tabs.Length; i++)
+            {
+                l_tabs[i] = SceneWiring.Child("Bookmark" + l_elements[i], l_page.transform).AddComponent<Solbevio.UI.StackpediaBookmark>();
+                SceneWiring.Set(l_tabs[i], "m_element", l_elements[i]);
+            }
+            Solbevio.UI.UIStackpediaRouteSlot[] l_routes = new Solbevio.UI.UIStackpediaRouteSlot[MapRoutes.Count];
+            for (int i = 0; i < l_routes.Length; i++)
+            {
+                l_routes[i] = SceneWiring.Child("RouteSlot" + i, l_page.transform).AddComponent<Solbevio.UI.UIStackpediaRouteSlot>();
+            }
+            Solbevio.UI.UIStackpediaAbilitySlot[] l_abilitySlots = new Solbevio.UI.UIStackpediaAbilitySlot[l_abilities];
+            for (int i = 0; i < l_abilitySlots.Length; i++)
+            {
+                l_abilitySlots[i] = SceneWiring.Child("AbilitySlot" + i, l_page.transform).AddComponent<Solbevio.UI.UIStackpediaAbilitySlot>();
+            }
+            SceneWiring.Set(p_book, "m_entriesUI", l_entries);
+            SceneWiring.Set(p_book, "m_bookmarkElements", l_elements);
+            SceneWiring.Set(p_book, "m_tabs", l_tabs);
+            SceneWiring.Set(p_book, "m_routeSlots", l_routes);
+            SceneWiring.Set(p_book, "m_abilitiesSlots", l_abilitySlots);
+            SceneWiring.Set(p_book, "m_advantagesIMG", new[] { SceneWiring.Child("AdvantageIcon", l_page.transform).AddComponent<UnityEngine.UI.Image>() });
+            SceneWiring.Set(p_book, "m_disvantagesIMG", new[] { SceneWiring.Child("DisadvantageIcon", l_page.transform).AddComponent<UnityEngine.UI.Image>() });
+            SceneWiring.AutoWire(l_page);
         }
 
         /// <summary>

@@ -14,6 +14,14 @@ namespace Solbevio.Tests
     /// </summary>
     public class InputTests : EngineTest
     {
+        /// <summary>
+        /// The lock key is static and outlives the scenes: a game scene built by an earlier test can leave one.
+        /// </summary>
+        public InputTests()
+        {
+            typeof(InputManager).GetField("DISABLE_KEY", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+        }
+
         private static void Tap(string p_key)
         {
             InputHost.Press(p_key);
