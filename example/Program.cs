@@ -2,7 +2,6 @@
 // typed commands (stdin, or the file given as the first argument).
 using System;
 using System.IO;
-using System.Reflection;
 using Solbevio.Example.Host;
 using Solbevio.Example.Scenes;
 using UnityEngine;
@@ -14,19 +13,11 @@ namespace Solbevio.Example
     {
         public static int Main(string[] p_args)
         {
-            string l_dataDir = Assets.DataDir;
-            if (l_dataDir == null)
+            if (!Setup())
             {
                 Console.Error.WriteLine("No data/ folder found (set SOLBEVIO_DATA_DIR).");
                 return 1;
             }
-            // The localization stand-in reads its terms from the same folder.
-            Environment.SetEnvironmentVariable("SOLBEVIO_DATA_DIR", l_dataDir);
-            Assets.LoadAll(l_dataDir);
-
-            RegisterScenes();
-            SceneManager.LoadScene("SCN_Menu");
-            EngineLoop.Frames(10);
 
             TextReader l_in = p_args.Length > 0 ? new StreamReader(p_args[0]) : Console.In;
             Commands.Run(l_in, Console.Out);
@@ -37,26 +28,35 @@ namespace Solbevio.Example
             return 0;
         }
 
+        /// <summary>
+        /// What the engine does at launch: the game data (loaded once), the scenes, then SCN_Menu.
+        /// </summary>
+        public static bool Setup()
+        {
+            string l_dataDir = Assets.DataDir;
+            if (l_dataDir == null)
+            {
+                return false;
+            }
+            // The localization stand-in reads its terms from the same folder.
+            Environment.SetEnvironmentVariable("SOLBEVIO_DATA_DIR", l_dataDir);
+            if (Assets.Loaded.Count == 0)
+            {
+                Assets.LoadAll(l_dataDir);
+            }
+
+            RegisterScenes();
+            SceneManager.LoadScene("SCN_Menu");
+            EngineLoop.Frames(10);
+            return true;
+        }
+
         public static void RegisterScenes()
         {
             EngineLoop.RegisterScene("SCN_Menu", MenuScene.Build);
-            EngineLoop.RegisterScene("Game", GameSceneBuilder());
+            EngineLoop.RegisterScene("Game", GameScene.Build);
             EngineLoop.RegisterScene("SCN_Credits", CreditsScene.Build);
             EngineLoop.RegisterScene("SCN_EndScreen", EndScene.Build);
-        }
-
-        // GameScene.Build (the Game scene's builder), found by name so the host builds while it is being written.
-        private static Action GameSceneBuilder()
-        {
-            foreach (Type l_type in typeof(Program).Assembly.GetTypes())
-            {
-                MethodInfo l_build = l_type.Name == "GameScene" ? l_type.GetMethod("Build", BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null) : null;
-                if (l_build != null)
-                {
-                    return (Action)Delegate.CreateDelegate(typeof(Action), l_build);
-                }
-            }
-            return () => Debug.LogError("No GameScene.Build in the host.");
         }
     }
 }

@@ -95,9 +95,6 @@ namespace Solbevio.Example.Host
                         UnityEngine.SceneManagement.SceneManager.LoadScene(l_rest);
                         EngineLoop.Frames(2);
                         break;
-                    case "dbg":
-                        Dbg.Print(p_out, l_rest);
-                        break;
                     case "quit":
                         return false;
                     default:

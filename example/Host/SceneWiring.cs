@@ -194,6 +194,11 @@ namespace Solbevio.Example.Host
                 {
                     return null;
                 }
+                // A screen's own CanvasGroup sits on the screen, so its alpha shows or hides all of it.
+                if (p_type == typeof(CanvasGroup) && p_fieldName == "m_canvasGroup" && p_owner.GetComponent<CanvasGroup>() == null)
+                {
+                    return p_owner.AddComponent<CanvasGroup>();
+                }
             }
             bool l_ui = p_owner.transform is RectTransform || typeof(UIBehaviour).IsAssignableFrom(p_type) || typeof(CanvasGroup) == p_type;
             GameObject l_go = NewObject(Name(p_fieldName), p_owner.transform, l_ui);

@@ -149,7 +149,12 @@ namespace Solbevio.Example.Host
             object l_child = Read(Read(p_head, "Stackable"), "Child");
             for (int l_guard = 0; l_child is Component l_c && l_c != null && l_guard < 100; l_guard++)
             {
+                // The stack part sits on the card itself or on its "Drag" child.
                 Component l_childCard = l_c.GetComponent(p_cardType);
+                if (l_childCard == null && l_c.transform.parent != null)
+                {
+                    l_childCard = l_c.transform.parent.GetComponent(p_cardType);
+                }
                 l_stack.Add(l_childCard != null ? Describe(l_childCard) : l_c.name);
                 l_child = Read(l_c, "Child");
             }

@@ -86,6 +86,7 @@ namespace UnityEngine
             s_quitting = false;
             Application.QuitRequested = false;
             Time.Reset();
+            Random.InitState(0);
         }
 
         // ---- registry and queries ----

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Random): not Unity's code; one seeded System.Random (seed 0 until InitState).
+// Stand-in for the Unity engine (UnityEngine.Random): not Unity's code; one seeded System.Random (seed 0 until InitState; EngineLoop.Reset starts it again).
 using System;
 
 namespace UnityEngine
