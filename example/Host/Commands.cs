@@ -11,7 +11,7 @@ namespace Solbevio.Example.Host
     public static class Commands
     {
         private const string HELP = "commands: show | key <name> | press <path> | release <path> | move <x> <y> | move-screen <x> <y> | "
-            + "click <x> <y> | click <UI object name or path> | drag <x1> <y1> <x2> <y2> | wait <seconds> | frames <n> | load <scene> | quit";
+            + "click <x> <y> | click <UI object name or path> | drag <x1> <y1> <x2> <y2> | drag <x> <y> <UI object name, path or text> | wait <seconds> | frames <n> | load <scene> | quit";
 
         private static Vector2 s_screen = new Vector2(Screen.width / 2f, Screen.height / 2f);
 
@@ -83,7 +83,14 @@ namespace Solbevio.Example.Host
                         }
                         break;
                     case "drag":
-                        Drag(WorldToScreen(Num(l_args, 1), Num(l_args, 2)), WorldToScreen(Num(l_args, 3), Num(l_args, 4)));
+                        if (l_args.Length == 5 && IsNum(l_args[3]) && IsNum(l_args[4]))
+                        {
+                            Drag(WorldToScreen(Num(l_args, 1), Num(l_args, 2)), WorldToScreen(Num(l_args, 3), Num(l_args, 4)), null);
+                        }
+                        else
+                        {
+                            DragOntoUI(Num(l_args, 1), Num(l_args, 2), string.Join(" ", l_args, 3, l_args.Length - 3), p_out);
+                        }
                         break;
                     case "wait":
                         EngineLoop.RunSeconds(Num(l_args, 1));
@@ -166,8 +173,36 @@ namespace Solbevio.Example.Host
             EngineLoop.Frames(2);
         }
 
-        // Cards are dragged by holding the button and moving over several frames.
-        private static void Drag(Vector2 p_from, Vector2 p_to)
+        // A card dragged onto a UI object (a store's page): the pointer is over that object when the button is let go.
+        private static void DragOntoUI(float p_x, float p_y, string p_target, TextWriter p_out)
+        {
+            GameObject l_target = SceneWiring.Find(p_target);
+            if (l_target == null || !l_target.activeInHierarchy)
+            {
+                l_target = null;
+                foreach (TMPro.TMP_Text l_text in UnityEngine.Object.FindObjectsByType<TMPro.TMP_Text>(FindObjectsSortMode.InstanceID))
+                {
+                    if (l_text.text == p_target && l_text.gameObject.activeInHierarchy)
+                    {
+                        l_target = l_text.gameObject;
+                        break;
+                    }
+                }
+            }
+            if (l_target == null)
+            {
+                p_out.WriteLine("! no active object or text '" + p_target + "'");
+                return;
+            }
+            Vector2 l_from = WorldToScreen(p_x, p_y);
+            Drag(l_from, l_from + new Vector2(0f, 40f), l_target);
+            MoveScreen(s_screen);
+            EngineLoop.Frames(1);
+        }
+
+        // Cards are dragged by holding the button and moving over several frames; let go over the world, or over a UI
+        // object when one is given.
+        private static void Drag(Vector2 p_from, Vector2 p_to, GameObject p_overUI)
         {
             const int STEPS = 10;
             MoveScreen(p_from);
@@ -180,6 +215,11 @@ namespace Solbevio.Example.Host
                 EngineLoop.Frames(1);
             }
             EngineLoop.Frames(2);
+            if (p_overUI != null)
+            {
+                EventSystem.current?.PointerMove(p_overUI, p_to);
+                EngineLoop.Frames(2);
+            }
             InputHost.Release("<Mouse>/leftButton");
             EngineLoop.Frames(3);
         }

@@ -57,8 +57,11 @@ namespace Solbevio.Example.Scenes
             GameObject l_initializerGo = SceneWiring.Child("GameInitializer", l_root.transform, false);
             Component l_initializer = SceneWiring.Add(l_initializerGo, "GameInitializer");
 
+            // The screens' canvas is drawn by the camera, over the hub's view: a canvas pixel is a world unit over the
+            // screen's height in pixels (the game reads world positions of its pages, e.g. where a store spawns a pack).
             GameObject l_canvas = SceneWiring.Child("Canvas", l_root.transform, true);
-            l_canvas.AddComponent<Canvas>();
+            l_canvas.AddComponent<Canvas>().worldCamera = l_cam;
+            l_canvas.transform.localScale = Vector3.one * (2f * l_cam.orthographicSize / Screen.height);
             GameObject l_worldCanvas = SceneWiring.Child("WorldCanvas", l_root.transform, true);
             l_worldCanvas.AddComponent<Canvas>();
             foreach (string l_type in UI_MANAGERS)
@@ -95,6 +98,24 @@ namespace Solbevio.Example.Scenes
             GameData.FillSettings(l_root);
             GameData.SetScreens(l_root);
             OneOfEachScreen(l_root);
+            // A card slot's scroller is the one of the list that holds it, which the list's screen gives it (SetScroller).
+            foreach (Solbevio.UI.CardSlot l_slot in l_root.GetComponentsInChildren<Solbevio.UI.CardSlot>(true))
+            {
+                Component l_scroller = SceneWiring.Get<Component>(l_slot, "m_scroller");
+                if (l_scroller != null && l_scroller.transform.parent == l_slot.transform)
+                {
+                    Object.DestroyImmediate(l_scroller.gameObject);
+                    SceneWiring.Set(l_slot, "m_scroller", null);
+                }
+            }
+            // A scene's sequence is a list, empty when it has no steps.
+            foreach (ExecuteInOrderAnim l_anim in l_root.GetComponentsInChildren<ExecuteInOrderAnim>(true))
+            {
+                if (SceneWiring.Get(l_anim, "m_executeArray") == null)
+                {
+                    GameData.Sequence(l_anim, null);
+                }
+            }
             GameData.PauseMenu();
             FadeParts();
             Walls(l_hub);
@@ -452,6 +473,17 @@ namespace Solbevio.Example.Scenes
             {
                 GameObject l_entryGo = SceneWiring.Child("RecipeEntry", l_entries);
                 Component l_entry = SceneWiring.Add(l_entryGo, "RecipeEntry");
+                // The list scrolls in the book's scroll view, whose scroller (read by each entry) sizes its rows from
+                // the list's first entry.
+                UnityEngine.UI.ScrollRect l_scrollRect = SceneWiring.Get<UnityEngine.UI.ScrollRect>(l_recipes, "m_recipeScrollRect");
+                Solbevio.UI.ScrollToSelection l_scroller = l_scrollRect.gameObject.AddComponent<Solbevio.UI.ScrollToSelection>();
+                l_scrollRect.content = (RectTransform)l_entries;
+                l_scrollRect.viewport = (RectTransform)l_scrollRect.transform;
+                SceneWiring.Set(l_scroller, "m_scrollRect", l_scrollRect);
+                SceneWiring.Set(l_scroller, "m_content", l_entries);
+                SceneWiring.Set(l_scroller, "m_viewport", l_scrollRect.transform);
+                SceneWiring.Set(l_scroller, "m_gridLayoutGroup", l_entries.gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>());
+                SceneWiring.Set(l_entry, "m_scroller", l_scroller);
                 SceneWiring.AutoWire(l_entryGo);
                 System.Collections.IList l_list = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(l_entry.GetType()));
                 l_list.Add(l_entry);
@@ -461,6 +493,8 @@ namespace Solbevio.Example.Scenes
             if (l_stores != null)
             {
                 SceneWiring.Set(l_stores, "storePrefab", Prefabs.Get("PRF_StoreUI"));
+                // Along the bottom of the screen.
+                l_stores.transform.localPosition = new Vector3(0f, 150f - Screen.height / 2f, 0f);
                 // The carousel's six slot markers, left to right.
                 RectTransform[] l_slots = new RectTransform[6];
                 for (int i = 0; i < l_slots.Length; i++)
@@ -470,12 +504,42 @@ namespace Solbevio.Example.Scenes
                 }
                 SceneWiring.Set(l_stores, "slotPositions", l_slots);
             }
+            Component l_explore = GameScene.Find(p_root, "ExploreUI");
+            if (l_explore != null)
+            {
+                ExplorePanel(l_explore);
+            }
+            // The dialog windows are hidden until a dialog starts (and again once it ends).
+            foreach (Solbevio.UI.DialogUI l_dialog in p_root.GetComponentsInChildren<Solbevio.UI.DialogUI>(true))
+            {
+                SceneWiring.Get<CanvasGroup>(l_dialog, "m_canvasGroup").alpha = 0f;
+            }
             Component l_player = GameScene.Find(p_root, "ExplorationPlayerBehaviour");
             if (l_player != null)
             {
                 Ref(l_player, "m_maleTrainerConfig", "CRD_Trainer_2");
                 Ref(l_player, "m_femaleTrainerConfig", "CRD_Trainer_1");
             }
+        }
+
+        /// <summary>
+        /// The explore panel's parts sit in its PRT_ALL, which shows and hides them all; the AP group (the action's
+        /// AP cost and the current AP) is shown only while an exploration is being prepared.
+        /// </summary>
+        private static void ExplorePanel(Component p_explore)
+        {
+            Transform l_all = SceneWiring.Get<GameObject>(p_explore, "m_prtALL").transform;
+            GameObject l_apGroup = SceneWiring.Get<GameObject>(p_explore, "m_apGroup");
+            foreach (string l_field in new[] { "m_apCostTMP", "m_currentApTMP", "m_apIconRT" })
+            {
+                SceneWiring.Get<Component>(p_explore, l_field).transform.SetParent(l_apGroup.transform, false);
+            }
+            SceneWiring.Get<Component>(p_explore, "m_exploreButtonUI").transform.SetParent(SceneWiring.Get<GameObject>(p_explore, "m_exploreButtonGroup").transform, false);
+            foreach (string l_field in new[] { "m_exploreButtonGroup", "m_returnToHubButton", "m_backpackButtonGroup", "m_backpack", "m_apGroup" })
+            {
+                SceneWiring.Get<GameObject>(p_explore, l_field).transform.SetParent(l_all, false);
+            }
+            l_apGroup.SetActive(false);
         }
 
         /// <summary>
@@ -539,6 +603,46 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(p_book, "m_advantagesIMG", new[] { SceneWiring.Child("AdvantageIcon", l_page.transform).AddComponent<UnityEngine.UI.Image>() });
             SceneWiring.Set(p_book, "m_disvantagesIMG", new[] { SceneWiring.Child("DisadvantageIcon", l_page.transform).AddComponent<UnityEngine.UI.Image>() });
             SceneWiring.AutoWire(l_page);
+            OpenCloseFade(p_book, l_page);
+        }
+
+        /// <summary>
+        /// The book shows and hides only through its open and close sequences (on the catalogue's pages and on the
+        /// medals): each one's step fades the book and its page in or out. Closed at the start.
+        /// </summary>
+        private static void OpenCloseFade(Component p_book, GameObject p_page)
+        {
+            Solbevio.UI.UIAnimationBehaviour l_fade = MenuScene.FadeAnimation(p_book.gameObject, "OpenCloseFade");
+            l_fade.entryUiAnimationsList.Add(MenuScene.Fade(p_page, 0f, 1f));
+            l_fade.leaveUiAnimationsList.Add(MenuScene.Fade(p_page, 1f, 0f));
+            p_page.AddComponent<CanvasGroup>().alpha = 0f;
+            SceneWiring.Get<CanvasGroup>(p_book, "m_canvasGroup").alpha = 0f;
+            foreach (string l_field in new[] { "m_openAnim", "m_openOnMedals" })
+            {
+                Sequence(SceneWiring.Get<Component>(p_book, l_field), p_b => l_fade.PlayEnteryAnimations());
+            }
+            foreach (string l_field in new[] { "m_closeAnim", "m_closeOnMedals" })
+            {
+                Sequence(SceneWiring.Get<Component>(p_book, l_field), p_b => l_fade.PlayLeaveAnimations());
+            }
+        }
+
+        /// <summary>
+        /// An ExecuteInOrderAnim's sequence: one step (no delay) whose event runs the action, or none.
+        /// </summary>
+        public static void Sequence(Component p_anim, UnityEngine.Events.UnityAction<bool> p_action)
+        {
+            System.Type l_stepType = p_anim.GetType().GetNestedType("WaitAndExecute", System.Reflection.BindingFlags.NonPublic);
+            System.Array l_steps = System.Array.CreateInstance(l_stepType, p_action == null ? 0 : 1);
+            if (p_action != null)
+            {
+                UnityEngine.Events.UnityEvent<bool> l_event = new UnityEngine.Events.UnityEvent<bool>();
+                l_event.AddListener(p_action);
+                object l_step = System.Activator.CreateInstance(l_stepType);
+                SceneWiring.Set(l_step, "doActionList", new List<UnityEngine.Events.UnityEvent<bool>> { l_event });
+                l_steps.SetValue(l_step, 0);
+            }
+            SceneWiring.Set(p_anim, "m_executeArray", l_steps);
         }
 
         /// <summary>

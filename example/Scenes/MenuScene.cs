@@ -316,7 +316,7 @@ namespace Solbevio.Example.Scenes
             return l_anim;
         }
 
-        private static ObjectAnimation Fade(GameObject p_target, float p_from, float p_to)
+        public static ObjectAnimation Fade(GameObject p_target, float p_from, float p_to)
         {
             return new ObjectAnimation
             {

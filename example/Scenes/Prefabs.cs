@@ -212,15 +212,33 @@ namespace Solbevio.Example.Scenes
             return l_root;
         }
 
-        // A store's page in the stores window: the store (PackStore, read from the page's root) and its graphics
-        // on a child of the page. A prefab holds no scene screen, so the store's ExploreUI stays empty.
+        // A store's page in the stores window: the store (PackStore, read from the page's root) with its drop area (the
+        // StoreDroppable on the page, so a card let go over any part of it lands on the store), and its graphics on a
+        // child. The store and its graphics share the page's title (with the Localize that the graphics set) and
+        // price texts. A prefab holds no scene screen, so the store's ExploreUI stays empty.
         private static GameObject MakeStoreUI()
         {
             GameObject l_root = Root("PRF_StoreUI", true);
             GameObject l_graphics = new GameObject("Graphics", typeof(RectTransform));
             l_graphics.transform.SetParent(l_root.transform, false);
-            SceneWiring.Add(l_graphics, "PackStoreUIGraphics");
+            Component l_storeGraphics = SceneWiring.Add(l_graphics, "PackStoreUIGraphics");
+            GameObject l_titleGo = new GameObject("TitleTMP", typeof(RectTransform));
+            l_titleGo.transform.SetParent(l_graphics.transform, false);
+            TMPro.TextMeshProUGUI l_title = l_titleGo.AddComponent<TMPro.TextMeshProUGUI>();
+            GameObject l_costGo = new GameObject("CostTMP", typeof(RectTransform));
+            l_costGo.transform.SetParent(l_graphics.transform, false);
+            TMPro.TextMeshProUGUI l_cost = l_costGo.AddComponent<TMPro.TextMeshProUGUI>();
+            SceneWiring.Set(l_storeGraphics, "m_titleText", l_title);
+            SceneWiring.Set(l_storeGraphics, "m_titleLocalize", l_titleGo.AddComponent<I2.Loc.Localize>());
+            SceneWiring.Set(l_storeGraphics, "m_priceText", l_cost);
             PackStore l_store = l_root.AddComponent<PackStore>();
+            SceneWiring.Set(l_store, "m_storeDroppable", l_root.AddComponent<StoreDroppable>());
+            SceneWiring.Set(l_store, "m_titleTMP", l_title);
+            SceneWiring.Set(l_store, "m_costTMP", l_cost);
+            // One page serves both kinds of store: the drop area takes coins on a buying store and sellable cards on
+            // the sell store (its Setup sets which), and the store pays for either.
+            SceneWiring.Set(l_store, "m_acceptMoney", true);
+            SceneWiring.Set(l_store, "m_acceptSellable", true);
             GameData.Ref(l_store, "m_sellStoreConfig", "STR_Sell");
             Finish(l_root);
             UnityEngine.Object.DestroyImmediate(SceneWiring.Get<Component>(l_store, "m_exploreUI").gameObject);
