@@ -15,14 +15,10 @@ namespace Solbevio.Tests
     public class InputTests : EngineTest
     {
         /// <summary>
-        /// The input events and the lock key are static and outlive the scenes: a game scene built by an earlier test
-        /// leaves its managers' listeners and can leave a lock.
+        /// The lock key is static and outlives the scenes: a game scene built by an earlier test can leave one.
         /// </summary>
         public InputTests()
         {
-            InputManager.ON_SYSTEM_MENU_TOGGLED.RemoveAllListeners();
-            InputManager.ON_TIME_PAUSED.RemoveAllListeners();
-            InputManager.ON_RECIPES_WINDOW_TOGGLED.RemoveAllListeners();
             typeof(InputManager).GetField("DISABLE_KEY", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         }
 

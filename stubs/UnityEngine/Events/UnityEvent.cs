@@ -44,7 +44,11 @@ namespace UnityEngine.Events
                 if (call.target != null)
                     calls.Add((TAction)Delegate.CreateDelegate(typeof(TAction), call.target, call.method));
             }
-            calls.AddRange(m_listeners);
+            foreach (TAction listener in m_listeners)
+            {
+                if (!(listener.Target is Object target) || target != null)
+                    calls.Add(listener);
+            }
             return calls;
         }
     }
