@@ -61,6 +61,8 @@ namespace Solbevio.Example.Scenes
             s_holder.SetActive(false);
             UnityEngine.Object.DontDestroyOnLoad(s_holder);
 
+            // The arena first: a creature card's fighter holds it.
+            Register("PRF_CombatArena", MakeArena());
             Register("PRF_Card", MakeCard("PRF_Card", false));
             Register("PRF_BattleCard", MakeCard("PRF_BattleCard", true));
             Register("PRF_StackaCard", MakeCard("PRF_StackaCard", true));
@@ -74,11 +76,11 @@ namespace Solbevio.Example.Scenes
             Register("PRF_Equipment", MakeSimple("PRF_Equipment", typeof(Equipment)));
             Register("PRF_Storage", MakeSimple("PRF_Storage", typeof(Storage)));
             Register("PRF_Radio", MakeSimple("PRF_Radio", typeof(RadioComponent)));
-            Register("PRF_Tent", MakeSimple("PRF_Tent", typeof(Tent)));
+            Register("PRF_Tent", MakeTent());
             Register("PRF_CardTask", MakeSimple("PRF_CardTask", typeof(CardTask), true));
             GameData.Ref(Get<CardTask>("PRF_CardTask"), "m_missionCardDataConfig", "CRD_Mission");
             Register("PRF_CaptureTask", MakeSimple("PRF_CaptureTask", typeof(CaptureTask), true));
-            Register("PRF_CombatArena", MakeArena());
+            CaptureDevices(Get<CaptureTask>("PRF_CaptureTask"));
             Register("PRF_StoreUI", MakeStoreUI());
         }
 
@@ -121,6 +123,12 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(l_cardGraphics, "m_houseSlotGraphicsParent", l_houseSlots);
             SceneWiring.Set(l_cardGraphics, "HouseSlotGraphics", new List<HouseSlotGraphic> { Child("HouseSlot", l_houseSlots).AddComponent<HouseSlotGraphic>() });
 
+            // The pop-ups over the card (damage, level up...): the first one, inactive, is the one the others copy.
+            PopUpBehavior l_popUps = Child("PopUps", l_graphics).AddComponent<PopUpBehavior>();
+            GameObject l_popUp = Child("PopUp", l_popUps.gameObject);
+            SceneWiring.Set(l_popUps, "m_popUps", new List<PopUp> { l_popUp.AddComponent<PopUp>() });
+            l_popUp.SetActive(false);
+
             Card l_card = l_root.AddComponent<Card>();
             Draggable l_draggable = l_root.AddComponent<Draggable>();
             CardCollision l_collision = l_root.AddComponent<CardCollision>();
@@ -137,7 +145,8 @@ namespace Solbevio.Example.Scenes
                 GameObject l_fighterGo = Child("Fighter", l_root);
                 l_fighterGo.layer = LayerMask.NameToLayer("Combat");
                 l_fighterGo.AddComponent<BoxCollider2D>().size = CARD_SIZE;
-                l_fighterGo.AddComponent<Fighter>();
+                Fighter l_fighter = l_fighterGo.AddComponent<Fighter>();
+                Fighter(l_fighter, l_root);
                 foreach (string l_type in new[] { "TriggerBehaviour", "CombatGraphics", "MovementBehaviour", "StatusEffectBehavior" })
                 {
                     SceneWiring.Add(l_fighterGo, l_type);
@@ -167,6 +176,60 @@ namespace Solbevio.Example.Scenes
             Finish(l_root);
             return l_root;
         }
+
+        /// <summary>
+        /// A fighter's design: the card it moves, the arena it opens, the fighters it looks for (on "Combat") and the
+        /// pace of its turns and attacks.
+        /// </summary>
+        private static void Fighter(Fighter p_fighter, GameObject p_card)
+        {
+            CombatArena l_arena = Get<CombatArena>("PRF_CombatArena");
+            SceneWiring.Set(p_fighter, "m_cardT", p_card.transform);
+            SceneWiring.Set(p_fighter, "m_combatArenaPrefab", l_arena);
+            SceneWiring.Set(p_fighter, "m_stackaArenaPrefab", l_arena);
+            SceneWiring.Set(p_fighter, "m_combatLayer", (LayerMask)LayerMask.GetMask("Combat"));
+            SceneWiring.Set(p_fighter, "m_combatStartOffset", new Vector2(0.5f, 0.5f));
+            SceneWiring.Set(p_fighter, "m_combatSpeedMultiplier", 1f);
+            SceneWiring.Set(p_fighter, "m_attackAnticipationTime", 0.2f);
+            SceneWiring.Set(p_fighter, "m_attackTime", 0.1f);
+            SceneWiring.Set(p_fighter, "m_attackReturnTime", 0.2f);
+            SceneWiring.Set(p_fighter, "m_timingToFinishAttack", 0.1f);
+            SceneWiring.Set(p_fighter, "m_opponentContactOffset", 1f);
+        }
+
+        /// <summary>
+        /// The capture task's design: the devices of data/ (cards tagged CaptureDevice) with their catch time, and the pace
+        /// of its progress circle.
+        /// </summary>
+        private static void CaptureDevices(CaptureTask p_task)
+        {
+            Type l_deviceType = typeof(CaptureTask).GetNestedType("CaptureDevice", BindingFlags.NonPublic);
+            List<Solbevio.SO.CardDataConfig> l_devices = new List<Solbevio.SO.CardDataConfig>();
+            foreach (ScriptableObject l_asset in Assets.Loaded)
+            {
+                if (l_asset is Solbevio.SO.CardDataConfig l_config && l_config.Tag.HasFlag(Solbevio.SO.CardTag.CaptureDevice))
+                {
+                    l_devices.Add(l_config);
+                }
+            }
+            Array l_array = Array.CreateInstance(l_deviceType, l_devices.Count);
+            for (int i = 0; i < l_devices.Count; i++)
+            {
+                object l_device = Activator.CreateInstance(l_deviceType);
+                SceneWiring.Set(l_device, "name", l_devices[i].name);
+                SceneWiring.Set(l_device, "device", l_devices[i]);
+                SceneWiring.Set(l_device, "catchTime", CATCH_TIME);
+                l_array.SetValue(l_device, i);
+            }
+            SceneWiring.Set(p_task, "m_captureDevices", l_array);
+            SceneWiring.Set(p_task, "m_minMaxFillValue", new Vector2(0f, 1f));
+            SceneWiring.Set(p_task, "m_rotationCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+        }
+
+        /// <summary>
+        /// Seconds of game time that a capture device takes to capture.
+        /// </summary>
+        private const float CATCH_TIME = 3f;
 
         private static GameObject MakePack()
         {
@@ -201,13 +264,57 @@ namespace Solbevio.Example.Scenes
             return l_root;
         }
 
+        /// <summary>
+        /// The tent (where captured Solbevios go when the team is full): a board object that the player drags and
+        /// clicks as a pack, with its body and drag colliders.
+        /// </summary>
+        private static GameObject MakeTent()
+        {
+            GameObject l_root = Root("PRF_Tent");
+            l_root.layer = LayerMask.NameToLayer("Card");
+            l_root.AddComponent<Rigidbody2D>().linearDamping = 10f;
+            BoxCollider2D l_body = l_root.AddComponent<BoxCollider2D>();
+            l_body.size = CARD_SIZE;
+
+            GameObject l_drag = Child("Drag", l_root);
+            l_drag.layer = LayerMask.NameToLayer("CardDrag");
+            BoxCollider2D l_dragCollider = l_drag.AddComponent<BoxCollider2D>();
+            l_dragCollider.size = CARD_SIZE;
+
+            l_root.AddComponent<Tent>();
+            Draggable l_draggable = l_root.AddComponent<Draggable>();
+            CardCollision l_collision = l_root.AddComponent<CardCollision>();
+            SceneWiring.Add(l_root, "CardWobbleEffectBehaviour");
+            SceneWiring.Set(l_draggable, "m_collider2D", l_dragCollider);
+            SceneWiring.Set(l_collision, "m_collider", l_body);
+            SceneWiring.Set(l_collision, "m_collisionLayer", (LayerMask)LayerMask.GetMask("Card", "Wall"));
+            SceneWiring.Set(l_draggable, "m_dragDepth", -1f);
+            Finish(l_root);
+            return l_root;
+        }
+
         private static GameObject MakeArena()
         {
             GameObject l_root = Root("PRF_CombatArena");
             l_root.tag = "CombatArena";
             l_root.layer = LayerMask.NameToLayer("Card");
-            l_root.AddComponent<BoxCollider2D>().size = new Vector2(4f, 3f);
-            l_root.AddComponent<CombatArena>();
+            // The arena's area (what other arenas keep clear of) and its border art, sized to hold two cards side by side;
+            // the ally's place on the left, the enemy's on the right.
+            CircleCollider2D l_area = l_root.AddComponent<CircleCollider2D>();
+            l_area.radius = 2f;
+            CombatArena l_arena = l_root.AddComponent<CombatArena>();
+            SpriteRenderer l_borders = Child("Borders", l_root).AddComponent<SpriteRenderer>();
+            l_borders.size = new Vector2(4f, 3f);
+            GameObject l_ally = Child("AllyPosition", l_root);
+            l_ally.transform.localPosition = new Vector3(-1f, 0f, 0f);
+            GameObject l_enemy = Child("EnemyPosition", l_root);
+            l_enemy.transform.localPosition = new Vector3(1f, 0f, 0f);
+            SceneWiring.Set(l_arena, "m_circleCollider2D", l_area);
+            SceneWiring.Set(l_arena, "m_dragCollider2D", l_area);
+            SceneWiring.Set(l_arena, "m_arenaBordersSR", l_borders);
+            SceneWiring.Set(l_arena, "m_allyPosition", new List<Transform> { l_ally.transform });
+            SceneWiring.Set(l_arena, "m_enemyPosition", l_enemy.transform);
+            SceneWiring.Set(l_arena, "m_moveToCombatArenaCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
             Finish(l_root);
             return l_root;
         }

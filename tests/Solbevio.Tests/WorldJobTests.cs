@@ -1,0 +1,110 @@
+using System.Globalization;
+using System.IO;
+using Solbevio.Cards;
+using Solbevio.Core;
+using Solbevio.Example;
+using Solbevio.Example.Host;
+using Solbevio.GameMechanics;
+using Solbevio.SO;
+using Solbevio.Utilities;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Solbevio.Tests
+{
+    /// <summary>
+    /// The player's jobs out in the world, on the Game scene that the host builds, after the intro: fighting and
+    /// capturing wild Solbevios.
+    /// </summary>
+    public class WorldJobTests : EngineTest
+    {
+        /// <summary>
+        /// The Game scene as the host builds it, a key past the loading fade, then left as the intro's end leaves it: the
+        /// intro's cards gone, the start walls open, game time running.
+        /// </summary>
+        private static void StartGame()
+        {
+            if (Assets.Loaded.Count == 0)
+            {
+                Assets.LoadAll(Assets.DataDir);
+            }
+            Program.RegisterScenes();
+            SceneManager.LoadScene("Game");
+            EngineLoop.Frames(30);
+            Commands.Execute("key <Keyboard>/k", TextWriter.Null);
+
+            foreach (Card l_card in CardsInBoardManager.Instance.GetCards())
+            {
+                // Each intro step takes its listener off the professor when it ends; the pool reuses the card.
+                l_card.Stackable.onReceiveStackable.RemoveAllListeners();
+                l_card.RemoveCardsAttachedAndEndTasks();
+                l_card.Despawn();
+            }
+            Object.FindObjectOfType<GameInitializer>().SetGameStartWallsState(false);
+            GameTime.Instance.Initialize();
+            IsSolbevioSelected.SELECTED = true;
+            Tutorial.IN_INTRO = false;
+            EngineLoop.Frames(30);
+        }
+
+        private static Card NewCard(string p_config, float p_x, float p_y)
+        {
+            return CardCreator.Instance.Create(Assets.Get<CardDataConfig>(p_config), new Vector3(p_x, p_y, 0f), 0f, 0f, false);
+        }
+
+        /// <summary>
+        /// The player drags a card onto another (the host's drag).
+        /// </summary>
+        private static void Drag(Card p_card, Card p_onto)
+        {
+            Vector3 l_from = p_card.transform.position;
+            Vector3 l_to = p_onto.transform.position;
+            Commands.Execute(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", l_from.x, l_from.y, l_to.x, l_to.y), TextWriter.Null);
+        }
+
+        [Fact]
+        public void PartnerKnocksOutAWildSolbevioAndAVacuumCapturesIt()
+        {
+            StartGame();
+            // The player's partner (a starter, grown to the level cap) moves into its house, as at the intro's end.
+            Card l_house = NewCard("CRD_House", -3f, -2f);
+            Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Emberling"), null, true, new Vector3(-3f, 2f, 0f), 0f, 0f, 10, false);
+            Card l_wild = NewCard("BCD_Pebblit", 3f, 0f);
+            EngineLoop.RunSeconds(1f);
+            Drag(l_partner, l_house);
+            EngineLoop.RunSeconds(1f);
+            Assert.True(l_partner.Usable);
+            Assert.True(l_partner.Fighter.OwnedByPlayer);
+            Assert.True(l_wild.Fighter.IsWild);
+
+            // Dropped on the wild one, the partner fights it in an arena until it is knocked out.
+            Drag(l_partner, l_wild);
+            EngineLoop.RunSeconds(2f);
+            Assert.True(l_partner.Fighter.IsFighting);
+            Assert.True(l_wild.Fighter.IsFighting);
+            Assert.Equal(new[] { l_wild.Fighter }, l_partner.Fighter.Opponents);
+            for (int i = 0; i < 20 && !l_wild.Fighter.Unconscious; i++)
+            {
+                EngineLoop.RunSeconds(1f);
+            }
+            Assert.True(l_wild.Fighter.Unconscious);
+            Assert.False(l_partner.Fighter.Unconscious);
+            EngineLoop.RunSeconds(1f);
+            Assert.False(l_partner.Fighter.IsFighting);
+
+            // A vacuum dropped on it is used up and, after its catch time, the Solbevio is the player's.
+            Card l_vacuum = NewCard("CRD_Vacuum", -3f, 2f);
+            EngineLoop.RunSeconds(1f);
+            Drag(l_vacuum, l_wild);
+            EngineLoop.RunSeconds(1f);
+            Assert.True(l_wild.IsBeingCaptured);
+            Assert.False(l_vacuum.gameObject.activeSelf);
+            EngineLoop.RunSeconds(4f);
+            Assert.False(l_wild.IsBeingCaptured);
+            Assert.Equal(CardTag.Solbevio, l_wild.CardBehavior.Tag);
+            Assert.True(l_wild.Fighter.OwnedByPlayer);
+            Assert.False(l_wild.Fighter.IsWild);
+        }
+    }
+}
