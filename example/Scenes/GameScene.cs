@@ -415,6 +415,8 @@ namespace Solbevio.Example.Scenes
             Component l_exploration = GameScene.Part("ExplorationManager");
             Ref(l_exploration, "m_hubRoute", "RTE_Hub");
             Ref(l_exploration, "m_defaultRoutes", "RTE_Route1");
+            // Setting out from the hub costs an adventure point (the compass asks for it).
+            SceneWiring.Set(l_exploration, "m_exploreApCost", 1);
 
             Component l_tutorial = GameScene.Part("TutorialManager");
             Ref(l_tutorial, "m_introSteps", "TUT_Intro_Welcome");
@@ -423,7 +425,10 @@ namespace Solbevio.Example.Scenes
             Ref(l_tutorial, "m_sellStoreConfig", "STR_Sell");
             Ref(l_tutorial, "m_dawnOfAdventureConfig", "STR_DawnOfAdventure");
             SceneWiring.Set(l_tutorial, "m_allUnblocked", Blocks(false));
-            SceneWiring.Set(l_tutorial, "currentBlocks", Blocks(false));
+            // A new game starts in the intro, where saving is off until the starter is chosen (a load replaces these).
+            Solbevio.SO.BlockElements l_introBlocks = Blocks(false);
+            l_introBlocks.SaveButtonState = false;
+            SceneWiring.Set(l_tutorial, "currentBlocks", l_introBlocks);
 
             Component l_creator = GameScene.Part("CardCreator");
             Ref(l_creator, "m_moneyCard", "CRD_Coin");
@@ -508,6 +513,12 @@ namespace Solbevio.Example.Scenes
             if (l_explore != null)
             {
                 ExplorePanel(l_explore);
+                BackpackSlots(l_explore);
+            }
+            Component l_stackPc = GameScene.Find(p_root, "StackPcUI");
+            if (l_stackPc != null)
+            {
+                StackPcSlots(l_stackPc);
             }
             // The dialog windows are hidden until a dialog starts (and again once it ends).
             foreach (Solbevio.UI.DialogUI l_dialog in p_root.GetComponentsInChildren<Solbevio.UI.DialogUI>(true))
@@ -534,12 +545,92 @@ namespace Solbevio.Example.Scenes
             {
                 SceneWiring.Get<Component>(p_explore, l_field).transform.SetParent(l_apGroup.transform, false);
             }
-            SceneWiring.Get<Component>(p_explore, "m_exploreButtonUI").transform.SetParent(SceneWiring.Get<GameObject>(p_explore, "m_exploreButtonGroup").transform, false);
+            Component l_compass = SceneWiring.Get<Component>(p_explore, "m_exploreButtonUI");
+            l_compass.transform.SetParent(SceneWiring.Get<GameObject>(p_explore, "m_exploreButtonGroup").transform, false);
+            // The compass is the explore button: the one button that the panel listens to and the compass enables.
+            Object.DestroyImmediate(SceneWiring.Get<Component>(p_explore, "m_exploreButton").gameObject);
+            SceneWiring.Set(p_explore, "m_exploreButton", SceneWiring.Get<Component>(l_compass, "m_exploreButton"));
             foreach (string l_field in new[] { "m_exploreButtonGroup", "m_returnToHubButton", "m_backpackButtonGroup", "m_backpack", "m_apGroup" })
             {
                 SceneWiring.Get<GameObject>(p_explore, l_field).transform.SetParent(l_all, false);
             }
             l_apGroup.SetActive(false);
+        }
+
+        /// <summary>
+        /// The backpack's slots, in its slot list (the list that its scroller scrolls): the Solbevio-only ones, then
+        /// the others, as many of each as a new game starts with.
+        /// </summary>
+        private static void BackpackSlots(Component p_explore)
+        {
+            Solbevio.SO.GeneralGameSettingsConfig l_settings = SceneWiring.Get<Solbevio.SO.GeneralGameSettingsConfig>(p_explore, "m_backpackSettings");
+            // The backpack panel holds its scroll view, whose list holds the slots.
+            UnityEngine.UI.ScrollRect l_view = SceneWiring.Get<UnityEngine.UI.ScrollRect>(p_explore, "m_backpackScrollRect");
+            RectTransform l_viewport = SceneWiring.Get<RectTransform>(p_explore, "m_backpackScrollSlotsRectTransform");
+            RectTransform l_list = SceneWiring.Get<RectTransform>(p_explore, "m_backpackSlotsRectTransform");
+            l_view.transform.SetParent(SceneWiring.Get<GameObject>(p_explore, "m_backpack").transform, false);
+            l_viewport.SetParent(l_view.transform, false);
+            l_list.SetParent(l_viewport, false);
+            List<Solbevio.UI.CardSlot> l_slots = new List<Solbevio.UI.CardSlot>();
+            int l_solbevioSlots = l_settings.StartingSolbevioBackpackSlotAmount;
+            for (int i = 0; i < l_solbevioSlots + l_settings.StartingBackpackSlotAmount; i++)
+            {
+                Solbevio.UI.CardSlot l_slot = Slot(l_list, "BackpackSlot" + i);
+                SceneWiring.Set(l_slot, "m_isBackpackSlot", true);
+                SceneWiring.Set(l_slot, "m_solbevioOnly", i < l_solbevioSlots);
+                // A Solbevio slot takes the team's Solbevios, the others what the player carries.
+                SceneWiring.Set(l_slot, "m_tagsAllowed", i < l_solbevioSlots ? Solbevio.SO.CardTag.Solbevio
+                    : Solbevio.SO.CardTag.Resource | Solbevio.SO.CardTag.Item | Solbevio.SO.CardTag.CaptureDevice);
+                l_slots.Add(l_slot);
+            }
+            SceneWiring.Set(p_explore, "m_cardSlots", l_slots);
+            SlotScroller(SceneWiring.Get<Component>(p_explore, "m_scroller"), SceneWiring.Get<UnityEngine.UI.ScrollRect>(p_explore, "m_backpackScrollRect"), l_list);
+        }
+
+        /// <summary>
+        /// The Stack PC's slots, in its scroll view's list: more than one page of its navigation (8 slots).
+        /// </summary>
+        private const int STACK_PC_SLOTS = 12;
+
+        private static void StackPcSlots(Component p_stackPc)
+        {
+            UnityEngine.UI.ScrollRect l_view = SceneWiring.Get<UnityEngine.UI.ScrollRect>(p_stackPc, "m_scrollView");
+            Transform l_list = SceneWiring.Child("Slots", l_view.transform).transform;
+            List<Solbevio.UI.CardSlot> l_slots = new List<Solbevio.UI.CardSlot>();
+            for (int i = 0; i < STACK_PC_SLOTS; i++)
+            {
+                Solbevio.UI.CardSlot l_slot = Slot(l_list, "StackPcSlot" + i);
+                SceneWiring.Set(l_slot, "m_isStackPCSlot", true);
+                SceneWiring.Set(l_slot, "m_solbevioOnly", true);
+                SceneWiring.Set(l_slot, "m_tagsAllowed", Solbevio.SO.CardTag.Solbevio);
+                l_slots.Add(l_slot);
+            }
+            SceneWiring.Set(p_stackPc, "m_cardSlots", l_slots);
+            SlotScroller(SceneWiring.Get<Component>(p_stackPc, "m_scroller"), l_view, l_list);
+        }
+
+        private static Solbevio.UI.CardSlot Slot(Transform p_list, string p_name)
+        {
+            GameObject l_go = SceneWiring.Child(p_name, p_list);
+            Solbevio.UI.CardSlot l_slot = l_go.AddComponent<Solbevio.UI.CardSlot>();
+            SceneWiring.AutoWire(l_go);
+            // An empty slot's overlays (a knocked-out card's, a new card's marker) are hidden until a card needs them.
+            SceneWiring.Get<GameObject>(l_slot, "m_unconsciousGraphicsGO").SetActive(false);
+            SceneWiring.Get<GameObject>(l_slot, "m_newIndicator").SetActive(false);
+            // A Solbevio's element icon, one per element: the game's element icons.
+            SceneWiring.Set(l_slot, "m_elementIconList", new List<Solbevio.SO.ElementIcon>(Assets.Get<Solbevio.SO.IconMatcherConfig>("CFG_IconMatcher").elementIcons));
+            return l_slot;
+        }
+
+        // A slot list's scroller and scroll view scroll that list (the scroller sizes its rows from the list's first slot).
+        private static void SlotScroller(Component p_scroller, UnityEngine.UI.ScrollRect p_view, Transform p_list)
+        {
+            p_view.content = (RectTransform)p_list;
+            if (p_scroller != null)
+            {
+                SceneWiring.Set(p_scroller, "m_scrollRect", p_view);
+                SceneWiring.Set(p_scroller, "m_content", p_list);
+            }
         }
 
         /// <summary>

@@ -180,11 +180,8 @@ namespace UnityEngine
 
         public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
         {
-            foreach (Collider2D l_c in Candidates(layerMask))
-            {
-                if (ClosestDistanceSqr(l_c, point) <= 0f) return l_c;
-            }
-            return null;
+            // Of several, the one with the lowest z, nearest the camera.
+            return Candidates(layerMask).Where(c => ClosestDistanceSqr(c, point) <= 0f).OrderBy(c => c.transform.position.z).FirstOrDefault();
         }
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) =>
@@ -203,7 +200,7 @@ namespace UnityEngine
             return l_hits.Length > 0 ? l_hits[0] : default;
         }
 
-        // Hits in order of distance along the ray; a zero direction tests the origin point.
+        // Hits in order of distance along the ray, then of z (nearest the camera first); a zero direction tests the origin point.
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             List<RaycastHit2D> l_hits = new List<RaycastHit2D>();
@@ -223,7 +220,7 @@ namespace UnityEngine
                 }
                 l_hits.Add(new RaycastHit2D { collider = l_c, point = origin + l_dir * l_t, normal = l_normal, distance = l_t });
             }
-            return l_hits.OrderBy(h => h.distance).ToArray();
+            return l_hits.OrderBy(h => h.distance).ThenBy(h => h.collider.transform.position.z).ToArray();
         }
 
         // Where a ray from outside the shape first enters it.

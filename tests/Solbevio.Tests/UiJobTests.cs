@@ -49,6 +49,8 @@ namespace Solbevio.Tests
             GameTime.Instance.Initialize();
             IsSolbevioSelected.SELECTED = true;
             Tutorial.IN_INTRO = false;
+            // The starter chosen, the intro's end blocks apply (saving comes on).
+            TutorialManager.Instance.SetAfterSolbevioChoiceBlocks();
             CardCreator.Instance.Create(Assets.Get<CardDataConfig>("CRD_Professor"), new Vector3(-4f, 2f, 0f), 0f, 0f, true);
             CardCreator.Instance.Create(Assets.Get<CardDataConfig>("CRD_Trainer_2"), new Vector3(-2f, 2f, 0f), 0f, 0f, true);
             EngineLoop.Frames(30);

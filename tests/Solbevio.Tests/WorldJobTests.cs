@@ -1,11 +1,14 @@
 using System.Globalization;
 using System.IO;
+using Solbevio.Boards;
 using Solbevio.Cards;
 using Solbevio.Core;
+using Solbevio.Data;
 using Solbevio.Example;
 using Solbevio.Example.Host;
 using Solbevio.GameMechanics;
 using Solbevio.SO;
+using Solbevio.UI;
 using Solbevio.Utilities;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -14,8 +17,8 @@ using Xunit;
 namespace Solbevio.Tests
 {
     /// <summary>
-    /// The player's jobs out in the world, on the Game scene that the host builds, after the intro: fighting and
-    /// capturing wild Solbevios.
+    /// The player's jobs out in the world, on the Game scene that the host builds: fighting and capturing wild
+    /// Solbevios, a trip to a route and back; and saving, which the intro keeps off.
     /// </summary>
     public class WorldJobTests : EngineTest
     {
@@ -45,6 +48,8 @@ namespace Solbevio.Tests
             GameTime.Instance.Initialize();
             IsSolbevioSelected.SELECTED = true;
             Tutorial.IN_INTRO = false;
+            // The starter chosen, the intro's end blocks apply (saving comes on).
+            TutorialManager.Instance.SetAfterSolbevioChoiceBlocks();
             EngineLoop.Frames(30);
         }
 
@@ -105,6 +110,73 @@ namespace Solbevio.Tests
             Assert.Equal(CardTag.Solbevio, l_wild.CardBehavior.Tag);
             Assert.True(l_wild.Fighter.OwnedByPlayer);
             Assert.False(l_wild.Fighter.IsWild);
+        }
+
+        [Fact]
+        public void CompassTakesTheTeamToARouteBoardAndTheReturnBringsItBack()
+        {
+            StartGame();
+            NewCard("CRD_Trainer_2", 0f, 2f);
+            Card l_house = NewCard("CRD_House", -3f, -2f);
+            Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Emberling"), null, true, new Vector3(-3f, 2f, 0f), 0f, 0f, 5, false);
+            GameDataManager.Instance.AddAdventurePoints(1);
+            EngineLoop.RunSeconds(1f);
+            Drag(l_partner, l_house);
+            EngineLoop.RunSeconds(1f);
+
+            // The partner, taken by its edge below the house, goes into the backpack: the compass can set out.
+            ExploreUI l_explore = UIManager.Instance.ExploreUI;
+            Vector3 l_from = l_partner.transform.position;
+            Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} BackpackSlot0", l_from.x, l_from.y - 0.9f), "wait 1");
+            Assert.True(l_explore.CardSlots[0].ContainsConsciousSolbevio());
+            Assert.True(l_explore.ExploreButtonUI.MetAllRequirement);
+
+            // Compass: the preparation screen; again (Go): the map.
+            Run("click ExploreButton", "wait 1");
+            Assert.True(UIManager.Instance.PreparationUI.IsActive);
+            Run("click ExploreButton", "wait 3");
+            Assert.True(IsMapOpen.MAP_OPEN);
+
+            // The route's point, Go: the walk, then the route board with the route's cards; the point is paid.
+            Run("click Point_RTE_Route1", "click GoToExplorationButton", "wait 5");
+            Assert.False(IsMapOpen.MAP_OPEN);
+            Assert.True(IsExploring.EXPLORING);
+            Assert.Same(Board.RouteA, Board.Current);
+            Assert.Equal(0, GameDataManager.Instance.AdventurePoints);
+            Assert.Contains(CardsInBoardManager.Instance.GetCards(true), l_c => l_c.CardBehavior.Config.name == "BCD_Pebblit");
+            Assert.Contains(CardsInBoardManager.Instance.GetCards(true), l_c => l_c.CardBehavior.Config.name == "BCD_Zapling");
+
+            // Return: confirmed, then the compass (Go) takes the team home.
+            Run("click ReturnToHubBtn", "wait 1", "click Prompt/ConfirmButton", "wait 1", "click ExploreButton", "wait 5");
+            Assert.False(IsExploring.EXPLORING);
+            Assert.Same(Board.Hub, Board.Current);
+        }
+
+        [Fact]
+        public void SaveIsOffThroughTheIntroSoThePauseMenuStaysUsable()
+        {
+            Program.RegisterScenes();
+            SceneManager.LoadScene("Game");
+            EngineLoop.Frames(30);
+            Run("key <Keyboard>/k", "key <Keyboard>/escape", "wait 1");
+            Assert.True(UIManager.Instance.PauseUI.IsActive);
+            Assert.False(CanSaveGame.CAN_SAVE);
+
+            // No Solbevio chosen yet: Save does nothing, and the menu still closes.
+            Run("click PauseUI/SaveButton", "wait 2", "click PauseUI/ResumeButton", "wait 1");
+            Assert.False(IsSaveLoading.IS_GAME_SAVING);
+            Assert.False(UIManager.Instance.PauseUI.IsActive);
+        }
+
+        // Host commands; a command the host can't carry out ("! ...") fails the test.
+        private static void Run(params string[] p_lines)
+        {
+            foreach (string l_line in p_lines)
+            {
+                StringWriter l_out = new StringWriter();
+                Commands.Execute(l_line, l_out);
+                Assert.DoesNotContain("! ", l_out.ToString());
+            }
         }
     }
 }
