@@ -11,7 +11,6 @@ namespace Solbevio.SO
         Capture,
         BattleTrainer,
         FeedSolbevio,
-        Craft,
         ShopCoins,
         QuestRoute,
     }

@@ -143,7 +143,7 @@ namespace Solbevio.Cards
 
             switch (p_missionDataConfig.missionType)
             {
-                case MissionType.Craft:
+                case MissionType.Stack:
                 case MissionType.ShopCoins:
                     m_recipeConfig = p_missionDataConfig.recipe;
                     break;

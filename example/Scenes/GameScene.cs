@@ -117,6 +117,7 @@ namespace Solbevio.Example.Scenes
                 }
             }
             GameData.PauseMenu();
+            GameData.ShownBySequence(l_root);
             FadeParts();
             Walls(l_hub);
             Walls(l_routeA);
@@ -158,7 +159,8 @@ namespace Solbevio.Example.Scenes
                             l_field.SetValue(l_component, null);
                             l_copies.Add(l_value.gameObject);
                         }
-                        else if (l_screens.TryGetValue(l_value.GetType(), out Component l_one) && l_one != l_value && l_component != l_ui)
+                        // A screen's static hint (the inspect view's, the capture's) is a panel of its own beside it.
+                        else if (l_screens.TryGetValue(l_value.GetType(), out Component l_one) && l_one != l_value && l_component != l_ui && l_field.Name != "m_staticHint")
                         {
                             l_field.SetValue(l_component, l_one);
                             l_copies.Add(l_value.gameObject);
@@ -531,6 +533,12 @@ namespace Solbevio.Example.Scenes
                 Ref(l_player, "m_maleTrainerConfig", "CRD_Trainer_2");
                 Ref(l_player, "m_femaleTrainerConfig", "CRD_Trainer_1");
             }
+            // The evolution screen points its card shake's one step at the evolving card.
+            Component l_evolution = GameScene.Find(p_root, "EvolutionUI");
+            if (l_evolution != null)
+            {
+                SceneWiring.Get<Solbevio.ObjectAnimationBehaviour>(l_evolution, "m_shakeCardAnim").entryUiAnimationsList.Add(new Solbevio.ObjectAnimation());
+            }
         }
 
         /// <summary>
@@ -694,6 +702,10 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(p_book, "m_advantagesIMG", new[] { SceneWiring.Child("AdvantageIcon", l_page.transform).AddComponent<UnityEngine.UI.Image>() });
             SceneWiring.Set(p_book, "m_disvantagesIMG", new[] { SceneWiring.Child("DisadvantageIcon", l_page.transform).AddComponent<UnityEngine.UI.Image>() });
             SceneWiring.AutoWire(l_page);
+            // The book's close button (scene-wired to UIManager.CloseStackpedia).
+            UnityEngine.UI.Button l_close = MenuScene.NewButton(l_page.transform, "CloseButton", out TMPro.TextMeshProUGUI l_closeText);
+            l_closeText.text = I2.Loc.LocalizationManager.GetTranslation("Menu/Back");
+            l_close.onClick.AddListener(() => Solbevio.UI.UIManager.Instance.CloseStackpedia());
             OpenCloseFade(p_book, l_page);
         }
 
@@ -734,6 +746,31 @@ namespace Solbevio.Example.Scenes
                 l_steps.SetValue(l_step, 0);
             }
             SceneWiring.Set(p_anim, "m_executeArray", l_steps);
+        }
+
+        /// <summary>
+        /// A hint window and the Stack PC show and hide by fading their canvas group in their enable/disable sequence
+        /// (hidden at the start); the inspect view lays out its panels once its window has come in (the scene's
+        /// animation event).
+        /// </summary>
+        public static void ShownBySequence(GameObject p_root)
+        {
+            List<Solbevio.UI.UIAnimationBehaviour> l_sequences = new List<Solbevio.UI.UIAnimationBehaviour>();
+            foreach (Solbevio.UI.HoverHintManager l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintManager>(true))
+            {
+                l_sequences.Add(l_hint.m_enableDisableAnimations);
+            }
+            l_sequences.Add(SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(p_root.GetComponentInChildren<Solbevio.StackPcUI>(true), "m_enableDisableAnimations"));
+            foreach (Solbevio.UI.UIAnimationBehaviour l_sequence in l_sequences)
+            {
+                GameObject l_panel = l_sequence.transform.parent.gameObject;
+                (l_panel.GetComponent<CanvasGroup>() ?? l_panel.AddComponent<CanvasGroup>()).alpha = 0f;
+                l_sequence.entryUiAnimationsList.Add(MenuScene.Fade(l_panel, 0f, 1f));
+                l_sequence.leaveUiAnimationsList.Add(MenuScene.Fade(l_panel, 1f, 0f));
+            }
+            Solbevio.UI.InspectCardUI l_inspect = p_root.GetComponentInChildren<Solbevio.UI.InspectCardUI>(true);
+            l_inspect.EnableDisableAnimations.OnEntryAnimationsFinished ??= new UnityEngine.Events.UnityEvent<bool>();
+            l_inspect.EnableDisableAnimations.OnEntryAnimationsFinished.AddListener(p_finished => l_inspect.EnableProperLayout());
         }
 
         /// <summary>
