@@ -1,15 +1,8 @@
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using Solbevio.Cards;
-using Solbevio.Core;
-using Solbevio.Example;
 using Solbevio.Example.Host;
-using Solbevio.GameMechanics;
 using Solbevio.SO;
-using Solbevio.Utilities;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Solbevio.Tests
@@ -17,61 +10,8 @@ namespace Solbevio.Tests
     /// <summary>
     /// The player's card jobs on the hub board of the Game scene that the host builds, after the intro.
     /// </summary>
-    public class CardJobTests : EngineTest
+    public class CardJobTests : GameSceneTest
     {
-        /// <summary>
-        /// The Game scene as the host builds it, left as the intro's end leaves it: the intro's cards gone, the start
-        /// walls open, game time running.
-        /// </summary>
-        private static void StartGame()
-        {
-            if (Assets.Loaded.Count == 0)
-            {
-                Assets.LoadAll(Assets.DataDir);
-            }
-            Program.RegisterScenes();
-            SceneManager.LoadScene("Game");
-            EngineLoop.Frames(30);
-
-            foreach (Card l_card in CardsInBoardManager.Instance.GetCards())
-            {
-                // Each intro step takes its listener off the professor when it ends; the pool reuses the card.
-                l_card.Stackable.onReceiveStackable.RemoveAllListeners();
-                l_card.RemoveCardsAttachedAndEndTasks();
-                l_card.Despawn();
-            }
-            Object.FindObjectOfType<GameInitializer>().SetGameStartWallsState(false);
-            GameTime.Instance.Initialize();
-            IsSolbevioSelected.SELECTED = true;
-            Tutorial.IN_INTRO = false;
-            EngineLoop.Frames(30);
-        }
-
-        private static Card NewCard(string p_config, float p_x, float p_y)
-        {
-            return CardCreator.Instance.Create(Assets.Get<CardDataConfig>(p_config), new Vector3(p_x, p_y, 0f), 0f, 0f, false);
-        }
-
-        /// <summary>
-        /// The player drags what lies at one board position onto another (the host's drag).
-        /// </summary>
-        private static void Drag(Card p_card, Card p_onto)
-        {
-            Vector3 l_from = p_card.transform.position;
-            Vector3 l_to = p_onto.transform.position;
-            Commands.Execute(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", l_from.x, l_from.y, l_to.x, l_to.y), TextWriter.Null);
-        }
-
-        private static void Click(Vector3 p_at)
-        {
-            Commands.Execute(string.Format(CultureInfo.InvariantCulture, "click {0} {1}", p_at.x, p_at.y), TextWriter.Null);
-        }
-
-        private static List<Card> OnBoard(string p_config)
-        {
-            return CardsInBoardManager.Instance.GetCards(Assets.Get<CardDataConfig>(p_config));
-        }
-
         [Fact]
         public void DroppedCardStaysStackedAndAMismatchedOneIsRefused()
         {

@@ -1,15 +1,10 @@
-using System.IO;
 using Solbevio.Cards;
 using Solbevio.Combat;
-using Solbevio.Core;
-using Solbevio.Example;
 using Solbevio.Example.Host;
 using Solbevio.GameMechanics;
 using Solbevio.SO;
 using Solbevio.UI;
-using Solbevio.Utilities;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Solbevio.Tests
@@ -18,50 +13,18 @@ namespace Solbevio.Tests
     /// What the player reads on screen in the Game scene that the host builds, after the intro: a card's hover hint,
     /// the inspect view, the Stackpedia and the Stack PC.
     /// </summary>
-    public class ScreenJobTests : EngineTest
+    public class ScreenJobTests : GameSceneTest
     {
         /// <summary>
-        /// The Game scene as the host builds it, a key past the loading fade, then left as the intro's end leaves it:
-        /// the intro's cards gone, the start walls open, game time running; then the starter that the intro gave
-        /// (a pacified Emberling, level 5) on the hub.
+        /// The Game scene left as the intro's end leaves it (<see cref="GameSceneTest.StartGame"/>), then the starter
+        /// that the intro gave (a pacified Emberling, level 5) on the hub.
         /// </summary>
         private static Card StartGameWithStarter()
         {
-            if (Assets.Loaded.Count == 0)
-            {
-                Assets.LoadAll(Assets.DataDir);
-            }
-            Program.RegisterScenes();
-            SceneManager.LoadScene("Game");
-            EngineLoop.Frames(30);
-            Run("key <Keyboard>/k");
-
-            foreach (Card l_card in CardsInBoardManager.Instance.GetCards())
-            {
-                l_card.Stackable.onReceiveStackable.RemoveAllListeners();
-                l_card.RemoveCardsAttachedAndEndTasks();
-                l_card.Despawn();
-            }
-            Object.FindObjectOfType<GameInitializer>().SetGameStartWallsState(false);
-            GameTime.Instance.Initialize();
-            IsSolbevioSelected.SELECTED = true;
-            Tutorial.IN_INTRO = false;
-            TutorialManager.Instance.SetAfterSolbevioChoiceBlocks();
+            StartGame();
             Card l_starter = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Emberling"), null, true, new Vector3(3f, 0f, 0f), 0f, 0f, 5, false);
             EngineLoop.RunSeconds(1f);
             return l_starter;
-        }
-
-        // Host commands; a command the host can't carry out ("! ...") fails the test. Returns what "show" printed.
-        private static string Run(params string[] p_lines)
-        {
-            StringWriter l_out = new StringWriter();
-            foreach (string l_line in p_lines)
-            {
-                Commands.Execute(l_line, l_out);
-            }
-            Assert.DoesNotContain("! ", l_out.ToString());
-            return l_out.ToString();
         }
 
         [Fact]

@@ -1,19 +1,13 @@
-using System.IO;
 using FMOD.Studio;
 using FMODUnity;
-using Solbevio.Cards;
-using Solbevio.Core;
 using Solbevio.Example;
 using Solbevio.Example.Host;
 using Solbevio.GameMechanics;
-using Solbevio.InputSystem;
 using Solbevio.Save;
-using Solbevio.SO;
 using Solbevio.UI;
 using Solbevio.Utilities;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Solbevio.Tests
@@ -22,55 +16,12 @@ namespace Solbevio.Tests
     /// The player's keys and windows over the game: time keys, the pause menu, the options and the language, the
     /// recipe and store windows.
     /// </summary>
-    public class UiJobTests : EngineTest
+    public class UiJobTests : GameSceneTest
     {
-        /// <summary>
-        /// The Game scene as the host builds it, a key past the loading fade, then left as the intro's end leaves it:
-        /// the intro's cards gone, the start walls open, game time running, the trainer and the professor on the hub.
-        /// </summary>
-        private static void StartGame()
-        {
-            if (Assets.Loaded.Count == 0)
-            {
-                Assets.LoadAll(Assets.DataDir);
-            }
-            Program.RegisterScenes();
-            SceneManager.LoadScene("Game");
-            EngineLoop.Frames(30);
-            Run("key <Keyboard>/k");
-
-            foreach (Card l_card in CardsInBoardManager.Instance.GetCards())
-            {
-                l_card.Stackable.onReceiveStackable.RemoveAllListeners();
-                l_card.RemoveCardsAttachedAndEndTasks();
-                l_card.Despawn();
-            }
-            Object.FindObjectOfType<GameInitializer>().SetGameStartWallsState(false);
-            GameTime.Instance.Initialize();
-            IsSolbevioSelected.SELECTED = true;
-            Tutorial.IN_INTRO = false;
-            // The starter chosen, the intro's end blocks apply (saving comes on).
-            TutorialManager.Instance.SetAfterSolbevioChoiceBlocks();
-            CardCreator.Instance.Create(Assets.Get<CardDataConfig>("CRD_Professor"), new Vector3(-4f, 2f, 0f), 0f, 0f, true);
-            CardCreator.Instance.Create(Assets.Get<CardDataConfig>("CRD_Trainer_2"), new Vector3(-2f, 2f, 0f), 0f, 0f, true);
-            EngineLoop.Frames(30);
-        }
-
-        // Host commands; a command the host can't carry out ("! ...") fails the test.
-        private static void Run(params string[] p_lines)
-        {
-            foreach (string l_line in p_lines)
-            {
-                StringWriter l_out = new StringWriter();
-                Commands.Execute(l_line, l_out);
-                Assert.DoesNotContain("! ", l_out.ToString());
-            }
-        }
-
         [Fact]
         public void PauseAndFastForwardKeysChangeGameSpeed()
         {
-            StartGame();
+            StartGame(true);
             Assert.Equal(1f, GameTime.TimeScale);
 
             Run("key <Keyboard>/space");
@@ -87,7 +38,7 @@ namespace Solbevio.Tests
         [Fact]
         public void SystemMenuKeyOpensThePauseMenuWhoseSaveWritesTheSlotAndResumeCloses()
         {
-            StartGame();
+            StartGame(true);
             SaveHandlerManager l_saves = SaveHandlerManager.Instance;
             Assert.False(l_saves.HasSave(l_saves.m_saveIndex));
 
@@ -132,7 +83,7 @@ namespace Solbevio.Tests
             string l_before = I2.Loc.LocalizationManager.CurrentLanguage;
             try
             {
-                StartGame();
+                StartGame(true);
                 Run("key <Keyboard>/escape", "wait 1", "click PauseUI/OptionsButton", "wait 1", "click OptionsUI/NextLanguageButton");
                 Assert.Equal("Spanish", I2.Loc.LocalizationManager.CurrentLanguage);
 
@@ -150,7 +101,7 @@ namespace Solbevio.Tests
         [Fact]
         public void RecipesAndStoresKeysCloseAndReopenTheirWindows()
         {
-            StartGame();
+            StartGame(true);
             // The game starts with both windows shown.
             RecipesUI l_recipes = UIManager.Instance.RecipesUI;
             StoresUI l_stores = UIManager.Instance.StoresUI;

@@ -1,12 +1,9 @@
 using System.Globalization;
-using System.IO;
 using Solbevio.Boards;
 using Solbevio.Cards;
-using Solbevio.Core;
 using Solbevio.Data;
 using Solbevio.Example;
 using Solbevio.Example.Host;
-using Solbevio.GameMechanics;
 using Solbevio.SO;
 using Solbevio.UI;
 using Solbevio.Utilities;
@@ -20,54 +17,8 @@ namespace Solbevio.Tests
     /// The player's jobs out in the world, on the Game scene that the host builds: fighting and capturing wild
     /// Solbevios, a trip to a route and back; and saving, which the intro keeps off.
     /// </summary>
-    public class WorldJobTests : EngineTest
+    public class WorldJobTests : GameSceneTest
     {
-        /// <summary>
-        /// The Game scene as the host builds it, a key past the loading fade, then left as the intro's end leaves it: the
-        /// intro's cards gone, the start walls open, game time running.
-        /// </summary>
-        private static void StartGame()
-        {
-            if (Assets.Loaded.Count == 0)
-            {
-                Assets.LoadAll(Assets.DataDir);
-            }
-            Program.RegisterScenes();
-            SceneManager.LoadScene("Game");
-            EngineLoop.Frames(30);
-            Commands.Execute("key <Keyboard>/k", TextWriter.Null);
-
-            foreach (Card l_card in CardsInBoardManager.Instance.GetCards())
-            {
-                // Each intro step takes its listener off the professor when it ends; the pool reuses the card.
-                l_card.Stackable.onReceiveStackable.RemoveAllListeners();
-                l_card.RemoveCardsAttachedAndEndTasks();
-                l_card.Despawn();
-            }
-            Object.FindObjectOfType<GameInitializer>().SetGameStartWallsState(false);
-            GameTime.Instance.Initialize();
-            IsSolbevioSelected.SELECTED = true;
-            Tutorial.IN_INTRO = false;
-            // The starter chosen, the intro's end blocks apply (saving comes on).
-            TutorialManager.Instance.SetAfterSolbevioChoiceBlocks();
-            EngineLoop.Frames(30);
-        }
-
-        private static Card NewCard(string p_config, float p_x, float p_y)
-        {
-            return CardCreator.Instance.Create(Assets.Get<CardDataConfig>(p_config), new Vector3(p_x, p_y, 0f), 0f, 0f, false);
-        }
-
-        /// <summary>
-        /// The player drags a card onto another (the host's drag).
-        /// </summary>
-        private static void Drag(Card p_card, Card p_onto)
-        {
-            Vector3 l_from = p_card.transform.position;
-            Vector3 l_to = p_onto.transform.position;
-            Commands.Execute(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", l_from.x, l_from.y, l_to.x, l_to.y), TextWriter.Null);
-        }
-
         [Fact]
         public void PartnerKnocksOutAWildSolbevioAndAVacuumCapturesIt()
         {
@@ -166,17 +117,6 @@ namespace Solbevio.Tests
             Run("click PauseUI/SaveButton", "wait 2", "click PauseUI/ResumeButton", "wait 1");
             Assert.False(IsSaveLoading.IS_GAME_SAVING);
             Assert.False(UIManager.Instance.PauseUI.IsActive);
-        }
-
-        // Host commands; a command the host can't carry out ("! ...") fails the test.
-        private static void Run(params string[] p_lines)
-        {
-            foreach (string l_line in p_lines)
-            {
-                StringWriter l_out = new StringWriter();
-                Commands.Execute(l_line, l_out);
-                Assert.DoesNotContain("! ", l_out.ToString());
-            }
         }
     }
 }
