@@ -438,8 +438,12 @@ namespace Solbevio.Example.Scenes
             Ref(l_creator, "m_firstPackIdeaCard", "CRD_Idea_HpSkewer");
             Ref(l_creator, "m_missionCard", "CRD_Mission");
             Ref(l_creator, "m_cardBaseEnemy", "CBS_Red");
+            // The radio that tells of route events, once they are unlocked.
+            Ref(l_creator, "m_radioCardConfig", "CRD_Radio");
 
             Ref(GameScene.Part("MissionManager"), "m_firstMissionRewardConfig", "MIS_FirstMission");
+            // The plant gym's badge (the one badge of data/).
+            Ref(GameScene.Part("BadgesManager"), "m_plantBadge", "CRD_Badge_Plant");
 
             // The scene's texts (terms of data/Localization/terms.json).
             Component l_fade = GameScene.Part("UIScreenFade");
