@@ -63,6 +63,5 @@ namespace Solbevio.SO
         EggRecipeIngredient = 1L << 50,
         AutomaticTerrainIncrease = 1L << 51,
         TaskCard = 1L << 52,
-        RegularTask = 1L << 53,
     }
 }

@@ -1104,11 +1104,11 @@ namespace Solbevio.Cards
             else
             {
                 l_routeBlocker = null;
-                // The last construction-tagged card in the recipe becomes the route to unlock. An
+                // The last route-tagged card in the recipe becomes the route to unlock. An
                 // exact tag match is needed, not just a shared flag.
                 for (var i = 0; i < p_recipeConfig.recipe.Length; i++)
                 {
-                    if (p_recipeConfig.recipe[i].Tag == CardTag.Building)
+                    if (p_recipeConfig.recipe[i].Tag == CardTag.Route)
                     {
                         l_routeBlocker = p_recipeConfig.recipe[i];
                     }

@@ -395,7 +395,7 @@ namespace Solbevio.UI
             // A null flavour text switches the flavour section off, and an empty string is passed
             // in its place.
             m_simpleHint.SetFlavourTextState(p_cardDataConfig.NewFlavourText != null, p_cardDataConfig.NewFlavourText != null ? p_cardDataConfig.NewFlavourText : string.Empty, p_cardDataConfig);
-            m_simpleHint.Show(p_cardDataConfig, p_title, p_description, p_taskSpeed, p_uses, p_maxUses, p_apValue, p_amountOfGymTrainers, p_traderDescription, p_amountOfMissionSolbevios, p_cardDataConfig.Tag.HasFlag(CardTag.RegularTask));
+            m_simpleHint.Show(p_cardDataConfig, p_title, p_description, p_taskSpeed, p_uses, p_maxUses, p_apValue, p_amountOfGymTrainers, p_traderDescription, p_amountOfMissionSolbevios, p_cardDataConfig.Tag.HasFlag(CardTag.Radio));
 
             UpdateBgToMatchSize(m_simpleHint);
             if (m_enableOnHover) ShowWindow(m_hintSprite);
