@@ -95,6 +95,11 @@ namespace Solbevio.Example.Scenes
             GameData.SetScene(l_initializer);
 
             SceneWiring.AutoWire(l_root);
+            // The inspect view's hints sit deeper than AutoWire goes: their buff rows get their parts here.
+            foreach (Solbevio.UI.HoverHintSolbevioBuff l_buff in l_root.GetComponentsInChildren<Solbevio.UI.HoverHintSolbevioBuff>(true))
+            {
+                SceneWiring.AutoWire(l_buff.gameObject);
+            }
             GameData.FillSettings(l_root);
             GameData.SetScreens(l_root);
             OneOfEachScreen(l_root);
@@ -435,6 +440,7 @@ namespace Solbevio.Example.Scenes
             Component l_creator = GameScene.Part("CardCreator");
             Ref(l_creator, "m_moneyCard", "CRD_Coin");
             Ref(l_creator, "m_moneyCards", "CRD_Coin");
+            Ref(l_creator, "m_notEnoughCardsDialogConfig", "DLG_NotEnoughCards");
             Ref(l_creator, "m_firstPackIdeaCard", "CRD_Idea_HpSkewer");
             Ref(l_creator, "m_missionCard", "CRD_Mission");
             Ref(l_creator, "m_cardBaseEnemy", "CBS_Red");

@@ -67,8 +67,8 @@ namespace Solbevio.Example.Scenes
             Register("PRF_BattleCard", MakeCard("PRF_BattleCard", true));
             Register("PRF_StackaCard", MakeCard("PRF_StackaCard", true));
             Register("PRF_Pack", MakePack());
-            Register("PRF_Trainer", MakeSimple("PRF_Trainer", typeof(Trainer)));
-            Register("PRF_Gym", MakeSimple("PRF_Gym", typeof(Trainer)));
+            Register("PRF_Trainer", MakeTrainer("PRF_Trainer"));
+            Register("PRF_Gym", MakeTrainer("PRF_Gym"));
             Register("PRF_Trader", MakeSimple("PRF_Trader", typeof(Trader)));
             Register("PRF_House", MakeHouse());
             Register("PRF_RouteBlock", MakeSimple("PRF_RouteBlock", typeof(RouteBlock)));
@@ -359,6 +359,19 @@ namespace Solbevio.Example.Scenes
             GameObject l_root = Root("PRF_House");
             TeamMemberHouse l_house = l_root.AddComponent<TeamMemberHouse>();
             SceneWiring.Set(l_house, "m_linkLines", new List<LineRenderer> { Child("LinkLine", l_root).AddComponent<LineRenderer>() });
+            Finish(l_root);
+            return l_root;
+        }
+
+        // A trainer (or a gym): one link line (trainer to team member) under its lines' parent; the code clones more
+        // from it as the team grows.
+        private static GameObject MakeTrainer(string p_name)
+        {
+            GameObject l_root = Root(p_name);
+            Trainer l_trainer = l_root.AddComponent<Trainer>();
+            GameObject l_lines = Child("LinkLines", l_root);
+            SceneWiring.Set(l_trainer, "m_linkLinesParent", l_lines.transform);
+            SceneWiring.Set(l_trainer, "m_linkLines", new List<LineRenderer> { Child("LinkLine", l_lines).AddComponent<LineRenderer>() });
             Finish(l_root);
             return l_root;
         }

@@ -63,5 +63,35 @@ namespace Solbevio.Tests
             Assert.Equal(2, GameTime.Instance.CurrentDay);
             Assert.True(l_route.HasActiveEvent);
         }
+
+        [Fact]
+        public void ARivalTrainerSendsOutItsTeamAndLeavesOnceThePartnerKnocksItOut()
+        {
+            StartGame(true);
+            Card l_house = NewCard("CRD_House", -3f, -2f);
+            Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Emberling"), null, true, new Vector3(-3f, 0f, 0f), 0f, 0f, 10, false);
+            Card l_rival = NewCard("CRD_Rival", 3f, 0f);
+            EngineLoop.RunSeconds(1f);
+            Drag(l_partner, l_house);
+            EngineLoop.RunSeconds(1f);
+
+            // The player's trainer dropped on the rival starts the battle: both trainers take their places in the
+            // arena and the rival summons its team (one Pebblit, not a wild one); the player's inputs come back once
+            // the intro's camera lets go.
+            Drag(OnBoard("CRD_Trainer_2")[0], l_rival);
+            EngineLoop.RunSeconds(4f);
+            Assert.True(l_rival.TrainerComponent.IsFighting);
+            Card l_member = Assert.Single(OnBoard("BCD_Pebblit"));
+            Assert.False(l_member.Fighter.IsWild);
+
+            // The partner fights the team's last member; once it is knocked out the rival is defeated and leaves.
+            Drag(l_partner, l_member);
+            for (int i = 0; i < 20 && OnBoard("CRD_Rival").Count > 0; i++)
+            {
+                EngineLoop.RunSeconds(1f);
+            }
+            Assert.Empty(OnBoard("CRD_Rival"));
+            Assert.False(l_partner.Fighter.Unconscious);
+        }
     }
 }
