@@ -103,17 +103,8 @@ namespace Solbevio.Example.Scenes
         /// </summary>
         private static GameObject MakeCard(string p_name, bool p_battle)
         {
-            GameObject l_root = Root(p_name);
-            l_root.layer = LayerMask.NameToLayer("Card");
-            l_root.AddComponent<Rigidbody2D>().linearDamping = 10f;
-            BoxCollider2D l_body = l_root.AddComponent<BoxCollider2D>();
-            l_body.size = CARD_SIZE;
-
-            GameObject l_drag = Child("Drag", l_root);
-            l_drag.layer = LayerMask.NameToLayer("CardDrag");
-            BoxCollider2D l_dragCollider = l_drag.AddComponent<BoxCollider2D>();
-            l_dragCollider.size = CARD_SIZE;
-            Stackable l_stackable = l_drag.AddComponent<Stackable>();
+            GameObject l_root = BoardBody(p_name, out BoxCollider2D l_body, out BoxCollider2D l_dragCollider);
+            Stackable l_stackable = l_dragCollider.gameObject.AddComponent<Stackable>();
 
             GameObject l_graphics = Child("Graphics", l_root);
             CardGraphics l_cardGraphics = l_graphics.AddComponent<CardGraphics>();
@@ -233,16 +224,7 @@ namespace Solbevio.Example.Scenes
 
         private static GameObject MakePack()
         {
-            GameObject l_root = Root("PRF_Pack");
-            l_root.layer = LayerMask.NameToLayer("Card");
-            l_root.AddComponent<Rigidbody2D>().linearDamping = 10f;
-            BoxCollider2D l_body = l_root.AddComponent<BoxCollider2D>();
-            l_body.size = CARD_SIZE;
-
-            GameObject l_drag = Child("Drag", l_root);
-            l_drag.layer = LayerMask.NameToLayer("CardDrag");
-            BoxCollider2D l_dragCollider = l_drag.AddComponent<BoxCollider2D>();
-            l_dragCollider.size = CARD_SIZE;
+            GameObject l_root = BoardBody("PRF_Pack", out BoxCollider2D l_body, out BoxCollider2D l_dragCollider);
 
             Pack l_pack = l_root.AddComponent<Pack>();
             Draggable l_draggable = l_root.AddComponent<Draggable>();
@@ -270,16 +252,7 @@ namespace Solbevio.Example.Scenes
         /// </summary>
         private static GameObject MakeTent()
         {
-            GameObject l_root = Root("PRF_Tent");
-            l_root.layer = LayerMask.NameToLayer("Card");
-            l_root.AddComponent<Rigidbody2D>().linearDamping = 10f;
-            BoxCollider2D l_body = l_root.AddComponent<BoxCollider2D>();
-            l_body.size = CARD_SIZE;
-
-            GameObject l_drag = Child("Drag", l_root);
-            l_drag.layer = LayerMask.NameToLayer("CardDrag");
-            BoxCollider2D l_dragCollider = l_drag.AddComponent<BoxCollider2D>();
-            l_dragCollider.size = CARD_SIZE;
+            GameObject l_root = BoardBody("PRF_Tent", out BoxCollider2D l_body, out BoxCollider2D l_dragCollider);
 
             l_root.AddComponent<Tent>();
             Draggable l_draggable = l_root.AddComponent<Draggable>();
@@ -381,6 +354,25 @@ namespace Solbevio.Example.Scenes
             GameObject l_root = Root(p_name, p_ui);
             l_root.AddComponent(p_type);
             Finish(l_root);
+            return l_root;
+        }
+
+        /// <summary>
+        /// What a card, a pack and the tent share: the body (push collider, rigidbody) on the root in "Card", the drag and
+        /// stack collider on a "Drag" child in "CardDrag".
+        /// </summary>
+        private static GameObject BoardBody(string p_name, out BoxCollider2D p_body, out BoxCollider2D p_dragCollider)
+        {
+            GameObject l_root = Root(p_name);
+            l_root.layer = LayerMask.NameToLayer("Card");
+            l_root.AddComponent<Rigidbody2D>().linearDamping = 10f;
+            p_body = l_root.AddComponent<BoxCollider2D>();
+            p_body.size = CARD_SIZE;
+
+            GameObject l_drag = Child("Drag", l_root);
+            l_drag.layer = LayerMask.NameToLayer("CardDrag");
+            p_dragCollider = l_drag.AddComponent<BoxCollider2D>();
+            p_dragCollider.size = CARD_SIZE;
             return l_root;
         }
 
