@@ -1,4 +1,4 @@
-// Stand-in for I2 Localization (I2.Loc.LocalizationManager): not I2's code; the current language and a term table read from data/Localization/terms.json (language name -> { term -> text }, the first language is the default).
+// Stand-in for I2 Localization (I2.Loc.LocalizationManager): not I2's code; the current language and a term table read from data/Localization/terms.json and the other .json files beside it (language name -> { term -> text }, terms.json's first language is the default).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -95,10 +95,23 @@ namespace I2.Loc
             string l_path = FindTermsFile();
             if (l_path != null)
             {
-                foreach (JProperty l_language in JObject.Parse(File.ReadAllText(l_path)).Properties())
+                // terms.json first (its first language is the default), then the other files of the folder add terms.
+                List<string> l_files = new List<string>(Directory.GetFiles(Path.GetDirectoryName(l_path), "*.json"));
+                l_files.Sort(StringComparer.Ordinal);
+                l_files.Remove(l_path);
+                l_files.Insert(0, l_path);
+                foreach (string l_file in l_files)
                 {
-                    s_languages.Add(l_language.Name);
-                    s_terms[l_language.Name] = l_language.Value.ToObject<Dictionary<string, string>>();
+                    foreach (JProperty l_language in JObject.Parse(File.ReadAllText(l_file)).Properties())
+                    {
+                        if (!s_terms.ContainsKey(l_language.Name))
+                        {
+                            s_languages.Add(l_language.Name);
+                            s_terms[l_language.Name] = new Dictionary<string, string>();
+                        }
+                        foreach (KeyValuePair<string, string> l_term in l_language.Value.ToObject<Dictionary<string, string>>())
+                            s_terms[l_language.Name][l_term.Key] = l_term.Value;
+                    }
                 }
             }
             s_currentLanguage = s_languages.Count > 0 ? s_languages[0] : null;
