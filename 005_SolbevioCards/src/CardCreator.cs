@@ -1221,8 +1221,8 @@ namespace Solbevio.Cards
         }
 
         /// <summary>
-        /// Brings the trainer card to the current board. Outside the hub it's placed at the board
-        /// position, so it never ends up outside of the world bounds.
+        /// Brings the trainer card to the current board. It's placed at the board position, so it
+        /// never ends up outside of the world bounds.
         /// </summary>
         /// <param name="p_boardPosition"></param>
         public void BringTrainerCardToCurrentBoard(Vector3 p_boardPosition)
@@ -1231,14 +1231,10 @@ namespace Solbevio.Cards
             // against the old board.
             m_trainerCard?.Stackable?.CardTask?.Stop(false, p_unlinkTask: true);
 
-            if (!m_isInHub && m_trainerCard != null)
-            {
-                m_trainerCard.transform.position = p_boardPosition;
-            }
-
             if (m_trainerCard != null)
             {
                 BringCardToCurrentBoard(m_trainerCard, p_boardPosition, p_ignoreOffset: true);
+                m_trainerCard.transform.position = p_boardPosition;
             }
         }
 

@@ -468,6 +468,7 @@ namespace Solbevio.Example.Scenes
         /// </summary>
         public static void SetScreens(GameObject p_root)
         {
+            ExplorationTexts(p_root);
             Component l_stackpedia = GameScene.Find(p_root, "Stackpedia");
             if (l_stackpedia != null)
             {
@@ -810,6 +811,39 @@ namespace Solbevio.Example.Scenes
             Text(l_pause, "m_confirmClosingGameLocalizedText", "Pause/ConfirmQuit");
             Text(l_ui, "m_quitText", "Pause/Quit");
             Text(l_ui, "m_quitAndSaveText", "Pause/SaveAndQuit");
+        }
+
+        /// <summary>
+        /// The exploration screens' texts: the preparation screen's titles, the explore panel's hints and prompts, the
+        /// compass's names and the map's route hint (terms of data/Localization/terms-exploration.json).
+        /// </summary>
+        private static void ExplorationTexts(GameObject p_root)
+        {
+            Component l_preparation = GameScene.Find(p_root, "PreparationUI");
+            foreach (string l_name in new[] { "description", "routeDiscoveredTitle", "startAdventureTitle", "returnToHubTitle", "gameOverTitle",
+                "sootRiftTitle", "noAPLeft", "rockSlide", "descriptionGamepad" })
+            {
+                Text(l_preparation, "m_" + l_name + "LocalizedText", "Exploration/Preparation/" + l_name);
+            }
+            Component l_explore = GameScene.Find(p_root, "ExploreUI");
+            foreach (string l_name in new[] { "newBackpackNoSolbevioHint", "forceReturnToHubHint", "newBackpackNoApHint", "missingRouteCardHint",
+                "newReturnToHubPrompt", "newContinueExplorePrompt" })
+            {
+                Text(l_explore, "m_" + l_name, "Exploration/" + l_name);
+            }
+            foreach (Solbevio.UI.ExploreButtonUI l_button in p_root.GetComponentsInChildren<Solbevio.UI.ExploreButtonUI>(true))
+            {
+                Text(l_button, "m_buttonName", "Exploration/Button/Explore");
+                Text(l_button, "m_confirmButtonName", "Exploration/Button/Go");
+                Text(l_button, "m_keepExploring", "Exploration/Button/KeepExploring");
+            }
+            foreach (string l_type in new[] { "MapUI", "HoverHintRoute" })
+            {
+                Component l_hint = GameScene.Find(p_root, l_type);
+                Text(l_hint, "m_cardsLocalizedString", "Exploration/Map/Cards");
+                Text(l_hint, "m_solbeviosLocalizedString", "Exploration/Map/Solbevios");
+            }
+            Text(GameScene.Find(p_root, "MapUI"), "m_newEventLocalizedString", "Exploration/Map/NewEvent");
         }
 
         /// <summary>
