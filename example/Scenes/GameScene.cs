@@ -337,6 +337,43 @@ namespace Solbevio.Example.Scenes
                 SceneWiring.Set(l_points[i], "ConnectedPoints", l_connected);
             }
             SceneWiring.Set(l_map, "m_points", l_points);
+            RouteLines(l_map, l_parent, l_points);
+        }
+
+        /// <summary>
+        /// The map's route lines: the hub to Route 1, and Route 1 to Route 2 with the rocks' blocker on it (a route
+        /// task with the rocks' card clears it). A line's spline runs between its points, in the map's space.
+        /// </summary>
+        private static void RouteLines(Component p_map, Transform p_parent, System.Collections.IList p_points)
+        {
+            GameObject l_blockerGo = SceneWiring.NewObject("Point_RTE_Rocks", p_parent);
+            l_blockerGo.transform.localPosition = new Vector3(4.5f, 0f, 0f);
+            l_blockerGo.AddComponent<CircleCollider2D>();
+            Component l_blocker = l_blockerGo.AddComponent(Assets.FindType("ExplorationPointBehaviour"));
+            SceneWiring.Set(l_blocker, "m_routeDataConfig", GameData.Asset(typeof(Solbevio.SO.RouteDataConfig), "RTE_Rocks"));
+            SceneWiring.Set(l_blocker, "m_hubRouteConfig", GameData.Asset(typeof(Solbevio.SO.RouteDataConfig), "RTE_Hub"));
+            SceneWiring.AutoWire(l_blockerGo);
+            l_blockerGo.SetActive(true);
+
+            List<Solbevio.Core.ExplorationRouteBehaviour> l_lines = new List<Solbevio.Core.ExplorationRouteBehaviour>();
+            for (int i = 1; i < p_points.Count; i++)
+            {
+                Component l_a = (Component)p_points[i - 1];
+                Component l_b = (Component)p_points[i];
+                GameObject l_go = SceneWiring.NewObject("Route_" + l_a.name + "_" + l_b.name, p_parent);
+                UnityEngine.U2D.SpriteShapeController l_shape = l_go.AddComponent<UnityEngine.U2D.SpriteShapeController>();
+                l_shape.spline.InsertPointAt(0, l_a.transform.localPosition);
+                l_shape.spline.InsertPointAt(1, l_b.transform.localPosition);
+                Solbevio.Core.ExplorationRouteBehaviour l_line = l_go.AddComponent<Solbevio.Core.ExplorationRouteBehaviour>();
+                SceneWiring.Set(l_line, "m_pointA", l_a);
+                SceneWiring.Set(l_line, "m_pointB", l_b);
+                SceneWiring.Set(l_line, "m_blocker", i == 2 ? l_blocker : null);
+                SceneWiring.Set(l_line, "m_spriteShapeController", l_shape);
+                SceneWiring.Set(l_line, "m_spriteShapeRenderer", l_go.AddComponent<UnityEngine.U2D.SpriteShapeRenderer>());
+                l_go.SetActive(true);
+                l_lines.Add(l_line);
+            }
+            SceneWiring.Set(p_map, "m_routes", l_lines);
         }
     }
 }
@@ -360,7 +397,7 @@ namespace Solbevio.Example.Scenes
             { "RecipesCatalogueConfig", "RCT_Hub" },
         };
 
-        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1" };
+        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1", "RTE_Route2" };
 
         public static T Get<T>(string p_name) where T : ScriptableObject => (T)Asset(typeof(T), p_name);
 
@@ -421,7 +458,8 @@ namespace Solbevio.Example.Scenes
             Ref(GameScene.Part("BoardManager"), "m_hubRoute", "RTE_Hub");
             Component l_exploration = GameScene.Part("ExplorationManager");
             Ref(l_exploration, "m_hubRoute", "RTE_Hub");
-            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1");
+            // Route 2 is open from the hub once a badge is won (its badgesToUnlock); before, only on a trip through Route 1.
+            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1", "RTE_Route2");
             // Setting out from the hub costs an adventure point (the compass asks for it).
             SceneWiring.Set(l_exploration, "m_exploreApCost", 1);
 
