@@ -397,7 +397,7 @@ namespace Solbevio.Example.Scenes
             { "RecipesCatalogueConfig", "RCT_Hub" },
         };
 
-        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1", "RTE_Route2" };
+        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1", "RTE_Route2", "RTE_Route3" };
 
         public static T Get<T>(string p_name) where T : ScriptableObject => (T)Asset(typeof(T), p_name);
 
@@ -459,7 +459,7 @@ namespace Solbevio.Example.Scenes
             Component l_exploration = GameScene.Part("ExplorationManager");
             Ref(l_exploration, "m_hubRoute", "RTE_Hub");
             // Route 2 is open from the hub once a badge is won (its badgesToUnlock); before, only on a trip through Route 1.
-            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1", "RTE_Route2");
+            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1", "RTE_Route2", "RTE_Route3");
             // Setting out from the hub costs an adventure point (the compass asks for it).
             SceneWiring.Set(l_exploration, "m_exploreApCost", 1);
 
@@ -507,6 +507,7 @@ namespace Solbevio.Example.Scenes
         public static void SetScreens(GameObject p_root)
         {
             ExplorationTexts(p_root);
+            ThunderWarning();
             Component l_stackpedia = GameScene.Find(p_root, "Stackpedia");
             if (l_stackpedia != null)
             {
@@ -882,6 +883,21 @@ namespace Solbevio.Example.Scenes
                 Text(l_hint, "m_solbeviosLocalizedString", "Exploration/Map/Solbevios");
             }
             Text(GameScene.Find(p_root, "MapUI"), "m_newEventLocalizedString", "Exploration/Map/NewEvent");
+        }
+
+        /// <summary>
+        /// The thunder's warning on a route board: its sprite (sized by the game to the strike's range) and circle, which
+        /// go dark until the strike falls.
+        /// </summary>
+        private static void ThunderWarning()
+        {
+            Component l_mechanics = GameScene.Part("RouteMechanicsManager");
+            SceneWiring.Get<SpriteRenderer>(l_mechanics, "m_thunderWarningSprite").sprite = (Sprite)Assets.Placeholder(typeof(Sprite));
+            SceneWiring.Get<SpriteRenderer>(l_mechanics, "m_thunderWarningCircleSPR").sprite = (Sprite)Assets.Placeholder(typeof(Sprite));
+            SceneWiring.Set(l_mechanics, "m_initialThunderColor", new Color(1f, 1f, 1f, 0f));
+            SceneWiring.Set(l_mechanics, "m_finalThunderColor", Color.black);
+            SceneWiring.Set(l_mechanics, "m_appearThunderDuration", 1f);
+            SceneWiring.Set(l_mechanics, "m_appearThunderCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
         }
 
         /// <summary>
