@@ -1,0 +1,128 @@
+using System.Globalization;
+using Solbevio.Boards;
+using Solbevio.Cards;
+using Solbevio.Core;
+using Solbevio.Data;
+using Solbevio.Example.Host;
+using Solbevio.SO;
+using Solbevio.UI;
+using Solbevio.Utilities;
+using UnityEngine;
+using Xunit;
+
+namespace Solbevio.Tests
+{
+    /// <summary>
+    /// Trips out of the hub on the Game scene that the host builds: the routes that open on the way, the hazards of
+    /// the routes, and the way home.
+    /// </summary>
+    public class ExplorationJobTests : GameSceneTest
+    {
+        /// <summary>
+        /// The partner in the backpack, the compass and its preparation screen, the map open.
+        /// </summary>
+        private static void OpenMapFromHub()
+        {
+            StartGame();
+            NewCard("CRD_Trainer_2", 0f, 2f);
+            Card l_house = NewCard("CRD_House", -3f, -2f);
+            Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Splashkin"), null, true, new Vector3(-3f, 2f, 0f), 0f, 0f, 5, false);
+            GameDataManager.Instance.AddAdventurePoints(3);
+            EngineLoop.RunSeconds(1f);
+            Drag(l_partner, l_house);
+            EngineLoop.RunSeconds(1f);
+            Vector3 l_from = l_partner.transform.position;
+            Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} BackpackSlot0", l_from.x, l_from.y - 0.9f), "wait 1");
+            Run("click ExploreButton", "wait 1", "click ExploreButton", "wait 3");
+            Assert.True(IsMapOpen.MAP_OPEN);
+        }
+
+        /// <summary>
+        /// The partner pressed out of the backpack and let go onto a card of the route board.
+        /// </summary>
+        private static void PartnerOutOfBackpackOnto(Card p_card)
+        {
+            Vector3 l_board = Board.Current.transform.position;
+            Vector3 l_to = p_card.transform.position;
+            Run(string.Format(CultureInfo.InvariantCulture, "move {0} {1}", l_board.x, l_board.y - 1f), "press <Mouse>/leftButton", "click BackpackSlot0",
+                string.Format(CultureInfo.InvariantCulture, "move {0} {1}", (l_board.x + l_to.x) / 2f, (l_board.y + l_to.y) / 2f),
+                string.Format(CultureInfo.InvariantCulture, "move {0} {1}", l_to.x, l_to.y - 0.2f), "release <Mouse>/leftButton", "wait 1");
+        }
+
+        [Fact]
+        public void RocksAndTrailOnRoute1OpenRoute2AndTheTrainerComesHome()
+        {
+            OpenMapFromHub();
+            ExplorationMapManager l_map = ExplorationMapManager.Instance;
+            ExplorationPointBehaviour l_route2 = l_map.Points.Find(l_p => l_p.RouteData.name == "RTE_Route2");
+            ExplorationRouteBehaviour l_blocked = l_map.Routes.Find(l_r => l_r.PointB == l_route2);
+
+            // Route 2 needs a badge from the hub: refused, and its line from Route 1 is blocked by the rocks.
+            Run("click Point_RTE_Route2", "wait 1");
+            Assert.False(l_route2.IsSelected);
+            Assert.True(l_blocked.IsBlocked);
+            Run("click Point_RTE_Route1", "click GoToExplorationButton", "wait 6");
+            Assert.Same(Board.RouteA, Board.Current);
+
+            // The route's pack deals the trail and Route 2's card; the partner smashes the rocks, then follows the trail.
+            for (int i = 0; i < 2; i++)
+            {
+                Click(CardsInBoardManager.Instance.GetPacksInBoard()[0].transform.position);
+                EngineLoop.RunSeconds(1.5f);
+            }
+            PartnerOutOfBackpackOnto(OnBoard("CRD_Rocks")[0]);
+            EngineLoop.RunSeconds(7f);
+            Assert.Empty(OnBoard("CRD_Rocks"));
+            Card l_partner = OnBoard("BCD_Splashkin")[0];
+            Drag(l_partner, OnBoard("CRD_Trail")[0]);
+            EngineLoop.RunSeconds(7f);
+            Assert.Empty(OnBoard("CRD_Trail"));
+
+            // Keep exploring: the preparation screen, then the map, where the rocks' blocker goes; Route 2 is reached.
+            Run("click ExploreButton", "wait 3", "click ExploreButton", "wait 6");
+            Assert.False(l_blocked.IsBlocked);
+            Run("click Point_RTE_Route2", "wait 1", "click GoToExplorationButton", "wait 8");
+            Assert.Same(Board.RouteB, Board.Current);
+            Assert.Equal("RTE_Route2", Board.Current.routeDataConfig.name);
+
+            // The desert heats the partner on the board.
+            PartnerOutOfBackpackOnto(OnBoard("CRD_LooseRocks")[0]);
+            EngineLoop.RunSeconds(2f);
+            Assert.True(l_partner.RouteMechanicsBehavior.HasHeat);
+
+            // Home: the trainer comes back to the hub's centre, not the route's.
+            Run("click ReturnToHubBtn", "wait 1", "click Prompt/ConfirmButton", "wait 1", "click ExploreButton", "wait 5");
+            Assert.Same(Board.Hub, Board.Current);
+            Card l_trainer = CardCreator.Instance.TrainerCard;
+            Assert.Equal(Vector3.zero, l_trainer.transform.position);
+            Assert.True(CardsInBoardManager.Instance.IsCardInCurrentBoard(l_trainer));
+        }
+
+        [Fact]
+        public void Route3FreezesTheTrainerAndThunderStrikes()
+        {
+            OpenMapFromHub();
+            Run("click Point_RTE_Route3", "wait 1", "click GoToExplorationButton", "wait 6");
+            Assert.Equal("RTE_Route3", Board.Current.routeDataConfig.name);
+            Card l_trainer = CardCreator.Instance.TrainerCard;
+            SpriteRenderer l_warning = SceneWiring.Get<SpriteRenderer>(RouteMechanicsManager.Instance, "m_thunderWarningSprite");
+            bool l_warned = false;
+            for (int i = 0; i < 120 && !l_warned; i++)
+            {
+                EngineLoop.RunSeconds(0.1f);
+                l_warned = l_warning.gameObject.activeSelf;
+            }
+            Assert.True(l_warned);
+            EngineLoop.RunSeconds(6f);
+            Assert.True(l_trainer.RouteMechanicsBehavior.IsFrozen);
+
+            // Three clicks break the ice.
+            for (int i = 0; i < 3; i++)
+            {
+                Click(l_trainer.transform.position);
+                EngineLoop.RunSeconds(0.3f);
+            }
+            Assert.False(l_trainer.RouteMechanicsBehavior.IsFrozen);
+        }
+    }
+}
