@@ -99,6 +99,7 @@ namespace Solbevio.UI
 
         public void Refresh(bool p_loaded = false)
         {
+            m_currentDayTMP.text = GameTime.Instance.CurrentDay.ToString();
             ChangeTimeScaleTo(GameTime.TimeScale);
         }
 

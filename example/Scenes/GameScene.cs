@@ -128,6 +128,7 @@ namespace Solbevio.Example.Scenes
             Walls(l_routeA);
             Walls(l_routeB);
             ExplorationMap(l_root);
+            SceneSettings.Game(l_root);
             GameData.Materials(l_root);
 
             l_root.SetActive(true);

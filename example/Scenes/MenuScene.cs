@@ -46,6 +46,7 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(l_navigationManager, "m_promptUI", l_prompt);
 
             SceneWiring.AutoWire(l_canvas);
+            SceneSettings.Menu(l_canvas, l_menu, l_options);
             l_canvas.SetActive(true);
 
             // The scene's intro animation ends by giving the menu its input.
@@ -90,6 +91,7 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(l_audioManager, "m_audioConfig", Assets.All<GeneralAudioConfig>().FirstOrDefault());
             l_audioManager.CanPlayAnyAudio = true;
             l_audioManager.CanPlayMusic = true;
+            SceneSettings.Basics(l_audioManager);
             SceneWiring.AutoWire(l_audio);
             l_audio.SetActive(true);
 

@@ -48,9 +48,17 @@ namespace FMODUnity
         }
     }
 
+    // The game events on which an emitter plays (those that a scene's emitters use).
+    public enum EmitterGameEvent
+    {
+        None,
+        ObjectStart,
+    }
+
     public class StudioEventEmitter : MonoBehaviour
     {
         public EventReference EventReference;
+        public EmitterGameEvent PlayEvent = EmitterGameEvent.None;
 
         private readonly Dictionary<string, float> m_parameters = new Dictionary<string, float>();
 
@@ -92,6 +100,12 @@ namespace FMODUnity
             m_parameters[name] = value;
             if (EventInstance != null && EventInstance.isValid())
                 EventInstance.setParameterByName(name, value, ignoreseekspeed);
+        }
+
+        private void Start()
+        {
+            if (PlayEvent == EmitterGameEvent.ObjectStart)
+                Play();
         }
 
         private void OnDestroy()

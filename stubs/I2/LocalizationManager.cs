@@ -1,4 +1,4 @@
-// Stand-in for I2 Localization (I2.Loc.LocalizationManager): not I2's code; the current language and a term table read from data/Localization/terms.json and the other .json files beside it (language name -> { term -> text }, terms.json's first language is the default).
+// Stand-in for I2 Localization (I2.Loc.LocalizationManager): not I2's code; the current language and a term table read from data/Localization/terms.json and the other .json files beside it (language name -> { term -> text }, terms.json's first language is the default; the chosen language is kept in PlayerPrefs as I2 keeps it).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +13,7 @@ namespace I2.Loc
         private static List<string> s_languages;
         private static Dictionary<string, Dictionary<string, string>> s_terms;
         private static string s_currentLanguage;
+        private const string LANGUAGE_KEY = "I2 Language";
 
         public static event OnLocalizeCallback OnLocalizeEvent;
 
@@ -30,6 +31,9 @@ namespace I2.Loc
                 if (l_language == null || l_language == s_currentLanguage)
                     return;
                 s_currentLanguage = l_language;
+                // As I2 does, the chosen language is remembered for the next start.
+                UnityEngine.PlayerPrefs.SetString(LANGUAGE_KEY, l_language);
+                UnityEngine.PlayerPrefs.Save();
                 LocalizeAll(true);
             }
         }
@@ -114,7 +118,7 @@ namespace I2.Loc
                     }
                 }
             }
-            s_currentLanguage = s_languages.Count > 0 ? s_languages[0] : null;
+            s_currentLanguage = FindLanguage(UnityEngine.PlayerPrefs.GetString(LANGUAGE_KEY, ""), true) ?? (s_languages.Count > 0 ? s_languages[0] : null);
         }
 
         private static string FindTermsFile()

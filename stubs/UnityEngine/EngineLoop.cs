@@ -304,7 +304,8 @@ namespace UnityEngine
             Coroutine l_co = new Coroutine(p_owner, p_routine);
             s_coroutines.Add(l_co);
             Step(l_co);
-            return l_co;
+            // As the engine does: a routine that ended in its first step gives no handle.
+            return l_co.m_done ? null : l_co;
         }
 
         internal static void StopCoroutine(MonoBehaviour p_owner, Coroutine p_routine)
