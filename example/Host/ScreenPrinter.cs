@@ -23,7 +23,20 @@ namespace Solbevio.Example.Host
                 PrintTexts(l_root.transform, p_out);
             }
             PrintBoards(p_out);
+            PrintCamera(p_out);
             p_out.WriteLine("---");
+        }
+
+        // Where the main camera looks and how far it is zoomed out (its orthographic size).
+        private static void PrintCamera(TextWriter p_out)
+        {
+            Camera l_cam = Camera.main;
+            if (l_cam != null)
+            {
+                Vector3 l_pos = l_cam.transform.position;
+                p_out.WriteLine("camera at (" + l_pos.x.ToString("0.##", CultureInfo.InvariantCulture) + ", " + l_pos.y.ToString("0.##", CultureInfo.InvariantCulture)
+                    + ") size " + l_cam.orthographicSize.ToString("0.##", CultureInfo.InvariantCulture));
+            }
         }
 
         // Enabled texts with some text, in hierarchy order, but none under an inactive object, a CanvasGroup faded

@@ -39,6 +39,7 @@ namespace Solbevio.Example.Scenes
         {
             AutoSaveIndicator();
             DayBanner();
+            IntroTimeKeys();
             Camera();
             SceneWiring.Set(GameScene.Part("BoardManager"), "m_timeInputsSound", Sound("event:/UI/TimeInputs"));
             Options(GameScene.Find(p_root, "OptionsUI"));
@@ -129,7 +130,7 @@ namespace Solbevio.Example.Scenes
         private static void AutoSaveIndicator()
         {
             GameObject l_indicator = SceneWiring.Get<GameObject>(GameScene.Part("UIManager"), "m_autoSaveUI");
-            MenuScene.NewText(l_indicator.transform, "Text", I2.Loc.LocalizationManager.GetTranslation("UI/AutoSave"));
+            Label(MenuScene.NewText(l_indicator.transform, "Text", ""), "UI/AutoSave");
             l_indicator.SetActive(false);
         }
 
@@ -149,9 +150,17 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(l_banner, "m_fadeOutTime", 0.5f);
             SceneWiring.Set(l_banner, "m_mediumFontSize", 60f);
             GameObject l_event = SceneWiring.Get<GameObject>(l_banner, "m_eventText");
-            MenuScene.NewText(l_event.transform, "Text", I2.Loc.LocalizationManager.GetTranslation("UI/NewEvent"));
+            Label(MenuScene.NewText(l_event.transform, "Text", ""), "UI/NewEvent");
             l_event.SetActive(false);
             SceneWiring.Get<GameObject>(l_banner, "m_eventImage").SetActive(false);
+        }
+
+        // Through the intro the time keys (pause, fast forward) are locked; the intro's last step unlocks them.
+        private static void IntroTimeKeys()
+        {
+            Solbevio.SO.BlockElements l_intro = SceneWiring.Get<Solbevio.SO.BlockElements>(GameScene.Part("TutorialManager"), "currentBlocks");
+            l_intro.TimePauseKeyState = false;
+            l_intro.FastForwardKeyState = false;
         }
 
         /// <summary>
@@ -180,7 +189,7 @@ namespace Solbevio.Example.Scenes
         {
             Component l_pause = SceneWiring.Get<Component>(GameScene.Part("UIManager"), "m_pauseUI");
             Button l_button = MenuScene.NewButton(l_pause.transform, "ResetSaveButton", out TextMeshProUGUI l_text);
-            l_text.text = I2.Loc.LocalizationManager.GetTranslation("Pause/ResetSave");
+            Label(l_text, "Pause/ResetSave");
             l_button.onClick.AddListener(() => Solbevio.UI.UIManager.Instance.GameMenuResetSave());
         }
 
@@ -191,12 +200,19 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(l_wishlist, "m_steamUrl", "https://store.example/solbevio");
             SceneWiring.Set(l_wishlist, "m_discordUrl", "https://support.example/invite");
             GameData.Text(l_wishlist, "m_confirmBackToMenuLocalizedText", "Pause/ConfirmBackToMenu");
-            MenuScene.NewText(l_wishlist.transform, "TitleText", I2.Loc.LocalizationManager.GetTranslation("Wishlist/Title"));
+            Label(MenuScene.NewText(l_wishlist.transform, "TitleText", ""), "Wishlist/Title");
             foreach (string l_button in new[] { "KeepPlaying", "MainMenu", "Discord", "Steam" })
             {
                 Button l_control = SceneWiring.Get<Button>(l_wishlist, "m_" + char.ToLowerInvariant(l_button[0]) + l_button.Substring(1) + "Button");
-                l_control.GetComponentInChildren<TextMeshProUGUI>(true).text = I2.Loc.LocalizationManager.GetTranslation("Wishlist/" + l_button);
+                Label(l_control.GetComponentInChildren<TextMeshProUGUI>(true), "Wishlist/" + l_button);
             }
+        }
+
+        // A label that follows the language, as the scene's Localize components do.
+        private static void Label(TextMeshProUGUI p_text, string p_term)
+        {
+            p_text.text = I2.Loc.LocalizationManager.GetTranslation(p_term);
+            p_text.gameObject.AddComponent<I2.Loc.Localize>().mTerm = p_term;
         }
 
         // The wind over the boards: its material and its line particles.
