@@ -11,7 +11,7 @@ namespace Solbevio.Example.Host
     public static class Commands
     {
         private const string HELP = "commands: show | key <name> | press <path> | release <path> | move <x> <y> | move-screen <x> <y> | "
-            + "click <x> <y> | click <UI object name or path> | drag <x1> <y1> <x2> <y2> | drag <x> <y> <UI object name, path or text> | wait <seconds> | frames <n> | load <scene> | quit";
+            + "click <x> <y> | click <UI object name, path or text> | drag <x1> <y1> <x2> <y2> | drag <x> <y> <UI object name, path or text> | wait <seconds> | frames <n> | load <scene> | quit";
 
         private static Vector2 s_screen = new Vector2(Screen.width / 2f, Screen.height / 2f);
 
@@ -154,6 +154,7 @@ namespace Solbevio.Example.Host
         private static void ClickUI(string p_target, TextWriter p_out)
         {
             GameObject l_target = SceneWiring.Find(p_target);
+            l_target = l_target != null && l_target.activeInHierarchy ? l_target : UIText(p_target) ?? l_target;
             if (l_target == null || !l_target.activeInHierarchy)
             {
                 p_out.WriteLine("! no active object '" + p_target + "'");
@@ -171,6 +172,34 @@ namespace Solbevio.Example.Host
             EngineLoop.Frames(1);
             l_events.PointerUp(PointerEventData.InputButton.Left);
             EngineLoop.Frames(2);
+        }
+
+        // The shown UI text that reads so, the one drawn on top (last in the hierarchy) when several do, e.g. a row of
+        // a list whose copies share a name: the click goes to what holds it.
+        private static GameObject UIText(string p_text)
+        {
+            GameObject l_found = null;
+            foreach (GameObject l_root in SceneWiring.Roots())
+            {
+                l_found = UIText(l_root.transform, p_text) ?? l_found;
+            }
+            return l_found;
+        }
+
+        private static GameObject UIText(Transform p_transform, string p_text)
+        {
+            CanvasGroup l_group = p_transform.GetComponent<CanvasGroup>();
+            if (!p_transform.gameObject.activeInHierarchy || (l_group != null && l_group.alpha <= 0f))
+            {
+                return null;
+            }
+            TMPro.TextMeshProUGUI l_text = p_transform.GetComponent<TMPro.TextMeshProUGUI>();
+            GameObject l_found = l_text != null && l_text.enabled && l_text.text == p_text ? p_transform.gameObject : null;
+            for (int i = 0; i < p_transform.childCount; i++)
+            {
+                l_found = UIText(p_transform.GetChild(i), p_text) ?? l_found;
+            }
+            return l_found;
         }
 
         // A card dragged onto a UI object (a store's page): the pointer is over that object when the button is let go.

@@ -56,9 +56,24 @@ namespace Solbevio.Example.Scenes
             l_backText.text = LocalizationManager.GetTranslation("Menu/Back");
             l_back.onClick.AddListener(() => MenuScene.Call(l_credits, "BackToMenu"));
             SceneWiring.Set(l_credits, "m_backBTN", l_back);
+            ShownByAnimations(l_credits, l_screen.transform);
 
             SceneWiring.AutoWire(l_canvas);
             l_canvas.SetActive(true);
+        }
+
+        /// <summary>
+        /// The back button and the "press any button" prompt are hidden until their animations show them: the back
+        /// button when the credits come from the menu, the prompt when they have rolled from play.
+        /// </summary>
+        private static void ShownByAnimations(Component p_credits, Transform p_screen)
+        {
+            GameObject l_back = SceneWiring.Get<Button>(p_credits, "m_backBTN").gameObject;
+            l_back.AddComponent<CanvasGroup>().alpha = 0f;
+            SceneWiring.Set(p_credits, "m_backBTNAnim", MenuScene.FadeAnimation(l_back, "BackButtonAnim"));
+            GameObject l_prompt = MenuScene.NewText(p_screen, "ClickToContinue", LocalizationManager.GetTranslation("UI/PressAnyButton")).gameObject;
+            l_prompt.AddComponent<CanvasGroup>().alpha = 0f;
+            SceneWiring.Set(p_credits, "m_clickToContinueAnim", MenuScene.FadeAnimation(l_prompt, "ClickToContinueAnim"));
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Solbevio.Example.Scenes
             "CardCreator", "CardsInBoardManager", "CardTaskManager", "DraggableManager", "TeamManager", "InfoCardsManager",
             "RouteMechanicsManager", "SootManager", "CameraBehaviour", "CameraMoveEnabler", "ExplorationManager",
             "ExplorationMapManager", "MissionManager", "EventsManager", "BadgesManager", "AchievementsManager",
-            "TutorialManager", "GameManager", "BoardManager",
+            "TutorialManager", "GameManager", "BoardManager", "DebugManager",
         };
 
         private static readonly string[] UI_MANAGERS =
@@ -93,6 +93,8 @@ namespace Solbevio.Example.Scenes
             SetPrefabs();
             SetDesign(l_initializer);
             GameData.SetScene(l_initializer);
+            DebugPanel.Build(l_canvas.transform);
+            GameProgress.Set();
 
             SceneWiring.AutoWire(l_root);
             // The inspect view's hints sit deeper than AutoWire goes: their buff rows get their parts here.

@@ -35,6 +35,12 @@ namespace UnityEngine.Events
             m_PersistentCalls.Add(new PersistentCall { target = (Object)call.Target, method = call.Method });
         }
 
+        /// <summary>Host: an inspector-set listener that takes none of the event's arguments (Unity's void call).</summary>
+        public void AddVoidPersistentListener(UnityAction call)
+        {
+            m_PersistentCalls.Add(new PersistentCall { target = (Object)call.Target, method = call.Method });
+        }
+
         /// <summary>The listeners to call now; those whose target object is destroyed are skipped.</summary>
         protected List<TAction> Calls()
         {
@@ -42,7 +48,8 @@ namespace UnityEngine.Events
             foreach (PersistentCall call in m_PersistentCalls)
             {
                 if (call.target != null)
-                    calls.Add((TAction)Delegate.CreateDelegate(typeof(TAction), call.target, call.method));
+                    calls.Add(call.method.GetParameters().Length == 0 && typeof(TAction) != typeof(UnityAction) ? VoidCall(call)
+                        : (TAction)Delegate.CreateDelegate(typeof(TAction), call.target, call.method));
             }
             foreach (TAction listener in m_listeners)
             {
@@ -50,6 +57,14 @@ namespace UnityEngine.Events
                     calls.Add(listener);
             }
             return calls;
+        }
+
+        // A call of the event's type that drops the event's arguments.
+        private static TAction VoidCall(PersistentCall call)
+        {
+            var args = Array.ConvertAll(typeof(TAction).GetMethod("Invoke").GetParameters(), p => System.Linq.Expressions.Expression.Parameter(p.ParameterType));
+            var body = System.Linq.Expressions.Expression.Call(System.Linq.Expressions.Expression.Constant(call.target, call.method.DeclaringType), call.method);
+            return System.Linq.Expressions.Expression.Lambda<TAction>(body, args).Compile();
         }
     }
 
