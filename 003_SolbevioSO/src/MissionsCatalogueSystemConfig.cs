@@ -45,7 +45,7 @@ namespace Solbevio.SO
         private List<MissionReference> l_missionsFromPool = new List<MissionReference>();
 
         /// <summary>
-        /// Returns a random mission from the current pool.
+        /// Returns a random mission from the current pool, or null when every mission is spawned.
         /// </summary>
         public MissionDataConfig GetMission()
         {
@@ -53,13 +53,11 @@ namespace Solbevio.SO
 
             l_tempMission = null;
 
-            // Loops again only when the list holds a null entry; it does not loop when the list is
-            // empty.
-            while (l_tempMission == null)
+            // Loops again only when the list holds a null entry; an empty list gives no mission.
+            while (l_tempMission == null && currentlyPossibleMissions.Count > 0)
             {
                 // Subtracting 0.01 keeps the float result below Count, so the index stays in
-                // range. With 4 missions the range is 0..3.99, which floors to 0..3. An empty list
-                // gives a negative index and throws.
+                // range. With 4 missions the range is 0..3.99, which floors to 0..3.
                 l_randomIndex = Mathf.FloorToInt(Random.Range(0, currentlyPossibleMissions.Count - 0.01f));
                 l_tempMission = currentlyPossibleMissions[l_randomIndex];
             }

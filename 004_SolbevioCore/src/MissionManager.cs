@@ -509,7 +509,13 @@ namespace Solbevio.Core
         }
         public void CreateRandomMissionFromPosition(Vector3 p_spawnPosition)
         {
-            CreateMission(m_missionsCatalogueSystemConfig.GetMission(), p_spawnPosition);
+            MissionDataConfig l_randomMission = m_missionsCatalogueSystemConfig.GetMission();
+
+            // An exhausted pool gives no mission, and the day goes on without one.
+            if (l_randomMission != null)
+            {
+                CreateMission(l_randomMission, p_spawnPosition);
+            }
         }
         public void CreateMission(MissionDataConfig p_missionDataConfig, Vector3 p_position, bool p_load = false)
         {
