@@ -98,6 +98,18 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
+        /// A house's slot: hovering is on, and its background covers the card's middle, where a click on a resident
+        /// takes it out of the house.
+        /// </summary>
+        private static void HouseSlot(HouseSlotGraphic p_slot)
+        {
+            SpriteRenderer l_bg = SceneWiring.Get<SpriteRenderer>(p_slot, "m_bg");
+            l_bg.drawMode = SpriteDrawMode.Sliced;
+            l_bg.size = new Vector2(1f, 1f);
+            SceneWiring.Set(p_slot, "m_isHoverEnabled", true);
+        }
+
+        /// <summary>
         /// A card: the body (push collider, rigidbody, behaviours) on the root, the drag and stack collider on a child
         /// in "CardDrag", the art on a "Graphics" child (the card scales it on enable), the fighter on its own child.
         /// </summary>
@@ -165,6 +177,7 @@ namespace Solbevio.Example.Scenes
             GameData.Ref(l_cardGraphics, "m_redCardBase", "CBS_Red");
             GameData.Ref(l_cardGraphics, "m_originalCardBase", "CBS_Default");
             Finish(l_root);
+            HouseSlot(l_cardGraphics.HouseSlotGraphics[0]);
             return l_root;
         }
 
