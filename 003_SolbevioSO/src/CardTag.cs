@@ -58,7 +58,6 @@ namespace Solbevio.SO
         StackMember = 1L << 45,
         TreasureMap = 1L << 46,
         MapStack = 1L << 47,
-        Enemy = 1L << 48,
         Hospital = 1L << 49,
         EggRecipeIngredient = 1L << 50,
         AutomaticTerrainIncrease = 1L << 51,

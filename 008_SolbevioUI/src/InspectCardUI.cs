@@ -216,14 +216,14 @@ namespace Solbevio.UI
             m_closeButtonText.text = m_closeButtonLocalizedText;
             m_stackpediaButtonText.text = m_stackpediaButtonLocalizedText;
 
-            // Skill slots are visible only for Enemy and Player cards. For other tags they stay
-            // laid out but transparent.
-            m_skillSlotsCanvasGroup.alpha = m_currentCardBehaviour.Tag.Equals(CardTag.Enemy) || m_currentCardBehaviour.Tag.Equals(CardTag.Player) ? 1 : 0;
+            // Skill slots are visible only for wild and the player's Solbevios. For other tags they
+            // stay laid out but transparent.
+            m_skillSlotsCanvasGroup.alpha = m_currentCardBehaviour.Tag.Equals(CardTag.WildSolbevio) || m_currentCardBehaviour.Tag.Equals(CardTag.Solbevio) ? 1 : 0;
             DisableAllRecipesTemplates();
             DisableAllHowToGetTemplates();
             ResetShowingElements();
 
-            if (m_currentCardBehaviour.Tag.Equals(CardTag.Enemy) || m_currentCardBehaviour.Tag.Equals(CardTag.Item) || m_currentCardBehaviour.Tag.Equals(CardTag.Player) || m_currentCardBehaviour.Tag.Equals(CardTag.MapStack))
+            if (m_currentCardBehaviour.Tag.Equals(CardTag.WildSolbevio) || m_currentCardBehaviour.Tag.Equals(CardTag.Item) || m_currentCardBehaviour.Tag.Equals(CardTag.Solbevio) || m_currentCardBehaviour.Tag.Equals(CardTag.MapStack))
             {
                 m_equipmentWearSlot.SetupWithNoEquipment();
                 m_equipmentToolSlot.SetupWithNoEquipment();
@@ -424,9 +424,9 @@ namespace Solbevio.UI
             l_howToGetTempList.Clear();
             DisableAllHowToGetTemplates();
 
-            // Creature, object, player and map-stack cards show no how-to-get list. Returning here
-            // leaves the templates disabled and skips the navigation coroutine.
-            if (p_card.Tag.Equals(CardTag.Enemy) || p_card.Tag.Equals(CardTag.Item) || p_card.Tag.Equals(CardTag.Player) || p_card.Tag.Equals(CardTag.MapStack)) return;
+            // Wild and the player's Solbevios, object and map-stack cards show no how-to-get list.
+            // Returning here leaves the templates disabled and skips the navigation coroutine.
+            if (p_card.Tag.Equals(CardTag.WildSolbevio) || p_card.Tag.Equals(CardTag.Item) || p_card.Tag.Equals(CardTag.Solbevio) || p_card.Tag.Equals(CardTag.MapStack)) return;
 
             l_howToGetTempList.AddRange(m_consumableRecipes.GetAllRecipesThatMakeGivenCard(p_card));
             l_howToGetTempList.AddRange(m_plantingRecipes.GetAllRecipesThatMakeGivenCard(p_card));

@@ -543,11 +543,104 @@ namespace Solbevio.Example.Scenes
                 Ref(l_player, "m_maleTrainerConfig", "CRD_Trainer_2");
                 Ref(l_player, "m_femaleTrainerConfig", "CRD_Trainer_1");
             }
+            InspectView(p_root);
+            RecipeHintEntries(p_root);
             // The evolution screen points its card shake's one step at the evolving card.
             Component l_evolution = GameScene.Find(p_root, "EvolutionUI");
             if (l_evolution != null)
             {
                 SceneWiring.Get<Solbevio.ObjectAnimationBehaviour>(l_evolution, "m_shakeCardAnim").entryUiAnimationsList.Add(new Solbevio.ObjectAnimation());
+            }
+        }
+
+        /// <summary>
+        /// Entry templates of the inspect view's "used in" list, and of its "how to get" list (each with the templates
+        /// of its ingredients).
+        /// </summary>
+        private const int INSPECT_RECIPE_ENTRIES = 6;
+        private const int INSPECT_HOW_TO_GET_ENTRIES = 3;
+        private const int HOW_TO_GET_INGREDIENTS = 3;
+
+        /// <summary>
+        /// The inspect view's parts: the entry templates of its lists, its secondary hint's one step in and out, the
+        /// recipe catalogues it lists from (one of each kind), and the tags whose cards show equipment and abilities
+        /// (the Solbevios, the player's and wild ones).
+        /// </summary>
+        private static void InspectView(GameObject p_root)
+        {
+            Solbevio.UI.InspectCardUI l_inspect = p_root.GetComponentInChildren<Solbevio.UI.InspectCardUI>(true);
+            Transform l_recipes = SceneWiring.Child("RecipeEntries", l_inspect.transform).transform;
+            List<Solbevio.UI.RecipeEntry> l_entries = new List<Solbevio.UI.RecipeEntry>();
+            for (int i = 0; i < INSPECT_RECIPE_ENTRIES; i++)
+            {
+                l_entries.Add(InspectRecipeEntry(l_recipes, "RecipeEntry" + i));
+            }
+            SceneWiring.Set(l_inspect, "m_recipeEntriesTemplates", l_entries);
+            Transform l_howToGet = SceneWiring.Child("HowToGetEntries", l_inspect.transform).transform;
+            List<Solbevio.UI.HowToMakeEntry> l_howToGetEntries = new List<Solbevio.UI.HowToMakeEntry>();
+            for (int i = 0; i < INSPECT_HOW_TO_GET_ENTRIES; i++)
+            {
+                GameObject l_go = SceneWiring.Child("HowToGetEntry" + i, l_howToGet);
+                Solbevio.UI.HowToMakeEntry l_entry = l_go.AddComponent<Solbevio.UI.HowToMakeEntry>();
+                List<Solbevio.UI.RecipeEntry> l_ingredients = new List<Solbevio.UI.RecipeEntry>();
+                for (int j = 0; j < HOW_TO_GET_INGREDIENTS; j++)
+                {
+                    l_ingredients.Add(InspectRecipeEntry(l_go.transform, "Ingredient" + j));
+                }
+                SceneWiring.Set(l_entry, "m_recipeTemplates", l_ingredients);
+                SceneWiring.Set(l_entry, "m_rectTransform", l_go.transform);
+                WithoutScroller(l_entry, l_go);
+                l_howToGetEntries.Add(l_entry);
+            }
+            SceneWiring.Set(l_inspect, "m_howToGetEntriesTemplates", l_howToGetEntries);
+            Solbevio.UI.UIAnimationBehaviour l_secondary = SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(l_inspect, "m_secondaryHintAnimations");
+            l_secondary.entryUiAnimationsList.Add(new Solbevio.ObjectAnimation { shouldMove = true, moveAnimationTime = 0.2f });
+            l_secondary.leaveUiAnimationsList.Add(new Solbevio.ObjectAnimation { shouldMove = true, moveAnimationTime = 0.2f });
+            Ref(l_inspect, "m_resourcesRecipes", "RCT_Hub");
+            Ref(l_inspect, "m_pseudoRecipes", "RCT_TaskActions");
+            foreach (string l_field in new[] { "m_consumableRecipes", "m_plantingRecipes", "m_structureRecipes", "m_toolsRecipes" })
+            {
+                Ref(l_inspect, l_field, "RCT_None");
+            }
+            SceneWiring.Set(l_inspect, "m_showEquipmentAndAbilitiesTagList", new List<Solbevio.SO.CardTag> { Solbevio.SO.CardTag.Solbevio, Solbevio.SO.CardTag.WildSolbevio });
+        }
+
+        private static Solbevio.UI.RecipeEntry InspectRecipeEntry(Transform p_parent, string p_name)
+        {
+            GameObject l_go = SceneWiring.Child(p_name, p_parent);
+            Solbevio.UI.RecipeEntry l_entry = l_go.AddComponent<Solbevio.UI.RecipeEntry>();
+            SceneWiring.Set(l_entry, "m_rectTransform", l_go.transform);
+            WithoutScroller(l_entry, l_go);
+            return l_entry;
+        }
+
+        // An entry of the inspect view's lists is not in a scroll view: it has no scroller.
+        private static void WithoutScroller(Component p_entry, GameObject p_go)
+        {
+            SceneWiring.AutoWire(p_go);
+            Object.DestroyImmediate(SceneWiring.Get<Component>(p_entry, "m_scroller").gameObject);
+            SceneWiring.Set(p_entry, "m_scroller", null);
+        }
+
+        /// <summary>
+        /// A recipe hint lists the recipe's cards from a first entry under its list (the others are copies of it).
+        /// </summary>
+        private static void RecipeHintEntries(GameObject p_root)
+        {
+            foreach (Solbevio.UI.HoverHintRecipe l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintRecipe>(true))
+            {
+                // A hint deeper than AutoWire went gets its parts here.
+                if (SceneWiring.Get<Transform>(l_hint, "m_cardEntriesParent") == null)
+                {
+                    SceneWiring.AutoWire(l_hint.gameObject);
+                }
+                Transform l_list = SceneWiring.Get<Transform>(l_hint, "m_cardEntriesParent");
+                if (l_list.childCount == 0)
+                {
+                    GameObject l_go = SceneWiring.Child("CardEntry", l_list);
+                    l_go.AddComponent<Solbevio.UI.HoverHintCardEntry>();
+                    SceneWiring.AutoWire(l_go);
+                }
             }
         }
 
@@ -759,7 +852,7 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
-        /// A hint window and the Stack PC show and hide by fading their canvas group in their enable/disable sequence
+        /// A hint window, the Stack PC and the inspect view show and hide by fading their canvas group in their enable/disable sequence
         /// (hidden at the start); the inspect view lays out its panels once its window has come in (the scene's
         /// animation event).
         /// </summary>
@@ -771,6 +864,7 @@ namespace Solbevio.Example.Scenes
                 l_sequences.Add(l_hint.m_enableDisableAnimations);
             }
             l_sequences.Add(SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(p_root.GetComponentInChildren<Solbevio.StackPcUI>(true), "m_enableDisableAnimations"));
+            l_sequences.Add(p_root.GetComponentInChildren<Solbevio.UI.InspectCardUI>(true).EnableDisableAnimations);
             foreach (Solbevio.UI.UIAnimationBehaviour l_sequence in l_sequences)
             {
                 GameObject l_panel = l_sequence.transform.parent.gameObject;
