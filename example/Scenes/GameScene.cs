@@ -805,11 +805,31 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(p_book, "m_advantagesIMG", new[] { SceneWiring.Child("AdvantageIcon", l_page.transform).AddComponent<UnityEngine.UI.Image>() });
             SceneWiring.Set(p_book, "m_disvantagesIMG", new[] { SceneWiring.Child("DisadvantageIcon", l_page.transform).AddComponent<UnityEngine.UI.Image>() });
             SceneWiring.AutoWire(l_page);
+            PageCamerasAndTabs(p_book, l_page, l_tabs);
             // The book's close button (scene-wired to UIManager.CloseStackpedia).
             UnityEngine.UI.Button l_close = MenuScene.NewButton(l_page.transform, "CloseButton", out TMPro.TextMeshProUGUI l_closeText);
             l_closeText.text = I2.Loc.LocalizationManager.GetTranslation("Menu/Back");
             l_close.onClick.AddListener(() => Solbevio.UI.UIManager.Instance.CloseStackpedia());
             OpenCloseFade(p_book, l_page);
+        }
+
+        /// <summary>
+        /// The book's pages are drawn by cameras of their own (rendered on demand, not the main camera), and each tab is
+        /// a button that clicks it.
+        /// </summary>
+        private static void PageCamerasAndTabs(Component p_book, GameObject p_page, Solbevio.UI.StackpediaBookmark[] p_tabs)
+        {
+            foreach (string l_side in new[] { "Left", "Right" })
+            {
+                Camera l_camera = SceneWiring.Child(l_side + "PageCamera", p_page.transform, false).AddComponent<Camera>();
+                l_camera.orthographic = true;
+                l_camera.enabled = false;
+                SceneWiring.Set(p_book, "m_" + l_side.ToLowerInvariant() + "PageCamera", l_camera);
+            }
+            foreach (Solbevio.UI.StackpediaBookmark l_tab in p_tabs)
+            {
+                l_tab.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(l_tab.OnClick);
+            }
         }
 
         /// <summary>
