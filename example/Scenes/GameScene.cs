@@ -511,6 +511,7 @@ namespace Solbevio.Example.Scenes
         {
             ExplorationTexts(p_root);
             ThunderWarning();
+            SootLevels();
             Component l_stackpedia = GameScene.Find(p_root, "Stackpedia");
             if (l_stackpedia != null)
             {
@@ -1000,6 +1001,39 @@ namespace Solbevio.Example.Scenes
                 Text(l_hint, "m_solbeviosLocalizedString", "Exploration/Map/Solbevios");
             }
             Text(GameScene.Find(p_root, "MapUI"), "m_newEventLocalizedString", "Exploration/Map/NewEvent");
+        }
+
+        /// <summary>
+        /// Soot's levels as the scene holds them: once soot is unlocked (its tutorial step), corruption starts at once and
+        /// a route is corrupted, whose wild Solbevios come out corrupted; the level rises after two days.
+        /// </summary>
+        private static void SootLevels()
+        {
+            Component l_soot = GameScene.Part("SootManager");
+            Solbevio.Cards.SootManager.CorruptionLevelConfig l_level = new Solbevio.Cards.SootManager.CorruptionLevelConfig
+            {
+                DaysToUpgrade = 2,
+                CardsTagToCorrupt = Solbevio.SO.CardTag.Solbevio,
+                CardsCorruptionChance = 1f,
+                CardsTagToDestroy = new List<Solbevio.Cards.SootManager.CardsToDestroy>(),
+                CardsToDestroyException = new List<Solbevio.SO.CardDataConfig>(),
+            };
+            Solbevio.Cards.SootManager.CorruptionLevelConfig l_higher = l_level;
+            l_higher.CardsCorruptedGuaranteed = 1;
+            SceneWiring.Set(l_soot, "m_badgesToStartCorruption", 0);
+            SceneWiring.Set(l_soot, "m_normalRoutesCorruptionLevel", l_level);
+            SceneWiring.Set(l_soot, "m_corruptionLevels", new List<Solbevio.Cards.SootManager.CorruptionLevelConfig> { l_level, l_higher });
+            SceneWiring.Set(l_soot, "m_corruptionRoutesLevels", new List<Solbevio.Cards.SootManager.CorruptedRoutesConfig>
+            {
+                new Solbevio.Cards.SootManager.CorruptedRoutesConfig
+                {
+                    BadgeCount = 0,
+                    RouteCountToCorrupt = 1,
+                    DayIntervalToCorrupt = 1,
+                    PossibleRoutesToCorrupt = new List<Solbevio.SO.RouteDataConfig> { Get<Solbevio.SO.RouteDataConfig>("RTE_Route1") },
+                    PossibleSootRifts = new List<Solbevio.SO.CardDataConfig>(),
+                },
+            });
         }
 
         /// <summary>

@@ -144,7 +144,8 @@ namespace Solbevio.Example.Scenes
             {
                 // A creature: its abilities on the card, its fighter (combat collider, triggers, movement, status
                 // effects, graphics) on a child.
-                SceneWiring.Add(l_root, "AbilityBehaviour");
+                // The passive ability that soot gives a corrupted creature.
+                GameData.Ref(SceneWiring.Add(l_root, "AbilityBehaviour"), "m_sootAbility", "ABL_Soot");
                 GameObject l_fighterGo = Child("Fighter", l_root);
                 l_fighterGo.layer = LayerMask.NameToLayer("Combat");
                 l_fighterGo.AddComponent<BoxCollider2D>().size = CARD_SIZE;
