@@ -1030,7 +1030,7 @@ namespace Solbevio.Example.Scenes
                     BadgeCount = 0,
                     RouteCountToCorrupt = 1,
                     DayIntervalToCorrupt = 1,
-                    PossibleRoutesToCorrupt = new List<Solbevio.SO.RouteDataConfig> { Get<Solbevio.SO.RouteDataConfig>("RTE_Route1") },
+                    PossibleRoutesToCorrupt = new List<Solbevio.SO.RouteDataConfig> { Get<Solbevio.SO.RouteDataConfig>("RTE_Route3") },
                     PossibleSootRifts = new List<Solbevio.SO.CardDataConfig>(),
                 },
             });
