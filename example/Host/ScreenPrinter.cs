@@ -67,7 +67,7 @@ namespace Solbevio.Example.Host
 
         // A UIWindow keeps its shown state in IsActive (Show, Hide and ToggleWindow set it; OptionsUI clears it when
         // it closes through its own animation). Two windows don't use it: MenuUI is never opened as a window (the
-        // menu is on screen while the flag stays false), and PreparationUI shows and hides only by playing its
+        // menu is on screen while the flag stays false), and PreparationUI and KnockedOutUI show and hides only by playing its
         // enable/disable animations, so there the animation's state (entry: shown) is the window's state.
         private static bool IsHiddenWindow(Transform p_transform)
         {
@@ -82,6 +82,7 @@ namespace Solbevio.Example.Host
                 case "MenuUI":
                     return false;
                 case "PreparationUI":
+                case "KnockedOutUI":
                     object l_animations = Read(l_window, "EnableDisableAnimations");
                     return l_animations != null && !Equals(Read(l_animations, "Animating"), true) && Read(l_animations, "m_currentState")?.ToString() != "ENTRY";
                 default:
@@ -166,7 +167,19 @@ namespace Solbevio.Example.Host
         {
             string l_config = Read(Read(p_card, "CardBehavior"), "Config") is UnityEngine.Object l_c && l_c != null ? l_c.name : "?";
             string l_title = (Read(Read(p_card, "Graphics"), "m_nameTMP") as TMP_Text)?.text;
-            return p_card.name + " " + l_config + (string.IsNullOrEmpty(l_title) ? "" : " \"" + l_title + "\"");
+            return p_card.name + " " + l_config + (string.IsNullOrEmpty(l_title) ? "" : " \"" + l_title + "\"") + Fighter(Read(p_card, "Fighter"));
+        }
+
+        // " (hp <health>/<max> lv <level> xp <xp>[ fighting][ KO])" for a creature card, or "".
+        private static string Fighter(object p_fighter)
+        {
+            if (!(p_fighter is Component l_fighter) || l_fighter == null)
+            {
+                return "";
+            }
+            return " (hp " + Read(l_fighter, "CurrentHealth") + "/" + Read(l_fighter, "CurrentMaxHealth") + " lv " + Read(l_fighter, "Level")
+                + " xp " + Read(l_fighter, "CurrentXp") + (Read(l_fighter, "IsFighting") is true ? " fighting" : "")
+                + (Read(l_fighter, "Unconscious") is true ? " KO" : "") + ")";
         }
 
         // A property or field by name; null when the object or the member is missing.

@@ -122,6 +122,7 @@ namespace Solbevio.Example.Scenes
                 }
             }
             GameData.PauseMenu();
+            KnockedOutTexts();
             GameData.ShownBySequence(l_root);
             FadeParts();
             Walls(l_hub);
@@ -131,6 +132,16 @@ namespace Solbevio.Example.Scenes
             GameData.Materials(l_root);
 
             l_root.SetActive(true);
+        }
+
+        /// <summary>
+        /// The knock-out screen's two texts, as the scene's texts hold them (set from their terms).
+        /// </summary>
+        private static void KnockedOutTexts()
+        {
+            Component l_knockedOut = SceneWiring.Get<Component>(Part("UIManager"), "m_knockedOutUI");
+            SceneWiring.Get<TMPro.TextMeshProUGUI>(l_knockedOut, "m_allSolbeviosWereDefeatedText").text = I2.Loc.LocalizationManager.GetTranslation("KnockedOut/AllDefeated");
+            SceneWiring.Get<TMPro.TextMeshProUGUI>(l_knockedOut, "m_clickToContinueText").text = I2.Loc.LocalizationManager.GetTranslation("KnockedOut/ClickToContinue");
         }
 
         /// <summary>

@@ -181,6 +181,7 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(p_fighter, "m_combatLayer", (LayerMask)LayerMask.GetMask("Combat"));
             SceneWiring.Set(p_fighter, "m_combatStartOffset", new Vector2(0.5f, 0.5f));
             SceneWiring.Set(p_fighter, "m_combatSpeedMultiplier", 1f);
+            SceneWiring.Set(p_fighter, "m_rivalCriticalChanceModifier", 0.5f);
             SceneWiring.Set(p_fighter, "m_attackAnticipationTime", 0.2f);
             SceneWiring.Set(p_fighter, "m_attackTime", 0.1f);
             SceneWiring.Set(p_fighter, "m_attackReturnTime", 0.2f);
