@@ -520,6 +520,7 @@ namespace Solbevio.Example.Scenes
                     l_slots[i].localPosition = new Vector3((i - 2.5f) * 300f, 0f, 0f);
                 }
                 SceneWiring.Set(l_stores, "slotPositions", l_slots);
+                StoreArrows(l_stores);
             }
             Component l_explore = GameScene.Find(p_root, "ExploreUI");
             if (l_explore != null)
@@ -549,6 +550,16 @@ namespace Solbevio.Example.Scenes
             {
                 SceneWiring.Get<Solbevio.ObjectAnimationBehaviour>(l_evolution, "m_shakeCardAnim").entryUiAnimationsList.Add(new Solbevio.ObjectAnimation());
             }
+        }
+
+        /// <summary>
+        /// The carousel's arrows step through the stores (they are on only with more than three beside the sell store).
+        /// </summary>
+        private static void StoreArrows(Component p_stores)
+        {
+            Solbevio.UI.StoresUI l_stores = (Solbevio.UI.StoresUI)p_stores;
+            SceneWiring.Get<UnityEngine.UI.Button>(p_stores, "btnNext").onClick.AddListener(l_stores.Next);
+            SceneWiring.Get<UnityEngine.UI.Button>(p_stores, "btnPrevious").onClick.AddListener(l_stores.Previous);
         }
 
         /// <summary>
