@@ -92,6 +92,7 @@ namespace Solbevio.Example.Scenes
 
             SetPrefabs();
             SetDesign(l_initializer);
+            InfoCards();
             GameData.SetScene(l_initializer);
 
             SceneWiring.AutoWire(l_root);
@@ -269,6 +270,14 @@ namespace Solbevio.Example.Scenes
             Component l_tasks = Part("CardTaskManager");
             SceneWiring.Set(l_tasks, "m_cardTaskPrefab", Prefabs.Get<Solbevio.Cards.CardTask>("PRF_CardTask"));
             SceneWiring.Set(l_tasks, "m_captureTaskPrefab", Prefabs.Get<Solbevio.Cards.CaptureTask>("PRF_CaptureTask"));
+        }
+
+        // The assistant brings one tip a day from its pool.
+        private static void InfoCards()
+        {
+            Component l_infoCards = Part("InfoCardsManager");
+            GameData.Ref(l_infoCards, "m_assistantCardsPools", "CAT_AssistantInfo");
+            SceneWiring.Set(l_infoCards, "m_assistantInterval", 1);
         }
 
         // The intro's layout on the hub board, and the camera's.

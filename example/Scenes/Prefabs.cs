@@ -70,6 +70,7 @@ namespace Solbevio.Example.Scenes
             Register("PRF_Trainer", MakeTrainer("PRF_Trainer"));
             Register("PRF_Gym", MakeTrainer("PRF_Gym"));
             Register("PRF_Trader", MakeSimple("PRF_Trader", typeof(Trader)));
+            TraderSettings(Get<Trader>("PRF_Trader"));
             Register("PRF_House", MakeHouse());
             Register("PRF_RouteBlock", MakeSimple("PRF_RouteBlock", typeof(RouteBlock)));
             Register("PRF_Mission", MakeSimple("PRF_Mission", typeof(Mission)));
@@ -95,6 +96,17 @@ namespace Solbevio.Example.Scenes
             GameObject l_go = p_ui ? new GameObject(p_name, typeof(RectTransform)) : new GameObject(p_name);
             l_go.transform.SetParent(s_holder.transform, false);
             return l_go;
+        }
+
+        /// <summary>
+        /// A trader's design: its stock, the game time it takes to restock, and its offer and out-of-stock texts.
+        /// </summary>
+        private static void TraderSettings(Trader p_trader)
+        {
+            SceneWiring.Set(p_trader, "m_maxStock", 3);
+            SceneWiring.Set(p_trader, "m_timeToRestock", 120f);
+            SceneWiring.Set(p_trader, "m_offerDescription", new Solbevio.Adaptors.LocalizedString("Trader/Offer"));
+            SceneWiring.Set(p_trader, "m_outOfStock", new Solbevio.Adaptors.LocalizedString("Trader/OutOfStock"));
         }
 
         /// <summary>
