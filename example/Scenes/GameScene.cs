@@ -92,6 +92,7 @@ namespace Solbevio.Example.Scenes
 
             SetPrefabs();
             SetDesign(l_initializer);
+            InfoCards();
             GameData.SetScene(l_initializer);
             DebugPanel.Build(l_canvas.transform);
             GameProgress.Set();
@@ -283,6 +284,14 @@ namespace Solbevio.Example.Scenes
             Component l_tasks = Part("CardTaskManager");
             SceneWiring.Set(l_tasks, "m_cardTaskPrefab", Prefabs.Get<Solbevio.Cards.CardTask>("PRF_CardTask"));
             SceneWiring.Set(l_tasks, "m_captureTaskPrefab", Prefabs.Get<Solbevio.Cards.CaptureTask>("PRF_CaptureTask"));
+        }
+
+        // The assistant brings one tip a day from its pool.
+        private static void InfoCards()
+        {
+            Component l_infoCards = Part("InfoCardsManager");
+            GameData.Ref(l_infoCards, "m_assistantCardsPools", "CAT_AssistantInfo");
+            SceneWiring.Set(l_infoCards, "m_assistantInterval", 1);
         }
 
         // The intro's layout on the hub board, and the camera's.
@@ -575,6 +584,7 @@ namespace Solbevio.Example.Scenes
                     l_slots[i].localPosition = new Vector3((i - 2.5f) * 300f, 0f, 0f);
                 }
                 SceneWiring.Set(l_stores, "slotPositions", l_slots);
+                StoreArrows(l_stores);
             }
             Component l_explore = GameScene.Find(p_root, "ExploreUI");
             if (l_explore != null)
@@ -697,6 +707,16 @@ namespace Solbevio.Example.Scenes
                     SceneWiring.AutoWire(l_go);
                 }
             }
+        }
+
+        /// <summary>
+        /// The carousel's arrows step through the stores (they are on only with more than three beside the sell store).
+        /// </summary>
+        private static void StoreArrows(Component p_stores)
+        {
+            Solbevio.UI.StoresUI l_stores = (Solbevio.UI.StoresUI)p_stores;
+            SceneWiring.Get<UnityEngine.UI.Button>(p_stores, "btnNext").onClick.AddListener(l_stores.Next);
+            SceneWiring.Get<UnityEngine.UI.Button>(p_stores, "btnPrevious").onClick.AddListener(l_stores.Previous);
         }
 
         /// <summary>
