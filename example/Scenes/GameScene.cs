@@ -545,6 +545,7 @@ namespace Solbevio.Example.Scenes
             }
             InspectView(p_root);
             RecipeHintEntries(p_root);
+            StatusTags(p_root);
             // The evolution screen points its card shake's one step at the evolving card.
             Component l_evolution = GameScene.Find(p_root, "EvolutionUI");
             if (l_evolution != null)
@@ -603,6 +604,28 @@ namespace Solbevio.Example.Scenes
                 Ref(l_inspect, l_field, "RCT_None");
             }
             SceneWiring.Set(l_inspect, "m_showEquipmentAndAbilitiesTagList", new List<Solbevio.SO.CardTag> { Solbevio.SO.CardTag.Solbevio, Solbevio.SO.CardTag.WildSolbevio });
+            InspectTexts(l_inspect);
+        }
+
+        /// <summary>
+        /// The inspect view's texts: its buttons' labels, and the forget prompt's (which show with the prompt).
+        /// </summary>
+        private static void InspectTexts(Component p_inspect)
+        {
+            // Each button's label is inside it.
+            SceneWiring.Get<Component>(p_inspect, "m_closeButtonText").transform.SetParent(SceneWiring.Get<Component>(p_inspect, "m_closeInspectButton").transform, false);
+            SceneWiring.Get<Component>(p_inspect, "m_stackpediaButtonText").transform.SetParent(SceneWiring.Get<Component>(p_inspect, "m_openStackpediaButton").transform, false);
+            Text(p_inspect, "m_closeButtonLocalizedText", "Inspect/Close");
+            Text(p_inspect, "m_stackpediaButtonLocalizedText", "Inspect/Stackpedia");
+            Text(p_inspect, "m_unlockSkillText", "Inspect/UnlockSkill");
+            Text(p_inspect, "m_unlockAbilityText", "Inspect/UnlockAbility");
+            Text(p_inspect, "m_replaceSkill", "Inspect/ReplaceSkill");
+            Text(p_inspect, "m_replaceAbility", "Inspect/ReplaceAbility");
+            Transform l_prompt = SceneWiring.Get<GameObject>(p_inspect, "m_forgetAbilityUI").transform;
+            SceneWiring.Get<Component>(p_inspect, "m_newAbilityText").transform.SetParent(l_prompt, false);
+            Component l_forget = SceneWiring.Get<Component>(p_inspect, "m_forgetAbilityLocalize");
+            l_forget.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+            l_forget.transform.SetParent(l_prompt, false);
         }
 
         private static Solbevio.UI.RecipeEntry InspectRecipeEntry(Transform p_parent, string p_name)
@@ -620,6 +643,43 @@ namespace Solbevio.Example.Scenes
             SceneWiring.AutoWire(p_go);
             Object.DestroyImmediate(SceneWiring.Get<Component>(p_entry, "m_scroller").gameObject);
             SceneWiring.Set(p_entry, "m_scroller", null);
+        }
+
+        /// <summary>
+        /// The scene's text system (its status-effect texts) and the texts that show status-effect keywords: the hints'
+        /// descriptions and the keyword hint's title.
+        /// </summary>
+        private static void StatusTags(GameObject p_root)
+        {
+            GameObject l_go = SceneWiring.Child("TextSystemBootstrapper", p_root.transform, false);
+            l_go.transform.SetSiblingIndex(0);
+            Ref(l_go.AddComponent<Solbevio.UI.TextSystemBootstrapper>(), "_statusConfig", "CFG_StatusEffectTexts");
+            List<TMPro.TMP_Text> l_texts = new List<TMPro.TMP_Text>();
+            foreach (Solbevio.UI.HoverHintSimple l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintSimple>(true))
+            {
+                l_texts.Add(SceneWiring.Get<TMPro.TMP_Text>(l_hint, "m_simpleCardDescriptionTMP"));
+            }
+            foreach (Solbevio.UI.StatusEffectHint l_hint in p_root.GetComponentsInChildren<Solbevio.UI.StatusEffectHint>(true))
+            {
+                // A hint deeper than AutoWire went gets its parts here.
+                if (SceneWiring.Get<Component>(l_hint, "m_enableDisableAnimations") == null)
+                {
+                    SceneWiring.AutoWire(l_hint.gameObject);
+                }
+                l_texts.Add(SceneWiring.Get<TMPro.TMP_Text>(l_hint, "m_titleTMP"));
+                // The keyword hint fades in and out in its enable/disable sequence (hidden at the start).
+                Solbevio.UI.UIAnimationBehaviour l_fade = SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(l_hint, "m_enableDisableAnimations");
+                l_fade.entryUiAnimationsList.Add(MenuScene.Fade(l_hint.gameObject, 0f, 1f));
+                l_fade.leaveUiAnimationsList.Add(MenuScene.Fade(l_hint.gameObject, 1f, 0f));
+                (l_hint.GetComponent<CanvasGroup>() ?? l_hint.gameObject.AddComponent<CanvasGroup>()).alpha = 0f;
+            }
+            foreach (TMPro.TMP_Text l_text in l_texts)
+            {
+                if (l_text != null && l_text.GetComponent<Solbevio.UI.EnableStatusTags>() == null)
+                {
+                    l_text.gameObject.AddComponent<Solbevio.UI.EnableStatusTags>();
+                }
+            }
         }
 
         /// <summary>

@@ -132,7 +132,7 @@ namespace Solbevio.Example.Scenes
             {
                 // A creature: its abilities on the card, its fighter (combat collider, triggers, movement, status
                 // effects, graphics) on a child.
-                SceneWiring.Add(l_root, "AbilityBehaviour");
+                AbilitySlots(SceneWiring.Add(l_root, "AbilityBehaviour"));
                 GameObject l_fighterGo = Child("Fighter", l_root);
                 l_fighterGo.layer = LayerMask.NameToLayer("Combat");
                 l_fighterGo.AddComponent<BoxCollider2D>().size = CARD_SIZE;
@@ -166,6 +166,16 @@ namespace Solbevio.Example.Scenes
             GameData.Ref(l_cardGraphics, "m_originalCardBase", "CBS_Default");
             Finish(l_root);
             return l_root;
+        }
+
+        /// <summary>
+        /// A creature equips as many skills and abilities as the inspect view has slots for (two of each); one more to
+        /// learn asks which to forget.
+        /// </summary>
+        private static void AbilitySlots(Component p_abilities)
+        {
+            SceneWiring.Set(p_abilities, "EquippedActiveAbilityMaxAmount", 2);
+            SceneWiring.Set(p_abilities, "EquippedPassiveAbilityMaxAmount", 2);
         }
 
         /// <summary>
