@@ -20,7 +20,7 @@ namespace Solbevio.Example.Scenes
             "CardCreator", "CardsInBoardManager", "CardTaskManager", "DraggableManager", "TeamManager", "InfoCardsManager",
             "RouteMechanicsManager", "SootManager", "CameraBehaviour", "CameraMoveEnabler", "ExplorationManager",
             "ExplorationMapManager", "MissionManager", "EventsManager", "BadgesManager", "AchievementsManager",
-            "TutorialManager", "GameManager", "BoardManager",
+            "TutorialManager", "GameManager", "BoardManager", "DebugManager",
         };
 
         private static readonly string[] UI_MANAGERS =
@@ -93,6 +93,8 @@ namespace Solbevio.Example.Scenes
             SetPrefabs();
             SetDesign(l_initializer);
             GameData.SetScene(l_initializer);
+            DebugPanel.Build(l_canvas.transform);
+            GameProgress.Set();
 
             SceneWiring.AutoWire(l_root);
             // The inspect view's hints sit deeper than AutoWire goes: their buff rows get their parts here.
@@ -128,6 +130,7 @@ namespace Solbevio.Example.Scenes
             Walls(l_routeA);
             Walls(l_routeB);
             ExplorationMap(l_root);
+            SceneSettings.Game(l_root);
             GameData.Materials(l_root);
 
             l_root.SetActive(true);
@@ -337,6 +340,43 @@ namespace Solbevio.Example.Scenes
                 SceneWiring.Set(l_points[i], "ConnectedPoints", l_connected);
             }
             SceneWiring.Set(l_map, "m_points", l_points);
+            RouteLines(l_map, l_parent, l_points);
+        }
+
+        /// <summary>
+        /// The map's route lines: the hub to Route 1, and Route 1 to Route 2 with the rocks' blocker on it (a route
+        /// task with the rocks' card clears it). A line's spline runs between its points, in the map's space.
+        /// </summary>
+        private static void RouteLines(Component p_map, Transform p_parent, System.Collections.IList p_points)
+        {
+            GameObject l_blockerGo = SceneWiring.NewObject("Point_RTE_Rocks", p_parent);
+            l_blockerGo.transform.localPosition = new Vector3(4.5f, 0f, 0f);
+            l_blockerGo.AddComponent<CircleCollider2D>();
+            Component l_blocker = l_blockerGo.AddComponent(Assets.FindType("ExplorationPointBehaviour"));
+            SceneWiring.Set(l_blocker, "m_routeDataConfig", GameData.Asset(typeof(Solbevio.SO.RouteDataConfig), "RTE_Rocks"));
+            SceneWiring.Set(l_blocker, "m_hubRouteConfig", GameData.Asset(typeof(Solbevio.SO.RouteDataConfig), "RTE_Hub"));
+            SceneWiring.AutoWire(l_blockerGo);
+            l_blockerGo.SetActive(true);
+
+            List<Solbevio.Core.ExplorationRouteBehaviour> l_lines = new List<Solbevio.Core.ExplorationRouteBehaviour>();
+            for (int i = 1; i < p_points.Count; i++)
+            {
+                Component l_a = (Component)p_points[i - 1];
+                Component l_b = (Component)p_points[i];
+                GameObject l_go = SceneWiring.NewObject("Route_" + l_a.name + "_" + l_b.name, p_parent);
+                UnityEngine.U2D.SpriteShapeController l_shape = l_go.AddComponent<UnityEngine.U2D.SpriteShapeController>();
+                l_shape.spline.InsertPointAt(0, l_a.transform.localPosition);
+                l_shape.spline.InsertPointAt(1, l_b.transform.localPosition);
+                Solbevio.Core.ExplorationRouteBehaviour l_line = l_go.AddComponent<Solbevio.Core.ExplorationRouteBehaviour>();
+                SceneWiring.Set(l_line, "m_pointA", l_a);
+                SceneWiring.Set(l_line, "m_pointB", l_b);
+                SceneWiring.Set(l_line, "m_blocker", i == 2 ? l_blocker : null);
+                SceneWiring.Set(l_line, "m_spriteShapeController", l_shape);
+                SceneWiring.Set(l_line, "m_spriteShapeRenderer", l_go.AddComponent<UnityEngine.U2D.SpriteShapeRenderer>());
+                l_go.SetActive(true);
+                l_lines.Add(l_line);
+            }
+            SceneWiring.Set(p_map, "m_routes", l_lines);
         }
     }
 }
@@ -360,7 +400,7 @@ namespace Solbevio.Example.Scenes
             { "RecipesCatalogueConfig", "RCT_Hub" },
         };
 
-        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1" };
+        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1", "RTE_Route2", "RTE_Route3" };
 
         public static T Get<T>(string p_name) where T : ScriptableObject => (T)Asset(typeof(T), p_name);
 
@@ -421,7 +461,8 @@ namespace Solbevio.Example.Scenes
             Ref(GameScene.Part("BoardManager"), "m_hubRoute", "RTE_Hub");
             Component l_exploration = GameScene.Part("ExplorationManager");
             Ref(l_exploration, "m_hubRoute", "RTE_Hub");
-            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1");
+            // Route 2 is open from the hub once a badge is won (its badgesToUnlock); before, only on a trip through Route 1.
+            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1", "RTE_Route2", "RTE_Route3");
             // Setting out from the hub costs an adventure point (the compass asks for it).
             SceneWiring.Set(l_exploration, "m_exploreApCost", 1);
 
@@ -468,6 +509,8 @@ namespace Solbevio.Example.Scenes
         /// </summary>
         public static void SetScreens(GameObject p_root)
         {
+            ExplorationTexts(p_root);
+            ThunderWarning();
             Component l_stackpedia = GameScene.Find(p_root, "Stackpedia");
             if (l_stackpedia != null)
             {
@@ -984,6 +1027,54 @@ namespace Solbevio.Example.Scenes
             Text(l_pause, "m_confirmClosingGameLocalizedText", "Pause/ConfirmQuit");
             Text(l_ui, "m_quitText", "Pause/Quit");
             Text(l_ui, "m_quitAndSaveText", "Pause/SaveAndQuit");
+        }
+
+        /// <summary>
+        /// The exploration screens' texts: the preparation screen's titles, the explore panel's hints and prompts, the
+        /// compass's names and the map's route hint (terms of data/Localization/terms-exploration.json).
+        /// </summary>
+        private static void ExplorationTexts(GameObject p_root)
+        {
+            Component l_preparation = GameScene.Find(p_root, "PreparationUI");
+            foreach (string l_name in new[] { "description", "routeDiscoveredTitle", "startAdventureTitle", "returnToHubTitle", "gameOverTitle",
+                "sootRiftTitle", "noAPLeft", "rockSlide", "descriptionGamepad" })
+            {
+                Text(l_preparation, "m_" + l_name + "LocalizedText", "Exploration/Preparation/" + l_name);
+            }
+            Component l_explore = GameScene.Find(p_root, "ExploreUI");
+            foreach (string l_name in new[] { "newBackpackNoSolbevioHint", "forceReturnToHubHint", "newBackpackNoApHint", "missingRouteCardHint",
+                "newReturnToHubPrompt", "newContinueExplorePrompt" })
+            {
+                Text(l_explore, "m_" + l_name, "Exploration/" + l_name);
+            }
+            foreach (Solbevio.UI.ExploreButtonUI l_button in p_root.GetComponentsInChildren<Solbevio.UI.ExploreButtonUI>(true))
+            {
+                Text(l_button, "m_buttonName", "Exploration/Button/Explore");
+                Text(l_button, "m_confirmButtonName", "Exploration/Button/Go");
+                Text(l_button, "m_keepExploring", "Exploration/Button/KeepExploring");
+            }
+            foreach (string l_type in new[] { "MapUI", "HoverHintRoute" })
+            {
+                Component l_hint = GameScene.Find(p_root, l_type);
+                Text(l_hint, "m_cardsLocalizedString", "Exploration/Map/Cards");
+                Text(l_hint, "m_solbeviosLocalizedString", "Exploration/Map/Solbevios");
+            }
+            Text(GameScene.Find(p_root, "MapUI"), "m_newEventLocalizedString", "Exploration/Map/NewEvent");
+        }
+
+        /// <summary>
+        /// The thunder's warning on a route board: its sprite (sized by the game to the strike's range) and circle, which
+        /// go dark until the strike falls.
+        /// </summary>
+        private static void ThunderWarning()
+        {
+            Component l_mechanics = GameScene.Part("RouteMechanicsManager");
+            SceneWiring.Get<SpriteRenderer>(l_mechanics, "m_thunderWarningSprite").sprite = (Sprite)Assets.Placeholder(typeof(Sprite));
+            SceneWiring.Get<SpriteRenderer>(l_mechanics, "m_thunderWarningCircleSPR").sprite = (Sprite)Assets.Placeholder(typeof(Sprite));
+            SceneWiring.Set(l_mechanics, "m_initialThunderColor", new Color(1f, 1f, 1f, 0f));
+            SceneWiring.Set(l_mechanics, "m_finalThunderColor", Color.black);
+            SceneWiring.Set(l_mechanics, "m_appearThunderDuration", 1f);
+            SceneWiring.Set(l_mechanics, "m_appearThunderCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
         }
 
         /// <summary>
