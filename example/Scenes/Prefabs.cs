@@ -157,7 +157,9 @@ namespace Solbevio.Example.Scenes
                 // A creature: its abilities on the card, its fighter (combat collider, triggers, movement, status
                 // effects, graphics) on a child.
                 // The passive ability that soot gives a corrupted creature.
-                GameData.Ref(SceneWiring.Add(l_root, "AbilityBehaviour"), "m_sootAbility", "ABL_Soot");
+                Component l_abilities = SceneWiring.Add(l_root, "AbilityBehaviour");
+                GameData.Ref(l_abilities, "m_sootAbility", "ABL_Soot");
+                AbilitySlots(l_abilities);
                 GameObject l_fighterGo = Child("Fighter", l_root);
                 l_fighterGo.layer = LayerMask.NameToLayer("Combat");
                 l_fighterGo.AddComponent<BoxCollider2D>().size = CARD_SIZE;
@@ -192,6 +194,16 @@ namespace Solbevio.Example.Scenes
             Finish(l_root);
             HouseSlot(l_cardGraphics.HouseSlotGraphics[0]);
             return l_root;
+        }
+
+        /// <summary>
+        /// A creature equips as many skills and abilities as the inspect view has slots for (two of each); one more to
+        /// learn asks which to forget.
+        /// </summary>
+        private static void AbilitySlots(Component p_abilities)
+        {
+            SceneWiring.Set(p_abilities, "EquippedActiveAbilityMaxAmount", 2);
+            SceneWiring.Set(p_abilities, "EquippedPassiveAbilityMaxAmount", 2);
         }
 
         /// <summary>
