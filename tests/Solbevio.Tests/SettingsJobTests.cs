@@ -1,0 +1,181 @@
+using System;
+using System.IO;
+using FMODUnity;
+using Solbevio.Core;
+using Solbevio.Example;
+using Solbevio.Example.Host;
+using Solbevio.GameMechanics;
+using Solbevio.Save;
+using Solbevio.UI;
+using Solbevio.Utilities;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Solbevio.Tests
+{
+    /// <summary>
+    /// What the menus and the HUD set out to do: autosave, reset save, the save error, the options' labels and UI
+    /// scale, the day banner and clock, the time keys through the intro, the camera, the music and the wishlist.
+    /// </summary>
+    public class SettingsJobTests : GameSceneTest
+    {
+        // Days of a few seconds, so that day ends come within a short wait.
+        private static void ShortDays()
+        {
+            SetField(GameTime.Instance, "m_secondsInDay", 2f);
+        }
+
+        [Fact]
+        public void EverySecondDayEndAutosavesTheSlotAndShowsTheIndicator()
+        {
+            StartGame(true);
+            SaveHandlerManager l_saves = SaveHandlerManager.Instance;
+            ShortDays();
+
+            Run("wait 2.5");
+            Assert.Equal(2, GameTime.Instance.CurrentDay);
+            Assert.False(l_saves.HasSave(l_saves.m_saveIndex));
+
+            string l_shown = Run("wait 3", "show");
+            Assert.Equal(3, GameTime.Instance.CurrentDay);
+            Assert.True(l_saves.HasSave(l_saves.m_saveIndex));
+            Assert.Contains("AutoSaveUI/Text: Auto-save", l_shown);
+        }
+
+        [Fact]
+        public void NewDayShowsTheBannerAndTheClockDay()
+        {
+            StartGame(true);
+            ShortDays();
+
+            string l_shown = Run("wait 2.5", "show");
+            Assert.Contains("ScreenText/TextTMP: Day 2", l_shown);
+            Assert.Contains("TimeUI/CurrentDayTMP: 2", l_shown);
+            Assert.DoesNotContain("ScreenText", Run("wait 4", "show"));
+        }
+
+        [Fact]
+        public void ThirdDayOpensTheWishlistAndPausesTimeUntilKeepPlaying()
+        {
+            StartGame(true);
+            ShortDays();
+
+            Run("wait 6");
+            Assert.Equal(3, GameTime.Instance.CurrentDay);
+            Assert.True(UIManager.Instance.WishlistUI.IsActive);
+            Assert.Equal(0f, GameTime.TimeScale);
+
+            Run("click WishlistUI/KeepPlayingButton", "wait 1");
+            Assert.False(UIManager.Instance.WishlistUI.IsActive);
+            Assert.Equal(1f, GameTime.TimeScale);
+        }
+
+        [Fact]
+        public void ResetSaveInThePauseMenuDeletesTheSlotAndStartsTheIntroAgain()
+        {
+            StartGame(true);
+            SaveHandlerManager l_saves = SaveHandlerManager.Instance;
+            Run("key <Keyboard>/escape", "wait 1", "click PauseUI/SaveButton", "wait 2");
+            Assert.True(l_saves.HasSave(l_saves.m_saveIndex));
+
+            Run("click PauseUI/ResetSaveButton", "wait 1", "click Prompt/ConfirmButton", "wait 3");
+            Assert.False(l_saves.HasSave(l_saves.m_saveIndex));
+            Assert.True(Tutorial.IN_INTRO);
+            Assert.Single(OnBoard("CRD_Professor_Intro1"));
+        }
+
+        [Fact]
+        public void SaveThatCannotBeWrittenShowsTheErrorPrompt()
+        {
+            StartGame(true);
+            SaveHandlerManager l_saves = SaveHandlerManager.Instance;
+            // The slot's file can't be replaced: a folder stands at its path.
+            Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Save" + l_saves.m_saveIndex + ".es3"));
+
+            Run("key <Keyboard>/escape", "wait 1", "click PauseUI/SaveButton", "wait 2");
+            Assert.True(Prompt.Instance.Showing);
+            Assert.StartsWith("The game could not be saved", SceneWiring.Find("Prompt/Text").GetComponent<TMP_Text>().text);
+        }
+
+        [Fact]
+        public void IntroLocksTheTimeKeysAndItsEndUnlocksThem()
+        {
+            Assert.True(Program.Setup());
+            Run("wait 1", "click NewGameButton", "wait 0.5", "click SaveSlot1/SlotButton", "wait 3", "key <Keyboard>/space", "wait 1");
+            Assert.True(Tutorial.IN_INTRO);
+            float l_scale = GameTime.TimeScale;
+            Run("key <Keyboard>/space", "key <Keyboard>/f");
+            Assert.Equal(l_scale, GameTime.TimeScale);
+
+            TutorialManager.Instance.SetAfterSolbevioChoiceBlocks();
+            Run("key <Keyboard>/space");
+            Assert.Equal(0f, GameTime.TimeScale);
+        }
+
+        [Fact]
+        public void AfterTheIntroTheCameraPansZoomsAndIsDraggedByTheBoard()
+        {
+            StartGame(true);
+            Camera l_cam = Camera.main;
+            Vector3 l_start = l_cam.transform.position;
+
+            Run("press <Keyboard>/d", "wait 0.5", "release <Keyboard>/d", "wait 1");
+            float l_panned = l_cam.transform.position.x;
+            Assert.True(l_panned > l_start.x + 1f);
+
+            // A drag on the empty board moves the view against the pointer.
+            Run("drag 6 -4 7 -4", "wait 1");
+            Assert.Equal(l_panned - 1f, l_cam.transform.position.x, 1);
+
+            Run("key <Mouse>/scroll/y", "wait 1");
+            Assert.Equal(4f, l_cam.orthographicSize, 1);
+        }
+
+        [Fact]
+        public void MenuPlaysTitleMusicAndClicksAndTheGameItsHubMusic()
+        {
+            TextWriter l_stderr = Console.Error;
+            StringWriter l_log = new StringWriter();
+            Console.SetError(l_log);
+            try
+            {
+                Assert.True(Program.Setup());
+                Assert.True(SceneWiring.Find("TitleMusic").GetComponent<StudioEventEmitter>().IsPlaying());
+                Run("wait 1", "click OptionsButton", "wait 1");
+                Assert.Contains("[FMOD] play event:/UI/Click", l_log.ToString());
+
+                Run("click OptionsUI/BackButton", "wait 1", "click NewGameButton", "wait 0.5", "click SaveSlot1/SlotButton", "wait 3");
+                Assert.True(SceneWiring.Find("AudioManager/Music_HUB").GetComponent<StudioEventEmitter>().IsPlaying());
+                Assert.True(SceneWiring.Find("AudioManager/Ambience_HUB").GetComponent<StudioEventEmitter>().IsPlaying());
+                Assert.Contains("[FMOD] stop event:/Music/TITLE", l_log.ToString());
+            }
+            finally
+            {
+                Console.SetError(l_stderr);
+            }
+        }
+
+        [Fact]
+        public void MenuOptionsChangeTheLanguageShowTheirLabelsAndScaleTheScreens()
+        {
+            string l_before = I2.Loc.LocalizationManager.CurrentLanguage;
+            try
+            {
+                Assert.True(Program.Setup());
+                Run("wait 1", "click OptionsButton", "wait 1");
+                Assert.Equal("No", SceneWiring.Find("OptionsUI/CurrentVSyncLocalize").GetComponent<TMP_Text>().text);
+                Assert.Equal("Fullscreen", SceneWiring.Find("OptionsUI/CurrentFullscreenLocalize").GetComponent<TMP_Text>().text);
+
+                Run("click OptionsUI/NextLanguageButton", "click OptionsUI/NextUIScaleButton", "wait 1");
+                Assert.Equal("Español", SceneWiring.Find("OptionsUI/CurrentLanguageText").GetComponent<TMP_Text>().text);
+                Assert.Equal("Pantalla completa", SceneWiring.Find("OptionsUI/CurrentFullscreenLocalize").GetComponent<TMP_Text>().text);
+                Assert.Equal(1.05f, SceneWiring.Find("Canvas").transform.localScale.x, 3);
+            }
+            finally
+            {
+                I2.Loc.LocalizationManager.CurrentLanguage = l_before;
+            }
+        }
+    }
+}
