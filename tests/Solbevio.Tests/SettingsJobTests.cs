@@ -20,10 +20,15 @@ namespace Solbevio.Tests
     /// </summary>
     public class SettingsJobTests : GameSceneTest
     {
-        // Days of a few seconds, so that day ends come within a short wait.
+        // Days of a few seconds, so that day ends come within a short wait; coins on the board, so the player is not
+        // out of cards.
         private static void ShortDays()
         {
             SetField(GameTime.Instance, "m_secondsInDay", 2f);
+            for (int i = 0; i < 3; i++)
+            {
+                NewCard("CRD_Coin", 2f + i * 1.5f, -3f);
+            }
         }
 
         [Fact]
@@ -37,7 +42,7 @@ namespace Solbevio.Tests
             Assert.Equal(2, GameTime.Instance.CurrentDay);
             Assert.False(l_saves.HasSave(l_saves.m_saveIndex));
 
-            string l_shown = Run("wait 3", "show");
+            string l_shown = Run("wait 2", "show");
             Assert.Equal(3, GameTime.Instance.CurrentDay);
             Assert.True(l_saves.HasSave(l_saves.m_saveIndex));
             Assert.Contains("AutoSaveUI/Text: Auto-save", l_shown);
@@ -61,7 +66,7 @@ namespace Solbevio.Tests
             StartGame(true);
             ShortDays();
 
-            Run("wait 6");
+            Run("wait 5");
             Assert.Equal(3, GameTime.Instance.CurrentDay);
             Assert.True(UIManager.Instance.WishlistUI.IsActive);
             Assert.Equal(0f, GameTime.TimeScale);
