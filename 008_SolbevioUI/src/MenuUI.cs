@@ -265,7 +265,7 @@ namespace Solbevio.UI
 
             m_newGameButton.onClick.AddListener(delegate ()
             {
-                Singleton<AudioManager>.Instance.Play(m_clickAudio, false);
+                Singleton<AudioManager>.Instance.Play(m_clickAudio, true);
                 m_newGameButtonSwingAnimations.PlayList();
                 // The first argument is true for New Game and false for Load. The callback runs
                 // only after a slot is chosen, and it hides the panel before the scene change
@@ -280,7 +280,7 @@ namespace Solbevio.UI
 
             m_loadGameButton.onClick.AddListener(delegate ()
             {
-                Singleton<AudioManager>.Instance.Play(m_clickAudio, false);
+                Singleton<AudioManager>.Instance.Play(m_clickAudio, true);
                 m_loadGameButtonSwingAnimations.PlayList();
                 m_saveSlotsUI.Show(false, () =>
                 {
@@ -291,7 +291,7 @@ namespace Solbevio.UI
 
             m_optionsButton.onClick.AddListener(delegate ()
             {
-                Singleton<AudioManager>.Instance.Play(m_clickAudio, false);
+                Singleton<AudioManager>.Instance.Play(m_clickAudio, true);
                 // The options panel opens only after the button swing and then the menu hide
                 // animations have both finished.
                 m_optionsButtonSwingAnimations.PlayListCoroutine(() =>
@@ -305,7 +305,7 @@ namespace Solbevio.UI
 
             m_quitButton.onClick.AddListener(delegate ()
             {
-                Singleton<AudioManager>.Instance.Play(m_clickAudio, false);
+                Singleton<AudioManager>.Instance.Play(m_clickAudio, true);
 
                 // The buttons are locked first so a second click cannot start the quit sequence
                 // again.

@@ -27,6 +27,10 @@ namespace Solbevio.Example.Scenes
             UIScale(p_canvas);
             SceneWiring.Set(p_menu, "m_clickAudio", Sound(CLICK_SOUND));
             ClickSounds(p_canvas);
+            foreach (UIAudioPlayer l_player in p_canvas.GetComponentsInChildren<UIAudioPlayer>(true))
+            {
+                SceneWiring.Set(l_player, "m_isMenu", true);
+            }
             StudioEventEmitter l_title = SceneWiring.Child("TitleMusic", p_canvas.transform, false).AddComponent<StudioEventEmitter>();
             l_title.EventReference = Sound("event:/Music/TITLE");
             l_title.PlayEvent = EmitterGameEvent.ObjectStart;
@@ -96,7 +100,7 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
-        /// The options window's yes/no, language and window-mode labels, and its click sound.
+        /// The options window's yes/no, language and window-mode labels.
         /// </summary>
         private static void Options(Component p_options)
         {
@@ -115,7 +119,6 @@ namespace Solbevio.Example.Scenes
                 l_modes.Add(l_entry);
             }
             SceneWiring.Set(p_options, "m_fullscreenModeLocalizations", l_modes);
-            SceneWiring.Set(p_options, "m_clickAudio", Sound(CLICK_SOUND));
         }
 
         // The screens' root scales with the player's UI scale setting.

@@ -143,6 +143,8 @@ namespace Solbevio.Tests
             TextWriter l_stderr = Console.Error;
             StringWriter l_log = new StringWriter();
             Console.SetError(l_log);
+            // As at launch, before any game has loaded.
+            IsSaveLoading.IS_GAME_LOADED = false;
             try
             {
                 Assert.True(Program.Setup());
@@ -150,7 +152,10 @@ namespace Solbevio.Tests
                 Run("wait 1", "click OptionsButton", "wait 1");
                 Assert.Contains("[FMOD] play event:/UI/Click", l_log.ToString());
 
-                Run("click OptionsUI/BackButton", "wait 1", "click NewGameButton", "wait 0.5", "click SaveSlot1/SlotButton", "wait 3");
+                Run("click OptionsUI/BackButton", "wait 1", "click NewGameButton", "wait 0.5");
+                int l_clicks = l_log.ToString().Split("event:/UI/Click").Length;
+                Run("click SaveSlot1/SlotButton", "wait 3");
+                Assert.True(l_log.ToString().Split("event:/UI/Click").Length > l_clicks);
                 Assert.True(SceneWiring.Find("AudioManager/Music_HUB").GetComponent<StudioEventEmitter>().IsPlaying());
                 Assert.True(SceneWiring.Find("AudioManager/Ambience_HUB").GetComponent<StudioEventEmitter>().IsPlaying());
                 Assert.Contains("[FMOD] stop event:/Music/TITLE", l_log.ToString());
