@@ -138,6 +138,40 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void WindBlowsWithTheGameSpeed()
+        {
+            StartGame(true);
+            Solbevio.VFX.WindController l_wind = UnityEngine.Object.FindObjectOfType<Solbevio.VFX.WindController>();
+            Material l_material = (Material)typeof(Solbevio.VFX.WindController).GetField("m_windMaterial", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(l_wind);
+            Assert.Equal(1f, l_material.GetFloat("_TimeScale"));
+
+            Run("key <Keyboard>/f");
+            Assert.Equal(GameTime.TimeScale, l_material.GetFloat("_TimeScale"));
+            Assert.True(l_material.GetFloat("_TimeScale") > 1f);
+            Run("key <Keyboard>/space");
+            Assert.Equal(0f, l_material.GetFloat("_TimeScale"));
+        }
+
+        [Fact]
+        public void CameraViewIsLetterboxedOnAScreenTallerThanTheGame()
+        {
+            StartGame(true);
+            FullScreenMode l_mode = Screen.fullScreenMode;
+            try
+            {
+                // The player's window is resized to 5:4.
+                Screen.SetResolution(1280, 1024, FullScreenMode.Windowed);
+                Run("frames 3");
+                Assert.Equal(new Rect(0f, 152f, 1280f, 720f), Camera.main.pixelRect);
+            }
+            finally
+            {
+                Screen.SetResolution(1920, 1080, l_mode);
+                Run("frames 3");
+            }
+        }
+
+        [Fact]
         public void MenuPlaysTitleMusicAndClicksAndTheGameItsHubMusic()
         {
             TextWriter l_stderr = Console.Error;
