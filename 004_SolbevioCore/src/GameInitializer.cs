@@ -134,6 +134,10 @@ namespace Solbevio.Core
             {
                 TutorialManager.Instance.SetBeforeTrainerChoiceBlocks();
             }
+            else
+            {
+                TutorialManager.Instance.TriggerTrainerChoiceSteps();
+            }
 
             m_trainerChoiceCards.Clear();
 

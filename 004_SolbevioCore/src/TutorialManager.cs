@@ -480,6 +480,15 @@ namespace Solbevio.Core
                 }
             }
         }
+        /// <summary>
+        /// Queues the welcome (the first intro step) and the trainer-choice step. Neither has a
+        /// trigger of its own: they open the intro when it is not skipped.
+        /// </summary>
+        public void TriggerTrainerChoiceSteps()
+        {
+            TriggerStep(m_introSteps[0]);
+            TriggerStep(m_trainerChoiceStep);
+        }
         public void SetAfterTrainerChoiceBlocks()
         {
             TutorialStep l_trainerChoiceStep = GetStep(m_trainerChoiceStep);

@@ -154,7 +154,7 @@ namespace Solbevio.Example.Host
         private static void ClickUI(string p_target, TextWriter p_out)
         {
             GameObject l_target = SceneWiring.Find(p_target);
-            if (l_target == null || !l_target.activeInHierarchy)
+            if (l_target == null || !ScreenPrinter.IsShown(l_target.transform))
             {
                 p_out.WriteLine("! no active object '" + p_target + "'");
                 return;
@@ -177,12 +177,12 @@ namespace Solbevio.Example.Host
         private static void DragOntoUI(float p_x, float p_y, string p_target, TextWriter p_out)
         {
             GameObject l_target = SceneWiring.Find(p_target);
-            if (l_target == null || !l_target.activeInHierarchy)
+            if (l_target == null || !ScreenPrinter.IsShown(l_target.transform))
             {
                 l_target = null;
                 foreach (TMPro.TMP_Text l_text in UnityEngine.Object.FindObjectsByType<TMPro.TMP_Text>(FindObjectsSortMode.InstanceID))
                 {
-                    if (l_text.text == p_target && l_text.gameObject.activeInHierarchy)
+                    if (l_text.text == p_target && ScreenPrinter.IsShown(l_text.transform))
                     {
                         l_target = l_text.gameObject;
                         break;

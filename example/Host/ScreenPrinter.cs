@@ -58,6 +58,27 @@ namespace Solbevio.Example.Host
             }
         }
 
+        /// <summary>
+        /// Whether the object is on screen: active, and neither it nor a parent is a faded-out CanvasGroup or a hidden
+        /// window (the pointer reaches only such objects).
+        /// </summary>
+        public static bool IsShown(Transform p_transform)
+        {
+            if (!p_transform.gameObject.activeInHierarchy)
+            {
+                return false;
+            }
+            for (Transform l_t = p_transform; l_t != null; l_t = l_t.parent)
+            {
+                CanvasGroup l_group = l_t.GetComponent<CanvasGroup>();
+                if ((l_group != null && l_group.alpha <= 0f) || IsHiddenWindow(l_t))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
         private static bool IsOnBoard(Transform p_transform)
         {
             Type l_card = Assets.FindType("Solbevio.Cards.Card");

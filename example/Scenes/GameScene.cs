@@ -426,7 +426,7 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(l_exploration, "m_exploreApCost", 1);
 
             Component l_tutorial = GameScene.Part("TutorialManager");
-            Ref(l_tutorial, "m_introSteps", "TUT_Intro_Welcome");
+            Ref(l_tutorial, "m_introSteps", "TUT_Intro_Welcome", "TUT_Intro_TrainerChoice", "TUT_Intro_OpenPack", "TUT_Intro_SolbevioChoice");
             Ref(l_tutorial, "m_trainerChoiceStep", "TUT_Intro_TrainerChoice");
             Ref(l_tutorial, "m_solbevioChoiceStep", "TUT_Intro_SolbevioChoice");
             Ref(l_tutorial, "m_sellStoreConfig", "STR_Sell");
@@ -576,6 +576,13 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
+        /// What a backpack slot (not a Solbevio one) takes: resources, items and food (a card's every tag must be
+        /// among these), capture devices and equipment.
+        /// </summary>
+        private const Solbevio.SO.CardTag CARRIED_TAGS = Solbevio.SO.CardTag.Resource | Solbevio.SO.CardTag.Item | Solbevio.SO.CardTag.Food
+            | Solbevio.SO.CardTag.Berry | Solbevio.SO.CardTag.Consumable | Solbevio.SO.CardTag.CaptureDevice | Solbevio.SO.CardTag.Equipment;
+
+        /// <summary>
         /// The backpack's slots, in its slot list (the list that its scroller scrolls): the Solbevio-only ones, then
         /// the others, as many of each as a new game starts with.
         /// </summary>
@@ -597,8 +604,7 @@ namespace Solbevio.Example.Scenes
                 SceneWiring.Set(l_slot, "m_isBackpackSlot", true);
                 SceneWiring.Set(l_slot, "m_solbevioOnly", i < l_solbevioSlots);
                 // A Solbevio slot takes the team's Solbevios, the others what the player carries.
-                SceneWiring.Set(l_slot, "m_tagsAllowed", i < l_solbevioSlots ? Solbevio.SO.CardTag.Solbevio
-                    : Solbevio.SO.CardTag.Resource | Solbevio.SO.CardTag.Item | Solbevio.SO.CardTag.CaptureDevice);
+                SceneWiring.Set(l_slot, "m_tagsAllowed", i < l_solbevioSlots ? Solbevio.SO.CardTag.Solbevio : CARRIED_TAGS);
                 l_slots.Add(l_slot);
             }
             SceneWiring.Set(p_explore, "m_cardSlots", l_slots);
@@ -627,6 +633,27 @@ namespace Solbevio.Example.Scenes
             SlotScroller(SceneWiring.Get<Component>(p_stackPc, "m_scroller"), l_view, l_list);
         }
 
+        /// <summary>
+        /// A slot's card (its art, name, Solbevio data) is drawn inside its card group, which the slot hides when it is
+        /// empty; the count text inside the count's object. An empty slot starts with its card group hidden.
+        /// </summary>
+        private static void SlotCardGroup(Solbevio.UI.CardSlot p_slot)
+        {
+            Transform Part(string p_field) => SceneWiring.Get(p_slot, p_field) is GameObject l_go ? l_go.transform : SceneWiring.Get<Component>(p_slot, p_field)?.transform;
+            Transform l_group = Part("m_cardGroup");
+            foreach (string l_field in new[] { "m_cardBorder", "m_cardFoilBorder", "m_cardBackground1", "m_cardBackground2", "m_cardBorderEffect",
+                "m_cardMainArt", "m_cardNameContainer", "m_cardNameContainerShadow", "m_cardAddOnMainArt", "m_cardNameTMP", "m_solbevioData" })
+            {
+                Part(l_field)?.SetParent(l_group, false);
+            }
+            foreach (string l_field in new[] { "m_level", "m_levelText", "m_lifeAmountText", "m_attackAmountText", "m_elementIcon" })
+            {
+                Part(l_field)?.SetParent(Part("m_solbevioData"), false);
+            }
+            Part("m_stackCountTMP").SetParent(Part("m_stackCountGO"), false);
+            l_group.gameObject.SetActive(false);
+        }
+
         private static Solbevio.UI.CardSlot Slot(Transform p_list, string p_name)
         {
             GameObject l_go = SceneWiring.Child(p_name, p_list);
@@ -635,6 +662,7 @@ namespace Solbevio.Example.Scenes
             // An empty slot's overlays (a knocked-out card's, a new card's marker) are hidden until a card needs them.
             SceneWiring.Get<GameObject>(l_slot, "m_unconsciousGraphicsGO").SetActive(false);
             SceneWiring.Get<GameObject>(l_slot, "m_newIndicator").SetActive(false);
+            SlotCardGroup(l_slot);
             // A Solbevio's element icon, one per element: the game's element icons.
             SceneWiring.Set(l_slot, "m_elementIconList", new List<Solbevio.SO.ElementIcon>(Assets.Get<Solbevio.SO.IconMatcherConfig>("CFG_IconMatcher").elementIcons));
             return l_slot;

@@ -35,6 +35,8 @@ namespace Solbevio.Tests
             SceneManager.LoadScene("Game");
             EngineLoop.Frames(30);
             Run("key <Keyboard>/k");
+            // The intro's first dialogs (the welcome, the trainer choice): a click each line.
+            for (int i = 0; i < 6 && Tutorial.DISPLAYING; i++) Run("click 0 3", "wait 0.5");
 
             foreach (Card l_card in CardsInBoardManager.Instance.GetCards())
             {

@@ -69,7 +69,7 @@ namespace Solbevio.Tests
                 l_first = false;
                 StringWriter l_out = new StringWriter();
                 Commands.Execute(p_session.Dequeue(), l_out);
-                Assert.DoesNotContain("! ", l_out.ToString());
+                Assert.DoesNotContain("\n! ", "\n" + l_out.ToString());
             }
         }
 

@@ -109,7 +109,8 @@ namespace Solbevio.Tests
             Program.RegisterScenes();
             SceneManager.LoadScene("Game");
             EngineLoop.Frames(30);
-            Run("key <Keyboard>/k", "key <Keyboard>/escape", "wait 1");
+            // Past the welcome and the trainer choice dialogs (a click each line).
+            Run("key <Keyboard>/k", "click 0 3", "wait 0.5", "click 0 3", "wait 0.5", "click 0 3", "wait 0.5", "key <Keyboard>/escape", "wait 1");
             Assert.True(UIManager.Instance.PauseUI.IsActive);
             Assert.False(CanSaveGame.CAN_SAVE);
 

@@ -1,0 +1,73 @@
+using System.Globalization;
+using System.IO;
+using Solbevio.Cards;
+using Solbevio.Example;
+using Solbevio.Example.Host;
+using Solbevio.UI;
+using Solbevio.Utilities;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Solbevio.Tests
+{
+    /// <summary>
+    /// The tutorial's steps as the player meets them, and the player's keys and pointer on the backpack and the Stack
+    /// PC.
+    /// </summary>
+    public class TutorialJobTests : GameSceneTest
+    {
+        [Fact]
+        public void NewGameOpensWithTheWelcomeThenTheTrainerChoiceDialog()
+        {
+            Assets.LoadAll(Assets.DataDir);
+            Program.RegisterScenes();
+            SceneManager.LoadScene("Game");
+            EngineLoop.Frames(30);
+
+            Assert.Contains("DialogTMP: Welcome to the world of Solbevios!", Run("key <Keyboard>/k", "show"));
+            Assert.Contains("DialogTMP: I am the Professor.", Run("click 0 3", "wait 0.5", "show"));
+            Assert.Contains("DialogTMP: Who are you? Drag your trainer onto me.", Run("click 0 3", "wait 0.5", "show"));
+            Run("click 0 3", "wait 0.5");
+            Assert.False(IsInDialog.IN_DIALOG);
+
+            // The trainer chosen, the intro goes on to the pack, and the trainer card no longer asks to be chosen.
+            Card l_trainer = OnBoard("CRD_Trainer_2")[0];
+            Run("drag 0 1.5 0 -2.5", "wait 3");
+            Assert.Contains("DialogTMP: Here is a pack.", Run("show"));
+            Assert.DoesNotContain("Professor", l_trainer.CardBehavior.Description);
+        }
+
+        [Fact]
+        public void BackpackSlotTakesFoodAndEmptiesAndHiddenWindowsTakeNoDrop()
+        {
+            StartGame(true);
+            Card l_berry = NewCard("CRD_Berry", 2f, -2f);
+            EngineLoop.Frames(30);
+
+            // The hub opens with the backpack shown: the berry (food) goes into a slot.
+            DragOnto(l_berry, "BackpackSlot3");
+            Assert.Contains("BackpackSlot3/CardGroup/CardNameTMP: Berry", Run("show"));
+
+            // A click takes it out; the slot no longer shows it.
+            Run("click BackpackSlot3", "wait 1");
+            Assert.DoesNotContain("CardNameTMP: Berry", Run("show"));
+            Assert.Single(OnBoard("CRD_Berry"));
+
+            // B closes the backpack; the pointer no longer reaches its slots, nor the closed Stack PC's.
+            Run("key <Keyboard>/b", "wait 1");
+            Assert.Contains("! no active object", DragOnto(OnBoard("CRD_Berry")[0], "BackpackSlot3"));
+            Assert.Contains("! no active object", DragOnto(OnBoard("CRD_Berry")[0], "StackPcSlot0"));
+            Assert.Single(OnBoard("CRD_Berry"));
+        }
+
+        private static string DragOnto(Card p_card, string p_target)
+        {
+            StringWriter l_out = new StringWriter();
+            Vector3 l_at = p_card.transform.position;
+            Commands.Execute(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2}", l_at.x, l_at.y, p_target), l_out);
+            Commands.Execute("wait 1", l_out);
+            return l_out.ToString();
+        }
+    }
+}
