@@ -45,6 +45,7 @@ namespace Solbevio.Example.Host
             string l_rest = p_line.Substring(l_args[0].Length).Trim();
             try
             {
+                PlugInGamepad(l_rest);
                 switch (l_args[0].ToLowerInvariant())
                 {
                     case "show":
@@ -114,6 +115,15 @@ namespace Solbevio.Example.Host
                 p_out.WriteLine("! " + l_e.Message);
             }
             return true;
+        }
+
+        // The player's gamepad is plugged in when a command first uses one of its controls (the game then switches to it).
+        private static void PlugInGamepad(string p_path)
+        {
+            if (p_path.StartsWith("<Gamepad>", StringComparison.Ordinal) && Gamepad.current == null)
+            {
+                UnityEngine.InputSystem.InputSystem.AddDevice<Gamepad>();
+            }
         }
 
         /// <summary>

@@ -124,6 +124,7 @@ namespace Solbevio.Example.Scenes
                 }
             }
             GameData.PauseMenu();
+            MenuScene.ButtonColumn(SceneWiring.Get<Component>(GameScene.Part("UIManager"), "m_pauseUI").transform);
             GameData.ShownBySequence(l_root);
             FadeParts();
             Walls(l_hub);

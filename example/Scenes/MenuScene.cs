@@ -31,6 +31,7 @@ namespace Solbevio.Example.Scenes
 
             // In drawing order: the menu, the windows over it, the prompt, the fade over all.
             Component l_menu = BuildMenu(l_canvas.transform);
+            ButtonColumn(l_menu.transform);
             Component l_saveSlots = BuildSaveSlots(l_canvas.transform);
             Component l_options = BuildOptions(l_canvas.transform);
             SceneWiring.Set(l_menu, "m_saveSlotsUI", l_saveSlots);
@@ -76,6 +77,7 @@ namespace Solbevio.Example.Scenes
         {
             GameObject l_events = SceneWiring.NewObject("EventSystem");
             l_events.AddComponent<EventSystem>();
+            UIInputModule(l_events);
             l_events.SetActive(true);
 
             GameObject l_camera = SceneWiring.NewObject("Main Camera");
@@ -98,7 +100,38 @@ namespace Solbevio.Example.Scenes
             GameObject l_input = SceneWiring.NewObject("InputManager");
             InputManager l_inputManager = l_input.AddComponent<InputManager>();
             SceneWiring.Set(l_inputManager, "m_inMenu", p_sceneName == "Menu");
+            SceneWiring.Set(l_inputManager, "m_enableGamepad", true);
             l_input.SetActive(true);
+        }
+
+        /// <summary>
+        /// A menu's buttons (the selectables among its children) in a column, top to bottom in their order, as the
+        /// scene's vertical layout places them; navigation goes from one to the next.
+        /// </summary>
+        public static void ButtonColumn(Transform p_menu)
+        {
+            float l_y = 0f;
+            foreach (Transform l_child in p_menu)
+            {
+                if (l_child.GetComponent<Selectable>() != null)
+                {
+                    l_child.localPosition = new Vector3(0f, l_y, 0f);
+                    l_y -= 60f;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The event system's input module, with the game's actions asset: its UI navigate and submit actions move the
+        /// selection and press the selected button.
+        /// </summary>
+        private static void UIInputModule(GameObject p_events)
+        {
+            GameplayInputs l_inputs = new GameplayInputs();
+            UnityEngine.InputSystem.UI.InputSystemUIInputModule l_module = p_events.AddComponent<UnityEngine.InputSystem.UI.InputSystemUIInputModule>();
+            l_module.actionsAsset = l_inputs.asset;
+            l_module.move = UnityEngine.InputSystem.InputActionReference.Create(l_inputs.UINavigation.Navigate);
+            l_module.submit = UnityEngine.InputSystem.InputActionReference.Create(l_inputs.UINavigation.Submit);
         }
 
         private static Component BuildMenu(Transform p_canvas)

@@ -95,8 +95,8 @@ namespace Solbevio.Tests
             Assert.True(UIManager.Instance.StackPcUI.IsOpen);
             string l_stored = Run("drag 3 0 StackPcSlot0", "wait 1", "show");
             Assert.False(l_starter.gameObject.activeSelf);
-            Assert.Contains("StackPcSlot0/CardNameTMP: Emberling\n", l_stored);
-            Assert.Contains("StackPcSlot0/LevelText: 5\n", l_stored);
+            Assert.Contains("StackPcSlot0/CardGroup/CardNameTMP: Emberling\n", l_stored);
+            Assert.Contains("StackPcSlot0/CardGroup/SolbevioData/LevelText: 5\n", l_stored);
 
             string l_closed = Run("key <Keyboard>/p", "wait 1", "show");
             Assert.False(UIManager.Instance.StackPcUI.IsOpen);

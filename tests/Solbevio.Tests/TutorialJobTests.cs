@@ -3,6 +3,7 @@ using System.IO;
 using Solbevio.Cards;
 using Solbevio.Example;
 using Solbevio.Example.Host;
+using Solbevio.InputSystem;
 using Solbevio.UI;
 using Solbevio.Utilities;
 using UnityEngine;
@@ -20,7 +21,10 @@ namespace Solbevio.Tests
         [Fact]
         public void NewGameOpensWithTheWelcomeThenTheTrainerChoiceDialog()
         {
-            Assets.LoadAll(Assets.DataDir);
+            if (Assets.Loaded.Count == 0)
+            {
+                Assets.LoadAll(Assets.DataDir);
+            }
             Program.RegisterScenes();
             SceneManager.LoadScene("Game");
             EngineLoop.Frames(30);
@@ -59,6 +63,34 @@ namespace Solbevio.Tests
             Assert.Contains("! no active object", DragOnto(OnBoard("CRD_Berry")[0], "BackpackSlot3"));
             Assert.Contains("! no active object", DragOnto(OnBoard("CRD_Berry")[0], "StackPcSlot0"));
             Assert.Single(OnBoard("CRD_Berry"));
+        }
+
+        [Fact]
+        public void GamepadHopsToACardNavigatesThePauseMenuAndHandsBackToTheKeyboard()
+        {
+            StartGame(true);
+            try
+            {
+                // The first d-pad press plugs the gamepad in and switches to it; the camera hops to the card on the left.
+                Run("key <Gamepad>/dpad/left", "wait 1");
+                Assert.True(InputManager.InGamepadMode);
+                Assert.Equal(new Vector2(-2f, 2f), (Vector2)Camera.main.transform.position);
+
+                // Start opens the pause menu on its first button; down and South press the next one (the Stackpedia).
+                Run("key <Gamepad>/start", "wait 1");
+                Assert.True(UIManager.Instance.PauseUI.IsActive);
+                Run("key <Gamepad>/dpad/down", "wait 0.5", "key <Gamepad>/buttonSouth", "wait 1");
+                Assert.True(Stackpedia.Open);
+
+                // A key hands control back to the keyboard and mouse, with the cursor shown again.
+                Run("key <Keyboard>/k", "wait 0.5");
+                Assert.False(InputManager.InGamepadMode);
+                Assert.True(Cursor.visible);
+            }
+            finally
+            {
+                UnityEngine.InputSystem.InputSystem.RemoveDevice(UnityEngine.InputSystem.Gamepad.current);
+            }
         }
 
         private static string DragOnto(Card p_card, string p_target)

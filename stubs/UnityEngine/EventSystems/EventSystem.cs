@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.EventSystems.EventSystem (Unity's UI event system): not Unity's code; it keeps the selected object and the UI object under the pointer and sends select, pointer and submit events to their handlers.
-// The input module's part (pointer moves, presses, submit) is fed by the host through PointerMove, PointerDown, PointerUp, Click and Submit.
+// The input module's part (pointer moves, presses, submit) is fed by the host through PointerMove, PointerDown, PointerUp, Click and Submit;
+// the navigate and submit actions through InputSystemUIInputModule (Move, Submit).
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -113,6 +114,17 @@ namespace UnityEngine.EventSystems
         {
             PointerDown(button);
             PointerUp(button);
+        }
+
+        /// <summary>The input module's navigate action: a move along the vector's dominant axis, sent to the selected object.</summary>
+        public bool Move(Vector2 moveVector)
+        {
+            if (moveVector.sqrMagnitude <= 0f)
+                return false;
+            MoveDirection dir = Mathf.Abs(moveVector.x) > Mathf.Abs(moveVector.y)
+                ? (moveVector.x > 0f ? MoveDirection.Right : MoveDirection.Left)
+                : (moveVector.y > 0f ? MoveDirection.Up : MoveDirection.Down);
+            return ExecuteEvents.Execute(m_selected, new AxisEventData(this) { moveVector = moveVector, moveDir = dir }, ExecuteEvents.moveHandler);
         }
 
         /// <summary>Host: the submit action, sent to the selected object.</summary>

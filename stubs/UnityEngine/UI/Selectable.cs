@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Selectable, Navigation and ColorBlock (Unity's UI): not Unity's code; a selectable keeps its interactable state, colours and explicit navigation and selects itself through the EventSystem.
+// Stand-in for UnityEngine.UI.Selectable, Navigation and ColorBlock (Unity's UI): not Unity's code; a selectable keeps its interactable state, colours and navigation, selects itself through the EventSystem and moves the selection to its neighbours.
 using System;
 using UnityEngine.EventSystems;
 
@@ -33,7 +33,7 @@ namespace UnityEngine.UI
         };
     }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler, IMoveHandler
     {
         [SerializeField] private Navigation m_Navigation = Navigation.defaultNavigation;
         [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
@@ -67,11 +67,59 @@ namespace UnityEngine.UI
             system.SetSelectedGameObject(gameObject);
         }
 
-        private Selectable Explicit(Selectable target) => m_Navigation.mode == Navigation.Mode.Explicit ? target : null;
-        public virtual Selectable FindSelectableOnUp() => Explicit(m_Navigation.selectOnUp);
-        public virtual Selectable FindSelectableOnDown() => Explicit(m_Navigation.selectOnDown);
-        public virtual Selectable FindSelectableOnLeft() => Explicit(m_Navigation.selectOnLeft);
-        public virtual Selectable FindSelectableOnRight() => Explicit(m_Navigation.selectOnRight);
+        // Explicit navigation names its neighbours; Horizontal, Vertical and Automatic find the nearest one that way.
+        private Selectable Find(Selectable target, Navigation.Mode axis, Vector3 dir)
+        {
+            if (m_Navigation.mode == Navigation.Mode.Explicit)
+                return target;
+            return (m_Navigation.mode & axis) != 0 ? FindSelectable(transform.rotation * dir) : null;
+        }
+        public virtual Selectable FindSelectableOnUp() => Find(m_Navigation.selectOnUp, Navigation.Mode.Vertical, Vector3.up);
+        public virtual Selectable FindSelectableOnDown() => Find(m_Navigation.selectOnDown, Navigation.Mode.Vertical, Vector3.down);
+        public virtual Selectable FindSelectableOnLeft() => Find(m_Navigation.selectOnLeft, Navigation.Mode.Horizontal, Vector3.left);
+        public virtual Selectable FindSelectableOnRight() => Find(m_Navigation.selectOnRight, Navigation.Mode.Horizontal, Vector3.right);
+
+        /// <summary>
+        /// The active, interactable, navigable selectable that lies most nearly along dir from this one (the score is
+        /// the distance along dir over the squared distance); null if none lies that way.
+        /// </summary>
+        public Selectable FindSelectable(Vector3 dir)
+        {
+            dir = dir.normalized;
+            Selectable best = null;
+            float bestScore = float.NegativeInfinity;
+            foreach (Selectable sel in FindObjectsByType<Selectable>(FindObjectsSortMode.InstanceID))
+            {
+                if (sel == this || !sel.IsActive() || !sel.IsInteractable() || sel.navigation.mode == Navigation.Mode.None)
+                    continue;
+                Vector3 toSel = sel.transform.position - transform.position;
+                float along = Vector3.Dot(dir, toSel);
+                if (along <= 0f)
+                    continue;
+                float score = along / toSel.sqrMagnitude;
+                if (score > bestScore)
+                {
+                    bestScore = score;
+                    best = sel;
+                }
+            }
+            return best;
+        }
+
+        /// <summary>A navigation move selects the neighbour that way, if there is an active one.</summary>
+        public virtual void OnMove(AxisEventData eventData)
+        {
+            Selectable next = eventData.moveDir switch
+            {
+                MoveDirection.Left => FindSelectableOnLeft(),
+                MoveDirection.Right => FindSelectableOnRight(),
+                MoveDirection.Up => FindSelectableOnUp(),
+                MoveDirection.Down => FindSelectableOnDown(),
+                _ => null,
+            };
+            if (next != null && next.IsActive())
+                next.Select();
+        }
 
         /// <summary>A left press on an interactable, navigable selectable selects it.</summary>
         public virtual void OnPointerDown(PointerEventData eventData)
