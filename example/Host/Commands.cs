@@ -45,6 +45,7 @@ namespace Solbevio.Example.Host
             string l_rest = p_line.Substring(l_args[0].Length).Trim();
             try
             {
+                PlugInGamepad(l_rest);
                 switch (l_args[0].ToLowerInvariant())
                 {
                     case "show":
@@ -116,6 +117,15 @@ namespace Solbevio.Example.Host
             return true;
         }
 
+        // The player's gamepad is plugged in when a command first uses one of its controls (the game then switches to it).
+        private static void PlugInGamepad(string p_path)
+        {
+            if (p_path.StartsWith("<Gamepad>", StringComparison.Ordinal) && Gamepad.current == null)
+            {
+                UnityEngine.InputSystem.InputSystem.AddDevice<Gamepad>();
+            }
+        }
+
         /// <summary>
         /// A world position on the screen, through the main camera (the screen's middle when there is none).
         /// </summary>
@@ -154,8 +164,8 @@ namespace Solbevio.Example.Host
         private static void ClickUI(string p_target, TextWriter p_out)
         {
             GameObject l_target = SceneWiring.Find(p_target);
-            l_target = l_target != null && l_target.activeInHierarchy ? l_target : UIText(p_target) ?? l_target;
-            if (l_target == null || !l_target.activeInHierarchy)
+            l_target = l_target != null && ScreenPrinter.IsShown(l_target.transform) ? l_target : UIText(p_target) ?? l_target;
+            if (l_target == null || !ScreenPrinter.IsShown(l_target.transform))
             {
                 p_out.WriteLine("! no active object '" + p_target + "'");
                 return;
@@ -206,12 +216,12 @@ namespace Solbevio.Example.Host
         private static void DragOntoUI(float p_x, float p_y, string p_target, TextWriter p_out)
         {
             GameObject l_target = SceneWiring.Find(p_target);
-            if (l_target == null || !l_target.activeInHierarchy)
+            if (l_target == null || !ScreenPrinter.IsShown(l_target.transform))
             {
                 l_target = null;
                 foreach (TMPro.TMP_Text l_text in UnityEngine.Object.FindObjectsByType<TMPro.TMP_Text>(FindObjectsSortMode.InstanceID))
                 {
-                    if (l_text.text == p_target && l_text.gameObject.activeInHierarchy)
+                    if (l_text.text == p_target && ScreenPrinter.IsShown(l_text.transform))
                     {
                         l_target = l_text.gameObject;
                         break;
