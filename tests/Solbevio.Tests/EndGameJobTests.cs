@@ -116,10 +116,12 @@ namespace Solbevio.Tests
             Assert.Contains(l_recipe, GameDataManager.Instance.KnownRecipes);
             Assert.DoesNotContain("/Text: Vacuum", Run("show"));
 
-            // F1 again closes the panel; DebugManager's key opens the Stackpedia.
+            // F1 again closes the panel; DebugManager's key opens the Stackpedia (its Back closes it).
             Assert.DoesNotContain("DebugPanel/", Run("key <Keyboard>/f1", "wait 1", "show"));
             Run("key <Keyboard>/f10", "wait 2");
             Assert.True(Stackpedia.Open);
+            Run("click StackpediaPage/CloseButton", "wait 2");
+            Assert.False(Stackpedia.Open);
         }
 
         [Fact]
