@@ -92,6 +92,7 @@ namespace Solbevio.Example.Scenes
 
             SetPrefabs();
             SetDesign(l_initializer);
+            InfoCards();
             GameData.SetScene(l_initializer);
             DebugPanel.Build(l_canvas.transform);
             GameProgress.Set();
@@ -124,6 +125,7 @@ namespace Solbevio.Example.Scenes
                 }
             }
             GameData.PauseMenu();
+            KnockedOutTexts();
             GameData.ShownBySequence(l_root);
             FadeParts();
             Walls(l_hub);
@@ -134,6 +136,16 @@ namespace Solbevio.Example.Scenes
             GameData.Materials(l_root);
 
             l_root.SetActive(true);
+        }
+
+        /// <summary>
+        /// The knock-out screen's two texts, as the scene's texts hold them (set from their terms).
+        /// </summary>
+        private static void KnockedOutTexts()
+        {
+            Component l_knockedOut = SceneWiring.Get<Component>(Part("UIManager"), "m_knockedOutUI");
+            SceneWiring.Get<TMPro.TextMeshProUGUI>(l_knockedOut, "m_allSolbeviosWereDefeatedText").text = I2.Loc.LocalizationManager.GetTranslation("KnockedOut/AllDefeated");
+            SceneWiring.Get<TMPro.TextMeshProUGUI>(l_knockedOut, "m_clickToContinueText").text = I2.Loc.LocalizationManager.GetTranslation("KnockedOut/ClickToContinue");
         }
 
         /// <summary>
@@ -272,6 +284,14 @@ namespace Solbevio.Example.Scenes
             Component l_tasks = Part("CardTaskManager");
             SceneWiring.Set(l_tasks, "m_cardTaskPrefab", Prefabs.Get<Solbevio.Cards.CardTask>("PRF_CardTask"));
             SceneWiring.Set(l_tasks, "m_captureTaskPrefab", Prefabs.Get<Solbevio.Cards.CaptureTask>("PRF_CaptureTask"));
+        }
+
+        // The assistant brings one tip a day from its pool.
+        private static void InfoCards()
+        {
+            Component l_infoCards = Part("InfoCardsManager");
+            GameData.Ref(l_infoCards, "m_assistantCardsPools", "CAT_AssistantInfo");
+            SceneWiring.Set(l_infoCards, "m_assistantInterval", 1);
         }
 
         // The intro's layout on the hub board, and the camera's.
@@ -511,6 +531,7 @@ namespace Solbevio.Example.Scenes
         {
             ExplorationTexts(p_root);
             ThunderWarning();
+            SootLevels();
             Component l_stackpedia = GameScene.Find(p_root, "Stackpedia");
             if (l_stackpedia != null)
             {
@@ -563,6 +584,7 @@ namespace Solbevio.Example.Scenes
                     l_slots[i].localPosition = new Vector3((i - 2.5f) * 300f, 0f, 0f);
                 }
                 SceneWiring.Set(l_stores, "slotPositions", l_slots);
+                StoreArrows(l_stores);
             }
             Component l_explore = GameScene.Find(p_root, "ExploreUI");
             if (l_explore != null)
@@ -588,6 +610,7 @@ namespace Solbevio.Example.Scenes
             }
             InspectView(p_root);
             RecipeHintEntries(p_root);
+            StatusTags(p_root);
             // The evolution screen points its card shake's one step at the evolving card.
             Component l_evolution = GameScene.Find(p_root, "EvolutionUI");
             if (l_evolution != null)
@@ -646,6 +669,28 @@ namespace Solbevio.Example.Scenes
                 Ref(l_inspect, l_field, "RCT_None");
             }
             SceneWiring.Set(l_inspect, "m_showEquipmentAndAbilitiesTagList", new List<Solbevio.SO.CardTag> { Solbevio.SO.CardTag.Solbevio, Solbevio.SO.CardTag.WildSolbevio });
+            InspectTexts(l_inspect);
+        }
+
+        /// <summary>
+        /// The inspect view's texts: its buttons' labels, and the forget prompt's (which show with the prompt).
+        /// </summary>
+        private static void InspectTexts(Component p_inspect)
+        {
+            // Each button's label is inside it.
+            SceneWiring.Get<Component>(p_inspect, "m_closeButtonText").transform.SetParent(SceneWiring.Get<Component>(p_inspect, "m_closeInspectButton").transform, false);
+            SceneWiring.Get<Component>(p_inspect, "m_stackpediaButtonText").transform.SetParent(SceneWiring.Get<Component>(p_inspect, "m_openStackpediaButton").transform, false);
+            Text(p_inspect, "m_closeButtonLocalizedText", "Inspect/Close");
+            Text(p_inspect, "m_stackpediaButtonLocalizedText", "Inspect/Stackpedia");
+            Text(p_inspect, "m_unlockSkillText", "Inspect/UnlockSkill");
+            Text(p_inspect, "m_unlockAbilityText", "Inspect/UnlockAbility");
+            Text(p_inspect, "m_replaceSkill", "Inspect/ReplaceSkill");
+            Text(p_inspect, "m_replaceAbility", "Inspect/ReplaceAbility");
+            Transform l_prompt = SceneWiring.Get<GameObject>(p_inspect, "m_forgetAbilityUI").transform;
+            SceneWiring.Get<Component>(p_inspect, "m_newAbilityText").transform.SetParent(l_prompt, false);
+            Component l_forget = SceneWiring.Get<Component>(p_inspect, "m_forgetAbilityLocalize");
+            l_forget.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+            l_forget.transform.SetParent(l_prompt, false);
         }
 
         private static Solbevio.UI.RecipeEntry InspectRecipeEntry(Transform p_parent, string p_name)
@@ -663,6 +708,43 @@ namespace Solbevio.Example.Scenes
             SceneWiring.AutoWire(p_go);
             Object.DestroyImmediate(SceneWiring.Get<Component>(p_entry, "m_scroller").gameObject);
             SceneWiring.Set(p_entry, "m_scroller", null);
+        }
+
+        /// <summary>
+        /// The scene's text system (its status-effect texts) and the texts that show status-effect keywords: the hints'
+        /// descriptions and the keyword hint's title.
+        /// </summary>
+        private static void StatusTags(GameObject p_root)
+        {
+            GameObject l_go = SceneWiring.Child("TextSystemBootstrapper", p_root.transform, false);
+            l_go.transform.SetSiblingIndex(0);
+            Ref(l_go.AddComponent<Solbevio.UI.TextSystemBootstrapper>(), "_statusConfig", "CFG_StatusEffectTexts");
+            List<TMPro.TMP_Text> l_texts = new List<TMPro.TMP_Text>();
+            foreach (Solbevio.UI.HoverHintSimple l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintSimple>(true))
+            {
+                l_texts.Add(SceneWiring.Get<TMPro.TMP_Text>(l_hint, "m_simpleCardDescriptionTMP"));
+            }
+            foreach (Solbevio.UI.StatusEffectHint l_hint in p_root.GetComponentsInChildren<Solbevio.UI.StatusEffectHint>(true))
+            {
+                // A hint deeper than AutoWire went gets its parts here.
+                if (SceneWiring.Get<Component>(l_hint, "m_enableDisableAnimations") == null)
+                {
+                    SceneWiring.AutoWire(l_hint.gameObject);
+                }
+                l_texts.Add(SceneWiring.Get<TMPro.TMP_Text>(l_hint, "m_titleTMP"));
+                // The keyword hint fades in and out in its enable/disable sequence (hidden at the start).
+                Solbevio.UI.UIAnimationBehaviour l_fade = SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(l_hint, "m_enableDisableAnimations");
+                l_fade.entryUiAnimationsList.Add(MenuScene.Fade(l_hint.gameObject, 0f, 1f));
+                l_fade.leaveUiAnimationsList.Add(MenuScene.Fade(l_hint.gameObject, 1f, 0f));
+                (l_hint.GetComponent<CanvasGroup>() ?? l_hint.gameObject.AddComponent<CanvasGroup>()).alpha = 0f;
+            }
+            foreach (TMPro.TMP_Text l_text in l_texts)
+            {
+                if (l_text != null && l_text.GetComponent<Solbevio.UI.EnableStatusTags>() == null)
+                {
+                    l_text.gameObject.AddComponent<Solbevio.UI.EnableStatusTags>();
+                }
+            }
         }
 
         /// <summary>
@@ -685,6 +767,16 @@ namespace Solbevio.Example.Scenes
                     SceneWiring.AutoWire(l_go);
                 }
             }
+        }
+
+        /// <summary>
+        /// The carousel's arrows step through the stores (they are on only with more than three beside the sell store).
+        /// </summary>
+        private static void StoreArrows(Component p_stores)
+        {
+            Solbevio.UI.StoresUI l_stores = (Solbevio.UI.StoresUI)p_stores;
+            SceneWiring.Get<UnityEngine.UI.Button>(p_stores, "btnNext").onClick.AddListener(l_stores.Next);
+            SceneWiring.Get<UnityEngine.UI.Button>(p_stores, "btnPrevious").onClick.AddListener(l_stores.Previous);
         }
 
         /// <summary>
@@ -1000,6 +1092,39 @@ namespace Solbevio.Example.Scenes
                 Text(l_hint, "m_solbeviosLocalizedString", "Exploration/Map/Solbevios");
             }
             Text(GameScene.Find(p_root, "MapUI"), "m_newEventLocalizedString", "Exploration/Map/NewEvent");
+        }
+
+        /// <summary>
+        /// Soot's levels as the scene holds them: once soot is unlocked (its tutorial step), corruption starts at once and
+        /// a route is corrupted, whose wild Solbevios come out corrupted; the level rises after two days.
+        /// </summary>
+        private static void SootLevels()
+        {
+            Component l_soot = GameScene.Part("SootManager");
+            Solbevio.Cards.SootManager.CorruptionLevelConfig l_level = new Solbevio.Cards.SootManager.CorruptionLevelConfig
+            {
+                DaysToUpgrade = 2,
+                CardsTagToCorrupt = Solbevio.SO.CardTag.Solbevio,
+                CardsCorruptionChance = 1f,
+                CardsTagToDestroy = new List<Solbevio.Cards.SootManager.CardsToDestroy>(),
+                CardsToDestroyException = new List<Solbevio.SO.CardDataConfig>(),
+            };
+            Solbevio.Cards.SootManager.CorruptionLevelConfig l_higher = l_level;
+            l_higher.CardsCorruptedGuaranteed = 1;
+            SceneWiring.Set(l_soot, "m_badgesToStartCorruption", 0);
+            SceneWiring.Set(l_soot, "m_normalRoutesCorruptionLevel", l_level);
+            SceneWiring.Set(l_soot, "m_corruptionLevels", new List<Solbevio.Cards.SootManager.CorruptionLevelConfig> { l_level, l_higher });
+            SceneWiring.Set(l_soot, "m_corruptionRoutesLevels", new List<Solbevio.Cards.SootManager.CorruptedRoutesConfig>
+            {
+                new Solbevio.Cards.SootManager.CorruptedRoutesConfig
+                {
+                    BadgeCount = 0,
+                    RouteCountToCorrupt = 1,
+                    DayIntervalToCorrupt = 1,
+                    PossibleRoutesToCorrupt = new List<Solbevio.SO.RouteDataConfig> { Get<Solbevio.SO.RouteDataConfig>("RTE_Route1") },
+                    PossibleSootRifts = new List<Solbevio.SO.CardDataConfig>(),
+                },
+            });
         }
 
         /// <summary>
