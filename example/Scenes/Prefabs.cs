@@ -70,6 +70,7 @@ namespace Solbevio.Example.Scenes
             Register("PRF_Trainer", MakeTrainer("PRF_Trainer"));
             Register("PRF_Gym", MakeTrainer("PRF_Gym"));
             Register("PRF_Trader", MakeSimple("PRF_Trader", typeof(Trader)));
+            TraderSettings(Get<Trader>("PRF_Trader"));
             Register("PRF_House", MakeHouse());
             Register("PRF_RouteBlock", MakeSimple("PRF_RouteBlock", typeof(RouteBlock)));
             Register("PRF_Mission", MakeSimple("PRF_Mission", typeof(Mission)));
@@ -95,6 +96,17 @@ namespace Solbevio.Example.Scenes
             GameObject l_go = p_ui ? new GameObject(p_name, typeof(RectTransform)) : new GameObject(p_name);
             l_go.transform.SetParent(s_holder.transform, false);
             return l_go;
+        }
+
+        /// <summary>
+        /// A trader's design: its stock, the game time it takes to restock, and its offer and out-of-stock texts.
+        /// </summary>
+        private static void TraderSettings(Trader p_trader)
+        {
+            SceneWiring.Set(p_trader, "m_maxStock", 3);
+            SceneWiring.Set(p_trader, "m_timeToRestock", 120f);
+            SceneWiring.Set(p_trader, "m_offerDescription", new Solbevio.Adaptors.LocalizedString("Trader/Offer"));
+            SceneWiring.Set(p_trader, "m_outOfStock", new Solbevio.Adaptors.LocalizedString("Trader/OutOfStock"));
         }
 
         /// <summary>
@@ -145,7 +157,9 @@ namespace Solbevio.Example.Scenes
                 // A creature: its abilities on the card, its fighter (combat collider, triggers, movement, status
                 // effects, graphics) on a child.
                 // The passive ability that soot gives a corrupted creature.
-                GameData.Ref(SceneWiring.Add(l_root, "AbilityBehaviour"), "m_sootAbility", "ABL_Soot");
+                Component l_abilities = SceneWiring.Add(l_root, "AbilityBehaviour");
+                GameData.Ref(l_abilities, "m_sootAbility", "ABL_Soot");
+                AbilitySlots(l_abilities);
                 GameObject l_fighterGo = Child("Fighter", l_root);
                 l_fighterGo.layer = LayerMask.NameToLayer("Combat");
                 l_fighterGo.AddComponent<BoxCollider2D>().size = CARD_SIZE;
@@ -183,6 +197,16 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
+        /// A creature equips as many skills and abilities as the inspect view has slots for (two of each); one more to
+        /// learn asks which to forget.
+        /// </summary>
+        private static void AbilitySlots(Component p_abilities)
+        {
+            SceneWiring.Set(p_abilities, "EquippedActiveAbilityMaxAmount", 2);
+            SceneWiring.Set(p_abilities, "EquippedPassiveAbilityMaxAmount", 2);
+        }
+
+        /// <summary>
         /// A fighter's design: the card it moves, the arena it opens, the fighters it looks for (on "Combat") and the
         /// pace of its turns and attacks.
         /// </summary>
@@ -195,6 +219,7 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(p_fighter, "m_combatLayer", (LayerMask)LayerMask.GetMask("Combat"));
             SceneWiring.Set(p_fighter, "m_combatStartOffset", new Vector2(0.5f, 0.5f));
             SceneWiring.Set(p_fighter, "m_combatSpeedMultiplier", 1f);
+            SceneWiring.Set(p_fighter, "m_rivalCriticalChanceModifier", 0.5f);
             SceneWiring.Set(p_fighter, "m_attackAnticipationTime", 0.2f);
             SceneWiring.Set(p_fighter, "m_attackTime", 0.1f);
             SceneWiring.Set(p_fighter, "m_attackReturnTime", 0.2f);
