@@ -1125,7 +1125,8 @@ namespace Solbevio.Example.Scenes
 
         /// <summary>
         /// Soot's levels as the scene holds them: once soot is unlocked (its tutorial step), corruption starts at once and
-        /// a route is corrupted, whose wild Solbevios come out corrupted; the level rises after two days.
+        /// Route 3 is corrupted, whose wild Solbevios come out corrupted and where a soot rift opens; the level rises
+        /// after two days.
         /// </summary>
         private static void SootLevels()
         {
@@ -1151,7 +1152,7 @@ namespace Solbevio.Example.Scenes
                     RouteCountToCorrupt = 1,
                     DayIntervalToCorrupt = 1,
                     PossibleRoutesToCorrupt = new List<Solbevio.SO.RouteDataConfig> { Get<Solbevio.SO.RouteDataConfig>("RTE_Route3") },
-                    PossibleSootRifts = new List<Solbevio.SO.CardDataConfig>(),
+                    PossibleSootRifts = new List<Solbevio.SO.CardDataConfig> { Get<Solbevio.SO.CardDataConfig>("CRD_SootRift") },
                 },
             });
         }
