@@ -421,7 +421,7 @@ namespace Solbevio.Example.Scenes
             { "RecipesCatalogueConfig", "RCT_Hub" },
         };
 
-        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1", "RTE_Route2", "RTE_Route3" };
+        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1", "RTE_Route2", "RTE_Route3", "RTE_Route4" };
 
         public static T Get<T>(string p_name) where T : ScriptableObject => (T)Asset(typeof(T), p_name);
 
@@ -483,7 +483,7 @@ namespace Solbevio.Example.Scenes
             Component l_exploration = GameScene.Part("ExplorationManager");
             Ref(l_exploration, "m_hubRoute", "RTE_Hub");
             // Route 2 is open from the hub once a badge is won (its badgesToUnlock); before, only on a trip through Route 1.
-            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1", "RTE_Route2", "RTE_Route3");
+            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1", "RTE_Route2", "RTE_Route3", "RTE_Route4");
             // Setting out from the hub costs an adventure point (the compass asks for it).
             SceneWiring.Set(l_exploration, "m_exploreApCost", 1);
 
@@ -1125,7 +1125,7 @@ namespace Solbevio.Example.Scenes
 
         /// <summary>
         /// Soot's levels as the scene holds them: once soot is unlocked (its tutorial step), corruption starts at once and
-        /// Route 3 is corrupted, whose wild Solbevios come out corrupted and where a soot rift opens; the level rises
+        /// Route 4 is corrupted, whose wild Solbevios come out corrupted and where a soot rift opens; the level rises
         /// after two days.
         /// </summary>
         private static void SootLevels()
@@ -1151,7 +1151,7 @@ namespace Solbevio.Example.Scenes
                     BadgeCount = 0,
                     RouteCountToCorrupt = 1,
                     DayIntervalToCorrupt = 1,
-                    PossibleRoutesToCorrupt = new List<Solbevio.SO.RouteDataConfig> { Get<Solbevio.SO.RouteDataConfig>("RTE_Route3") },
+                    PossibleRoutesToCorrupt = new List<Solbevio.SO.RouteDataConfig> { Get<Solbevio.SO.RouteDataConfig>("RTE_Route4") },
                     PossibleSootRifts = new List<Solbevio.SO.CardDataConfig> { Get<Solbevio.SO.CardDataConfig>("CRD_SootRift") },
                 },
             });

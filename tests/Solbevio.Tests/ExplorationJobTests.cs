@@ -4,6 +4,7 @@ using Solbevio.Cards;
 using Solbevio.Core;
 using Solbevio.Data;
 using Solbevio.Example.Host;
+using Solbevio.GameMechanics;
 using Solbevio.SO;
 using Solbevio.UI;
 using Solbevio.Utilities;
@@ -21,7 +22,7 @@ namespace Solbevio.Tests
         /// <summary>
         /// The partner in the backpack, the compass and its preparation screen, the map open.
         /// </summary>
-        private static void OpenMapFromHub()
+        private static void OpenMapFromHub(bool p_toDayTwo = false)
         {
             StartGame();
             NewCard("CRD_Trainer_2", 0f, 2f);
@@ -33,6 +34,13 @@ namespace Solbevio.Tests
             EngineLoop.RunSeconds(1f);
             Vector3 l_from = l_partner.transform.position;
             Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} BackpackSlot0", l_from.x, l_from.y - 0.9f), "wait 1");
+            if (p_toDayTwo)
+            {
+                // The player fast-forwards to the second day.
+                Run("key <Keyboard>/f");
+                EngineLoop.RunSeconds(GameTime.Instance.SecondsInDay / 2f + 1f);
+                Run("key <Keyboard>/f");
+            }
             Run("click ExploreButton", "wait 1", "click ExploreButton", "wait 3");
             Assert.True(IsMapOpen.MAP_OPEN);
         }
@@ -85,8 +93,8 @@ namespace Solbevio.Tests
             Assert.Same(Board.RouteB, Board.Current);
             Assert.Equal("RTE_Route2", Board.Current.routeDataConfig.name);
 
-            // The desert heats the partner on the board.
-            PartnerOutOfBackpackOnto(OnBoard("CRD_LooseRocks")[0]);
+            // The desert heats the partner on the board (on the trainer).
+            PartnerOutOfBackpackOnto(CardCreator.Instance.TrainerCard);
             EngineLoop.RunSeconds(2f);
             Assert.True(l_partner.RouteMechanicsBehavior.HasHeat);
 
@@ -99,21 +107,42 @@ namespace Solbevio.Tests
         }
 
         [Fact]
-        public void Route3FreezesTheTrainerAndThunderStrikes()
+        public void SootCorruptsRoute4AndItsRiftIsPurified()
+        {
+            // On the second day soot is unlocked (its tutorial step) and corrupts Route 4.
+            OpenMapFromHub(true);
+            RouteDataConfig l_route4 = Assets.Get<RouteDataConfig>("RTE_Route4");
+            Assert.Contains(l_route4, ExplorationManager.Instance.CorruptedPoints);
+            Run("click Point_RTE_Route4", "wait 1", "click GoToExplorationButton", "wait 6");
+            Assert.Same(l_route4, Board.Current.routeDataConfig);
+
+            // The rift on the route: the partner's route task opens its preparation screen, Go takes the team in.
+            PartnerOutOfBackpackOnto(OnBoard("CRD_SootRift")[0]);
+            EngineLoop.RunSeconds(6f);
+            Run("click ExploreButton", "wait 8");
+            Assert.Equal("RTE_SootRift", Board.Current.routeDataConfig.name);
+            Assert.True(IsExploring.SOOT_RIFT);
+
+            // The partner purifies the rift's totem: the rift closes and Route 4 is clean.
+            PartnerOutOfBackpackOnto(OnBoard("CRD_SootTotem")[0]);
+            EngineLoop.RunSeconds(10f);
+            Assert.Same(l_route4, Board.Current.routeDataConfig);
+            Assert.False(IsExploring.SOOT_RIFT);
+            Assert.DoesNotContain(l_route4, ExplorationManager.Instance.CorruptedPoints);
+        }
+
+        [Fact]
+        public void Route3FreezesTheTrainerAndItsLooseRocksBringARockSlide()
         {
             OpenMapFromHub();
             Run("click Point_RTE_Route3", "wait 1", "click GoToExplorationButton", "wait 6");
             Assert.Equal("RTE_Route3", Board.Current.routeDataConfig.name);
+            Assert.True(RouteMechanicsManager.Instance.IsRockSlideActive);
             Card l_trainer = CardCreator.Instance.TrainerCard;
-            SpriteRenderer l_warning = SceneWiring.Get<SpriteRenderer>(RouteMechanicsManager.Instance, "m_thunderWarningSprite");
-            bool l_warned = false;
-            for (int i = 0; i < 120 && !l_warned; i++)
+            for (int i = 0; i < 12 && !l_trainer.RouteMechanicsBehavior.IsFrozen; i++)
             {
-                EngineLoop.RunSeconds(0.1f);
-                l_warned = l_warning.gameObject.activeSelf;
+                EngineLoop.RunSeconds(1f);
             }
-            Assert.True(l_warned);
-            EngineLoop.RunSeconds(6f);
             Assert.True(l_trainer.RouteMechanicsBehavior.IsFrozen);
 
             // Three clicks break the ice.
@@ -123,6 +152,39 @@ namespace Solbevio.Tests
                 EngineLoop.RunSeconds(0.3f);
             }
             Assert.False(l_trainer.RouteMechanicsBehavior.IsFrozen);
+
+            // The rocks' points fill up: the slide sends the team home.
+            for (int i = 0; i < 15 && RouteMechanicsManager.Instance.CurrentRockSlidePoints > 0f; i++)
+            {
+                EngineLoop.RunSeconds(1f);
+            }
+            EngineLoop.RunSeconds(1f);
+            Assert.Contains("A rock slide closed the route", Run("show"));
+            Run("click ExploreButton", "wait 5");
+            Assert.Same(Board.Hub, Board.Current);
+        }
+
+        [Fact]
+        public void Route4ThrowsThunder()
+        {
+            OpenMapFromHub();
+            Run("click Point_RTE_Route4", "wait 1", "click GoToExplorationButton", "wait 6");
+            Assert.Equal("RTE_Route4", Board.Current.routeDataConfig.name);
+            Component l_mechanics = RouteMechanicsManager.Instance;
+            SpriteRenderer l_warning = SceneWiring.Get<SpriteRenderer>(l_mechanics, "m_thunderWarningSprite");
+            bool l_warned = false;
+            for (int i = 0; i < 120 && !l_warned; i++)
+            {
+                EngineLoop.RunSeconds(0.1f);
+                l_warned = l_warning.gameObject.activeSelf;
+            }
+            Assert.True(l_warned);
+
+            // The strike falls where the warning was.
+            Component l_strike = SceneWiring.Get<Component>(l_mechanics, "m_thunderParticle");
+            EngineLoop.RunSeconds(2.5f);
+            Assert.True(l_strike.gameObject.activeSelf);
+            Assert.Equal(l_warning.transform.position, l_strike.transform.position);
         }
     }
 }
