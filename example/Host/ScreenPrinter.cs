@@ -67,7 +67,7 @@ namespace Solbevio.Example.Host
 
         // A UIWindow keeps its shown state in IsActive (Show, Hide and ToggleWindow set it; OptionsUI clears it when
         // it closes through its own animation). Two windows don't use it: MenuUI is never opened as a window (the
-        // menu is on screen while the flag stays false), and PreparationUI and KnockedOutUI show and hides only by playing its
+        // menu is on screen while the flag stays false), and PreparationUI and KnockedOutUI show and hide only by playing their
         // enable/disable animations, so there the animation's state (entry: shown) is the window's state.
         private static bool IsHiddenWindow(Transform p_transform)
         {
@@ -90,11 +90,12 @@ namespace Solbevio.Example.Host
             }
         }
 
-        // The cards (each stack once, from its head) and the packs, by the board (root object) that holds them.
+        // The cards (each stack once, from its head), the packs and the tent, by the board (root object) that holds them.
         private static void PrintBoards(TextWriter p_out)
         {
             Type l_cardType = Assets.FindType("Solbevio.Cards.Card");
             Type l_packType = Assets.FindType("Solbevio.Cards.Pack");
+            Type l_tentType = Assets.FindType("Solbevio.Cards.Tent");
             SortedDictionary<string, List<string>> l_byBoard = new SortedDictionary<string, List<string>>(StringComparer.Ordinal);
             foreach (Transform l_t in UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.InstanceID))
             {
@@ -109,6 +110,10 @@ namespace Solbevio.Example.Host
                         continue;
                     }
                     l_line = Describe(l_card) + At(l_t) + Stack(l_card, l_cardType);
+                }
+                else if (l_tentType != null && l_t.GetComponent(l_tentType) != null)
+                {
+                    l_line = l_t.name + " tent" + At(l_t);
                 }
                 else if (l_pack != null)
                 {

@@ -165,7 +165,29 @@ namespace Solbevio.Example.Scenes
             GameData.Ref(l_cardGraphics, "m_redCardBase", "CBS_Red");
             GameData.Ref(l_cardGraphics, "m_originalCardBase", "CBS_Default");
             Finish(l_root);
+            if (p_battle)
+            {
+                DefeatAnimations(l_root.GetComponentInChildren<Fighter>(true));
+            }
             return l_root;
+        }
+
+        /// <summary>
+        /// The knock-out's slump (on either side of the arena) takes half a second, as an animation does: the arena
+        /// stays while the winner's strike returns to its place.
+        /// </summary>
+        private static void DefeatAnimations(Fighter p_fighter)
+        {
+            foreach (string l_field in new[] { "m_defeatLeftSideAnim", "m_defeatRightSideAnim" })
+            {
+                SceneWiring.Get<Solbevio.ObjectAnimationBehaviour>(p_fighter, l_field).entryUiAnimationsList.Add(new Solbevio.ObjectAnimation
+                {
+                    useGameTime = true,
+                    shouldScale = true,
+                    scaleAnimationTime = 0.5f,
+                    scaleAnimationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f),
+                });
+            }
         }
 
         /// <summary>
@@ -255,7 +277,7 @@ namespace Solbevio.Example.Scenes
         {
             GameObject l_root = BoardBody("PRF_Tent", out BoxCollider2D l_body, out BoxCollider2D l_dragCollider);
 
-            l_root.AddComponent<Tent>();
+            Tent l_tent = l_root.AddComponent<Tent>();
             Draggable l_draggable = l_root.AddComponent<Draggable>();
             CardCollision l_collision = l_root.AddComponent<CardCollision>();
             SceneWiring.Add(l_root, "CardWobbleEffectBehaviour");
@@ -263,6 +285,8 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(l_collision, "m_collider", l_body);
             SceneWiring.Set(l_collision, "m_collisionLayer", (LayerMask)LayerMask.GetMask("Card", "Wall"));
             SceneWiring.Set(l_draggable, "m_dragDepth", -1f);
+            // A release within this time of the grab is a click (it opens the Stack PC), as on a pack.
+            SceneWiring.Set(l_tent, "m_clickTimeLimit", 0.3f);
             Finish(l_root);
             return l_root;
         }
