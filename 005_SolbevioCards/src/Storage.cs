@@ -272,7 +272,7 @@ namespace Solbevio.Cards
 				return;
 			}
 			// Cards leave in insertion order, taking the oldest entry first.
-			var l_card = CardCreator.Instance.Create(m_storedCardDatas[0].CardDataConfig, m_card.transform.position,0,2, p_forceShiny: m_storedCardDatas[0].CardRarity==CardRarity.SHINY);
+			var l_card = CardCreator.Instance.Create(m_storedCardDatas[0].CardDataConfig, m_card.transform.position,0,2, p_anim: false, p_forceShiny: m_storedCardDatas[0].CardRarity==CardRarity.SHINY);
 			m_storedCardDatas.RemoveAt(0);
 			l_card.UnstoreAnimation();
 			UpdateGraphics();
