@@ -20,7 +20,7 @@ namespace Solbevio.Example.Scenes
             "CardCreator", "CardsInBoardManager", "CardTaskManager", "DraggableManager", "TeamManager", "InfoCardsManager",
             "RouteMechanicsManager", "SootManager", "CameraBehaviour", "CameraMoveEnabler", "ExplorationManager",
             "ExplorationMapManager", "MissionManager", "EventsManager", "BadgesManager", "AchievementsManager",
-            "TutorialManager", "GameManager", "BoardManager",
+            "TutorialManager", "GameManager", "BoardManager", "DebugManager",
         };
 
         private static readonly string[] UI_MANAGERS =
@@ -94,6 +94,8 @@ namespace Solbevio.Example.Scenes
             SetDesign(l_initializer);
             InfoCards();
             GameData.SetScene(l_initializer);
+            DebugPanel.Build(l_canvas.transform);
+            GameProgress.Set();
 
             SceneWiring.AutoWire(l_root);
             // The inspect view's hints sit deeper than AutoWire goes: their buff rows get their parts here.
@@ -123,15 +125,27 @@ namespace Solbevio.Example.Scenes
                 }
             }
             GameData.PauseMenu();
+            KnockedOutTexts();
             GameData.ShownBySequence(l_root);
             FadeParts();
             Walls(l_hub);
             Walls(l_routeA);
             Walls(l_routeB);
             ExplorationMap(l_root);
+            SceneSettings.Game(l_root);
             GameData.Materials(l_root);
 
             l_root.SetActive(true);
+        }
+
+        /// <summary>
+        /// The knock-out screen's two texts, as the scene's texts hold them (set from their terms).
+        /// </summary>
+        private static void KnockedOutTexts()
+        {
+            Component l_knockedOut = SceneWiring.Get<Component>(Part("UIManager"), "m_knockedOutUI");
+            SceneWiring.Get<TMPro.TextMeshProUGUI>(l_knockedOut, "m_allSolbeviosWereDefeatedText").text = I2.Loc.LocalizationManager.GetTranslation("KnockedOut/AllDefeated");
+            SceneWiring.Get<TMPro.TextMeshProUGUI>(l_knockedOut, "m_clickToContinueText").text = I2.Loc.LocalizationManager.GetTranslation("KnockedOut/ClickToContinue");
         }
 
         /// <summary>
@@ -346,6 +360,43 @@ namespace Solbevio.Example.Scenes
                 SceneWiring.Set(l_points[i], "ConnectedPoints", l_connected);
             }
             SceneWiring.Set(l_map, "m_points", l_points);
+            RouteLines(l_map, l_parent, l_points);
+        }
+
+        /// <summary>
+        /// The map's route lines: the hub to Route 1, and Route 1 to Route 2 with the rocks' blocker on it (a route
+        /// task with the rocks' card clears it). A line's spline runs between its points, in the map's space.
+        /// </summary>
+        private static void RouteLines(Component p_map, Transform p_parent, System.Collections.IList p_points)
+        {
+            GameObject l_blockerGo = SceneWiring.NewObject("Point_RTE_Rocks", p_parent);
+            l_blockerGo.transform.localPosition = new Vector3(4.5f, 0f, 0f);
+            l_blockerGo.AddComponent<CircleCollider2D>();
+            Component l_blocker = l_blockerGo.AddComponent(Assets.FindType("ExplorationPointBehaviour"));
+            SceneWiring.Set(l_blocker, "m_routeDataConfig", GameData.Asset(typeof(Solbevio.SO.RouteDataConfig), "RTE_Rocks"));
+            SceneWiring.Set(l_blocker, "m_hubRouteConfig", GameData.Asset(typeof(Solbevio.SO.RouteDataConfig), "RTE_Hub"));
+            SceneWiring.AutoWire(l_blockerGo);
+            l_blockerGo.SetActive(true);
+
+            List<Solbevio.Core.ExplorationRouteBehaviour> l_lines = new List<Solbevio.Core.ExplorationRouteBehaviour>();
+            for (int i = 1; i < p_points.Count; i++)
+            {
+                Component l_a = (Component)p_points[i - 1];
+                Component l_b = (Component)p_points[i];
+                GameObject l_go = SceneWiring.NewObject("Route_" + l_a.name + "_" + l_b.name, p_parent);
+                UnityEngine.U2D.SpriteShapeController l_shape = l_go.AddComponent<UnityEngine.U2D.SpriteShapeController>();
+                l_shape.spline.InsertPointAt(0, l_a.transform.localPosition);
+                l_shape.spline.InsertPointAt(1, l_b.transform.localPosition);
+                Solbevio.Core.ExplorationRouteBehaviour l_line = l_go.AddComponent<Solbevio.Core.ExplorationRouteBehaviour>();
+                SceneWiring.Set(l_line, "m_pointA", l_a);
+                SceneWiring.Set(l_line, "m_pointB", l_b);
+                SceneWiring.Set(l_line, "m_blocker", i == 2 ? l_blocker : null);
+                SceneWiring.Set(l_line, "m_spriteShapeController", l_shape);
+                SceneWiring.Set(l_line, "m_spriteShapeRenderer", l_go.AddComponent<UnityEngine.U2D.SpriteShapeRenderer>());
+                l_go.SetActive(true);
+                l_lines.Add(l_line);
+            }
+            SceneWiring.Set(p_map, "m_routes", l_lines);
         }
     }
 }
@@ -369,7 +420,7 @@ namespace Solbevio.Example.Scenes
             { "RecipesCatalogueConfig", "RCT_Hub" },
         };
 
-        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1" };
+        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1", "RTE_Route2", "RTE_Route3" };
 
         public static T Get<T>(string p_name) where T : ScriptableObject => (T)Asset(typeof(T), p_name);
 
@@ -430,7 +481,8 @@ namespace Solbevio.Example.Scenes
             Ref(GameScene.Part("BoardManager"), "m_hubRoute", "RTE_Hub");
             Component l_exploration = GameScene.Part("ExplorationManager");
             Ref(l_exploration, "m_hubRoute", "RTE_Hub");
-            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1");
+            // Route 2 is open from the hub once a badge is won (its badgesToUnlock); before, only on a trip through Route 1.
+            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1", "RTE_Route2", "RTE_Route3");
             // Setting out from the hub costs an adventure point (the compass asks for it).
             SceneWiring.Set(l_exploration, "m_exploreApCost", 1);
 
@@ -477,6 +529,9 @@ namespace Solbevio.Example.Scenes
         /// </summary>
         public static void SetScreens(GameObject p_root)
         {
+            ExplorationTexts(p_root);
+            ThunderWarning();
+            SootLevels();
             Component l_stackpedia = GameScene.Find(p_root, "Stackpedia");
             if (l_stackpedia != null)
             {
@@ -553,11 +608,104 @@ namespace Solbevio.Example.Scenes
                 Ref(l_player, "m_maleTrainerConfig", "CRD_Trainer_2");
                 Ref(l_player, "m_femaleTrainerConfig", "CRD_Trainer_1");
             }
+            InspectView(p_root);
+            RecipeHintEntries(p_root);
             // The evolution screen points its card shake's one step at the evolving card.
             Component l_evolution = GameScene.Find(p_root, "EvolutionUI");
             if (l_evolution != null)
             {
                 SceneWiring.Get<Solbevio.ObjectAnimationBehaviour>(l_evolution, "m_shakeCardAnim").entryUiAnimationsList.Add(new Solbevio.ObjectAnimation());
+            }
+        }
+
+        /// <summary>
+        /// Entry templates of the inspect view's "used in" list, and of its "how to get" list (each with the templates
+        /// of its ingredients).
+        /// </summary>
+        private const int INSPECT_RECIPE_ENTRIES = 6;
+        private const int INSPECT_HOW_TO_GET_ENTRIES = 3;
+        private const int HOW_TO_GET_INGREDIENTS = 3;
+
+        /// <summary>
+        /// The inspect view's parts: the entry templates of its lists, its secondary hint's one step in and out, the
+        /// recipe catalogues it lists from (one of each kind), and the tags whose cards show equipment and abilities
+        /// (the Solbevios, the player's and wild ones).
+        /// </summary>
+        private static void InspectView(GameObject p_root)
+        {
+            Solbevio.UI.InspectCardUI l_inspect = p_root.GetComponentInChildren<Solbevio.UI.InspectCardUI>(true);
+            Transform l_recipes = SceneWiring.Child("RecipeEntries", l_inspect.transform).transform;
+            List<Solbevio.UI.RecipeEntry> l_entries = new List<Solbevio.UI.RecipeEntry>();
+            for (int i = 0; i < INSPECT_RECIPE_ENTRIES; i++)
+            {
+                l_entries.Add(InspectRecipeEntry(l_recipes, "RecipeEntry" + i));
+            }
+            SceneWiring.Set(l_inspect, "m_recipeEntriesTemplates", l_entries);
+            Transform l_howToGet = SceneWiring.Child("HowToGetEntries", l_inspect.transform).transform;
+            List<Solbevio.UI.HowToMakeEntry> l_howToGetEntries = new List<Solbevio.UI.HowToMakeEntry>();
+            for (int i = 0; i < INSPECT_HOW_TO_GET_ENTRIES; i++)
+            {
+                GameObject l_go = SceneWiring.Child("HowToGetEntry" + i, l_howToGet);
+                Solbevio.UI.HowToMakeEntry l_entry = l_go.AddComponent<Solbevio.UI.HowToMakeEntry>();
+                List<Solbevio.UI.RecipeEntry> l_ingredients = new List<Solbevio.UI.RecipeEntry>();
+                for (int j = 0; j < HOW_TO_GET_INGREDIENTS; j++)
+                {
+                    l_ingredients.Add(InspectRecipeEntry(l_go.transform, "Ingredient" + j));
+                }
+                SceneWiring.Set(l_entry, "m_recipeTemplates", l_ingredients);
+                SceneWiring.Set(l_entry, "m_rectTransform", l_go.transform);
+                WithoutScroller(l_entry, l_go);
+                l_howToGetEntries.Add(l_entry);
+            }
+            SceneWiring.Set(l_inspect, "m_howToGetEntriesTemplates", l_howToGetEntries);
+            Solbevio.UI.UIAnimationBehaviour l_secondary = SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(l_inspect, "m_secondaryHintAnimations");
+            l_secondary.entryUiAnimationsList.Add(new Solbevio.ObjectAnimation { shouldMove = true, moveAnimationTime = 0.2f });
+            l_secondary.leaveUiAnimationsList.Add(new Solbevio.ObjectAnimation { shouldMove = true, moveAnimationTime = 0.2f });
+            Ref(l_inspect, "m_resourcesRecipes", "RCT_Hub");
+            Ref(l_inspect, "m_pseudoRecipes", "RCT_TaskActions");
+            foreach (string l_field in new[] { "m_consumableRecipes", "m_plantingRecipes", "m_structureRecipes", "m_toolsRecipes" })
+            {
+                Ref(l_inspect, l_field, "RCT_None");
+            }
+            SceneWiring.Set(l_inspect, "m_showEquipmentAndAbilitiesTagList", new List<Solbevio.SO.CardTag> { Solbevio.SO.CardTag.Solbevio, Solbevio.SO.CardTag.WildSolbevio });
+        }
+
+        private static Solbevio.UI.RecipeEntry InspectRecipeEntry(Transform p_parent, string p_name)
+        {
+            GameObject l_go = SceneWiring.Child(p_name, p_parent);
+            Solbevio.UI.RecipeEntry l_entry = l_go.AddComponent<Solbevio.UI.RecipeEntry>();
+            SceneWiring.Set(l_entry, "m_rectTransform", l_go.transform);
+            WithoutScroller(l_entry, l_go);
+            return l_entry;
+        }
+
+        // An entry of the inspect view's lists is not in a scroll view: it has no scroller.
+        private static void WithoutScroller(Component p_entry, GameObject p_go)
+        {
+            SceneWiring.AutoWire(p_go);
+            Object.DestroyImmediate(SceneWiring.Get<Component>(p_entry, "m_scroller").gameObject);
+            SceneWiring.Set(p_entry, "m_scroller", null);
+        }
+
+        /// <summary>
+        /// A recipe hint lists the recipe's cards from a first entry under its list (the others are copies of it).
+        /// </summary>
+        private static void RecipeHintEntries(GameObject p_root)
+        {
+            foreach (Solbevio.UI.HoverHintRecipe l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintRecipe>(true))
+            {
+                // A hint deeper than AutoWire went gets its parts here.
+                if (SceneWiring.Get<Transform>(l_hint, "m_cardEntriesParent") == null)
+                {
+                    SceneWiring.AutoWire(l_hint.gameObject);
+                }
+                Transform l_list = SceneWiring.Get<Transform>(l_hint, "m_cardEntriesParent");
+                if (l_list.childCount == 0)
+                {
+                    GameObject l_go = SceneWiring.Child("CardEntry", l_list);
+                    l_go.AddComponent<Solbevio.UI.HoverHintCardEntry>();
+                    SceneWiring.AutoWire(l_go);
+                }
             }
         }
 
@@ -732,11 +880,31 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(p_book, "m_advantagesIMG", new[] { SceneWiring.Child("AdvantageIcon", l_page.transform).AddComponent<UnityEngine.UI.Image>() });
             SceneWiring.Set(p_book, "m_disvantagesIMG", new[] { SceneWiring.Child("DisadvantageIcon", l_page.transform).AddComponent<UnityEngine.UI.Image>() });
             SceneWiring.AutoWire(l_page);
+            PageCamerasAndTabs(p_book, l_page, l_tabs);
             // The book's close button (scene-wired to UIManager.CloseStackpedia).
             UnityEngine.UI.Button l_close = MenuScene.NewButton(l_page.transform, "CloseButton", out TMPro.TextMeshProUGUI l_closeText);
             l_closeText.text = I2.Loc.LocalizationManager.GetTranslation("Menu/Back");
             l_close.onClick.AddListener(() => Solbevio.UI.UIManager.Instance.CloseStackpedia());
             OpenCloseFade(p_book, l_page);
+        }
+
+        /// <summary>
+        /// The book's pages are drawn by cameras of their own (rendered on demand, not the main camera), and each tab is
+        /// a button that clicks it.
+        /// </summary>
+        private static void PageCamerasAndTabs(Component p_book, GameObject p_page, Solbevio.UI.StackpediaBookmark[] p_tabs)
+        {
+            foreach (string l_side in new[] { "Left", "Right" })
+            {
+                Camera l_camera = SceneWiring.Child(l_side + "PageCamera", p_page.transform, false).AddComponent<Camera>();
+                l_camera.orthographic = true;
+                l_camera.enabled = false;
+                SceneWiring.Set(p_book, "m_" + l_side.ToLowerInvariant() + "PageCamera", l_camera);
+            }
+            foreach (Solbevio.UI.StackpediaBookmark l_tab in p_tabs)
+            {
+                l_tab.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(l_tab.OnClick);
+            }
         }
 
         /// <summary>
@@ -779,7 +947,7 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
-        /// A hint window and the Stack PC show and hide by fading their canvas group in their enable/disable sequence
+        /// A hint window, the Stack PC and the inspect view show and hide by fading their canvas group in their enable/disable sequence
         /// (hidden at the start); the inspect view lays out its panels once its window has come in (the scene's
         /// animation event).
         /// </summary>
@@ -791,6 +959,7 @@ namespace Solbevio.Example.Scenes
                 l_sequences.Add(l_hint.m_enableDisableAnimations);
             }
             l_sequences.Add(SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(p_root.GetComponentInChildren<Solbevio.StackPcUI>(true), "m_enableDisableAnimations"));
+            l_sequences.Add(p_root.GetComponentInChildren<Solbevio.UI.InspectCardUI>(true).EnableDisableAnimations);
             foreach (Solbevio.UI.UIAnimationBehaviour l_sequence in l_sequences)
             {
                 GameObject l_panel = l_sequence.transform.parent.gameObject;
@@ -830,6 +999,87 @@ namespace Solbevio.Example.Scenes
             Text(l_pause, "m_confirmClosingGameLocalizedText", "Pause/ConfirmQuit");
             Text(l_ui, "m_quitText", "Pause/Quit");
             Text(l_ui, "m_quitAndSaveText", "Pause/SaveAndQuit");
+        }
+
+        /// <summary>
+        /// The exploration screens' texts: the preparation screen's titles, the explore panel's hints and prompts, the
+        /// compass's names and the map's route hint (terms of data/Localization/terms-exploration.json).
+        /// </summary>
+        private static void ExplorationTexts(GameObject p_root)
+        {
+            Component l_preparation = GameScene.Find(p_root, "PreparationUI");
+            foreach (string l_name in new[] { "description", "routeDiscoveredTitle", "startAdventureTitle", "returnToHubTitle", "gameOverTitle",
+                "sootRiftTitle", "noAPLeft", "rockSlide", "descriptionGamepad" })
+            {
+                Text(l_preparation, "m_" + l_name + "LocalizedText", "Exploration/Preparation/" + l_name);
+            }
+            Component l_explore = GameScene.Find(p_root, "ExploreUI");
+            foreach (string l_name in new[] { "newBackpackNoSolbevioHint", "forceReturnToHubHint", "newBackpackNoApHint", "missingRouteCardHint",
+                "newReturnToHubPrompt", "newContinueExplorePrompt" })
+            {
+                Text(l_explore, "m_" + l_name, "Exploration/" + l_name);
+            }
+            foreach (Solbevio.UI.ExploreButtonUI l_button in p_root.GetComponentsInChildren<Solbevio.UI.ExploreButtonUI>(true))
+            {
+                Text(l_button, "m_buttonName", "Exploration/Button/Explore");
+                Text(l_button, "m_confirmButtonName", "Exploration/Button/Go");
+                Text(l_button, "m_keepExploring", "Exploration/Button/KeepExploring");
+            }
+            foreach (string l_type in new[] { "MapUI", "HoverHintRoute" })
+            {
+                Component l_hint = GameScene.Find(p_root, l_type);
+                Text(l_hint, "m_cardsLocalizedString", "Exploration/Map/Cards");
+                Text(l_hint, "m_solbeviosLocalizedString", "Exploration/Map/Solbevios");
+            }
+            Text(GameScene.Find(p_root, "MapUI"), "m_newEventLocalizedString", "Exploration/Map/NewEvent");
+        }
+
+        /// <summary>
+        /// Soot's levels as the scene holds them: once soot is unlocked (its tutorial step), corruption starts at once and
+        /// a route is corrupted, whose wild Solbevios come out corrupted; the level rises after two days.
+        /// </summary>
+        private static void SootLevels()
+        {
+            Component l_soot = GameScene.Part("SootManager");
+            Solbevio.Cards.SootManager.CorruptionLevelConfig l_level = new Solbevio.Cards.SootManager.CorruptionLevelConfig
+            {
+                DaysToUpgrade = 2,
+                CardsTagToCorrupt = Solbevio.SO.CardTag.Solbevio,
+                CardsCorruptionChance = 1f,
+                CardsTagToDestroy = new List<Solbevio.Cards.SootManager.CardsToDestroy>(),
+                CardsToDestroyException = new List<Solbevio.SO.CardDataConfig>(),
+            };
+            Solbevio.Cards.SootManager.CorruptionLevelConfig l_higher = l_level;
+            l_higher.CardsCorruptedGuaranteed = 1;
+            SceneWiring.Set(l_soot, "m_badgesToStartCorruption", 0);
+            SceneWiring.Set(l_soot, "m_normalRoutesCorruptionLevel", l_level);
+            SceneWiring.Set(l_soot, "m_corruptionLevels", new List<Solbevio.Cards.SootManager.CorruptionLevelConfig> { l_level, l_higher });
+            SceneWiring.Set(l_soot, "m_corruptionRoutesLevels", new List<Solbevio.Cards.SootManager.CorruptedRoutesConfig>
+            {
+                new Solbevio.Cards.SootManager.CorruptedRoutesConfig
+                {
+                    BadgeCount = 0,
+                    RouteCountToCorrupt = 1,
+                    DayIntervalToCorrupt = 1,
+                    PossibleRoutesToCorrupt = new List<Solbevio.SO.RouteDataConfig> { Get<Solbevio.SO.RouteDataConfig>("RTE_Route1") },
+                    PossibleSootRifts = new List<Solbevio.SO.CardDataConfig>(),
+                },
+            });
+        }
+
+        /// <summary>
+        /// The thunder's warning on a route board: its sprite (sized by the game to the strike's range) and circle, which
+        /// go dark until the strike falls.
+        /// </summary>
+        private static void ThunderWarning()
+        {
+            Component l_mechanics = GameScene.Part("RouteMechanicsManager");
+            SceneWiring.Get<SpriteRenderer>(l_mechanics, "m_thunderWarningSprite").sprite = (Sprite)Assets.Placeholder(typeof(Sprite));
+            SceneWiring.Get<SpriteRenderer>(l_mechanics, "m_thunderWarningCircleSPR").sprite = (Sprite)Assets.Placeholder(typeof(Sprite));
+            SceneWiring.Set(l_mechanics, "m_initialThunderColor", new Color(1f, 1f, 1f, 0f));
+            SceneWiring.Set(l_mechanics, "m_finalThunderColor", Color.black);
+            SceneWiring.Set(l_mechanics, "m_appearThunderDuration", 1f);
+            SceneWiring.Set(l_mechanics, "m_appearThunderCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
         }
 
         /// <summary>

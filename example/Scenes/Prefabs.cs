@@ -156,7 +156,8 @@ namespace Solbevio.Example.Scenes
             {
                 // A creature: its abilities on the card, its fighter (combat collider, triggers, movement, status
                 // effects, graphics) on a child.
-                SceneWiring.Add(l_root, "AbilityBehaviour");
+                // The passive ability that soot gives a corrupted creature.
+                GameData.Ref(SceneWiring.Add(l_root, "AbilityBehaviour"), "m_sootAbility", "ABL_Soot");
                 GameObject l_fighterGo = Child("Fighter", l_root);
                 l_fighterGo.layer = LayerMask.NameToLayer("Combat");
                 l_fighterGo.AddComponent<BoxCollider2D>().size = CARD_SIZE;
@@ -206,6 +207,7 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(p_fighter, "m_combatLayer", (LayerMask)LayerMask.GetMask("Combat"));
             SceneWiring.Set(p_fighter, "m_combatStartOffset", new Vector2(0.5f, 0.5f));
             SceneWiring.Set(p_fighter, "m_combatSpeedMultiplier", 1f);
+            SceneWiring.Set(p_fighter, "m_rivalCriticalChanceModifier", 0.5f);
             SceneWiring.Set(p_fighter, "m_attackAnticipationTime", 0.2f);
             SceneWiring.Set(p_fighter, "m_attackTime", 0.1f);
             SceneWiring.Set(p_fighter, "m_attackReturnTime", 0.2f);
