@@ -92,6 +92,7 @@ namespace Solbevio.Example.Scenes
 
             SetPrefabs();
             SetDesign(l_initializer);
+            InfoCards();
             GameData.SetScene(l_initializer);
             DebugPanel.Build(l_canvas.transform);
             GameProgress.Set();
@@ -124,6 +125,8 @@ namespace Solbevio.Example.Scenes
                 }
             }
             GameData.PauseMenu();
+            KnockedOutTexts();
+            MenuScene.ButtonColumn(SceneWiring.Get<Component>(GameScene.Part("UIManager"), "m_pauseUI").transform);
             GameData.ShownBySequence(l_root);
             FadeParts();
             Walls(l_hub);
@@ -134,6 +137,16 @@ namespace Solbevio.Example.Scenes
             GameData.Materials(l_root);
 
             l_root.SetActive(true);
+        }
+
+        /// <summary>
+        /// The knock-out screen's two texts, as the scene's texts hold them (set from their terms).
+        /// </summary>
+        private static void KnockedOutTexts()
+        {
+            Component l_knockedOut = SceneWiring.Get<Component>(Part("UIManager"), "m_knockedOutUI");
+            SceneWiring.Get<TMPro.TextMeshProUGUI>(l_knockedOut, "m_allSolbeviosWereDefeatedText").text = I2.Loc.LocalizationManager.GetTranslation("KnockedOut/AllDefeated");
+            SceneWiring.Get<TMPro.TextMeshProUGUI>(l_knockedOut, "m_clickToContinueText").text = I2.Loc.LocalizationManager.GetTranslation("KnockedOut/ClickToContinue");
         }
 
         /// <summary>
@@ -272,6 +285,14 @@ namespace Solbevio.Example.Scenes
             Component l_tasks = Part("CardTaskManager");
             SceneWiring.Set(l_tasks, "m_cardTaskPrefab", Prefabs.Get<Solbevio.Cards.CardTask>("PRF_CardTask"));
             SceneWiring.Set(l_tasks, "m_captureTaskPrefab", Prefabs.Get<Solbevio.Cards.CaptureTask>("PRF_CaptureTask"));
+        }
+
+        // The assistant brings one tip a day from its pool.
+        private static void InfoCards()
+        {
+            Component l_infoCards = Part("InfoCardsManager");
+            GameData.Ref(l_infoCards, "m_assistantCardsPools", "CAT_AssistantInfo");
+            SceneWiring.Set(l_infoCards, "m_assistantInterval", 1);
         }
 
         // The intro's layout on the hub board, and the camera's.
@@ -467,7 +488,7 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(l_exploration, "m_exploreApCost", 1);
 
             Component l_tutorial = GameScene.Part("TutorialManager");
-            Ref(l_tutorial, "m_introSteps", "TUT_Intro_Welcome");
+            Ref(l_tutorial, "m_introSteps", "TUT_Intro_Welcome", "TUT_Intro_TrainerChoice", "TUT_Intro_OpenPack", "TUT_Intro_SolbevioChoice");
             Ref(l_tutorial, "m_trainerChoiceStep", "TUT_Intro_TrainerChoice");
             Ref(l_tutorial, "m_solbevioChoiceStep", "TUT_Intro_SolbevioChoice");
             Ref(l_tutorial, "m_sellStoreConfig", "STR_Sell");
@@ -511,6 +532,7 @@ namespace Solbevio.Example.Scenes
         {
             ExplorationTexts(p_root);
             ThunderWarning();
+            SootLevels();
             Component l_stackpedia = GameScene.Find(p_root, "Stackpedia");
             if (l_stackpedia != null)
             {
@@ -563,6 +585,7 @@ namespace Solbevio.Example.Scenes
                     l_slots[i].localPosition = new Vector3((i - 2.5f) * 300f, 0f, 0f);
                 }
                 SceneWiring.Set(l_stores, "slotPositions", l_slots);
+                StoreArrows(l_stores);
             }
             Component l_explore = GameScene.Find(p_root, "ExploreUI");
             if (l_explore != null)
@@ -748,6 +771,16 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
+        /// The carousel's arrows step through the stores (they are on only with more than three beside the sell store).
+        /// </summary>
+        private static void StoreArrows(Component p_stores)
+        {
+            Solbevio.UI.StoresUI l_stores = (Solbevio.UI.StoresUI)p_stores;
+            SceneWiring.Get<UnityEngine.UI.Button>(p_stores, "btnNext").onClick.AddListener(l_stores.Next);
+            SceneWiring.Get<UnityEngine.UI.Button>(p_stores, "btnPrevious").onClick.AddListener(l_stores.Previous);
+        }
+
+        /// <summary>
         /// The explore panel's parts sit in its PRT_ALL, which shows and hides them all; the AP group (the action's
         /// AP cost and the current AP) is shown only while an exploration is being prepared.
         /// </summary>
@@ -772,6 +805,13 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
+        /// What a backpack slot (not a Solbevio one) takes: resources, items and food (a card's every tag must be
+        /// among these), capture devices and equipment.
+        /// </summary>
+        private const Solbevio.SO.CardTag CARRIED_TAGS = Solbevio.SO.CardTag.Resource | Solbevio.SO.CardTag.Item | Solbevio.SO.CardTag.Food
+            | Solbevio.SO.CardTag.Berry | Solbevio.SO.CardTag.Consumable | Solbevio.SO.CardTag.CaptureDevice | Solbevio.SO.CardTag.Equipment;
+
+        /// <summary>
         /// The backpack's slots, in its slot list (the list that its scroller scrolls): the Solbevio-only ones, then
         /// the others, as many of each as a new game starts with.
         /// </summary>
@@ -793,8 +833,7 @@ namespace Solbevio.Example.Scenes
                 SceneWiring.Set(l_slot, "m_isBackpackSlot", true);
                 SceneWiring.Set(l_slot, "m_solbevioOnly", i < l_solbevioSlots);
                 // A Solbevio slot takes the team's Solbevios, the others what the player carries.
-                SceneWiring.Set(l_slot, "m_tagsAllowed", i < l_solbevioSlots ? Solbevio.SO.CardTag.Solbevio
-                    : Solbevio.SO.CardTag.Resource | Solbevio.SO.CardTag.Item | Solbevio.SO.CardTag.CaptureDevice);
+                SceneWiring.Set(l_slot, "m_tagsAllowed", i < l_solbevioSlots ? Solbevio.SO.CardTag.Solbevio : CARRIED_TAGS);
                 l_slots.Add(l_slot);
             }
             SceneWiring.Set(p_explore, "m_cardSlots", l_slots);
@@ -823,6 +862,27 @@ namespace Solbevio.Example.Scenes
             SlotScroller(SceneWiring.Get<Component>(p_stackPc, "m_scroller"), l_view, l_list);
         }
 
+        /// <summary>
+        /// A slot's card (its art, name, Solbevio data) is drawn inside its card group, which the slot hides when it is
+        /// empty; the count text inside the count's object. An empty slot starts with its card group hidden.
+        /// </summary>
+        private static void SlotCardGroup(Solbevio.UI.CardSlot p_slot)
+        {
+            Transform Part(string p_field) => SceneWiring.Get(p_slot, p_field) is GameObject l_go ? l_go.transform : SceneWiring.Get<Component>(p_slot, p_field)?.transform;
+            Transform l_group = Part("m_cardGroup");
+            foreach (string l_field in new[] { "m_cardBorder", "m_cardFoilBorder", "m_cardBackground1", "m_cardBackground2", "m_cardBorderEffect",
+                "m_cardMainArt", "m_cardNameContainer", "m_cardNameContainerShadow", "m_cardAddOnMainArt", "m_cardNameTMP", "m_solbevioData" })
+            {
+                Part(l_field)?.SetParent(l_group, false);
+            }
+            foreach (string l_field in new[] { "m_level", "m_levelText", "m_lifeAmountText", "m_attackAmountText", "m_elementIcon" })
+            {
+                Part(l_field)?.SetParent(Part("m_solbevioData"), false);
+            }
+            Part("m_stackCountTMP").SetParent(Part("m_stackCountGO"), false);
+            l_group.gameObject.SetActive(false);
+        }
+
         private static Solbevio.UI.CardSlot Slot(Transform p_list, string p_name)
         {
             GameObject l_go = SceneWiring.Child(p_name, p_list);
@@ -831,6 +891,7 @@ namespace Solbevio.Example.Scenes
             // An empty slot's overlays (a knocked-out card's, a new card's marker) are hidden until a card needs them.
             SceneWiring.Get<GameObject>(l_slot, "m_unconsciousGraphicsGO").SetActive(false);
             SceneWiring.Get<GameObject>(l_slot, "m_newIndicator").SetActive(false);
+            SlotCardGroup(l_slot);
             // A Solbevio's element icon, one per element: the game's element icons.
             SceneWiring.Set(l_slot, "m_elementIconList", new List<Solbevio.SO.ElementIcon>(Assets.Get<Solbevio.SO.IconMatcherConfig>("CFG_IconMatcher").elementIcons));
             return l_slot;
@@ -1060,6 +1121,39 @@ namespace Solbevio.Example.Scenes
                 Text(l_hint, "m_solbeviosLocalizedString", "Exploration/Map/Solbevios");
             }
             Text(GameScene.Find(p_root, "MapUI"), "m_newEventLocalizedString", "Exploration/Map/NewEvent");
+        }
+
+        /// <summary>
+        /// Soot's levels as the scene holds them: once soot is unlocked (its tutorial step), corruption starts at once and
+        /// a route is corrupted, whose wild Solbevios come out corrupted; the level rises after two days.
+        /// </summary>
+        private static void SootLevels()
+        {
+            Component l_soot = GameScene.Part("SootManager");
+            Solbevio.Cards.SootManager.CorruptionLevelConfig l_level = new Solbevio.Cards.SootManager.CorruptionLevelConfig
+            {
+                DaysToUpgrade = 2,
+                CardsTagToCorrupt = Solbevio.SO.CardTag.Solbevio,
+                CardsCorruptionChance = 1f,
+                CardsTagToDestroy = new List<Solbevio.Cards.SootManager.CardsToDestroy>(),
+                CardsToDestroyException = new List<Solbevio.SO.CardDataConfig>(),
+            };
+            Solbevio.Cards.SootManager.CorruptionLevelConfig l_higher = l_level;
+            l_higher.CardsCorruptedGuaranteed = 1;
+            SceneWiring.Set(l_soot, "m_badgesToStartCorruption", 0);
+            SceneWiring.Set(l_soot, "m_normalRoutesCorruptionLevel", l_level);
+            SceneWiring.Set(l_soot, "m_corruptionLevels", new List<Solbevio.Cards.SootManager.CorruptionLevelConfig> { l_level, l_higher });
+            SceneWiring.Set(l_soot, "m_corruptionRoutesLevels", new List<Solbevio.Cards.SootManager.CorruptedRoutesConfig>
+            {
+                new Solbevio.Cards.SootManager.CorruptedRoutesConfig
+                {
+                    BadgeCount = 0,
+                    RouteCountToCorrupt = 1,
+                    DayIntervalToCorrupt = 1,
+                    PossibleRoutesToCorrupt = new List<Solbevio.SO.RouteDataConfig> { Get<Solbevio.SO.RouteDataConfig>("RTE_Route1") },
+                    PossibleSootRifts = new List<Solbevio.SO.CardDataConfig>(),
+                },
+            });
         }
 
         /// <summary>
