@@ -61,6 +61,5 @@ namespace Solbevio.SO
         Hospital = 1L << 49,
         EggRecipeIngredient = 1L << 50,
         AutomaticTerrainIncrease = 1L << 51,
-        TaskCard = 1L << 52,
     }
 }

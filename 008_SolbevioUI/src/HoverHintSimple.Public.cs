@@ -195,7 +195,7 @@ namespace Solbevio.UI
             // counts as an override.
             m_simpleCardTitleTMP.text = p_title == "" ? p_cardDataConfig.NewCardName : p_title;
             l_tempDescription = p_description == "" ? p_cardDataConfig.NewDescription : p_description;
-            m_statsParentObject.SetActive(p_cardDataConfig.ShowUsesOnHint || p_cardDataConfig.Tag.HasFlag(CardTag.TaskCard));
+            m_statsParentObject.SetActive(p_cardDataConfig.ShowUsesOnHint || p_cardDataConfig.Tag.HasFlag(CardTag.Trainer));
             if (m_simpleHeatPanel != null)
             {
                 m_simpleHeatPanel.SetActive(false);
@@ -299,9 +299,9 @@ namespace Solbevio.UI
                 }
             }
 
-            // The panel is shown only for task cards that have a speed reference; the update loop
+            // The panel is shown only for trainer cards that have a speed reference; the update loop
             // then keeps this text current.
-            if (p_cardDataConfig.Tag.HasFlag(CardTag.TaskCard) && p_trainerTaskSpeed != null)
+            if (p_cardDataConfig.Tag.HasFlag(CardTag.Trainer) && p_trainerTaskSpeed != null)
             {
                 m_showTaskSpeed = true;
                 m_simpleTaskSpeedText.text = m_currentTaskSpeed.value.ToString();

@@ -103,6 +103,8 @@ namespace Solbevio.Tests
             Assert.True(l_scarf.gameObject.activeSelf);
             Assert.Empty(l_creature.EquipmentBehavior.CurrentEquipments);
             Assert.Equal(l_attack, l_creature.Fighter.GetFighterData().attributes.attack);
+            Run("key <Mouse>/rightButton", "wait 2");
+            Assert.False(UIManager.Instance.InspectCardUI.IsActive);
         }
 
         [Fact]
@@ -134,6 +136,22 @@ namespace Solbevio.Tests
             string l_hint = Run("click SkillSlot1", "wait 1", "show");
             Assert.Contains("HoverHint/SimpleHint/SimpleCardTitleTMP: Bubble\n", l_hint);
             Assert.Contains("HoverHint/StatusEffectHint/DescriptionTMP: Weakened: deals less damage.\n", l_hint);
+            Run("key <Mouse>/rightButton", "wait 2");
+            Assert.False(UIManager.Instance.InspectCardUI.IsActive);
+        }
+
+        [Fact]
+        public void TheRecipeBookHintOfALearnedRecipeListsItsCards()
+        {
+            StartGame(true);
+            Drag(NewCard("CRD_Berry", 0f, -3f), OnBoard("CRD_Trainer_2")[0]);
+            Run("wait 5");
+            RecipeEntry l_entry = System.Array.Find(UIManager.Instance.RecipesUI.GetComponentsInChildren<RecipeEntry>(false), p_e => p_e.RecipeConfig?.name == "RCP_EatBerry");
+
+            // The pointer off the board's cards (their hints), then over the entry.
+            string l_hint = Run("move 0 -1", "wait 1", "click " + SceneWiring.PathOf(l_entry.transform), "wait 1", "show");
+            Assert.Contains("HoverHint/RecipeHint/CardTitleTmp: Coin\n", l_hint);
+            Assert.Contains("HoverHint/RecipeHint/CardEntriesParent/CardEntry/NameTMP: 1x Berry\n", l_hint);
         }
 
         [Fact]
