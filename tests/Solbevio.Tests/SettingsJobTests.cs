@@ -172,6 +172,26 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void MissionRewardsShakeTheCamera()
+        {
+            StartGame(true);
+            ShortDays();
+            Run("wait 2.5");
+            Cards.Card l_mission = Assert.Single(OnBoard("CRD_Mission"));
+            SetField(GameTime.Instance, "m_secondsInDay", 600f);
+
+            Drag(NewCard("CRD_HpSkewer", 3f, 0f), l_mission);
+            System.Reflection.FieldInfo l_shake = typeof(CameraBehaviour).GetField("m_shakeCoroutine", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            bool l_shaken = false;
+            for (int i = 0; i < 600 && !l_shaken; i++)
+            {
+                EngineLoop.Frames(1);
+                l_shaken = l_shake.GetValue(CameraBehaviour.Instance) != null;
+            }
+            Assert.True(l_shaken);
+        }
+
+        [Fact]
         public void MenuPlaysTitleMusicAndClicksAndTheGameItsHubMusic()
         {
             TextWriter l_stderr = Console.Error;
