@@ -92,6 +92,7 @@ namespace Solbevio.Example.Scenes
 
             SetPrefabs();
             SetDesign(l_initializer);
+            InfoCards();
             GameData.SetScene(l_initializer);
             DebugPanel.Build(l_canvas.transform);
             GameProgress.Set();
@@ -124,6 +125,8 @@ namespace Solbevio.Example.Scenes
                 }
             }
             GameData.PauseMenu();
+            KnockedOutTexts();
+            MenuScene.ButtonColumn(SceneWiring.Get<Component>(GameScene.Part("UIManager"), "m_pauseUI").transform);
             GameData.ShownBySequence(l_root);
             FadeParts();
             Walls(l_hub);
@@ -134,6 +137,16 @@ namespace Solbevio.Example.Scenes
             GameData.Materials(l_root);
 
             l_root.SetActive(true);
+        }
+
+        /// <summary>
+        /// The knock-out screen's two texts, as the scene's texts hold them (set from their terms).
+        /// </summary>
+        private static void KnockedOutTexts()
+        {
+            Component l_knockedOut = SceneWiring.Get<Component>(Part("UIManager"), "m_knockedOutUI");
+            SceneWiring.Get<TMPro.TextMeshProUGUI>(l_knockedOut, "m_allSolbeviosWereDefeatedText").text = I2.Loc.LocalizationManager.GetTranslation("KnockedOut/AllDefeated");
+            SceneWiring.Get<TMPro.TextMeshProUGUI>(l_knockedOut, "m_clickToContinueText").text = I2.Loc.LocalizationManager.GetTranslation("KnockedOut/ClickToContinue");
         }
 
         /// <summary>
@@ -272,6 +285,14 @@ namespace Solbevio.Example.Scenes
             Component l_tasks = Part("CardTaskManager");
             SceneWiring.Set(l_tasks, "m_cardTaskPrefab", Prefabs.Get<Solbevio.Cards.CardTask>("PRF_CardTask"));
             SceneWiring.Set(l_tasks, "m_captureTaskPrefab", Prefabs.Get<Solbevio.Cards.CaptureTask>("PRF_CaptureTask"));
+        }
+
+        // The assistant brings one tip a day from its pool.
+        private static void InfoCards()
+        {
+            Component l_infoCards = Part("InfoCardsManager");
+            GameData.Ref(l_infoCards, "m_assistantCardsPools", "CAT_AssistantInfo");
+            SceneWiring.Set(l_infoCards, "m_assistantInterval", 1);
         }
 
         // The intro's layout on the hub board, and the camera's.
@@ -467,7 +488,7 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(l_exploration, "m_exploreApCost", 1);
 
             Component l_tutorial = GameScene.Part("TutorialManager");
-            Ref(l_tutorial, "m_introSteps", "TUT_Intro_Welcome");
+            Ref(l_tutorial, "m_introSteps", "TUT_Intro_Welcome", "TUT_Intro_TrainerChoice", "TUT_Intro_OpenPack", "TUT_Intro_SolbevioChoice");
             Ref(l_tutorial, "m_trainerChoiceStep", "TUT_Intro_TrainerChoice");
             Ref(l_tutorial, "m_solbevioChoiceStep", "TUT_Intro_SolbevioChoice");
             Ref(l_tutorial, "m_sellStoreConfig", "STR_Sell");
@@ -511,6 +532,7 @@ namespace Solbevio.Example.Scenes
         {
             ExplorationTexts(p_root);
             ThunderWarning();
+            SootLevels();
             Component l_stackpedia = GameScene.Find(p_root, "Stackpedia");
             if (l_stackpedia != null)
             {
@@ -563,6 +585,7 @@ namespace Solbevio.Example.Scenes
                     l_slots[i].localPosition = new Vector3((i - 2.5f) * 300f, 0f, 0f);
                 }
                 SceneWiring.Set(l_stores, "slotPositions", l_slots);
+                StoreArrows(l_stores);
             }
             Component l_explore = GameScene.Find(p_root, "ExploreUI");
             if (l_explore != null)
@@ -588,6 +611,7 @@ namespace Solbevio.Example.Scenes
             }
             InspectView(p_root);
             RecipeHintEntries(p_root);
+            StatusTags(p_root);
             // The evolution screen points its card shake's one step at the evolving card.
             Component l_evolution = GameScene.Find(p_root, "EvolutionUI");
             if (l_evolution != null)
@@ -646,6 +670,28 @@ namespace Solbevio.Example.Scenes
                 Ref(l_inspect, l_field, "RCT_None");
             }
             SceneWiring.Set(l_inspect, "m_showEquipmentAndAbilitiesTagList", new List<Solbevio.SO.CardTag> { Solbevio.SO.CardTag.Solbevio, Solbevio.SO.CardTag.WildSolbevio });
+            InspectTexts(l_inspect);
+        }
+
+        /// <summary>
+        /// The inspect view's texts: its buttons' labels, and the forget prompt's (which show with the prompt).
+        /// </summary>
+        private static void InspectTexts(Component p_inspect)
+        {
+            // Each button's label is inside it.
+            SceneWiring.Get<Component>(p_inspect, "m_closeButtonText").transform.SetParent(SceneWiring.Get<Component>(p_inspect, "m_closeInspectButton").transform, false);
+            SceneWiring.Get<Component>(p_inspect, "m_stackpediaButtonText").transform.SetParent(SceneWiring.Get<Component>(p_inspect, "m_openStackpediaButton").transform, false);
+            Text(p_inspect, "m_closeButtonLocalizedText", "Inspect/Close");
+            Text(p_inspect, "m_stackpediaButtonLocalizedText", "Inspect/Stackpedia");
+            Text(p_inspect, "m_unlockSkillText", "Inspect/UnlockSkill");
+            Text(p_inspect, "m_unlockAbilityText", "Inspect/UnlockAbility");
+            Text(p_inspect, "m_replaceSkill", "Inspect/ReplaceSkill");
+            Text(p_inspect, "m_replaceAbility", "Inspect/ReplaceAbility");
+            Transform l_prompt = SceneWiring.Get<GameObject>(p_inspect, "m_forgetAbilityUI").transform;
+            SceneWiring.Get<Component>(p_inspect, "m_newAbilityText").transform.SetParent(l_prompt, false);
+            Component l_forget = SceneWiring.Get<Component>(p_inspect, "m_forgetAbilityLocalize");
+            l_forget.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+            l_forget.transform.SetParent(l_prompt, false);
         }
 
         private static Solbevio.UI.RecipeEntry InspectRecipeEntry(Transform p_parent, string p_name)
@@ -663,6 +709,43 @@ namespace Solbevio.Example.Scenes
             SceneWiring.AutoWire(p_go);
             Object.DestroyImmediate(SceneWiring.Get<Component>(p_entry, "m_scroller").gameObject);
             SceneWiring.Set(p_entry, "m_scroller", null);
+        }
+
+        /// <summary>
+        /// The scene's text system (its status-effect texts) and the texts that show status-effect keywords: the hints'
+        /// descriptions and the keyword hint's title.
+        /// </summary>
+        private static void StatusTags(GameObject p_root)
+        {
+            GameObject l_go = SceneWiring.Child("TextSystemBootstrapper", p_root.transform, false);
+            l_go.transform.SetSiblingIndex(0);
+            Ref(l_go.AddComponent<Solbevio.UI.TextSystemBootstrapper>(), "_statusConfig", "CFG_StatusEffectTexts");
+            List<TMPro.TMP_Text> l_texts = new List<TMPro.TMP_Text>();
+            foreach (Solbevio.UI.HoverHintSimple l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintSimple>(true))
+            {
+                l_texts.Add(SceneWiring.Get<TMPro.TMP_Text>(l_hint, "m_simpleCardDescriptionTMP"));
+            }
+            foreach (Solbevio.UI.StatusEffectHint l_hint in p_root.GetComponentsInChildren<Solbevio.UI.StatusEffectHint>(true))
+            {
+                // A hint deeper than AutoWire went gets its parts here.
+                if (SceneWiring.Get<Component>(l_hint, "m_enableDisableAnimations") == null)
+                {
+                    SceneWiring.AutoWire(l_hint.gameObject);
+                }
+                l_texts.Add(SceneWiring.Get<TMPro.TMP_Text>(l_hint, "m_titleTMP"));
+                // The keyword hint fades in and out in its enable/disable sequence (hidden at the start).
+                Solbevio.UI.UIAnimationBehaviour l_fade = SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(l_hint, "m_enableDisableAnimations");
+                l_fade.entryUiAnimationsList.Add(MenuScene.Fade(l_hint.gameObject, 0f, 1f));
+                l_fade.leaveUiAnimationsList.Add(MenuScene.Fade(l_hint.gameObject, 1f, 0f));
+                (l_hint.GetComponent<CanvasGroup>() ?? l_hint.gameObject.AddComponent<CanvasGroup>()).alpha = 0f;
+            }
+            foreach (TMPro.TMP_Text l_text in l_texts)
+            {
+                if (l_text != null && l_text.GetComponent<Solbevio.UI.EnableStatusTags>() == null)
+                {
+                    l_text.gameObject.AddComponent<Solbevio.UI.EnableStatusTags>();
+                }
+            }
         }
 
         /// <summary>
@@ -685,6 +768,16 @@ namespace Solbevio.Example.Scenes
                     SceneWiring.AutoWire(l_go);
                 }
             }
+        }
+
+        /// <summary>
+        /// The carousel's arrows step through the stores (they are on only with more than three beside the sell store).
+        /// </summary>
+        private static void StoreArrows(Component p_stores)
+        {
+            Solbevio.UI.StoresUI l_stores = (Solbevio.UI.StoresUI)p_stores;
+            SceneWiring.Get<UnityEngine.UI.Button>(p_stores, "btnNext").onClick.AddListener(l_stores.Next);
+            SceneWiring.Get<UnityEngine.UI.Button>(p_stores, "btnPrevious").onClick.AddListener(l_stores.Previous);
         }
 
         /// <summary>
@@ -712,6 +805,13 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
+        /// What a backpack slot (not a Solbevio one) takes: resources, items and food (a card's every tag must be
+        /// among these), capture devices and equipment.
+        /// </summary>
+        private const Solbevio.SO.CardTag CARRIED_TAGS = Solbevio.SO.CardTag.Resource | Solbevio.SO.CardTag.Item | Solbevio.SO.CardTag.Food
+            | Solbevio.SO.CardTag.Berry | Solbevio.SO.CardTag.Consumable | Solbevio.SO.CardTag.CaptureDevice | Solbevio.SO.CardTag.Equipment;
+
+        /// <summary>
         /// The backpack's slots, in its slot list (the list that its scroller scrolls): the Solbevio-only ones, then
         /// the others, as many of each as a new game starts with.
         /// </summary>
@@ -733,8 +833,7 @@ namespace Solbevio.Example.Scenes
                 SceneWiring.Set(l_slot, "m_isBackpackSlot", true);
                 SceneWiring.Set(l_slot, "m_solbevioOnly", i < l_solbevioSlots);
                 // A Solbevio slot takes the team's Solbevios, the others what the player carries.
-                SceneWiring.Set(l_slot, "m_tagsAllowed", i < l_solbevioSlots ? Solbevio.SO.CardTag.Solbevio
-                    : Solbevio.SO.CardTag.Resource | Solbevio.SO.CardTag.Item | Solbevio.SO.CardTag.CaptureDevice);
+                SceneWiring.Set(l_slot, "m_tagsAllowed", i < l_solbevioSlots ? Solbevio.SO.CardTag.Solbevio : CARRIED_TAGS);
                 l_slots.Add(l_slot);
             }
             SceneWiring.Set(p_explore, "m_cardSlots", l_slots);
@@ -763,6 +862,27 @@ namespace Solbevio.Example.Scenes
             SlotScroller(SceneWiring.Get<Component>(p_stackPc, "m_scroller"), l_view, l_list);
         }
 
+        /// <summary>
+        /// A slot's card (its art, name, Solbevio data) is drawn inside its card group, which the slot hides when it is
+        /// empty; the count text inside the count's object. An empty slot starts with its card group hidden.
+        /// </summary>
+        private static void SlotCardGroup(Solbevio.UI.CardSlot p_slot)
+        {
+            Transform Part(string p_field) => SceneWiring.Get(p_slot, p_field) is GameObject l_go ? l_go.transform : SceneWiring.Get<Component>(p_slot, p_field)?.transform;
+            Transform l_group = Part("m_cardGroup");
+            foreach (string l_field in new[] { "m_cardBorder", "m_cardFoilBorder", "m_cardBackground1", "m_cardBackground2", "m_cardBorderEffect",
+                "m_cardMainArt", "m_cardNameContainer", "m_cardNameContainerShadow", "m_cardAddOnMainArt", "m_cardNameTMP", "m_solbevioData" })
+            {
+                Part(l_field)?.SetParent(l_group, false);
+            }
+            foreach (string l_field in new[] { "m_level", "m_levelText", "m_lifeAmountText", "m_attackAmountText", "m_elementIcon" })
+            {
+                Part(l_field)?.SetParent(Part("m_solbevioData"), false);
+            }
+            Part("m_stackCountTMP").SetParent(Part("m_stackCountGO"), false);
+            l_group.gameObject.SetActive(false);
+        }
+
         private static Solbevio.UI.CardSlot Slot(Transform p_list, string p_name)
         {
             GameObject l_go = SceneWiring.Child(p_name, p_list);
@@ -771,6 +891,7 @@ namespace Solbevio.Example.Scenes
             // An empty slot's overlays (a knocked-out card's, a new card's marker) are hidden until a card needs them.
             SceneWiring.Get<GameObject>(l_slot, "m_unconsciousGraphicsGO").SetActive(false);
             SceneWiring.Get<GameObject>(l_slot, "m_newIndicator").SetActive(false);
+            SlotCardGroup(l_slot);
             // A Solbevio's element icon, one per element: the game's element icons.
             SceneWiring.Set(l_slot, "m_elementIconList", new List<Solbevio.SO.ElementIcon>(Assets.Get<Solbevio.SO.IconMatcherConfig>("CFG_IconMatcher").elementIcons));
             return l_slot;
@@ -1000,6 +1121,39 @@ namespace Solbevio.Example.Scenes
                 Text(l_hint, "m_solbeviosLocalizedString", "Exploration/Map/Solbevios");
             }
             Text(GameScene.Find(p_root, "MapUI"), "m_newEventLocalizedString", "Exploration/Map/NewEvent");
+        }
+
+        /// <summary>
+        /// Soot's levels as the scene holds them: once soot is unlocked (its tutorial step), corruption starts at once and
+        /// a route is corrupted, whose wild Solbevios come out corrupted; the level rises after two days.
+        /// </summary>
+        private static void SootLevels()
+        {
+            Component l_soot = GameScene.Part("SootManager");
+            Solbevio.Cards.SootManager.CorruptionLevelConfig l_level = new Solbevio.Cards.SootManager.CorruptionLevelConfig
+            {
+                DaysToUpgrade = 2,
+                CardsTagToCorrupt = Solbevio.SO.CardTag.Solbevio,
+                CardsCorruptionChance = 1f,
+                CardsTagToDestroy = new List<Solbevio.Cards.SootManager.CardsToDestroy>(),
+                CardsToDestroyException = new List<Solbevio.SO.CardDataConfig>(),
+            };
+            Solbevio.Cards.SootManager.CorruptionLevelConfig l_higher = l_level;
+            l_higher.CardsCorruptedGuaranteed = 1;
+            SceneWiring.Set(l_soot, "m_badgesToStartCorruption", 0);
+            SceneWiring.Set(l_soot, "m_normalRoutesCorruptionLevel", l_level);
+            SceneWiring.Set(l_soot, "m_corruptionLevels", new List<Solbevio.Cards.SootManager.CorruptionLevelConfig> { l_level, l_higher });
+            SceneWiring.Set(l_soot, "m_corruptionRoutesLevels", new List<Solbevio.Cards.SootManager.CorruptedRoutesConfig>
+            {
+                new Solbevio.Cards.SootManager.CorruptedRoutesConfig
+                {
+                    BadgeCount = 0,
+                    RouteCountToCorrupt = 1,
+                    DayIntervalToCorrupt = 1,
+                    PossibleRoutesToCorrupt = new List<Solbevio.SO.RouteDataConfig> { Get<Solbevio.SO.RouteDataConfig>("RTE_Route1") },
+                    PossibleSootRifts = new List<Solbevio.SO.CardDataConfig>(),
+                },
+            });
         }
 
         /// <summary>
