@@ -86,6 +86,9 @@ namespace Solbevio.Tests
                 Run("key <Keyboard>/k", "wait 0.5");
                 Assert.False(InputManager.InGamepadMode);
                 Assert.True(Cursor.visible);
+                // The book's Back closes it, so later tests start with it shut.
+                Run("click StackpediaPage/CloseButton", "wait 2");
+                Assert.False(Stackpedia.Open);
             }
             finally
             {
