@@ -124,6 +124,7 @@ namespace Solbevio.Example.Scenes
                 }
             }
             GameData.PauseMenu();
+            GameData.HighlightRects();
             MenuScene.ButtonColumn(SceneWiring.Get<Component>(GameScene.Part("UIManager"), "m_pauseUI").transform);
             GameData.ShownBySequence(l_root);
             FadeParts();
@@ -468,7 +469,7 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(l_exploration, "m_exploreApCost", 1);
 
             Component l_tutorial = GameScene.Part("TutorialManager");
-            Ref(l_tutorial, "m_introSteps", "TUT_Intro_Welcome", "TUT_Intro_TrainerChoice", "TUT_Intro_OpenPack", "TUT_Intro_SolbevioChoice");
+            Ref(l_tutorial, "m_introSteps", "TUT_Intro_Welcome", "TUT_Intro_TrainerChoice", "TUT_Intro_OpenPack", "TUT_Intro_Task", "TUT_Intro_Recipe", "TUT_Intro_SolbevioChoice");
             Ref(l_tutorial, "m_trainerChoiceStep", "TUT_Intro_TrainerChoice");
             Ref(l_tutorial, "m_solbevioChoiceStep", "TUT_Intro_SolbevioChoice");
             Ref(l_tutorial, "m_sellStoreConfig", "STR_Sell");
@@ -967,6 +968,32 @@ namespace Solbevio.Example.Scenes
             Solbevio.UI.InspectCardUI l_inspect = p_root.GetComponentInChildren<Solbevio.UI.InspectCardUI>(true);
             l_inspect.EnableDisableAnimations.OnEntryAnimationsFinished ??= new UnityEngine.Events.UnityEvent<bool>();
             l_inspect.EnableDisableAnimations.OnEntryAnimationsFinished.AddListener(p_finished => l_inspect.EnableProperLayout());
+        }
+
+        /// <summary>
+        /// The parts of the screen that a tutorial dialog's highlight frames (the scene's list on the UIManager; the
+        /// stores add theirs when they open).
+        /// </summary>
+        public static void HighlightRects()
+        {
+            Component l_ui = GameScene.Part("UIManager");
+            Component l_time = SceneWiring.Get<Component>(l_ui, "m_timeUI");
+            Component l_explore = SceneWiring.Get<Component>(l_ui, "m_exploreUI");
+            List<Solbevio.UI.HighlightRectReference> l_rects = new List<Solbevio.UI.HighlightRectReference>();
+            void Add(Solbevio.SO.HighlightType p_type, Component p_part)
+            {
+                if (p_part != null && p_part.transform is RectTransform l_rect)
+                {
+                    l_rects.Add(new Solbevio.UI.HighlightRectReference(p_type, l_rect));
+                }
+            }
+            Add(Solbevio.SO.HighlightType.RECIPE_BOOK, SceneWiring.Get<Component>(l_ui, "m_recipesUI"));
+            Add(Solbevio.SO.HighlightType.CLOCK, l_time);
+            Add(Solbevio.SO.HighlightType.DAY, SceneWiring.Get<Component>(l_time, "m_currentDayTMP"));
+            Add(Solbevio.SO.HighlightType.COMPASS, SceneWiring.Get<Component>(l_explore, "m_exploreButton"));
+            Add(Solbevio.SO.HighlightType.BACKPACK, SceneWiring.Get<Component>(l_explore, "m_backpackButton"));
+            Add(Solbevio.SO.HighlightType.RETURN_TO_HUB, SceneWiring.Get<Component>(l_explore, "m_returnToHubBtn"));
+            SceneWiring.Set(l_ui, "m_highlightRectReferences", l_rects);
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using Solbevio.Cards;
 using Solbevio.Example;
 using Solbevio.Example.Host;
 using Solbevio.InputSystem;
+using Solbevio.SO;
 using Solbevio.UI;
 using Solbevio.Utilities;
 using UnityEngine;
@@ -40,6 +41,39 @@ namespace Solbevio.Tests
             Run("drag 0 1.5 0 -2.5", "wait 3");
             Assert.Contains("DialogTMP: Here is a pack.", Run("show"));
             Assert.DoesNotContain("Professor", l_trainer.CardBehavior.Description);
+        }
+
+        [Fact]
+        public void AfterTheIntroTheFirstPackAndTheSecondDayEachShowATutorialDialogWithItsHighlight()
+        {
+            StartGame(true);
+            TextWriter l_stderr = System.Console.Error;
+            StringWriter l_log = new StringWriter();
+            System.Console.SetError(l_log);
+            try
+            {
+                // The starting pack, opened card by card: its step explains crafting and the stores (highlighting them).
+                Pack l_pack = CardCreator.Instance.CreatePack(Assets.Get<PackDataConfig>("PCK_Initial"), new Vector3(3f, -2.5f, 0f));
+                EngineLoop.Frames(30);
+                for (int i = 0; i < 3 && l_pack != null; i++)
+                {
+                    Click(l_pack.transform.position);
+                    Run("wait 1");
+                }
+                Assert.Contains("DialogTMP: Coins, a berry and a stick: your first pack!", Run("wait 1", "show"));
+                Assert.Contains("DialogTMP: Stack cards to craft.", Run("click 0 3", "wait 1", "show"));
+                Assert.Contains("DialogTMP: Sell what you don't need", Run("click 0 3", "wait 1", "show"));
+                Run("click 0 3", "wait 1");
+                Assert.False(IsInDialog.IN_DIALOG);
+
+                // The second day's step points at the clock.
+                Assert.Contains("DialogTMP: A new day has begun.", Run("key <Keyboard>/f", "wait 60", "show"));
+                Assert.DoesNotContain("[Exception]", l_log.ToString());
+            }
+            finally
+            {
+                System.Console.SetError(l_stderr);
+            }
         }
 
         [Fact]
