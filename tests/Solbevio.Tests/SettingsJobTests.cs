@@ -108,6 +108,8 @@ namespace Solbevio.Tests
         {
             Assert.True(Program.Setup());
             Run("wait 1", "click NewGameButton", "wait 0.5", "click SaveSlot1/SlotButton", "wait 3", "key <Keyboard>/space", "wait 1");
+            // Past the welcome and the trainer choice dialogs (a click each line).
+            Run("click 0 3", "wait 0.5", "click 0 3", "wait 0.5", "click 0 3", "wait 0.5");
             Assert.True(Tutorial.IN_INTRO);
             float l_scale = GameTime.TimeScale;
             Run("key <Keyboard>/space", "key <Keyboard>/f");
