@@ -108,6 +108,8 @@ namespace Solbevio.Tests
         {
             Assert.True(Program.Setup());
             Run("wait 1", "click NewGameButton", "wait 0.5", "click SaveSlot1/SlotButton", "wait 3", "key <Keyboard>/space", "wait 1");
+            // Past the welcome and the trainer choice dialogs (a click each line).
+            Run("click 0 3", "wait 0.5", "click 0 3", "wait 0.5", "click 0 3", "wait 0.5");
             Assert.True(Tutorial.IN_INTRO);
             float l_scale = GameTime.TimeScale;
             Run("key <Keyboard>/space", "key <Keyboard>/f");
@@ -169,6 +171,26 @@ namespace Solbevio.Tests
                 Screen.SetResolution(1920, 1080, l_mode);
                 Run("frames 3");
             }
+        }
+
+        [Fact]
+        public void MissionRewardsShakeTheCamera()
+        {
+            StartGame(true);
+            ShortDays();
+            Run("wait 2.5");
+            Cards.Card l_mission = Assert.Single(OnBoard("CRD_Mission"));
+            SetField(GameTime.Instance, "m_secondsInDay", 600f);
+
+            Drag(NewCard("CRD_HpSkewer", 3f, 0f), l_mission);
+            System.Reflection.FieldInfo l_shake = typeof(CameraBehaviour).GetField("m_shakeCoroutine", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            bool l_shaken = false;
+            for (int i = 0; i < 600 && !l_shaken; i++)
+            {
+                EngineLoop.Frames(1);
+                l_shaken = l_shake.GetValue(CameraBehaviour.Instance) != null;
+            }
+            Assert.True(l_shaken);
         }
 
         [Fact]
