@@ -175,16 +175,25 @@ namespace Solbevio.Example.Host
             return p_card.name + " " + l_config + (string.IsNullOrEmpty(l_title) ? "" : " \"" + l_title + "\"") + Fighter(Read(p_card, "Fighter"));
         }
 
-        // " (hp <health>/<max> lv <level> xp <xp>[ fighting][ KO])" for a creature card, or "".
+        // " (hp <health>/<max> atk <attack> lv <level> xp <xp>[ fighting][ KO][ <status effect>...])" for a creature
+        // card, or "".
         private static string Fighter(object p_fighter)
         {
             if (!(p_fighter is Component l_fighter) || l_fighter == null)
             {
                 return "";
             }
-            return " (hp " + Read(l_fighter, "CurrentHealth") + "/" + Read(l_fighter, "CurrentMaxHealth") + " lv " + Read(l_fighter, "Level")
-                + " xp " + Read(l_fighter, "CurrentXp") + (Read(l_fighter, "IsFighting") is true ? " fighting" : "")
-                + (Read(l_fighter, "Unconscious") is true ? " KO" : "") + ")";
+            string l_effects = "";
+            if (Read(Read(l_fighter, "StatusEffectBehaviour"), "GetStatusEffects") is System.Collections.IEnumerable l_list)
+            {
+                foreach (object l_effect in l_list)
+                {
+                    l_effects += " " + Read(Read(l_effect, "Config"), "statusEffectType");
+                }
+            }
+            return " (hp " + Read(l_fighter, "CurrentHealth") + "/" + Read(l_fighter, "CurrentMaxHealth") + " atk " + Read(l_fighter, "AttackPower")
+                + " lv " + Read(l_fighter, "Level") + " xp " + Read(l_fighter, "CurrentXp") + (Read(l_fighter, "IsFighting") is true ? " fighting" : "")
+                + (Read(l_fighter, "Unconscious") is true ? " KO" : "") + l_effects + ")";
         }
 
         // A property or field by name; null when the object or the member is missing.

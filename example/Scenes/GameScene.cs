@@ -100,6 +100,7 @@ namespace Solbevio.Example.Scenes
             {
                 SceneWiring.AutoWire(l_buff.gameObject);
             }
+            AbilityCooldownRows(l_root);
             GameData.FillSettings(l_root);
             GameData.SetScreens(l_root);
             OneOfEachScreen(l_root);
@@ -132,6 +133,25 @@ namespace Solbevio.Example.Scenes
             GameData.Materials(l_root);
 
             l_root.SetActive(true);
+        }
+
+        /// <summary>
+        /// A creature hint's rows for its abilities in cooldown, one per active-ability slot, hidden until shown.
+        /// </summary>
+        private static void AbilityCooldownRows(GameObject p_root)
+        {
+            foreach (Solbevio.UI.HoverHintSolbevio l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintSolbevio>(true))
+            {
+                List<Solbevio.UI.HoverHintSolbevioAbility> l_rows = new List<Solbevio.UI.HoverHintSolbevioAbility>();
+                for (int i = 0; i < 2; i++)
+                {
+                    GameObject l_row = SceneWiring.Child("AbilityCooldown" + i, l_hint.transform, true);
+                    l_rows.Add(l_row.AddComponent<Solbevio.UI.HoverHintSolbevioAbility>());
+                    SceneWiring.AutoWire(l_row);
+                    l_row.SetActive(false);
+                }
+                SceneWiring.Set(l_hint, "m_abilitiesInfo", l_rows);
+            }
         }
 
         /// <summary>

@@ -168,8 +168,51 @@ namespace Solbevio.Example.Scenes
             if (p_battle)
             {
                 DefeatAnimations(l_root.GetComponentInChildren<Fighter>(true));
+                AbilityButtons(l_root, l_graphics, l_root.GetComponentInChildren<Fighter>(true));
             }
             return l_root;
+        }
+
+        /// <summary>
+        /// A creature's two active-ability buttons, under the card's art below the card; in combat they move under
+        /// the fighter. Each button is a round sprite that the pointer hovers and clicks, with its icon, its
+        /// cooldown fill and its "play" mark.
+        /// </summary>
+        private static void AbilityButtons(GameObject p_card, GameObject p_graphics, Fighter p_fighter)
+        {
+            GameObject l_parent = Child("ActiveAbilities", p_graphics);
+            ActiveAbilityGraphicsManager l_manager = l_parent.AddComponent<ActiveAbilityGraphicsManager>();
+            SceneWiring.Set(l_manager, "m_normalLayer", "Card");
+            SceneWiring.Set(l_manager, "m_abilityBehaviour", p_card.GetComponent<AbilityBehaviour>());
+            SceneWiring.Set(l_manager, "m_stackable", p_card.GetComponentInChildren<Stackable>(true));
+            SceneWiring.Set(l_manager, "m_cardParent", p_graphics.transform);
+            SceneWiring.Set(l_manager, "m_combatParent", p_fighter.transform);
+            SceneWiring.Set(l_manager, "m_appearCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            SceneWiring.Set(l_manager, "m_parentDefaultPosition", new Vector2(0f, -1.3f));
+            SceneWiring.Set(l_manager, "m_childEnabledDefaultPosition", Vector2.zero);
+            SceneWiring.Set(l_manager, "m_childInCombatPosition", Vector2.zero);
+            SceneWiring.Set(l_manager, "m_childHidePosition", new Vector2(0f, 0.5f));
+            for (int i = 1; i <= 2; i++)
+            {
+                GameObject l_go = Child("AbilityButton" + i, l_parent);
+                ActiveAbilityCardButton l_button = l_go.AddComponent<ActiveAbilityCardButton>();
+                l_button.slot = i == 1 ? AbilitySlot.ACTIVE_1 : AbilitySlot.ACTIVE_2;
+                SpriteRenderer l_round = Child("Button", l_go).AddComponent<SpriteRenderer>();
+                l_round.drawMode = SpriteDrawMode.Sliced;
+                l_round.size = new Vector2(0.6f, 0.6f);
+                SceneWiring.Set(l_button, "m_button", l_round);
+                SceneWiring.Set(l_button, "m_hoverTarget", l_round);
+                SpriteRenderer l_icon = Child("Icon", l_go).AddComponent<SpriteRenderer>();
+                SceneWiring.Set(l_button, "m_abilityIcon", l_icon);
+                SceneWiring.Set(l_button, "m_iconSprite", l_icon);
+                SceneWiring.Set(l_button, "m_fillSprite", Child("Fill", l_go).AddComponent<SpriteRenderer>());
+                SceneWiring.Set(l_button, "m_playIMG", Child("Play", l_go).AddComponent<SpriteRenderer>());
+                SceneWiring.Set(l_button, "m_activeColor", Color.white);
+                SceneWiring.Set(l_button, "m_disableColor", Color.gray);
+                SceneWiring.Set(l_manager, i == 1 ? "m_button1" : "m_button2", l_button);
+            }
+            SceneWiring.AutoWire(l_parent);
+            GameData.Materials(l_parent);
         }
 
         /// <summary>
