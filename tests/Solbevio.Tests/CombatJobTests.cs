@@ -1,0 +1,224 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using Solbevio.Boards;
+using Solbevio.Cards;
+using Solbevio.Combat;
+using Solbevio.Core;
+using Solbevio.GameMechanics;
+using Solbevio.Example.Host;
+using Solbevio.SO;
+using Solbevio.UI;
+using Solbevio.Utilities;
+using UnityEngine;
+using Xunit;
+
+namespace Solbevio.Tests
+{
+    /// <summary>
+    /// Fights on the Game scene that the host builds, as the player plays them: the capture kit and its vacuum, the
+    /// tent and the Stack PC; the auto-battle with elements, abilities and status effects; knock-out, wipe-out and
+    /// healing; XP, passives learnt at a level; gym battles and badges.
+    /// </summary>
+    public class CombatJobTests : GameSceneTest
+    {
+        [Fact]
+        public void CaptureKitsVacuumCapturesAKnockedOutWildSolbevioAndBringsTheTent()
+        {
+            StartGame();
+            Card l_partner = Partner("BCD_Emberling", 10);
+            Card l_wild = NewCard("BCD_Pebblit", 3f, 0f);
+            Card l_coin = NewCard("CRD_Coin", -5f, -4f);
+            EngineLoop.RunSeconds(1f);
+
+            // A coin on the Capture Kit store buys its pack; two clicks deal the vacuum (and the first bought pack's
+            // idea).
+            Run(Cmd("drag {0} {1} Capture Kit", l_coin.transform.position), "wait 2");
+            Pack l_pack = Assert.Single(UnityEngine.Object.FindObjectsOfType<Pack>());
+            Assert.Equal("PCK_Capture", l_pack.PackDataConfig.name);
+            Click(l_pack.transform.position);
+            EngineLoop.RunSeconds(1f);
+            Click(l_pack.transform.position);
+            EngineLoop.RunSeconds(1f);
+            Card l_vacuum = Assert.Single(OnBoard("CRD_Vacuum"));
+
+            // The partner knocks the wild one out; the vacuum dropped on it captures it, and the first capture puts
+            // the tent (the Stack PC's) on the board.
+            Drag(l_partner, l_wild);
+            WaitUntil(() => l_wild.Fighter.Unconscious, 20f);
+            EngineLoop.RunSeconds(1f);
+            Drag(l_vacuum, l_wild);
+            EngineLoop.RunSeconds(5f);
+            Assert.True(l_wild.Fighter.OwnedByPlayer);
+            Tent l_tent = CardCreator.Instance.Tent;
+            Assert.NotNull(l_tent);
+            // Clicks go through the capture's screens (the new card, then its Stackpedia page, closed by its button).
+            Run("click 0 3", "wait 3", "click 0 3", "wait 3", "click StackpediaPage/CloseButton", "wait 2");
+
+            // A click on the tent opens the Stack PC.
+            Click(l_tent.transform.position);
+            EngineLoop.RunSeconds(1f);
+            Assert.True(UIManager.Instance.StackPcUI.IsOpen);
+        }
+
+        [Fact]
+        public void AbilitiesAndStatusEffectsPlayInABattleAndTheWildLoserRunsOffWithItsDrops()
+        {
+            StartGame();
+            // A Water starter; an XP card on it levels it past level 2, where it learns its passive.
+            Card l_partner = Partner("BCD_Splashkin", 0);
+            List<Fighter> l_unlocked = new List<Fighter>();
+            CardsInBoardManager.Instance.OnUnlockAbility += l_unlocked.Add;
+            Card l_xp = NewCard("CRD_XpCard", 3f, -2f);
+            EngineLoop.RunSeconds(1f);
+            Drag(l_xp, l_partner);
+            EngineLoop.RunSeconds(2f);
+            WaitUntil(() => !IsReceivingXpOrEvolving.IS_RECEIVING_XP_OR_EVOLVING, 15f);
+            Assert.True(l_partner.Fighter.Level >= 2);
+            Assert.Equal(new[] { l_partner.Fighter }, l_unlocked);
+
+            List<StatusEffectConfig.StatusEffectType> l_onPartner = new List<StatusEffectConfig.StatusEffectType>();
+            l_partner.Fighter.OnAddStatusEffect += l_f => l_onPartner.AddRange(Types(l_f));
+            Card l_wild = NewCard("BCD_Pebblit", 3f, 1f);
+            EngineLoop.RunSeconds(1f);
+            int l_attack = l_wild.Fighter.AttackPower;
+            string l_log = Logged(() =>
+            {
+                // In the arena the player clicks the partner's ability button (Splash: the foe is soaked, its attack
+                // halved); the partner's passive guards it when it is hit.
+                Drag(l_partner, l_wild);
+                EngineLoop.RunSeconds(2f);
+                // The button sits below the card and follows it as it strikes, so the pointer goes to it where it is.
+                for (int i = 0; i < 5 && !Types(l_wild.Fighter).Contains(StatusEffectConfig.StatusEffectType.WEAKENED); i++)
+                {
+                    Vector3 l_button = l_partner.transform.position + new Vector3(0f, -1.3f, 0f);
+                    Run(Cmd("move {0} {1}", l_button), "frames 2", Cmd("click {0} {1}", l_button), "wait 0.3");
+                }
+                Assert.Contains(StatusEffectConfig.StatusEffectType.WEAKENED, Types(l_wild.Fighter));
+                Assert.Equal(l_attack / 2, l_wild.Fighter.AttackPower);
+                WaitUntil(() => l_wild.Fighter.Unconscious, 20f);
+            });
+            Assert.Contains("SFX/AbilityUse", l_log);
+            // Rock hits on Water are weak.
+            Assert.Contains("SFX/AttackRockWeak", l_log);
+            Assert.Contains(StatusEffectConfig.StatusEffectType.DEFENSE, l_onPartner);
+
+            // Knocked out, the wild one wakes after its time, runs off and drops an XP card and a berry.
+            EngineLoop.RunSeconds(l_wild.Fighter.Behavior.BattleCardDataConfig.UnconsciousTime + 3f);
+            Assert.Empty(OnBoard("BCD_Pebblit"));
+            Assert.Single(OnBoard("CRD_XpCard"));
+        }
+
+        [Fact]
+        public void AnHpSkewerRevivesAPartnerKnockedOutByAStrongerFoe()
+        {
+            StartGame();
+            Card l_partner = Partner("BCD_Splashkin", 0);
+            Card l_wild = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Zapling"), null, false, new Vector3(3f, 1f, 0f), 0f, 0f, 6, false);
+            EngineLoop.RunSeconds(1f);
+            string l_log = Logged(() =>
+            {
+                Drag(l_partner, l_wild);
+                WaitUntil(() => l_partner.Fighter.Unconscious, 20f);
+            });
+            // Thunder hits on Water are strong.
+            Assert.Contains("SFX/AttackThunderStrong", l_log);
+            EngineLoop.RunSeconds(2f);
+            Assert.False(l_partner.Fighter.IsFighting);
+            Assert.Equal(0, l_partner.Fighter.CurrentHealth);
+
+            // A skewer dropped on the knocked-out partner is eaten: it comes round with the skewer's health.
+            Card l_skewer = NewCard("CRD_HpSkewer", -3f, -4f);
+            EngineLoop.RunSeconds(1f);
+            Drag(l_skewer, l_partner);
+            EngineLoop.RunSeconds(4f);
+            Assert.Empty(OnBoard("CRD_HpSkewer"));
+            Assert.False(l_partner.Fighter.Unconscious);
+            Assert.Equal(10, l_partner.Fighter.CurrentHealth);
+        }
+
+        [Fact]
+        public void ThePlantGymLeadersTeamBeatenItsBadgeDropsAndRaisesTheLevelCap()
+        {
+            StartGame(true);
+            try
+            {
+                Card l_partner = Partner("BCD_Emberling", 10);
+                Assert.False(l_partner.Fighter.CanLevelUp(false));
+                Card l_gym = NewCard("CRD_Gym_Plant", 3f, 0f);
+                EngineLoop.RunSeconds(1f);
+
+                // The player's trainer on the gym: its leader sends out its team.
+                Drag(OnBoard("CRD_Trainer_2")[0], l_gym);
+                EngineLoop.RunSeconds(12f);
+                Card l_member = Assert.Single(OnBoard("BCD_Sproutle"));
+                Assert.True(l_member.Fighter.OwnedByTrainer);
+
+                // The partner beats the team: the gym's victory, and the leader leaves its badge.
+                Drag(l_partner, l_member);
+                WaitUntil(() => OnBoard("CRD_Badge_Plant").Count > 0, 30f);
+                Assert.True(BadgesManager.Instance.HasBadge(Assets.Get<CardDataConfig>("CRD_Badge_Plant")));
+                Assert.True(l_partner.Fighter.CanLevelUp(false));
+            }
+            finally
+            {
+                Assets.Get<LevelCapConfig>("CFG_LevelCap").BadgesCount = 0;
+            }
+        }
+
+        /// <summary>
+        /// The player's partner of that config and level, moved into its house (the team's one slot).
+        /// </summary>
+        private static Card Partner(string p_config, int p_level)
+        {
+            Card l_house = NewCard("CRD_House", -3f, -2f);
+            Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>(p_config), null, true, new Vector3(-3f, 1f, 0f), 0f, 0f, p_level, false);
+            EngineLoop.RunSeconds(1f);
+            Drag(l_partner, l_house);
+            EngineLoop.RunSeconds(1f);
+            Vector3 l_at = l_partner.transform.position;
+            Run(Cmd("drag {0} {1} -3 1", l_at), "wait 1");
+            Assert.True(l_partner.Fighter.OwnedByPlayer);
+            return l_partner;
+        }
+
+        private static List<StatusEffectConfig.StatusEffectType> Types(Fighter p_fighter)
+        {
+            return p_fighter.StatusEffectBehaviour.GetStatusEffects.ConvertAll(l_effect => l_effect.Config.statusEffectType);
+        }
+
+        private static void WaitUntil(Func<bool> p_done, float p_seconds)
+        {
+            for (float l_t = 0f; l_t < p_seconds && !p_done(); l_t += 0.5f)
+            {
+                EngineLoop.RunSeconds(0.5f);
+            }
+            Assert.True(p_done());
+        }
+
+        /// <summary>
+        /// What the game logs (the audio stand-in's played events among it) while the action runs.
+        /// </summary>
+        private static string Logged(Action p_action)
+        {
+            TextWriter l_stderr = Console.Error;
+            StringWriter l_log = new StringWriter();
+            Console.SetError(l_log);
+            try
+            {
+                p_action();
+            }
+            finally
+            {
+                Console.SetError(l_stderr);
+            }
+            return l_log.ToString();
+        }
+
+        private static string Cmd(string p_format, Vector3 p_at)
+        {
+            return string.Format(CultureInfo.InvariantCulture, p_format, p_at.x, p_at.y);
+        }
+    }
+}
