@@ -11,7 +11,7 @@ namespace Solbevio.Example.Host
     public static class Commands
     {
         private const string HELP = "commands: show | key <name> | press <path> | release <path> | move <x> <y> | move-screen <x> <y> | "
-            + "click <x> <y> | click <UI object name or path> | drag <x1> <y1> <x2> <y2> | drag <x> <y> <UI object name, path or text> | wait <seconds> | frames <n> | load <scene> | quit";
+            + "click <x> <y> | click <UI object name, path or text> | drag <x1> <y1> <x2> <y2> | drag <x> <y> <UI object name, path or text> | wait <seconds> | frames <n> | load <scene> | quit";
 
         private static Vector2 s_screen = new Vector2(Screen.width / 2f, Screen.height / 2f);
 
@@ -45,6 +45,7 @@ namespace Solbevio.Example.Host
             string l_rest = p_line.Substring(l_args[0].Length).Trim();
             try
             {
+                PlugInGamepad(l_rest);
                 switch (l_args[0].ToLowerInvariant())
                 {
                     case "show":
@@ -116,6 +117,15 @@ namespace Solbevio.Example.Host
             return true;
         }
 
+        // The player's gamepad is plugged in when a command first uses one of its controls (the game then switches to it).
+        private static void PlugInGamepad(string p_path)
+        {
+            if (p_path.StartsWith("<Gamepad>", StringComparison.Ordinal) && Gamepad.current == null)
+            {
+                UnityEngine.InputSystem.InputSystem.AddDevice<Gamepad>();
+            }
+        }
+
         /// <summary>
         /// A world position on the screen, through the main camera (the screen's middle when there is none).
         /// </summary>
@@ -154,7 +164,8 @@ namespace Solbevio.Example.Host
         private static void ClickUI(string p_target, TextWriter p_out)
         {
             GameObject l_target = SceneWiring.Find(p_target);
-            if (l_target == null || !l_target.activeInHierarchy)
+            l_target = l_target != null && ScreenPrinter.IsShown(l_target.transform) ? l_target : UIText(p_target) ?? l_target;
+            if (l_target == null || !ScreenPrinter.IsShown(l_target.transform))
             {
                 p_out.WriteLine("! no active object '" + p_target + "'");
                 return;
@@ -173,16 +184,44 @@ namespace Solbevio.Example.Host
             EngineLoop.Frames(2);
         }
 
+        // The shown UI text that reads so, the one drawn on top (last in the hierarchy) when several do, e.g. a row of
+        // a list whose copies share a name: the click goes to what holds it.
+        private static GameObject UIText(string p_text)
+        {
+            GameObject l_found = null;
+            foreach (GameObject l_root in SceneWiring.Roots())
+            {
+                l_found = UIText(l_root.transform, p_text) ?? l_found;
+            }
+            return l_found;
+        }
+
+        private static GameObject UIText(Transform p_transform, string p_text)
+        {
+            CanvasGroup l_group = p_transform.GetComponent<CanvasGroup>();
+            if (!p_transform.gameObject.activeInHierarchy || (l_group != null && l_group.alpha <= 0f))
+            {
+                return null;
+            }
+            TMPro.TextMeshProUGUI l_text = p_transform.GetComponent<TMPro.TextMeshProUGUI>();
+            GameObject l_found = l_text != null && l_text.enabled && l_text.text == p_text ? p_transform.gameObject : null;
+            for (int i = 0; i < p_transform.childCount; i++)
+            {
+                l_found = UIText(p_transform.GetChild(i), p_text) ?? l_found;
+            }
+            return l_found;
+        }
+
         // A card dragged onto a UI object (a store's page): the pointer is over that object when the button is let go.
         private static void DragOntoUI(float p_x, float p_y, string p_target, TextWriter p_out)
         {
             GameObject l_target = SceneWiring.Find(p_target);
-            if (l_target == null || !l_target.activeInHierarchy)
+            if (l_target == null || !ScreenPrinter.IsShown(l_target.transform))
             {
                 l_target = null;
                 foreach (TMPro.TMP_Text l_text in UnityEngine.Object.FindObjectsByType<TMPro.TMP_Text>(FindObjectsSortMode.InstanceID))
                 {
-                    if (l_text.text == p_target && l_text.gameObject.activeInHierarchy)
+                    if (l_text.text == p_target && ScreenPrinter.IsShown(l_text.transform))
                     {
                         l_target = l_text.gameObject;
                         break;

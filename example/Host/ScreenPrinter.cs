@@ -23,7 +23,20 @@ namespace Solbevio.Example.Host
                 PrintTexts(l_root.transform, p_out);
             }
             PrintBoards(p_out);
+            PrintCamera(p_out);
             p_out.WriteLine("---");
+        }
+
+        // Where the main camera looks and how far it is zoomed out (its orthographic size).
+        private static void PrintCamera(TextWriter p_out)
+        {
+            Camera l_cam = Camera.main;
+            if (l_cam != null)
+            {
+                Vector3 l_pos = l_cam.transform.position;
+                p_out.WriteLine("camera at (" + l_pos.x.ToString("0.##", CultureInfo.InvariantCulture) + ", " + l_pos.y.ToString("0.##", CultureInfo.InvariantCulture)
+                    + ") size " + l_cam.orthographicSize.ToString("0.##", CultureInfo.InvariantCulture));
+            }
         }
 
         // Enabled texts with some text, in hierarchy order, but none under an inactive object, a CanvasGroup faded
@@ -56,6 +69,27 @@ namespace Solbevio.Example.Host
             {
                 PrintTexts(p_transform.GetChild(i), p_out);
             }
+        }
+
+        /// <summary>
+        /// Whether the object is on screen: active, and neither it nor a parent is a faded-out CanvasGroup or a hidden
+        /// window (the pointer reaches only such objects).
+        /// </summary>
+        public static bool IsShown(Transform p_transform)
+        {
+            if (!p_transform.gameObject.activeInHierarchy)
+            {
+                return false;
+            }
+            for (Transform l_t = p_transform; l_t != null; l_t = l_t.parent)
+            {
+                CanvasGroup l_group = l_t.GetComponent<CanvasGroup>();
+                if ((l_group != null && l_group.alpha <= 0f) || IsHiddenWindow(l_t))
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         private static bool IsOnBoard(Transform p_transform)

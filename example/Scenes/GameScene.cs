@@ -20,7 +20,7 @@ namespace Solbevio.Example.Scenes
             "CardCreator", "CardsInBoardManager", "CardTaskManager", "DraggableManager", "TeamManager", "InfoCardsManager",
             "RouteMechanicsManager", "SootManager", "CameraBehaviour", "CameraMoveEnabler", "ExplorationManager",
             "ExplorationMapManager", "MissionManager", "EventsManager", "BadgesManager", "AchievementsManager",
-            "TutorialManager", "GameManager", "BoardManager",
+            "TutorialManager", "GameManager", "BoardManager", "DebugManager",
         };
 
         private static readonly string[] UI_MANAGERS =
@@ -92,7 +92,10 @@ namespace Solbevio.Example.Scenes
 
             SetPrefabs();
             SetDesign(l_initializer);
+            InfoCards();
             GameData.SetScene(l_initializer);
+            DebugPanel.Build(l_canvas.transform);
+            GameProgress.Set();
 
             SceneWiring.AutoWire(l_root);
             // The inspect view's hints sit deeper than AutoWire goes: their buff rows get their parts here.
@@ -123,13 +126,16 @@ namespace Solbevio.Example.Scenes
                 }
             }
             GameData.PauseMenu();
+            GameData.HighlightRects();
             KnockedOutTexts();
+            MenuScene.ButtonColumn(SceneWiring.Get<Component>(GameScene.Part("UIManager"), "m_pauseUI").transform);
             GameData.ShownBySequence(l_root);
             FadeParts();
             Walls(l_hub);
             Walls(l_routeA);
             Walls(l_routeB);
             ExplorationMap(l_root);
+            SceneSettings.Game(l_root);
             GameData.Materials(l_root);
 
             l_root.SetActive(true);
@@ -302,6 +308,14 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(l_tasks, "m_captureTaskPrefab", Prefabs.Get<Solbevio.Cards.CaptureTask>("PRF_CaptureTask"));
         }
 
+        // The assistant brings one tip a day from its pool.
+        private static void InfoCards()
+        {
+            Component l_infoCards = Part("InfoCardsManager");
+            GameData.Ref(l_infoCards, "m_assistantCardsPools", "CAT_AssistantInfo");
+            SceneWiring.Set(l_infoCards, "m_assistantInterval", 1);
+        }
+
         // The intro's layout on the hub board, and the camera's.
         private static void SetDesign(Component p_initializer)
         {
@@ -368,6 +382,43 @@ namespace Solbevio.Example.Scenes
                 SceneWiring.Set(l_points[i], "ConnectedPoints", l_connected);
             }
             SceneWiring.Set(l_map, "m_points", l_points);
+            RouteLines(l_map, l_parent, l_points);
+        }
+
+        /// <summary>
+        /// The map's route lines: the hub to Route 1, and Route 1 to Route 2 with the rocks' blocker on it (a route
+        /// task with the rocks' card clears it). A line's spline runs between its points, in the map's space.
+        /// </summary>
+        private static void RouteLines(Component p_map, Transform p_parent, System.Collections.IList p_points)
+        {
+            GameObject l_blockerGo = SceneWiring.NewObject("Point_RTE_Rocks", p_parent);
+            l_blockerGo.transform.localPosition = new Vector3(4.5f, 0f, 0f);
+            l_blockerGo.AddComponent<CircleCollider2D>();
+            Component l_blocker = l_blockerGo.AddComponent(Assets.FindType("ExplorationPointBehaviour"));
+            SceneWiring.Set(l_blocker, "m_routeDataConfig", GameData.Asset(typeof(Solbevio.SO.RouteDataConfig), "RTE_Rocks"));
+            SceneWiring.Set(l_blocker, "m_hubRouteConfig", GameData.Asset(typeof(Solbevio.SO.RouteDataConfig), "RTE_Hub"));
+            SceneWiring.AutoWire(l_blockerGo);
+            l_blockerGo.SetActive(true);
+
+            List<Solbevio.Core.ExplorationRouteBehaviour> l_lines = new List<Solbevio.Core.ExplorationRouteBehaviour>();
+            for (int i = 1; i < p_points.Count; i++)
+            {
+                Component l_a = (Component)p_points[i - 1];
+                Component l_b = (Component)p_points[i];
+                GameObject l_go = SceneWiring.NewObject("Route_" + l_a.name + "_" + l_b.name, p_parent);
+                UnityEngine.U2D.SpriteShapeController l_shape = l_go.AddComponent<UnityEngine.U2D.SpriteShapeController>();
+                l_shape.spline.InsertPointAt(0, l_a.transform.localPosition);
+                l_shape.spline.InsertPointAt(1, l_b.transform.localPosition);
+                Solbevio.Core.ExplorationRouteBehaviour l_line = l_go.AddComponent<Solbevio.Core.ExplorationRouteBehaviour>();
+                SceneWiring.Set(l_line, "m_pointA", l_a);
+                SceneWiring.Set(l_line, "m_pointB", l_b);
+                SceneWiring.Set(l_line, "m_blocker", i == 2 ? l_blocker : null);
+                SceneWiring.Set(l_line, "m_spriteShapeController", l_shape);
+                SceneWiring.Set(l_line, "m_spriteShapeRenderer", l_go.AddComponent<UnityEngine.U2D.SpriteShapeRenderer>());
+                l_go.SetActive(true);
+                l_lines.Add(l_line);
+            }
+            SceneWiring.Set(p_map, "m_routes", l_lines);
         }
     }
 }
@@ -391,7 +442,7 @@ namespace Solbevio.Example.Scenes
             { "RecipesCatalogueConfig", "RCT_Hub" },
         };
 
-        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1" };
+        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1", "RTE_Route2", "RTE_Route3" };
 
         public static T Get<T>(string p_name) where T : ScriptableObject => (T)Asset(typeof(T), p_name);
 
@@ -452,12 +503,13 @@ namespace Solbevio.Example.Scenes
             Ref(GameScene.Part("BoardManager"), "m_hubRoute", "RTE_Hub");
             Component l_exploration = GameScene.Part("ExplorationManager");
             Ref(l_exploration, "m_hubRoute", "RTE_Hub");
-            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1");
+            // Route 2 is open from the hub once a badge is won (its badgesToUnlock); before, only on a trip through Route 1.
+            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1", "RTE_Route2", "RTE_Route3");
             // Setting out from the hub costs an adventure point (the compass asks for it).
             SceneWiring.Set(l_exploration, "m_exploreApCost", 1);
 
             Component l_tutorial = GameScene.Part("TutorialManager");
-            Ref(l_tutorial, "m_introSteps", "TUT_Intro_Welcome");
+            Ref(l_tutorial, "m_introSteps", "TUT_Intro_Welcome", "TUT_Intro_TrainerChoice", "TUT_Intro_OpenPack", "TUT_Intro_Task", "TUT_Intro_Recipe", "TUT_Intro_SolbevioChoice");
             Ref(l_tutorial, "m_trainerChoiceStep", "TUT_Intro_TrainerChoice");
             Ref(l_tutorial, "m_solbevioChoiceStep", "TUT_Intro_SolbevioChoice");
             Ref(l_tutorial, "m_sellStoreConfig", "STR_Sell");
@@ -499,6 +551,9 @@ namespace Solbevio.Example.Scenes
         /// </summary>
         public static void SetScreens(GameObject p_root)
         {
+            ExplorationTexts(p_root);
+            ThunderWarning();
+            SootLevels();
             Component l_stackpedia = GameScene.Find(p_root, "Stackpedia");
             if (l_stackpedia != null)
             {
@@ -551,6 +606,7 @@ namespace Solbevio.Example.Scenes
                     l_slots[i].localPosition = new Vector3((i - 2.5f) * 300f, 0f, 0f);
                 }
                 SceneWiring.Set(l_stores, "slotPositions", l_slots);
+                StoreArrows(l_stores);
             }
             Component l_explore = GameScene.Find(p_root, "ExploreUI");
             if (l_explore != null)
@@ -574,12 +630,175 @@ namespace Solbevio.Example.Scenes
                 Ref(l_player, "m_maleTrainerConfig", "CRD_Trainer_2");
                 Ref(l_player, "m_femaleTrainerConfig", "CRD_Trainer_1");
             }
+            InspectView(p_root);
+            RecipeHintEntries(p_root);
+            StatusTags(p_root);
             // The evolution screen points its card shake's one step at the evolving card.
             Component l_evolution = GameScene.Find(p_root, "EvolutionUI");
             if (l_evolution != null)
             {
                 SceneWiring.Get<Solbevio.ObjectAnimationBehaviour>(l_evolution, "m_shakeCardAnim").entryUiAnimationsList.Add(new Solbevio.ObjectAnimation());
             }
+        }
+
+        /// <summary>
+        /// Entry templates of the inspect view's "used in" list, and of its "how to get" list (each with the templates
+        /// of its ingredients).
+        /// </summary>
+        private const int INSPECT_RECIPE_ENTRIES = 6;
+        private const int INSPECT_HOW_TO_GET_ENTRIES = 3;
+        private const int HOW_TO_GET_INGREDIENTS = 3;
+
+        /// <summary>
+        /// The inspect view's parts: the entry templates of its lists, its secondary hint's one step in and out, the
+        /// recipe catalogues it lists from (one of each kind), and the tags whose cards show equipment and abilities
+        /// (the Solbevios, the player's and wild ones).
+        /// </summary>
+        private static void InspectView(GameObject p_root)
+        {
+            Solbevio.UI.InspectCardUI l_inspect = p_root.GetComponentInChildren<Solbevio.UI.InspectCardUI>(true);
+            Transform l_recipes = SceneWiring.Child("RecipeEntries", l_inspect.transform).transform;
+            List<Solbevio.UI.RecipeEntry> l_entries = new List<Solbevio.UI.RecipeEntry>();
+            for (int i = 0; i < INSPECT_RECIPE_ENTRIES; i++)
+            {
+                l_entries.Add(InspectRecipeEntry(l_recipes, "RecipeEntry" + i));
+            }
+            SceneWiring.Set(l_inspect, "m_recipeEntriesTemplates", l_entries);
+            Transform l_howToGet = SceneWiring.Child("HowToGetEntries", l_inspect.transform).transform;
+            List<Solbevio.UI.HowToMakeEntry> l_howToGetEntries = new List<Solbevio.UI.HowToMakeEntry>();
+            for (int i = 0; i < INSPECT_HOW_TO_GET_ENTRIES; i++)
+            {
+                GameObject l_go = SceneWiring.Child("HowToGetEntry" + i, l_howToGet);
+                Solbevio.UI.HowToMakeEntry l_entry = l_go.AddComponent<Solbevio.UI.HowToMakeEntry>();
+                List<Solbevio.UI.RecipeEntry> l_ingredients = new List<Solbevio.UI.RecipeEntry>();
+                for (int j = 0; j < HOW_TO_GET_INGREDIENTS; j++)
+                {
+                    l_ingredients.Add(InspectRecipeEntry(l_go.transform, "Ingredient" + j));
+                }
+                SceneWiring.Set(l_entry, "m_recipeTemplates", l_ingredients);
+                SceneWiring.Set(l_entry, "m_rectTransform", l_go.transform);
+                WithoutScroller(l_entry, l_go);
+                l_howToGetEntries.Add(l_entry);
+            }
+            SceneWiring.Set(l_inspect, "m_howToGetEntriesTemplates", l_howToGetEntries);
+            Solbevio.UI.UIAnimationBehaviour l_secondary = SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(l_inspect, "m_secondaryHintAnimations");
+            l_secondary.entryUiAnimationsList.Add(new Solbevio.ObjectAnimation { shouldMove = true, moveAnimationTime = 0.2f });
+            l_secondary.leaveUiAnimationsList.Add(new Solbevio.ObjectAnimation { shouldMove = true, moveAnimationTime = 0.2f });
+            Ref(l_inspect, "m_resourcesRecipes", "RCT_Hub");
+            Ref(l_inspect, "m_pseudoRecipes", "RCT_TaskActions");
+            foreach (string l_field in new[] { "m_consumableRecipes", "m_plantingRecipes", "m_structureRecipes", "m_toolsRecipes" })
+            {
+                Ref(l_inspect, l_field, "RCT_None");
+            }
+            SceneWiring.Set(l_inspect, "m_showEquipmentAndAbilitiesTagList", new List<Solbevio.SO.CardTag> { Solbevio.SO.CardTag.Solbevio, Solbevio.SO.CardTag.WildSolbevio });
+            InspectTexts(l_inspect);
+        }
+
+        /// <summary>
+        /// The inspect view's texts: its buttons' labels, and the forget prompt's (which show with the prompt).
+        /// </summary>
+        private static void InspectTexts(Component p_inspect)
+        {
+            // Each button's label is inside it.
+            SceneWiring.Get<Component>(p_inspect, "m_closeButtonText").transform.SetParent(SceneWiring.Get<Component>(p_inspect, "m_closeInspectButton").transform, false);
+            SceneWiring.Get<Component>(p_inspect, "m_stackpediaButtonText").transform.SetParent(SceneWiring.Get<Component>(p_inspect, "m_openStackpediaButton").transform, false);
+            Text(p_inspect, "m_closeButtonLocalizedText", "Inspect/Close");
+            Text(p_inspect, "m_stackpediaButtonLocalizedText", "Inspect/Stackpedia");
+            Text(p_inspect, "m_unlockSkillText", "Inspect/UnlockSkill");
+            Text(p_inspect, "m_unlockAbilityText", "Inspect/UnlockAbility");
+            Text(p_inspect, "m_replaceSkill", "Inspect/ReplaceSkill");
+            Text(p_inspect, "m_replaceAbility", "Inspect/ReplaceAbility");
+            Transform l_prompt = SceneWiring.Get<GameObject>(p_inspect, "m_forgetAbilityUI").transform;
+            SceneWiring.Get<Component>(p_inspect, "m_newAbilityText").transform.SetParent(l_prompt, false);
+            Component l_forget = SceneWiring.Get<Component>(p_inspect, "m_forgetAbilityLocalize");
+            l_forget.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+            l_forget.transform.SetParent(l_prompt, false);
+        }
+
+        private static Solbevio.UI.RecipeEntry InspectRecipeEntry(Transform p_parent, string p_name)
+        {
+            GameObject l_go = SceneWiring.Child(p_name, p_parent);
+            Solbevio.UI.RecipeEntry l_entry = l_go.AddComponent<Solbevio.UI.RecipeEntry>();
+            SceneWiring.Set(l_entry, "m_rectTransform", l_go.transform);
+            WithoutScroller(l_entry, l_go);
+            return l_entry;
+        }
+
+        // An entry of the inspect view's lists is not in a scroll view: it has no scroller.
+        private static void WithoutScroller(Component p_entry, GameObject p_go)
+        {
+            SceneWiring.AutoWire(p_go);
+            Object.DestroyImmediate(SceneWiring.Get<Component>(p_entry, "m_scroller").gameObject);
+            SceneWiring.Set(p_entry, "m_scroller", null);
+        }
+
+        /// <summary>
+        /// The scene's text system (its status-effect texts) and the texts that show status-effect keywords: the hints'
+        /// descriptions and the keyword hint's title.
+        /// </summary>
+        private static void StatusTags(GameObject p_root)
+        {
+            GameObject l_go = SceneWiring.Child("TextSystemBootstrapper", p_root.transform, false);
+            l_go.transform.SetSiblingIndex(0);
+            Ref(l_go.AddComponent<Solbevio.UI.TextSystemBootstrapper>(), "_statusConfig", "CFG_StatusEffectTexts");
+            List<TMPro.TMP_Text> l_texts = new List<TMPro.TMP_Text>();
+            foreach (Solbevio.UI.HoverHintSimple l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintSimple>(true))
+            {
+                l_texts.Add(SceneWiring.Get<TMPro.TMP_Text>(l_hint, "m_simpleCardDescriptionTMP"));
+            }
+            foreach (Solbevio.UI.StatusEffectHint l_hint in p_root.GetComponentsInChildren<Solbevio.UI.StatusEffectHint>(true))
+            {
+                // A hint deeper than AutoWire went gets its parts here.
+                if (SceneWiring.Get<Component>(l_hint, "m_enableDisableAnimations") == null)
+                {
+                    SceneWiring.AutoWire(l_hint.gameObject);
+                }
+                l_texts.Add(SceneWiring.Get<TMPro.TMP_Text>(l_hint, "m_titleTMP"));
+                // The keyword hint fades in and out in its enable/disable sequence (hidden at the start).
+                Solbevio.UI.UIAnimationBehaviour l_fade = SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(l_hint, "m_enableDisableAnimations");
+                l_fade.entryUiAnimationsList.Add(MenuScene.Fade(l_hint.gameObject, 0f, 1f));
+                l_fade.leaveUiAnimationsList.Add(MenuScene.Fade(l_hint.gameObject, 1f, 0f));
+                (l_hint.GetComponent<CanvasGroup>() ?? l_hint.gameObject.AddComponent<CanvasGroup>()).alpha = 0f;
+            }
+            foreach (TMPro.TMP_Text l_text in l_texts)
+            {
+                if (l_text != null && l_text.GetComponent<Solbevio.UI.EnableStatusTags>() == null)
+                {
+                    l_text.gameObject.AddComponent<Solbevio.UI.EnableStatusTags>();
+                }
+            }
+        }
+
+        /// <summary>
+        /// A recipe hint lists the recipe's cards from a first entry under its list (the others are copies of it).
+        /// </summary>
+        private static void RecipeHintEntries(GameObject p_root)
+        {
+            foreach (Solbevio.UI.HoverHintRecipe l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintRecipe>(true))
+            {
+                // A hint deeper than AutoWire went gets its parts here.
+                if (SceneWiring.Get<Transform>(l_hint, "m_cardEntriesParent") == null)
+                {
+                    SceneWiring.AutoWire(l_hint.gameObject);
+                }
+                Transform l_list = SceneWiring.Get<Transform>(l_hint, "m_cardEntriesParent");
+                if (l_list.childCount == 0)
+                {
+                    GameObject l_go = SceneWiring.Child("CardEntry", l_list);
+                    l_go.AddComponent<Solbevio.UI.HoverHintCardEntry>();
+                    SceneWiring.AutoWire(l_go);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The carousel's arrows step through the stores (they are on only with more than three beside the sell store).
+        /// </summary>
+        private static void StoreArrows(Component p_stores)
+        {
+            Solbevio.UI.StoresUI l_stores = (Solbevio.UI.StoresUI)p_stores;
+            SceneWiring.Get<UnityEngine.UI.Button>(p_stores, "btnNext").onClick.AddListener(l_stores.Next);
+            SceneWiring.Get<UnityEngine.UI.Button>(p_stores, "btnPrevious").onClick.AddListener(l_stores.Previous);
         }
 
         /// <summary>
@@ -607,6 +826,13 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
+        /// What a backpack slot (not a Solbevio one) takes: resources, items and food (a card's every tag must be
+        /// among these), capture devices and equipment.
+        /// </summary>
+        private const Solbevio.SO.CardTag CARRIED_TAGS = Solbevio.SO.CardTag.Resource | Solbevio.SO.CardTag.Item | Solbevio.SO.CardTag.Food
+            | Solbevio.SO.CardTag.Berry | Solbevio.SO.CardTag.Consumable | Solbevio.SO.CardTag.CaptureDevice | Solbevio.SO.CardTag.Equipment;
+
+        /// <summary>
         /// The backpack's slots, in its slot list (the list that its scroller scrolls): the Solbevio-only ones, then
         /// the others, as many of each as a new game starts with.
         /// </summary>
@@ -628,8 +854,7 @@ namespace Solbevio.Example.Scenes
                 SceneWiring.Set(l_slot, "m_isBackpackSlot", true);
                 SceneWiring.Set(l_slot, "m_solbevioOnly", i < l_solbevioSlots);
                 // A Solbevio slot takes the team's Solbevios, the others what the player carries.
-                SceneWiring.Set(l_slot, "m_tagsAllowed", i < l_solbevioSlots ? Solbevio.SO.CardTag.Solbevio
-                    : Solbevio.SO.CardTag.Resource | Solbevio.SO.CardTag.Item | Solbevio.SO.CardTag.CaptureDevice);
+                SceneWiring.Set(l_slot, "m_tagsAllowed", i < l_solbevioSlots ? Solbevio.SO.CardTag.Solbevio : CARRIED_TAGS);
                 l_slots.Add(l_slot);
             }
             SceneWiring.Set(p_explore, "m_cardSlots", l_slots);
@@ -658,6 +883,27 @@ namespace Solbevio.Example.Scenes
             SlotScroller(SceneWiring.Get<Component>(p_stackPc, "m_scroller"), l_view, l_list);
         }
 
+        /// <summary>
+        /// A slot's card (its art, name, Solbevio data) is drawn inside its card group, which the slot hides when it is
+        /// empty; the count text inside the count's object. An empty slot starts with its card group hidden.
+        /// </summary>
+        private static void SlotCardGroup(Solbevio.UI.CardSlot p_slot)
+        {
+            Transform Part(string p_field) => SceneWiring.Get(p_slot, p_field) is GameObject l_go ? l_go.transform : SceneWiring.Get<Component>(p_slot, p_field)?.transform;
+            Transform l_group = Part("m_cardGroup");
+            foreach (string l_field in new[] { "m_cardBorder", "m_cardFoilBorder", "m_cardBackground1", "m_cardBackground2", "m_cardBorderEffect",
+                "m_cardMainArt", "m_cardNameContainer", "m_cardNameContainerShadow", "m_cardAddOnMainArt", "m_cardNameTMP", "m_solbevioData" })
+            {
+                Part(l_field)?.SetParent(l_group, false);
+            }
+            foreach (string l_field in new[] { "m_level", "m_levelText", "m_lifeAmountText", "m_attackAmountText", "m_elementIcon" })
+            {
+                Part(l_field)?.SetParent(Part("m_solbevioData"), false);
+            }
+            Part("m_stackCountTMP").SetParent(Part("m_stackCountGO"), false);
+            l_group.gameObject.SetActive(false);
+        }
+
         private static Solbevio.UI.CardSlot Slot(Transform p_list, string p_name)
         {
             GameObject l_go = SceneWiring.Child(p_name, p_list);
@@ -666,6 +912,7 @@ namespace Solbevio.Example.Scenes
             // An empty slot's overlays (a knocked-out card's, a new card's marker) are hidden until a card needs them.
             SceneWiring.Get<GameObject>(l_slot, "m_unconsciousGraphicsGO").SetActive(false);
             SceneWiring.Get<GameObject>(l_slot, "m_newIndicator").SetActive(false);
+            SlotCardGroup(l_slot);
             // A Solbevio's element icon, one per element: the game's element icons.
             SceneWiring.Set(l_slot, "m_elementIconList", new List<Solbevio.SO.ElementIcon>(Assets.Get<Solbevio.SO.IconMatcherConfig>("CFG_IconMatcher").elementIcons));
             return l_slot;
@@ -743,11 +990,31 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(p_book, "m_advantagesIMG", new[] { SceneWiring.Child("AdvantageIcon", l_page.transform).AddComponent<UnityEngine.UI.Image>() });
             SceneWiring.Set(p_book, "m_disvantagesIMG", new[] { SceneWiring.Child("DisadvantageIcon", l_page.transform).AddComponent<UnityEngine.UI.Image>() });
             SceneWiring.AutoWire(l_page);
+            PageCamerasAndTabs(p_book, l_page, l_tabs);
             // The book's close button (scene-wired to UIManager.CloseStackpedia).
             UnityEngine.UI.Button l_close = MenuScene.NewButton(l_page.transform, "CloseButton", out TMPro.TextMeshProUGUI l_closeText);
             l_closeText.text = I2.Loc.LocalizationManager.GetTranslation("Menu/Back");
             l_close.onClick.AddListener(() => Solbevio.UI.UIManager.Instance.CloseStackpedia());
             OpenCloseFade(p_book, l_page);
+        }
+
+        /// <summary>
+        /// The book's pages are drawn by cameras of their own (rendered on demand, not the main camera), and each tab is
+        /// a button that clicks it.
+        /// </summary>
+        private static void PageCamerasAndTabs(Component p_book, GameObject p_page, Solbevio.UI.StackpediaBookmark[] p_tabs)
+        {
+            foreach (string l_side in new[] { "Left", "Right" })
+            {
+                Camera l_camera = SceneWiring.Child(l_side + "PageCamera", p_page.transform, false).AddComponent<Camera>();
+                l_camera.orthographic = true;
+                l_camera.enabled = false;
+                SceneWiring.Set(p_book, "m_" + l_side.ToLowerInvariant() + "PageCamera", l_camera);
+            }
+            foreach (Solbevio.UI.StackpediaBookmark l_tab in p_tabs)
+            {
+                l_tab.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(l_tab.OnClick);
+            }
         }
 
         /// <summary>
@@ -790,7 +1057,7 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
-        /// A hint window and the Stack PC show and hide by fading their canvas group in their enable/disable sequence
+        /// A hint window, the Stack PC and the inspect view show and hide by fading their canvas group in their enable/disable sequence
         /// (hidden at the start); the inspect view lays out its panels once its window has come in (the scene's
         /// animation event).
         /// </summary>
@@ -802,6 +1069,7 @@ namespace Solbevio.Example.Scenes
                 l_sequences.Add(l_hint.m_enableDisableAnimations);
             }
             l_sequences.Add(SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(p_root.GetComponentInChildren<Solbevio.StackPcUI>(true), "m_enableDisableAnimations"));
+            l_sequences.Add(p_root.GetComponentInChildren<Solbevio.UI.InspectCardUI>(true).EnableDisableAnimations);
             foreach (Solbevio.UI.UIAnimationBehaviour l_sequence in l_sequences)
             {
                 GameObject l_panel = l_sequence.transform.parent.gameObject;
@@ -812,6 +1080,32 @@ namespace Solbevio.Example.Scenes
             Solbevio.UI.InspectCardUI l_inspect = p_root.GetComponentInChildren<Solbevio.UI.InspectCardUI>(true);
             l_inspect.EnableDisableAnimations.OnEntryAnimationsFinished ??= new UnityEngine.Events.UnityEvent<bool>();
             l_inspect.EnableDisableAnimations.OnEntryAnimationsFinished.AddListener(p_finished => l_inspect.EnableProperLayout());
+        }
+
+        /// <summary>
+        /// The parts of the screen that a tutorial dialog's highlight frames (the scene's list on the UIManager; the
+        /// stores add theirs when they open).
+        /// </summary>
+        public static void HighlightRects()
+        {
+            Component l_ui = GameScene.Part("UIManager");
+            Component l_time = SceneWiring.Get<Component>(l_ui, "m_timeUI");
+            Component l_explore = SceneWiring.Get<Component>(l_ui, "m_exploreUI");
+            List<Solbevio.UI.HighlightRectReference> l_rects = new List<Solbevio.UI.HighlightRectReference>();
+            void Add(Solbevio.SO.HighlightType p_type, Component p_part)
+            {
+                if (p_part != null && p_part.transform is RectTransform l_rect)
+                {
+                    l_rects.Add(new Solbevio.UI.HighlightRectReference(p_type, l_rect));
+                }
+            }
+            Add(Solbevio.SO.HighlightType.RECIPE_BOOK, SceneWiring.Get<Component>(l_ui, "m_recipesUI"));
+            Add(Solbevio.SO.HighlightType.CLOCK, l_time);
+            Add(Solbevio.SO.HighlightType.DAY, SceneWiring.Get<Component>(l_time, "m_currentDayTMP"));
+            Add(Solbevio.SO.HighlightType.COMPASS, SceneWiring.Get<Component>(l_explore, "m_exploreButton"));
+            Add(Solbevio.SO.HighlightType.BACKPACK, SceneWiring.Get<Component>(l_explore, "m_backpackButton"));
+            Add(Solbevio.SO.HighlightType.RETURN_TO_HUB, SceneWiring.Get<Component>(l_explore, "m_returnToHubBtn"));
+            SceneWiring.Set(l_ui, "m_highlightRectReferences", l_rects);
         }
 
         /// <summary>
@@ -841,6 +1135,87 @@ namespace Solbevio.Example.Scenes
             Text(l_pause, "m_confirmClosingGameLocalizedText", "Pause/ConfirmQuit");
             Text(l_ui, "m_quitText", "Pause/Quit");
             Text(l_ui, "m_quitAndSaveText", "Pause/SaveAndQuit");
+        }
+
+        /// <summary>
+        /// The exploration screens' texts: the preparation screen's titles, the explore panel's hints and prompts, the
+        /// compass's names and the map's route hint (terms of data/Localization/terms-exploration.json).
+        /// </summary>
+        private static void ExplorationTexts(GameObject p_root)
+        {
+            Component l_preparation = GameScene.Find(p_root, "PreparationUI");
+            foreach (string l_name in new[] { "description", "routeDiscoveredTitle", "startAdventureTitle", "returnToHubTitle", "gameOverTitle",
+                "sootRiftTitle", "noAPLeft", "rockSlide", "descriptionGamepad" })
+            {
+                Text(l_preparation, "m_" + l_name + "LocalizedText", "Exploration/Preparation/" + l_name);
+            }
+            Component l_explore = GameScene.Find(p_root, "ExploreUI");
+            foreach (string l_name in new[] { "newBackpackNoSolbevioHint", "forceReturnToHubHint", "newBackpackNoApHint", "missingRouteCardHint",
+                "newReturnToHubPrompt", "newContinueExplorePrompt" })
+            {
+                Text(l_explore, "m_" + l_name, "Exploration/" + l_name);
+            }
+            foreach (Solbevio.UI.ExploreButtonUI l_button in p_root.GetComponentsInChildren<Solbevio.UI.ExploreButtonUI>(true))
+            {
+                Text(l_button, "m_buttonName", "Exploration/Button/Explore");
+                Text(l_button, "m_confirmButtonName", "Exploration/Button/Go");
+                Text(l_button, "m_keepExploring", "Exploration/Button/KeepExploring");
+            }
+            foreach (string l_type in new[] { "MapUI", "HoverHintRoute" })
+            {
+                Component l_hint = GameScene.Find(p_root, l_type);
+                Text(l_hint, "m_cardsLocalizedString", "Exploration/Map/Cards");
+                Text(l_hint, "m_solbeviosLocalizedString", "Exploration/Map/Solbevios");
+            }
+            Text(GameScene.Find(p_root, "MapUI"), "m_newEventLocalizedString", "Exploration/Map/NewEvent");
+        }
+
+        /// <summary>
+        /// Soot's levels as the scene holds them: once soot is unlocked (its tutorial step), corruption starts at once and
+        /// a route is corrupted, whose wild Solbevios come out corrupted; the level rises after two days.
+        /// </summary>
+        private static void SootLevels()
+        {
+            Component l_soot = GameScene.Part("SootManager");
+            Solbevio.Cards.SootManager.CorruptionLevelConfig l_level = new Solbevio.Cards.SootManager.CorruptionLevelConfig
+            {
+                DaysToUpgrade = 2,
+                CardsTagToCorrupt = Solbevio.SO.CardTag.Solbevio,
+                CardsCorruptionChance = 1f,
+                CardsTagToDestroy = new List<Solbevio.Cards.SootManager.CardsToDestroy>(),
+                CardsToDestroyException = new List<Solbevio.SO.CardDataConfig>(),
+            };
+            Solbevio.Cards.SootManager.CorruptionLevelConfig l_higher = l_level;
+            l_higher.CardsCorruptedGuaranteed = 1;
+            SceneWiring.Set(l_soot, "m_badgesToStartCorruption", 0);
+            SceneWiring.Set(l_soot, "m_normalRoutesCorruptionLevel", l_level);
+            SceneWiring.Set(l_soot, "m_corruptionLevels", new List<Solbevio.Cards.SootManager.CorruptionLevelConfig> { l_level, l_higher });
+            SceneWiring.Set(l_soot, "m_corruptionRoutesLevels", new List<Solbevio.Cards.SootManager.CorruptedRoutesConfig>
+            {
+                new Solbevio.Cards.SootManager.CorruptedRoutesConfig
+                {
+                    BadgeCount = 0,
+                    RouteCountToCorrupt = 1,
+                    DayIntervalToCorrupt = 1,
+                    PossibleRoutesToCorrupt = new List<Solbevio.SO.RouteDataConfig> { Get<Solbevio.SO.RouteDataConfig>("RTE_Route3") },
+                    PossibleSootRifts = new List<Solbevio.SO.CardDataConfig>(),
+                },
+            });
+        }
+
+        /// <summary>
+        /// The thunder's warning on a route board: its sprite (sized by the game to the strike's range) and circle, which
+        /// go dark until the strike falls.
+        /// </summary>
+        private static void ThunderWarning()
+        {
+            Component l_mechanics = GameScene.Part("RouteMechanicsManager");
+            SceneWiring.Get<SpriteRenderer>(l_mechanics, "m_thunderWarningSprite").sprite = (Sprite)Assets.Placeholder(typeof(Sprite));
+            SceneWiring.Get<SpriteRenderer>(l_mechanics, "m_thunderWarningCircleSPR").sprite = (Sprite)Assets.Placeholder(typeof(Sprite));
+            SceneWiring.Set(l_mechanics, "m_initialThunderColor", new Color(1f, 1f, 1f, 0f));
+            SceneWiring.Set(l_mechanics, "m_finalThunderColor", Color.black);
+            SceneWiring.Set(l_mechanics, "m_appearThunderDuration", 1f);
+            SceneWiring.Set(l_mechanics, "m_appearThunderCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
         }
 
         /// <summary>

@@ -70,6 +70,7 @@ namespace Solbevio.Example.Scenes
             Register("PRF_Trainer", MakeTrainer("PRF_Trainer"));
             Register("PRF_Gym", MakeTrainer("PRF_Gym"));
             Register("PRF_Trader", MakeSimple("PRF_Trader", typeof(Trader)));
+            TraderSettings(Get<Trader>("PRF_Trader"));
             Register("PRF_House", MakeHouse());
             Register("PRF_RouteBlock", MakeSimple("PRF_RouteBlock", typeof(RouteBlock)));
             Register("PRF_Mission", MakeSimple("PRF_Mission", typeof(Mission)));
@@ -95,6 +96,29 @@ namespace Solbevio.Example.Scenes
             GameObject l_go = p_ui ? new GameObject(p_name, typeof(RectTransform)) : new GameObject(p_name);
             l_go.transform.SetParent(s_holder.transform, false);
             return l_go;
+        }
+
+        /// <summary>
+        /// A trader's design: its stock, the game time it takes to restock, and its offer and out-of-stock texts.
+        /// </summary>
+        private static void TraderSettings(Trader p_trader)
+        {
+            SceneWiring.Set(p_trader, "m_maxStock", 3);
+            SceneWiring.Set(p_trader, "m_timeToRestock", 120f);
+            SceneWiring.Set(p_trader, "m_offerDescription", new Solbevio.Adaptors.LocalizedString("Trader/Offer"));
+            SceneWiring.Set(p_trader, "m_outOfStock", new Solbevio.Adaptors.LocalizedString("Trader/OutOfStock"));
+        }
+
+        /// <summary>
+        /// A house's slot: hovering is on, and its background covers the card's middle, where a click on a resident
+        /// takes it out of the house.
+        /// </summary>
+        private static void HouseSlot(HouseSlotGraphic p_slot)
+        {
+            SpriteRenderer l_bg = SceneWiring.Get<SpriteRenderer>(p_slot, "m_bg");
+            l_bg.drawMode = SpriteDrawMode.Sliced;
+            l_bg.size = new Vector2(1f, 1f);
+            SceneWiring.Set(p_slot, "m_isHoverEnabled", true);
         }
 
         /// <summary>
@@ -132,7 +156,10 @@ namespace Solbevio.Example.Scenes
             {
                 // A creature: its abilities on the card, its fighter (combat collider, triggers, movement, status
                 // effects, graphics) on a child.
-                SceneWiring.Add(l_root, "AbilityBehaviour");
+                // The passive ability that soot gives a corrupted creature.
+                Component l_abilities = SceneWiring.Add(l_root, "AbilityBehaviour");
+                GameData.Ref(l_abilities, "m_sootAbility", "ABL_Soot");
+                AbilitySlots(l_abilities);
                 GameObject l_fighterGo = Child("Fighter", l_root);
                 l_fighterGo.layer = LayerMask.NameToLayer("Combat");
                 l_fighterGo.AddComponent<BoxCollider2D>().size = CARD_SIZE;
@@ -165,6 +192,7 @@ namespace Solbevio.Example.Scenes
             GameData.Ref(l_cardGraphics, "m_redCardBase", "CBS_Red");
             GameData.Ref(l_cardGraphics, "m_originalCardBase", "CBS_Default");
             Finish(l_root);
+            HouseSlot(l_cardGraphics.HouseSlotGraphics[0]);
             if (p_battle)
             {
                 DefeatAnimations(l_root.GetComponentInChildren<Fighter>(true));
@@ -213,6 +241,16 @@ namespace Solbevio.Example.Scenes
             }
             SceneWiring.AutoWire(l_parent);
             GameData.Materials(l_parent);
+        }
+
+        /// <summary>
+        /// A creature equips as many skills and abilities as the inspect view has slots for (two of each); one more to
+        /// learn asks which to forget.
+        /// </summary>
+        private static void AbilitySlots(Component p_abilities)
+        {
+            SceneWiring.Set(p_abilities, "EquippedActiveAbilityMaxAmount", 2);
+            SceneWiring.Set(p_abilities, "EquippedPassiveAbilityMaxAmount", 2);
         }
 
         /// <summary>
