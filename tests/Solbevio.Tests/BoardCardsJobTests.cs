@@ -132,6 +132,20 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void ABadgeOnTheHubCompletesTheAssistantsMission()
+        {
+            StartGame();
+            Card l_assistant = NewCard("CRD_Assistant", 0f, 2f);
+            EngineLoop.RunSeconds(1f);
+            Assert.Same(l_assistant, CardCreator.Instance.AssistantCard);
+
+            NewCard("CRD_Badge_Plant", 3f, 0f);
+            EngineLoop.RunSeconds(4f);
+            Assert.Empty(OnBoard("CRD_Assistant"));
+            Assert.Equal(3, OnBoard("CRD_Coin").Count);
+        }
+
+        [Fact]
         public void TheCarouselArrowsTurnTheStores()
         {
             StartGame();
