@@ -671,6 +671,14 @@ namespace Solbevio.Example.Scenes
             }
             SceneWiring.Set(l_inspect, "m_showEquipmentAndAbilitiesTagList", new List<Solbevio.SO.CardTag> { Solbevio.SO.CardTag.Solbevio, Solbevio.SO.CardTag.WildSolbevio });
             InspectTexts(l_inspect);
+            // An equipment slot's card name and art show with its equipment graphic.
+            foreach (string l_slot in new[] { "m_equipmentWearSlot", "m_equipmentToolSlot" })
+            {
+                Component l_ui = SceneWiring.Get<Component>(l_inspect, l_slot);
+                Transform l_graphic = SceneWiring.Get<GameObject>(l_ui, "m_equipmentGraphic").transform;
+                SceneWiring.Get<Component>(l_ui, "m_cardNameTMP").transform.SetParent(l_graphic, false);
+                SceneWiring.Get<Component>(l_ui, "m_cardMainArt").transform.SetParent(l_graphic, false);
+            }
         }
 
         /// <summary>
@@ -724,6 +732,13 @@ namespace Solbevio.Example.Scenes
             foreach (Solbevio.UI.HoverHintSimple l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintSimple>(true))
             {
                 l_texts.Add(SceneWiring.Get<TMPro.TMP_Text>(l_hint, "m_simpleCardDescriptionTMP"));
+                // A trainer's task speed shows in its panel, with it.
+                Component l_speed = SceneWiring.Get<Component>(l_hint, "m_simpleTaskSpeedText");
+                GameObject l_panel = SceneWiring.Get<GameObject>(l_hint, "m_simpleTaskSpeedPanel");
+                if (l_speed != null && l_panel != null)
+                {
+                    l_speed.transform.SetParent(l_panel.transform, false);
+                }
             }
             foreach (Solbevio.UI.StatusEffectHint l_hint in p_root.GetComponentsInChildren<Solbevio.UI.StatusEffectHint>(true))
             {

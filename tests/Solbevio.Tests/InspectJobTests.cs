@@ -97,7 +97,7 @@ namespace Solbevio.Tests
             Assert.Equal(l_attack + 2, l_creature.Fighter.GetFighterData().attributes.attack);
 
             string l_inspect = Run("move 3 0", "key <Mouse>/rightButton", "wait 2", "show");
-            Assert.Contains("InspectCardUI/EquipmentWearSlot/CardNameTMP: Scarf+\n", l_inspect);
+            Assert.Contains("InspectCardUI/EquipmentWearSlot/EquipmentGraphic/CardNameTMP: Scarf+\n", l_inspect);
             Run("click EquipmentWearSlot", "wait 2");
             Assert.Null(l_scarf.Equipment.EquipmentHolder);
             Assert.True(l_scarf.gameObject.activeSelf);
