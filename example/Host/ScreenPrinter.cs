@@ -27,7 +27,7 @@ namespace Solbevio.Example.Host
             p_out.WriteLine("---");
         }
 
-        // Where the main camera looks and how far it is zoomed out (its orthographic size).
+        // Where the main camera looks and how far it is zoomed out (its orthographic size), and the UI scale.
         private static void PrintCamera(TextWriter p_out)
         {
             Camera l_cam = Camera.main;
@@ -36,6 +36,14 @@ namespace Solbevio.Example.Host
                 Vector3 l_pos = l_cam.transform.position;
                 p_out.WriteLine("camera at (" + l_pos.x.ToString("0.##", CultureInfo.InvariantCulture) + ", " + l_pos.y.ToString("0.##", CultureInfo.InvariantCulture)
                     + ") size " + l_cam.orthographicSize.ToString("0.##", CultureInfo.InvariantCulture));
+            }
+            // The screens' scale, where the player's UI scale setting has changed it.
+            foreach (MonoBehaviour l_scale in UnityEngine.Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None))
+            {
+                if (l_scale.GetType().Name == "UserSetUIScale" && l_scale.transform.localScale.x != 1f)
+                {
+                    p_out.WriteLine("ui scale " + l_scale.transform.localScale.x.ToString("0.##", CultureInfo.InvariantCulture));
+                }
             }
         }
 
