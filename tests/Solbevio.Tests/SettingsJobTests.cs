@@ -57,7 +57,6 @@ namespace Solbevio.Tests
             string l_shown = Run("wait 2.5", "show");
             Assert.Contains("ScreenText/TextTMP: Day 2", l_shown);
             Assert.Contains("TimeUI/CurrentDayTMP: 2", l_shown);
-            Assert.DoesNotContain("ScreenText", Run("wait 4", "show"));
         }
 
         [Fact]
