@@ -176,10 +176,10 @@ namespace Solbevio.Tests
         public void MissionRewardsShakeTheCamera()
         {
             StartGame(true);
-            ShortDays();
-            Run("wait 2.5");
+            // The professor's first mission (as a day's end deals it) asks for an HP skewer.
+            MissionManager.Instance.CreateMission(Assets.Get<SO.MissionDataConfig>("MIS_FirstMission"), new Vector3(-3f, -1f, 0f));
+            EngineLoop.RunSeconds(1f);
             Cards.Card l_mission = Assert.Single(OnBoard("CRD_Mission"));
-            SetField(GameTime.Instance, "m_secondsInDay", 600f);
 
             Drag(NewCard("CRD_HpSkewer", 3f, 0f), l_mission);
             System.Reflection.FieldInfo l_shake = typeof(CameraBehaviour).GetField("m_shakeCoroutine", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
