@@ -6,10 +6,12 @@ namespace UnityEngine
 {
     public static class Input
     {
+        /// <summary>The mouse's position on the screen; a locked cursor stays at the screen's centre.</summary>
         public static Vector3 mousePosition
         {
             get
             {
+                if (Cursor.lockState == CursorLockMode.Locked) return new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
                 Vector2 l_position = Mouse.current != null ? Mouse.current.position.ReadValue() : new Vector2(0f, 0f);
                 return new Vector3(l_position.x, l_position.y, 0f);
             }
