@@ -100,7 +100,7 @@ namespace Solbevio.Tests
         }
 
         [Fact]
-        public void GamepadHopsToACardNavigatesThePauseMenuAndHandsBackToTheKeyboard()
+        public void GamepadCarriesACardNavigatesThePauseMenuAndHandsBackToTheKeyboard()
         {
             StartGame(true);
             try
@@ -109,6 +109,12 @@ namespace Solbevio.Tests
                 Run("key <Gamepad>/dpad/left", "wait 1");
                 Assert.True(InputManager.InGamepadMode);
                 Assert.Equal(new Vector2(-2f, 2f), (Vector2)Camera.main.transform.position);
+
+                // East closes the open windows (recipes, stores, backpack); then South held picks up the framed card (the
+                // trainer) and the hop carries it onto the professor.
+                Card l_trainer = OnBoard("CRD_Trainer_2")[0];
+                Run("key <Gamepad>/buttonEast", "wait 1", "press <Gamepad>/buttonSouth", "wait 0.5", "key <Gamepad>/dpad/left", "wait 1", "release <Gamepad>/buttonSouth", "wait 1");
+                Assert.Same(OnBoard("CRD_Professor")[0].Stackable, l_trainer.Stackable.Parent);
 
                 // Start opens the pause menu on its first button; down and South press the next one (the Stackpedia).
                 Run("key <Gamepad>/start", "wait 1");
@@ -123,7 +129,9 @@ namespace Solbevio.Tests
             }
             finally
             {
+                // The gamepad unplugged and the cursor freed, as the next test's start expects.
                 UnityEngine.InputSystem.InputSystem.RemoveDevice(UnityEngine.InputSystem.Gamepad.current);
+                Cursor.lockState = CursorLockMode.None;
             }
         }
 
