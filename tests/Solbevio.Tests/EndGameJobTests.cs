@@ -127,6 +127,7 @@ namespace Solbevio.Tests
         [Fact]
         public void AchievementProgressFollowsItsGoalType()
         {
+            Assets.LoadAll(Assets.DataDir);
             AchievementDataConfig l_money = Assets.Get<AchievementDataConfig>("ACH_WinMoney");
             AchievementDataConfig l_seen = Assets.Get<AchievementDataConfig>("ACH_SeeSolbevios");
             AchievementDataConfig l_recipes = Assets.Get<AchievementDataConfig>("ACH_DiscoverRecipes");
