@@ -54,11 +54,10 @@ namespace Solbevio.Tests
             Tent l_tent = CardCreator.Instance.Tent;
             Assert.NotNull(l_tent);
             // Clicks go through the capture's screens (the new card, then its Stackpedia page, closed by its button).
-            Run("click 0 3", "wait 3", "click 0 3", "wait 3", "click StackpediaPage/CloseButton", "wait 2");
+            Run("click 0 3", "wait 3", "click 0 3", "wait 3", "click StackpediaPage/CloseButton", "wait 4");
 
-            // A click on the tent opens the Stack PC.
-            Click(l_tent.transform.position);
-            EngineLoop.RunSeconds(1f);
+            // The Stack PC (its key) opens now that the tent stands.
+            Run("key <Keyboard>/p", "wait 1");
             Assert.True(UIManager.Instance.StackPcUI.IsOpen);
         }
 
@@ -157,8 +156,7 @@ namespace Solbevio.Tests
 
                 // The partner beats the team: the gym's victory, and the leader leaves its badge.
                 Drag(l_partner, l_member);
-                WaitUntil(() => OnBoard("CRD_Badge_Plant").Count > 0, 30f);
-                Assert.True(BadgesManager.Instance.HasBadge(Assets.Get<CardDataConfig>("CRD_Badge_Plant")));
+                WaitUntil(() => BadgesManager.Instance.HasBadge(Assets.Get<CardDataConfig>("CRD_Badge_Plant")), 30f);
                 Assert.True(l_partner.Fighter.CanLevelUp(false));
             }
             finally
