@@ -6,6 +6,7 @@ using Solbevio.Boards;
 using Solbevio.Cards;
 using Solbevio.Combat;
 using Solbevio.Core;
+using Solbevio.Data;
 using Solbevio.GameMechanics;
 using Solbevio.Example.Host;
 using Solbevio.SO;
@@ -135,6 +136,37 @@ namespace Solbevio.Tests
             Assert.Empty(OnBoard("CRD_HpSkewer"));
             Assert.False(l_partner.Fighter.Unconscious);
             Assert.Equal(10, l_partner.Fighter.CurrentHealth);
+        }
+
+        [Fact]
+        public void APartnerKnockedOutOnARouteShowsTheKnockOutScreenAndTheWipedOutTeamGoesHome()
+        {
+            StartGame();
+            NewCard("CRD_Trainer_2", 0f, 2f);
+            Card l_partner = Partner("BCD_Splashkin", 0);
+            GameDataManager.Instance.AddAdventurePoints(3);
+            Vector3 l_from = l_partner.transform.position;
+            Run(Cmd("drag {0} {1} BackpackSlot0", l_from), "wait 1", "click ExploreButton", "wait 1", "click ExploreButton", "wait 3",
+                "click Point_RTE_Route1", "click GoToExplorationButton", "wait 5");
+            Assert.Same(Board.RouteA, Board.Current);
+            Assert.Single(OnBoard("CRD_Rival"));
+            Assert.Single(OnBoard("CRD_Gym_Plant"));
+
+            // The partner, pressed out of the backpack and let go onto the wild Zapling, loses to it.
+            Card l_wild = OnBoard("BCD_Zapling")[0];
+            Run("move 100 -1", "press <Mouse>/leftButton", "click BackpackSlot0", Cmd("move {0} {1}", l_wild.transform.position),
+                "release <Mouse>/leftButton");
+            WaitUntil(() => l_partner.Fighter.Unconscious, 30f);
+
+            // The knock-out screen; once its prompt shows, a click ends it: the team is wiped out, put back in the
+            // backpack, and the compass (Go) takes it home.
+            EngineLoop.RunSeconds(7f);
+            Assert.Contains("All your Solbevios were defeated!", Run("show"));
+            Run("click 100 0", "wait 4");
+            Assert.False(UIManager.Instance.ExploreUI.CardSlots[0].ContainsConsciousSolbevio());
+            Run("click ExploreButton", "wait 6");
+            Assert.Same(Board.Hub, Board.Current);
+            Assert.Equal(0, l_partner.Fighter.CurrentHealth);
         }
 
         [Fact]
