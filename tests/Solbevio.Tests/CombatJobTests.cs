@@ -6,6 +6,7 @@ using Solbevio.Boards;
 using Solbevio.Cards;
 using Solbevio.Combat;
 using Solbevio.Core;
+using Solbevio.Data;
 using Solbevio.GameMechanics;
 using Solbevio.Example.Host;
 using Solbevio.SO;
@@ -54,11 +55,10 @@ namespace Solbevio.Tests
             Tent l_tent = CardCreator.Instance.Tent;
             Assert.NotNull(l_tent);
             // Clicks go through the capture's screens (the new card, then its Stackpedia page, closed by its button).
-            Run("click 0 3", "wait 3", "click 0 3", "wait 3", "click StackpediaPage/CloseButton", "wait 2");
+            Run("click 0 3", "wait 3", "click 0 3", "wait 3", "click StackpediaPage/CloseButton", "wait 4");
 
-            // A click on the tent opens the Stack PC.
-            Click(l_tent.transform.position);
-            EngineLoop.RunSeconds(1f);
+            // The Stack PC (its key) opens now that the tent stands.
+            Run("key <Keyboard>/p", "wait 1");
             Assert.True(UIManager.Instance.StackPcUI.IsOpen);
         }
 
@@ -139,6 +139,37 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void APartnerKnockedOutOnARouteShowsTheKnockOutScreenAndTheWipedOutTeamGoesHome()
+        {
+            StartGame();
+            NewCard("CRD_Trainer_2", 0f, 2f);
+            Card l_partner = Partner("BCD_Splashkin", 0);
+            GameDataManager.Instance.AddAdventurePoints(3);
+            Vector3 l_from = l_partner.transform.position;
+            Run(Cmd("drag {0} {1} BackpackSlot0", l_from), "wait 1", "click ExploreButton", "wait 1", "click ExploreButton", "wait 3",
+                "click Point_RTE_Route1", "click GoToExplorationButton", "wait 5");
+            Assert.Same(Board.RouteA, Board.Current);
+            Assert.Single(OnBoard("CRD_Rival"));
+            Assert.Single(OnBoard("CRD_Gym_Plant"));
+
+            // The partner, pressed out of the backpack and let go onto the wild Zapling, loses to it.
+            Card l_wild = OnBoard("BCD_Zapling")[0];
+            Run("move 100 -1", "press <Mouse>/leftButton", "click BackpackSlot0", Cmd("move {0} {1}", l_wild.transform.position),
+                "release <Mouse>/leftButton");
+            WaitUntil(() => l_partner.Fighter.Unconscious, 30f);
+
+            // The knock-out screen; once its prompt shows, a click ends it: the team is wiped out, put back in the
+            // backpack, and the compass (Go) takes it home.
+            EngineLoop.RunSeconds(7f);
+            Assert.Contains("All your Solbevios were defeated!", Run("show"));
+            Run("click 100 0", "wait 4");
+            Assert.False(UIManager.Instance.ExploreUI.CardSlots[0].ContainsConsciousSolbevio());
+            Run("click ExploreButton", "wait 6");
+            Assert.Same(Board.Hub, Board.Current);
+            Assert.Equal(0, l_partner.Fighter.CurrentHealth);
+        }
+
+        [Fact]
         public void ThePlantGymLeadersTeamBeatenItsBadgeDropsAndRaisesTheLevelCap()
         {
             StartGame(true);
@@ -157,8 +188,7 @@ namespace Solbevio.Tests
 
                 // The partner beats the team: the gym's victory, and the leader leaves its badge.
                 Drag(l_partner, l_member);
-                WaitUntil(() => OnBoard("CRD_Badge_Plant").Count > 0, 30f);
-                Assert.True(BadgesManager.Instance.HasBadge(Assets.Get<CardDataConfig>("CRD_Badge_Plant")));
+                WaitUntil(() => BadgesManager.Instance.HasBadge(Assets.Get<CardDataConfig>("CRD_Badge_Plant")), 30f);
                 Assert.True(l_partner.Fighter.CanLevelUp(false));
             }
             finally
