@@ -498,10 +498,6 @@ namespace Solbevio.Example.Scenes
             // A new game starts in the intro, where saving is off until the starter is chosen (a load replaces these).
             Solbevio.SO.BlockElements l_introBlocks = Blocks(false);
             l_introBlocks.SaveButtonState = false;
-            // The stores, the recipe book and the backpack stay closed through the intro; its last step opens them.
-            l_introBlocks.StoreState = false;
-            l_introBlocks.RecipeBookState = false;
-            l_introBlocks.BackpackState = false;
             SceneWiring.Set(l_tutorial, "currentBlocks", l_introBlocks);
 
             Component l_creator = GameScene.Part("CardCreator");

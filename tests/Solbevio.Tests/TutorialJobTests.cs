@@ -30,7 +30,8 @@ namespace Solbevio.Tests
             SceneManager.LoadScene("Game");
             EngineLoop.Frames(30);
 
-            Assert.Contains("DialogTMP: Welcome to the world of Solbevios!", Run("wait 3", "key <Keyboard>/k", "show"));
+            // The pointer off the cards, so no card's hint shows.
+            Assert.Contains("DialogTMP: Welcome to the world of Solbevios!", Run("move 5 4", "wait 3", "key <Keyboard>/k", "show"));
             Assert.Contains("DialogTMP: I am the Professor.", Run("click 0 3", "wait 0.5", "show"));
             Assert.Contains("DialogTMP: Who are you? Drag your trainer onto me.", Run("click 0 3", "wait 0.5", "show"));
             Run("click 0 3", "wait 0.5");
