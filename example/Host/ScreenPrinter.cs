@@ -27,7 +27,7 @@ namespace Solbevio.Example.Host
             p_out.WriteLine("---");
         }
 
-        // Where the main camera looks and how far it is zoomed out (its orthographic size).
+        // Where the main camera looks and how far it is zoomed out (its orthographic size), and the UI scale.
         private static void PrintCamera(TextWriter p_out)
         {
             Camera l_cam = Camera.main;
@@ -36,6 +36,14 @@ namespace Solbevio.Example.Host
                 Vector3 l_pos = l_cam.transform.position;
                 p_out.WriteLine("camera at (" + l_pos.x.ToString("0.##", CultureInfo.InvariantCulture) + ", " + l_pos.y.ToString("0.##", CultureInfo.InvariantCulture)
                     + ") size " + l_cam.orthographicSize.ToString("0.##", CultureInfo.InvariantCulture));
+            }
+            // The screens' scale, where the player's UI scale setting has changed it.
+            foreach (MonoBehaviour l_scale in UnityEngine.Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None))
+            {
+                if (l_scale.GetType().Name == "UserSetUIScale" && l_scale.transform.localScale.x != 1f)
+                {
+                    p_out.WriteLine("ui scale " + l_scale.transform.localScale.x.ToString("0.##", CultureInfo.InvariantCulture));
+                }
             }
         }
 
@@ -209,16 +217,25 @@ namespace Solbevio.Example.Host
             return p_card.name + " " + l_config + (string.IsNullOrEmpty(l_title) ? "" : " \"" + l_title + "\"") + Fighter(Read(p_card, "Fighter"));
         }
 
-        // " (hp <health>/<max> lv <level> xp <xp>[ fighting][ KO])" for a creature card, or "".
+        // " (hp <health>/<max> atk <attack> lv <level> xp <xp>[ fighting][ KO][ <status effect>...])" for a creature
+        // card, or "".
         private static string Fighter(object p_fighter)
         {
             if (!(p_fighter is Component l_fighter) || l_fighter == null)
             {
                 return "";
             }
-            return " (hp " + Read(l_fighter, "CurrentHealth") + "/" + Read(l_fighter, "CurrentMaxHealth") + " lv " + Read(l_fighter, "Level")
-                + " xp " + Read(l_fighter, "CurrentXp") + (Read(l_fighter, "IsFighting") is true ? " fighting" : "")
-                + (Read(l_fighter, "Unconscious") is true ? " KO" : "") + ")";
+            string l_effects = "";
+            if (Read(Read(l_fighter, "StatusEffectBehaviour"), "GetStatusEffects") is System.Collections.IEnumerable l_list)
+            {
+                foreach (object l_effect in l_list)
+                {
+                    l_effects += " " + Read(Read(l_effect, "Config"), "statusEffectType");
+                }
+            }
+            return " (hp " + Read(l_fighter, "CurrentHealth") + "/" + Read(l_fighter, "CurrentMaxHealth") + " atk " + Read(l_fighter, "AttackPower")
+                + " lv " + Read(l_fighter, "Level") + " xp " + Read(l_fighter, "CurrentXp") + (Read(l_fighter, "IsFighting") is true ? " fighting" : "")
+                + (Read(l_fighter, "Unconscious") is true ? " KO" : "") + l_effects + ")";
         }
 
         // A property or field by name; null when the object or the member is missing.

@@ -103,6 +103,7 @@ namespace Solbevio.Example.Scenes
             {
                 SceneWiring.AutoWire(l_buff.gameObject);
             }
+            AbilityCooldownRows(l_root);
             GameData.FillSettings(l_root);
             GameData.SetScreens(l_root);
             OneOfEachScreen(l_root);
@@ -138,6 +139,25 @@ namespace Solbevio.Example.Scenes
             GameData.Materials(l_root);
 
             l_root.SetActive(true);
+        }
+
+        /// <summary>
+        /// A creature hint's rows for its abilities in cooldown, one per active-ability slot, hidden until shown.
+        /// </summary>
+        private static void AbilityCooldownRows(GameObject p_root)
+        {
+            foreach (Solbevio.UI.HoverHintSolbevio l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintSolbevio>(true))
+            {
+                List<Solbevio.UI.HoverHintSolbevioAbility> l_rows = new List<Solbevio.UI.HoverHintSolbevioAbility>();
+                for (int i = 0; i < 2; i++)
+                {
+                    GameObject l_row = SceneWiring.Child("AbilityCooldown" + i, l_hint.transform, true);
+                    l_rows.Add(l_row.AddComponent<Solbevio.UI.HoverHintSolbevioAbility>());
+                    SceneWiring.AutoWire(l_row);
+                    l_row.SetActive(false);
+                }
+                SceneWiring.Set(l_hint, "m_abilitiesInfo", l_rows);
+            }
         }
 
         /// <summary>
@@ -422,7 +442,7 @@ namespace Solbevio.Example.Scenes
             { "RecipesCatalogueConfig", "RCT_Hub" },
         };
 
-        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1", "RTE_Route2", "RTE_Route3" };
+        public static readonly List<string> MapRoutes = new List<string> { "RTE_Hub", "RTE_Route1", "RTE_Route2", "RTE_Route3", "RTE_Route4" };
 
         public static T Get<T>(string p_name) where T : ScriptableObject => (T)Asset(typeof(T), p_name);
 
@@ -484,7 +504,7 @@ namespace Solbevio.Example.Scenes
             Component l_exploration = GameScene.Part("ExplorationManager");
             Ref(l_exploration, "m_hubRoute", "RTE_Hub");
             // Route 2 is open from the hub once a badge is won (its badgesToUnlock); before, only on a trip through Route 1.
-            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1", "RTE_Route2", "RTE_Route3");
+            Ref(l_exploration, "m_defaultRoutes", "RTE_Route1", "RTE_Route2", "RTE_Route3", "RTE_Route4");
             // Setting out from the hub costs an adventure point (the compass asks for it).
             SceneWiring.Set(l_exploration, "m_exploreApCost", 1);
 
@@ -672,6 +692,14 @@ namespace Solbevio.Example.Scenes
             }
             SceneWiring.Set(l_inspect, "m_showEquipmentAndAbilitiesTagList", new List<Solbevio.SO.CardTag> { Solbevio.SO.CardTag.Solbevio, Solbevio.SO.CardTag.WildSolbevio });
             InspectTexts(l_inspect);
+            // An equipment slot's card name and art show with its equipment graphic.
+            foreach (string l_slot in new[] { "m_equipmentWearSlot", "m_equipmentToolSlot" })
+            {
+                Component l_ui = SceneWiring.Get<Component>(l_inspect, l_slot);
+                Transform l_graphic = SceneWiring.Get<GameObject>(l_ui, "m_equipmentGraphic").transform;
+                SceneWiring.Get<Component>(l_ui, "m_cardNameTMP").transform.SetParent(l_graphic, false);
+                SceneWiring.Get<Component>(l_ui, "m_cardMainArt").transform.SetParent(l_graphic, false);
+            }
         }
 
         /// <summary>
@@ -725,6 +753,13 @@ namespace Solbevio.Example.Scenes
             foreach (Solbevio.UI.HoverHintSimple l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintSimple>(true))
             {
                 l_texts.Add(SceneWiring.Get<TMPro.TMP_Text>(l_hint, "m_simpleCardDescriptionTMP"));
+                // A trainer's task speed shows in its panel, with it.
+                Component l_speed = SceneWiring.Get<Component>(l_hint, "m_simpleTaskSpeedText");
+                GameObject l_panel = SceneWiring.Get<GameObject>(l_hint, "m_simpleTaskSpeedPanel");
+                if (l_speed != null && l_panel != null)
+                {
+                    l_speed.transform.SetParent(l_panel.transform, false);
+                }
             }
             foreach (Solbevio.UI.StatusEffectHint l_hint in p_root.GetComponentsInChildren<Solbevio.UI.StatusEffectHint>(true))
             {
@@ -1152,7 +1187,8 @@ namespace Solbevio.Example.Scenes
 
         /// <summary>
         /// Soot's levels as the scene holds them: once soot is unlocked (its tutorial step), corruption starts at once and
-        /// a route is corrupted, whose wild Solbevios come out corrupted; the level rises after two days.
+        /// Route 4 is corrupted, whose wild Solbevios come out corrupted and where a soot rift opens; the level rises
+        /// after two days.
         /// </summary>
         private static void SootLevels()
         {
@@ -1177,8 +1213,8 @@ namespace Solbevio.Example.Scenes
                     BadgeCount = 0,
                     RouteCountToCorrupt = 1,
                     DayIntervalToCorrupt = 1,
-                    PossibleRoutesToCorrupt = new List<Solbevio.SO.RouteDataConfig> { Get<Solbevio.SO.RouteDataConfig>("RTE_Route3") },
-                    PossibleSootRifts = new List<Solbevio.SO.CardDataConfig>(),
+                    PossibleRoutesToCorrupt = new List<Solbevio.SO.RouteDataConfig> { Get<Solbevio.SO.RouteDataConfig>("RTE_Route4") },
+                    PossibleSootRifts = new List<Solbevio.SO.CardDataConfig> { Get<Solbevio.SO.CardDataConfig>("CRD_SootRift") },
                 },
             });
         }
