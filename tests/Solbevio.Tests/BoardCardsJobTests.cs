@@ -51,8 +51,6 @@ namespace Solbevio.Tests
         [Fact]
         public void TheTraderSwapsTwoBerriesForItsOffer()
         {
-            // A fresh session's missions: the trader offers what the current pool's missions ask for.
-            Assets.Get<MissionsCatalogueSystemConfig>("MCS_Missions").savedMissionReferences.Clear();
             StartGame();
             Card l_trader = NewCard("CRD_Trader", 0f, 0f);
             Card l_berry = NewCard("CRD_Berry", 3f, -2f);
