@@ -57,8 +57,9 @@ namespace Solbevio.Tests
             // Clicks go through the capture's screens (the new card, then its Stackpedia page, closed by its button).
             Run("click 0 3", "wait 3", "click 0 3", "wait 3", "click StackpediaPage/CloseButton", "wait 4");
 
-            // The Stack PC (its key) opens now that the tent stands.
-            Run("key <Keyboard>/p", "wait 1");
+            // A click on the tent opens the Stack PC.
+            Click(l_tent.transform.position);
+            EngineLoop.RunSeconds(1f);
             Assert.True(UIManager.Instance.StackPcUI.IsOpen);
         }
 
