@@ -11,7 +11,7 @@ namespace Solbevio.Example.Host
     public static class Commands
     {
         private const string HELP = "commands: show | key <name> | press <path> | release <path> | move <x> <y> | move-screen <x> <y> | "
-            + "click <x> <y> | click <UI object name, path or text> | drag <x1> <y1> <x2> <y2> | drag <x> <y> <UI object name, path or text> | wait <seconds> | frames <n> | load <scene> | quit";
+            + "click <x> <y> | click <UI object name, path or text> | hover <UI object name, path or text> | drag <x1> <y1> <x2> <y2> | drag <x> <y> <UI object name, path or text> | wait <seconds> | frames <n> | load <scene> | quit";
 
         private static Vector2 s_screen = new Vector2(Screen.width / 2f, Screen.height / 2f);
 
@@ -82,6 +82,9 @@ namespace Solbevio.Example.Host
                         {
                             ClickUI(l_rest, p_out);
                         }
+                        break;
+                    case "hover":
+                        HoverUI(l_rest, p_out);
                         break;
                     case "drag":
                         if (l_args.Length == 5 && IsNum(l_args[3]) && IsNum(l_args[4]))
@@ -160,14 +163,36 @@ namespace Solbevio.Example.Host
             EngineLoop.Frames(2);
         }
 
-        // A click onto a UI object through the event system: its pointer handlers (a Button's onClick) run.
-        private static void ClickUI(string p_target, TextWriter p_out)
+        // The pointer over a UI object without a click (a click also selects what it presses): its hover handlers run.
+        private static void HoverUI(string p_target, TextWriter p_out)
+        {
+            GameObject l_target = ShownUI(p_target, p_out);
+            if (l_target != null && EventSystem.current != null)
+            {
+                EventSystem.current.PointerMove(l_target, s_screen);
+                EngineLoop.Frames(1);
+            }
+        }
+
+        // The shown UI object of that name or path, or the one holding that shown text; null (said) when there is none.
+        private static GameObject ShownUI(string p_target, TextWriter p_out)
         {
             GameObject l_target = SceneWiring.Find(p_target);
             l_target = l_target != null && ScreenPrinter.IsShown(l_target.transform) ? l_target : UIText(p_target) ?? l_target;
             if (l_target == null || !ScreenPrinter.IsShown(l_target.transform))
             {
                 p_out.WriteLine("! no active object '" + p_target + "'");
+                return null;
+            }
+            return l_target;
+        }
+
+        // A click onto a UI object through the event system: its pointer handlers (a Button's onClick) run.
+        private static void ClickUI(string p_target, TextWriter p_out)
+        {
+            GameObject l_target = ShownUI(p_target, p_out);
+            if (l_target == null)
+            {
                 return;
             }
             EventSystem l_events = EventSystem.current;

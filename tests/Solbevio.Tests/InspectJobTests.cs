@@ -148,11 +148,8 @@ namespace Solbevio.Tests
             Run("wait 5");
             RecipeEntry l_entry = System.Array.Find(UIManager.Instance.RecipesUI.GetComponentsInChildren<RecipeEntry>(false), p_e => p_e.RecipeConfig?.name == "RCP_EatBerry");
 
-            // The pointer over the entry, as the host's pointer moves over a UI object (its click would also select the
-            // entry, and the backpack slot that the navigation selected at the start hides hints when deselected).
-            Run("move 0 4.5", "wait 1");
-            UnityEngine.EventSystems.EventSystem.current.PointerMove(l_entry.gameObject, Vector2.zero);
-            string l_hint = Run("wait 1", "show");
+            // The pointer off the board's cards, then over the entry.
+            string l_hint = Run("move 0 4.5", "wait 1", "hover " + SceneWiring.PathOf(l_entry.transform), "wait 1", "show");
             Assert.Contains("HoverHint/RecipeHint/CardTitleTmp: Coin\n", l_hint);
             Assert.Contains("HoverHint/RecipeHint/CardEntriesParent/CardEntry/NameTMP: 1x Berry\n", l_hint);
         }
