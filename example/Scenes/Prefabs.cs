@@ -386,12 +386,15 @@ namespace Solbevio.Example.Scenes
             l_borders.size = new Vector2(4f, 3f);
             GameObject l_ally = Child("AllyPosition", l_root);
             l_ally.transform.localPosition = new Vector3(-1f, 0f, 0f);
+            // A second ally place behind the first, for a second creature that joins the battle.
+            GameObject l_secondAlly = Child("AllyPosition2", l_root);
+            l_secondAlly.transform.localPosition = new Vector3(-2.5f, 0f, 0f);
             GameObject l_enemy = Child("EnemyPosition", l_root);
             l_enemy.transform.localPosition = new Vector3(1f, 0f, 0f);
             SceneWiring.Set(l_arena, "m_circleCollider2D", l_area);
             SceneWiring.Set(l_arena, "m_dragCollider2D", l_area);
             SceneWiring.Set(l_arena, "m_arenaBordersSR", l_borders);
-            SceneWiring.Set(l_arena, "m_allyPosition", new List<Transform> { l_ally.transform });
+            SceneWiring.Set(l_arena, "m_allyPosition", new List<Transform> { l_ally.transform, l_secondAlly.transform });
             SceneWiring.Set(l_arena, "m_enemyPosition", l_enemy.transform);
             SceneWiring.Set(l_arena, "m_moveToCombatArenaCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
             Finish(l_root);

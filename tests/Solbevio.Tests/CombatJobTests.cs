@@ -198,18 +198,39 @@ namespace Solbevio.Tests
             }
         }
 
+        [Fact]
+        public void ASecondSolbevioDroppedOnTheFoeJoinsItsPartnersBattle()
+        {
+            StartGame();
+            Card l_partner = Partner("BCD_Emberling", 10);
+            Card l_second = Partner("BCD_Splashkin", 10, 0f);
+            Card l_wild = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Zapling"), null, false, new Vector3(3f, 1f, 0f), 0f, 0f, 8, false);
+            EngineLoop.RunSeconds(1f);
+            Drag(l_partner, l_wild);
+            EngineLoop.RunSeconds(2f);
+            CombatArena l_arena = l_partner.Fighter.CombatArena;
+            Assert.NotNull(l_arena);
+
+            // The second one let go on the fighting foe takes the arena's free ally slot.
+            Drag(l_second, l_wild);
+            EngineLoop.RunSeconds(2f);
+            Assert.Same(l_arena, l_second.Fighter.CombatArena);
+            Assert.Equal(new[] { l_partner.Fighter, l_second.Fighter }, l_arena.allies);
+            WaitUntil(() => l_wild.Fighter.Unconscious, 30f);
+        }
+
         /// <summary>
         /// The player's partner of that config and level, moved into its house (the team's one slot).
         /// </summary>
-        private static Card Partner(string p_config, int p_level)
+        private static Card Partner(string p_config, int p_level, float p_x = -3f)
         {
-            Card l_house = NewCard("CRD_House", -3f, -2f);
-            Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>(p_config), null, true, new Vector3(-3f, 1f, 0f), 0f, 0f, p_level, false);
+            Card l_house = NewCard("CRD_House", p_x, -2f);
+            Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>(p_config), null, true, new Vector3(p_x, 1f, 0f), 0f, 0f, p_level, false);
             EngineLoop.RunSeconds(1f);
             Drag(l_partner, l_house);
             EngineLoop.RunSeconds(1f);
             Vector3 l_at = l_partner.transform.position;
-            Run(Cmd("drag {0} {1} -3 1", l_at), "wait 1");
+            Run(Cmd("drag {0} {1} " + p_x.ToString(CultureInfo.InvariantCulture) + " 1", l_at), "wait 1");
             Assert.True(l_partner.Fighter.OwnedByPlayer);
             return l_partner;
         }
