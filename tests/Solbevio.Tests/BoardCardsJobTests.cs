@@ -136,25 +136,17 @@ namespace Solbevio.Tests
         public void ABadgeOnTheHubCompletesTheAssistantsMission()
         {
             StartGame();
-            try
-            {
-                Card l_assistant = NewCard("CRD_Assistant", 0f, 2f);
-                EngineLoop.RunSeconds(1f);
-                Assert.Same(l_assistant, CardCreator.Instance.AssistantCard);
+            Card l_assistant = NewCard("CRD_Assistant", 0f, 2f);
+            EngineLoop.RunSeconds(1f);
+            Assert.Same(l_assistant, CardCreator.Instance.AssistantCard);
 
-                // The assistant tells of the badge; a click goes on and it hands out its reward where it stood.
-                NewCard("CRD_Badge_Plant", 3f, 0f);
-                EngineLoop.RunSeconds(2f);
-                Run("click 0 3", "wait 4");
-                Assert.Single(OnBoard("CRD_Badge_Plant"));
-                Assert.Empty(OnBoard("CRD_Assistant"));
-                Assert.Equal(3, OnBoard("CRD_Coin").Count);
-            }
-            finally
-            {
-                // The cap's badge count lives on the shared asset, as it does over a Unity session.
-                Assets.Get<LevelCapConfig>("CFG_LevelCap").BadgesCount = 0;
-            }
+            // The assistant tells of the badge; a click goes on and it hands out its reward where it stood.
+            NewCard("CRD_Badge_Plant", 3f, 0f);
+            EngineLoop.RunSeconds(2f);
+            Run("click 0 3", "wait 4");
+            Assert.Single(OnBoard("CRD_Badge_Plant"));
+            Assert.Empty(OnBoard("CRD_Assistant"));
+            Assert.Equal(3, OnBoard("CRD_Coin").Count);
         }
 
         [Fact]

@@ -174,28 +174,21 @@ namespace Solbevio.Tests
         public void ThePlantGymLeadersTeamBeatenItsBadgeDropsAndRaisesTheLevelCap()
         {
             StartGame(true);
-            try
-            {
-                Card l_partner = Partner("BCD_Emberling", 10);
-                Assert.False(l_partner.Fighter.CanLevelUp(false));
-                Card l_gym = NewCard("CRD_Gym_Plant", 3f, 0f);
-                EngineLoop.RunSeconds(1f);
+            Card l_partner = Partner("BCD_Emberling", 10);
+            Assert.False(l_partner.Fighter.CanLevelUp(false));
+            Card l_gym = NewCard("CRD_Gym_Plant", 3f, 0f);
+            EngineLoop.RunSeconds(1f);
 
-                // The player's trainer on the gym: its leader sends out its team.
-                Drag(OnBoard("CRD_Trainer_2")[0], l_gym);
-                EngineLoop.RunSeconds(12f);
-                Card l_member = Assert.Single(OnBoard("BCD_Sproutle"));
-                Assert.True(l_member.Fighter.OwnedByTrainer);
+            // The player's trainer on the gym: its leader sends out its team.
+            Drag(OnBoard("CRD_Trainer_2")[0], l_gym);
+            EngineLoop.RunSeconds(12f);
+            Card l_member = Assert.Single(OnBoard("BCD_Sproutle"));
+            Assert.True(l_member.Fighter.OwnedByTrainer);
 
-                // The partner beats the team: the gym's victory, and the leader leaves its badge.
-                Drag(l_partner, l_member);
-                WaitUntil(() => BadgesManager.Instance.HasBadge(Assets.Get<CardDataConfig>("CRD_Badge_Plant")), 30f);
-                Assert.True(l_partner.Fighter.CanLevelUp(false));
-            }
-            finally
-            {
-                Assets.Get<LevelCapConfig>("CFG_LevelCap").BadgesCount = 0;
-            }
+            // The partner beats the team: the gym's victory, and the leader leaves its badge.
+            Drag(l_partner, l_member);
+            WaitUntil(() => BadgesManager.Instance.HasBadge(Assets.Get<CardDataConfig>("CRD_Badge_Plant")), 30f);
+            Assert.True(l_partner.Fighter.CanLevelUp(false));
         }
 
         [Fact]

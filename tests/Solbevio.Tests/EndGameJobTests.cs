@@ -132,46 +132,31 @@ namespace Solbevio.Tests
             AchievementDataConfig l_seen = Assets.Get<AchievementDataConfig>("ACH_SeeSolbevios");
             AchievementDataConfig l_recipes = Assets.Get<AchievementDataConfig>("ACH_DiscoverRecipes");
             string l_completed = null;
-            l_money.ResetAchievement();
-            l_seen.ResetAchievement();
-            l_recipes.ResetAchievement();
             l_money.OnUpdateCompletion = p_id => l_completed = p_id;
-            try
-            {
-                // Any goal: a value adds up (none counts one) until the goal completes it.
-                l_money.UpdateProgress(new AchievementMetadata { IntValue = 6 });
-                l_money.UpdateProgress(new AchievementMetadata());
-                Assert.False(l_money.Completed);
-                l_money.UpdateProgress(new AchievementMetadata { IntValue = 3 });
-                Assert.True(l_money.Completed);
-                Assert.Equal("ACH_WinMoney", l_completed);
+            // Any goal: a value adds up (none counts one) until the goal completes it.
+            l_money.UpdateProgress(new AchievementMetadata { IntValue = 6 });
+            l_money.UpdateProgress(new AchievementMetadata());
+            Assert.False(l_money.Completed);
+            l_money.UpdateProgress(new AchievementMetadata { IntValue = 3 });
+            Assert.True(l_money.Completed);
+            Assert.Equal("ACH_WinMoney", l_completed);
 
-                // A specific goal counts each config once.
-                int l_stat = 0;
-                l_seen.OnUpdateStat = (p_id, p_value) => l_stat = p_value;
-                l_seen.UpdateProgress(new AchievementMetadata { DataConfig = Assets.Get<CardDataConfig>("BCD_Pebblit") });
-                l_seen.UpdateProgress(new AchievementMetadata { DataConfig = Assets.Get<CardDataConfig>("BCD_Pebblit") });
-                l_seen.UpdateProgress(new AchievementMetadata { DataConfig = Assets.Get<CardDataConfig>("BCD_Zapling") });
-                Assert.Equal(2, l_stat);
+            // A specific goal counts each config once.
+            int l_stat = 0;
+            l_seen.OnUpdateStat = (p_id, p_value) => l_stat = p_value;
+            l_seen.UpdateProgress(new AchievementMetadata { DataConfig = Assets.Get<CardDataConfig>("BCD_Pebblit") });
+            l_seen.UpdateProgress(new AchievementMetadata { DataConfig = Assets.Get<CardDataConfig>("BCD_Pebblit") });
+            l_seen.UpdateProgress(new AchievementMetadata { DataConfig = Assets.Get<CardDataConfig>("BCD_Zapling") });
+            Assert.Equal(2, l_stat);
 
-                // A recipe counts only when one of the valid catalogues holds it.
-                int l_recipesStat = 0;
-                l_recipes.OnUpdateStat = (p_id, p_value) => l_recipesStat = p_value;
-                System.Collections.Generic.List<RecipesCatalogueConfig> l_valid = new System.Collections.Generic.List<RecipesCatalogueConfig> { Assets.Get<RecipesCatalogueConfig>("RCT_Consumables") };
-                l_recipes.UpdateProgress(new AchievementMetadata { DataConfig = Assets.Get<RecipeConfig>("RCP_LinkSolbevioToHouse"), RecipesCatalogueConfigs = l_valid });
-                Assert.Equal(0, l_recipesStat);
-                l_recipes.UpdateProgress(new AchievementMetadata { DataConfig = Assets.Get<RecipeConfig>("RCP_HpSkewer"), RecipesCatalogueConfigs = l_valid });
-                Assert.Equal(1, l_recipesStat);
-            }
-            finally
-            {
-                l_money.OnUpdateCompletion = null;
-                l_seen.OnUpdateStat = null;
-                l_recipes.OnUpdateStat = null;
-                l_money.ResetAchievement();
-                l_seen.ResetAchievement();
-                l_recipes.ResetAchievement();
-            }
+            // A recipe counts only when one of the valid catalogues holds it.
+            int l_recipesStat = 0;
+            l_recipes.OnUpdateStat = (p_id, p_value) => l_recipesStat = p_value;
+            System.Collections.Generic.List<RecipesCatalogueConfig> l_valid = new System.Collections.Generic.List<RecipesCatalogueConfig> { Assets.Get<RecipesCatalogueConfig>("RCT_Consumables") };
+            l_recipes.UpdateProgress(new AchievementMetadata { DataConfig = Assets.Get<RecipeConfig>("RCP_LinkSolbevioToHouse"), RecipesCatalogueConfigs = l_valid });
+            Assert.Equal(0, l_recipesStat);
+            l_recipes.UpdateProgress(new AchievementMetadata { DataConfig = Assets.Get<RecipeConfig>("RCP_HpSkewer"), RecipesCatalogueConfigs = l_valid });
+            Assert.Equal(1, l_recipesStat);
         }
     }
 }

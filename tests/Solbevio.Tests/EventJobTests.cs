@@ -18,29 +18,21 @@ namespace Solbevio.Tests
         public void ABadgeCardRaisesTheLevelCapOfThePlayersSolbevios()
         {
             StartGame();
-            try
-            {
-                // The player's partner, grown to the cap of a player with no badge, moves into its house.
-                Card l_house = NewCard("CRD_House", -3f, -2f);
-                Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Emberling"), null, true, new Vector3(-3f, 2f, 0f), 0f, 0f, 10, false);
-                EngineLoop.RunSeconds(1f);
-                Drag(l_partner, l_house);
-                EngineLoop.RunSeconds(1f);
-                Assert.True(l_partner.Fighter.OwnedByPlayer);
-                Assert.False(l_partner.Fighter.CanLevelUp(false));
+            // The player's partner, grown to the cap of a player with no badge, moves into its house.
+            Card l_house = NewCard("CRD_House", -3f, -2f);
+            Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Emberling"), null, true, new Vector3(-3f, 2f, 0f), 0f, 0f, 10, false);
+            EngineLoop.RunSeconds(1f);
+            Drag(l_partner, l_house);
+            EngineLoop.RunSeconds(1f);
+            Assert.True(l_partner.Fighter.OwnedByPlayer);
+            Assert.False(l_partner.Fighter.CanLevelUp(false));
 
-                // A gym's badge card comes onto the board: the badge is the player's and the cap rises.
-                NewCard("CRD_Badge_Plant", 3f, -2f);
-                EngineLoop.RunSeconds(1f);
-                Assert.Single(OnBoard("CRD_Badge_Plant"));
-                Assert.True(BadgesManager.Instance.HasBadge(Assets.Get<CardDataConfig>("CRD_Badge_Plant")));
-                Assert.True(l_partner.Fighter.CanLevelUp(false));
-            }
-            finally
-            {
-                // The cap's badge count lives on the shared asset, as it does over a Unity session.
-                Assets.Get<LevelCapConfig>("CFG_LevelCap").BadgesCount = 0;
-            }
+            // A gym's badge card comes onto the board: the badge is the player's and the cap rises.
+            NewCard("CRD_Badge_Plant", 3f, -2f);
+            EngineLoop.RunSeconds(1f);
+            Assert.Single(OnBoard("CRD_Badge_Plant"));
+            Assert.True(BadgesManager.Instance.HasBadge(Assets.Get<CardDataConfig>("CRD_Badge_Plant")));
+            Assert.True(l_partner.Fighter.CanLevelUp(false));
         }
 
         [Fact]
