@@ -181,7 +181,7 @@ namespace Solbevio.Example.Host
             l_target = l_target != null && ScreenPrinter.IsShown(l_target.transform) ? l_target : UIText(p_target) ?? l_target;
             if (l_target == null || !ScreenPrinter.IsShown(l_target.transform))
             {
-                p_out.WriteLine("! no active object '" + p_target + "'");
+                p_out.WriteLine("! no active object or text '" + p_target + "'");
                 return null;
             }
             return l_target;
@@ -240,22 +240,9 @@ namespace Solbevio.Example.Host
         // A card dragged onto a UI object (a store's page): the pointer is over that object when the button is let go.
         private static void DragOntoUI(float p_x, float p_y, string p_target, TextWriter p_out)
         {
-            GameObject l_target = SceneWiring.Find(p_target);
-            if (l_target == null || !ScreenPrinter.IsShown(l_target.transform))
-            {
-                l_target = null;
-                foreach (TMPro.TMP_Text l_text in UnityEngine.Object.FindObjectsByType<TMPro.TMP_Text>(FindObjectsSortMode.InstanceID))
-                {
-                    if (l_text.text == p_target && ScreenPrinter.IsShown(l_text.transform))
-                    {
-                        l_target = l_text.gameObject;
-                        break;
-                    }
-                }
-            }
+            GameObject l_target = ShownUI(p_target, p_out);
             if (l_target == null)
             {
-                p_out.WriteLine("! no active object or text '" + p_target + "'");
                 return;
             }
             Vector2 l_from = WorldToScreen(p_x, p_y);
