@@ -48,7 +48,7 @@ namespace Solbevio.Tests
             l_time.Initialize(true, 3, 0.5f);
             EngineLoop.RunSeconds(0.6f);
 
-            Assert.Equal(new[] { "start3 loaded", "preEnd3", "end3", "start4" }, l_log);
+            Assert.Equal(new[] { "start3 loaded", "preEnd3", "end4", "start4" }, l_log);
             Assert.Equal(4, l_time.CurrentDay);
             Assert.InRange(l_time.ElapsedSecondsInDay, 0f, 0.2f);
         }

@@ -10,6 +10,7 @@ using Solbevio.UI;
 using Solbevio.Utilities;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Solbevio.Tests
@@ -32,7 +33,7 @@ namespace Solbevio.Tests
         }
 
         [Fact]
-        public void EverySecondDayEndAutosavesTheSlotAndShowsTheIndicator()
+        public void EverySecondDayEndAutosavesTheSlotShowsTheIndicatorAndLoadsIntoTheNextDay()
         {
             StartGame(true);
             SaveHandlerManager l_saves = SaveHandlerManager.Instance;
@@ -46,6 +47,13 @@ namespace Solbevio.Tests
             Assert.Equal(3, GameTime.Instance.CurrentDay);
             Assert.True(l_saves.HasSave(l_saves.m_saveIndex));
             Assert.Contains("AutoSaveUI/Text: Auto-save", l_shown);
+
+            // Loaded, the autosave starts the day that followed the day's end.
+            SceneManager.LoadScene("Game");
+            EngineLoop.Frames(30);
+            Run("key <Keyboard>/k", "wait 1");
+            Assert.Equal(3, GameTime.Instance.CurrentDay);
+            Assert.True(GameTime.Instance.ElapsedSecondsInDay < 1f);
         }
 
         [Fact]

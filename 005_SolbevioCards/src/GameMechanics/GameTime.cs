@@ -243,9 +243,9 @@ namespace Solbevio.GameMechanics
             ElapsedSecondsInDay = 0f;
 
             onPreEndDay?.Invoke();
-            onEndDay?.Invoke();
-
+            // The day turns before onEndDay's autosave, so its save loads into the day that follows.
             CurrentDay++;
+            onEndDay?.Invoke();
             onStartDay?.Invoke(false);
         }
     }
