@@ -18,6 +18,9 @@ namespace Solbevio.Example
                 Console.Error.WriteLine("No data/ folder found (set SOLBEVIO_DATA_DIR).");
                 return 1;
             }
+            // Windows Explorer's stand-in (stubs/Explorer), on the PATH where the game's Process.Start looks for it.
+            string l_explorer = Path.GetFullPath(Path.Combine(Assets.DataDir, "../stubs/Explorer"));
+            Environment.SetEnvironmentVariable("PATH", l_explorer + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 
             TextReader l_in = p_args.Length > 0 ? new StreamReader(p_args[0]) : Console.In;
             Commands.Run(l_in, Console.Out);
