@@ -161,13 +161,13 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
-        /// The knock-out screen's two texts, as the scene's texts hold them (set from their terms).
+        /// The knock-out screen's two texts, as the scene's texts hold them (with a Localize of their terms).
         /// </summary>
         private static void KnockedOutTexts()
         {
             Component l_knockedOut = SceneWiring.Get<Component>(Part("UIManager"), "m_knockedOutUI");
-            SceneWiring.Get<TMPro.TextMeshProUGUI>(l_knockedOut, "m_allSolbeviosWereDefeatedText").text = I2.Loc.LocalizationManager.GetTranslation("KnockedOut/AllDefeated");
-            SceneWiring.Get<TMPro.TextMeshProUGUI>(l_knockedOut, "m_clickToContinueText").text = I2.Loc.LocalizationManager.GetTranslation("KnockedOut/ClickToContinue");
+            SceneSettings.Label(SceneWiring.Get<TMPro.TextMeshProUGUI>(l_knockedOut, "m_allSolbeviosWereDefeatedText"), "KnockedOut/AllDefeated");
+            SceneSettings.Label(SceneWiring.Get<TMPro.TextMeshProUGUI>(l_knockedOut, "m_clickToContinueText"), "KnockedOut/ClickToContinue");
         }
 
         /// <summary>
@@ -1008,7 +1008,7 @@ namespace Solbevio.Example.Scenes
             PageCamerasAndTabs(p_book, l_page, l_tabs);
             // The book's close button (scene-wired to UIManager.CloseStackpedia).
             UnityEngine.UI.Button l_close = MenuScene.NewButton(l_page.transform, "CloseButton", out TMPro.TextMeshProUGUI l_closeText);
-            l_closeText.text = I2.Loc.LocalizationManager.GetTranslation("Menu/Back");
+            SceneSettings.Label(l_closeText, "Menu/Back");
             l_close.onClick.AddListener(() => Solbevio.UI.UIManager.Instance.CloseStackpedia());
             OpenCloseFade(p_book, l_page);
         }
@@ -1124,8 +1124,8 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
-        /// The pause menu: each button's label is the text inside it, set from its term (as the scene's Localize
-        /// components do); the quit label carries the Localize that UIManager switches between quit and save-and-quit.
+        /// The pause menu: each button's label is the text inside it, with a Localize of its term (as in the scene);
+        /// the quit label's Localize is the one that UIManager switches between quit and save-and-quit.
         /// </summary>
         public static void PauseMenu()
         {
@@ -1137,14 +1137,14 @@ namespace Solbevio.Example.Scenes
                 TMPro.TextMeshProUGUI l_label = SceneWiring.Get<UnityEngine.UI.Button>(l_pause, l_field).GetComponentInChildren<TMPro.TextMeshProUGUI>(true);
                 Object.DestroyImmediate(SceneWiring.Get<Component>(l_pause, l_field + "Text").gameObject);
                 SceneWiring.Set(l_pause, l_field + "Text", l_label);
-                l_label.text = I2.Loc.LocalizationManager.GetTranslation("Pause/" + l_button);
+                SceneSettings.Label(l_label, "Pause/" + l_button);
                 if (l_button == "Quit")
                 {
                     Object.DestroyImmediate(SceneWiring.Get<Component>(l_pause, "m_quitGameButtonLocalize").gameObject);
-                    SceneWiring.Set(l_pause, "m_quitGameButtonLocalize", l_label.gameObject.AddComponent<I2.Loc.Localize>());
+                    SceneWiring.Set(l_pause, "m_quitGameButtonLocalize", l_label.GetComponent<I2.Loc.Localize>());
                 }
             }
-            SceneWiring.Get<TMPro.TextMeshProUGUI>(l_pause, "m_pauseTitleText").text = I2.Loc.LocalizationManager.GetTranslation("Pause/Title");
+            SceneSettings.Label(SceneWiring.Get<TMPro.TextMeshProUGUI>(l_pause, "m_pauseTitleText"), "Pause/Title");
             Text(l_pause, "m_pauseTitleLocalizedText", "Pause/Title");
             Text(l_pause, "m_confirmBackToMenuLocalizedText", "Pause/ConfirmBackToMenu");
             Text(l_pause, "m_confirmClosingGameLocalizedText", "Pause/ConfirmQuit");

@@ -161,7 +161,7 @@ namespace Solbevio.Example.Scenes
 
             // The scene wires a credits button to GoToCredits.
             NewButton(l_go.transform, "CreditsButton", out TextMeshProUGUI l_creditsText).onClick.AddListener(() => Call(l_menu, "GoToCredits"));
-            l_creditsText.text = LocalizationManager.GetTranslation("Menu/Credits");
+            SceneSettings.Label(l_creditsText, "Menu/Credits");
 
             SceneWiring.Set(l_menu, "m_newGameButtonLocalizedText", new LocalizedString("Menu/NewGame"));
             SceneWiring.Set(l_menu, "m_loadGameButtonLocalizedText", new LocalizedString("Menu/LoadGame"));
@@ -189,7 +189,7 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(l_window, "m_titleText", NewText(l_go.transform, "TitleText", ""));
 
             Button l_back = NewButton(l_go.transform, "BackToMenuButton", out TextMeshProUGUI l_backText);
-            l_backText.text = LocalizationManager.GetTranslation("Menu/Back");
+            SceneSettings.Label(l_backText, "Menu/Back");
             SceneWiring.Set(l_window, "m_backToMenuButton", l_back);
 
             StackpediaCatalogueConfig l_catalogue = Assets.All<StackpediaCatalogueConfig>().FirstOrDefault();
@@ -231,11 +231,11 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(l_slot, "m_totalBadgesTMP", NewText(l_filled.transform, "TotalBadges", ""));
 
             GameObject l_free = SceneWiring.Child("FreeLayout", l_go.transform);
-            NewText(l_free.transform, "EmptyText", LocalizationManager.GetTranslation("SaveSlots/Empty"));
+            SceneSettings.Label(NewText(l_free.transform, "EmptyText", ""), "SaveSlots/Empty");
             SceneWiring.Set(l_slot, "m_freeLayout", l_free);
 
             Button l_load = NewButton(l_go.transform, "LoadSaveButton", out TextMeshProUGUI l_loadText);
-            l_loadText.text = LocalizationManager.GetTranslation("Menu/LoadGame");
+            SceneSettings.Label(l_loadText, "Menu/LoadGame");
             SceneWiring.Set(l_slot, "m_loadSaveButton", l_load);
             return l_slot;
         }
@@ -331,7 +331,7 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(l_fade, "m_text", NewText(l_image.transform, "Text", p_startShown ? LocalizationManager.GetTranslation("UI/Loading") : ""));
             SceneWiring.Set(l_fade, "m_loadingImage", SceneWiring.Child("LoadingImage", l_image.transform).AddComponent<Image>());
             GameObject l_autoSave = SceneWiring.Child("AutoSaveText", l_image.transform);
-            NewText(l_autoSave.transform, "Text", LocalizationManager.GetTranslation("UI/AutoSave"));
+            SceneSettings.Label(NewText(l_autoSave.transform, "Text", ""), "UI/AutoSave");
             l_autoSave.SetActive(false);
             SceneWiring.Set(l_fade, "m_autoSaveText", l_autoSave);
             SceneWiring.Set(l_fade, "m_loadingText", new Adaptors.LocalizedString("UI/Loading"));

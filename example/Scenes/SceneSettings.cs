@@ -212,7 +212,7 @@ namespace Solbevio.Example.Scenes
         }
 
         // A label that follows the language, as the scene's Localize components do.
-        private static void Label(TextMeshProUGUI p_text, string p_term)
+        public static void Label(TextMeshProUGUI p_text, string p_term)
         {
             p_text.text = I2.Loc.LocalizationManager.GetTranslation(p_term);
             p_text.gameObject.AddComponent<I2.Loc.Localize>().mTerm = p_term;
