@@ -650,7 +650,7 @@ namespace Solbevio.Example.Scenes
         private const int HOW_TO_GET_INGREDIENTS = 3;
 
         /// <summary>
-        /// The inspect view's parts: the entry templates of its lists, its secondary hint's one step in and out, the
+        /// The inspect view's parts: the entry templates of its lists, its secondary hint's and Solbevio data's one step in and out, the
         /// recipe catalogues it lists from (one of each kind), and the tags whose cards show equipment and abilities
         /// (the Solbevios, the player's and wild ones).
         /// </summary>
@@ -670,20 +670,25 @@ namespace Solbevio.Example.Scenes
             {
                 GameObject l_go = SceneWiring.Child("HowToGetEntry" + i, l_howToGet);
                 Solbevio.UI.HowToMakeEntry l_entry = l_go.AddComponent<Solbevio.UI.HowToMakeEntry>();
+                SceneWiring.Set(l_entry, "m_rectTransform", l_go.transform);
+                // Wired before its ingredients, which the wiring would give scrollers again.
+                WithoutScroller(l_entry, l_go);
                 List<Solbevio.UI.RecipeEntry> l_ingredients = new List<Solbevio.UI.RecipeEntry>();
                 for (int j = 0; j < HOW_TO_GET_INGREDIENTS; j++)
                 {
                     l_ingredients.Add(InspectRecipeEntry(l_go.transform, "Ingredient" + j));
                 }
                 SceneWiring.Set(l_entry, "m_recipeTemplates", l_ingredients);
-                SceneWiring.Set(l_entry, "m_rectTransform", l_go.transform);
-                WithoutScroller(l_entry, l_go);
                 l_howToGetEntries.Add(l_entry);
             }
             SceneWiring.Set(l_inspect, "m_howToGetEntriesTemplates", l_howToGetEntries);
             Solbevio.UI.UIAnimationBehaviour l_secondary = SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(l_inspect, "m_secondaryHintAnimations");
             l_secondary.entryUiAnimationsList.Add(new Solbevio.ObjectAnimation { shouldMove = true, moveAnimationTime = 0.2f });
             l_secondary.leaveUiAnimationsList.Add(new Solbevio.ObjectAnimation { shouldMove = true, moveAnimationTime = 0.2f });
+            // So does its Solbevio data panel (the Stackpedia button reads the card when that panel has left).
+            Solbevio.UI.UIAnimationBehaviour l_data = SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(l_inspect, "m_enableDisableSolbevioDataAnimations");
+            l_data.entryUiAnimationsList.Add(new Solbevio.ObjectAnimation { shouldMove = true, moveAnimationTime = 0.2f });
+            l_data.leaveUiAnimationsList.Add(new Solbevio.ObjectAnimation { shouldMove = true, moveAnimationTime = 0.2f });
             Ref(l_inspect, "m_resourcesRecipes", "RCT_Hub");
             Ref(l_inspect, "m_pseudoRecipes", "RCT_TaskActions");
             foreach (string l_field in new[] { "m_consumableRecipes", "m_plantingRecipes", "m_structureRecipes", "m_toolsRecipes" })
