@@ -543,7 +543,8 @@ namespace Solbevio.Example.Scenes
             Text(l_game, "m_notText", "UI/No");
             Text(l_game, "m_saveErrorText", "UI/SaveError");
             Component l_creator2 = GameScene.Part("CardCreator");
-            SceneWiring.Set(l_creator2, "m_newWildSolbevioDescription", "Cards/WildSolbevio/Description");
+            // A plain text field: the term's text, not its name.
+            SceneWiring.Set(l_creator2, "m_newWildSolbevioDescription", I2.Loc.LocalizationManager.GetTranslation("Cards/WildSolbevio/Description"));
         }
 
         /// <summary>
@@ -561,6 +562,13 @@ namespace Solbevio.Example.Scenes
                 StackpediaBook(l_stackpedia);
             }
             Ref(GameScene.Part("ItemConfigsLocalizationManager"), "m_trainerCards", "CRD_Trainer_1", "CRD_Trainer_2", "CRD_Trainer_3");
+            // An equipment card's name in the hints is its equipment's (each of the catalogue's).
+            List<Solbevio.SO.EquipmentConfigAndCard> l_equipments = new List<Solbevio.SO.EquipmentConfigAndCard>();
+            foreach (Solbevio.SO.EquipmentDataConfig l_equipment in Get<Solbevio.SO.EquipmentsCatalogueConfig>("EQC_All").equipmentData)
+            {
+                l_equipments.Add(new Solbevio.SO.EquipmentConfigAndCard { equipmentCardDataConfig = l_equipment.cardData, equipmentDataConfig = l_equipment });
+            }
+            SceneWiring.Set(GameScene.Part("ItemConfigsLocalizationManager"), "m_equipmentReferences", l_equipments);
             Component l_options = GameScene.Find(p_root, "OptionsUI");
             if (l_options != null)
             {
@@ -790,12 +798,18 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
-        /// A recipe hint lists the recipe's cards from a first entry under its list (the others are copies of it).
+        /// A recipe hint lists the recipe's cards from a first entry under its list (the others are copies of it). It and
+        /// the pack hint put the idea title before an idea card's name.
         /// </summary>
         private static void RecipeHintEntries(GameObject p_root)
         {
+            foreach (Solbevio.UI.HoverHintPack l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintPack>(true))
+            {
+                Text(l_hint, "m_newBlueprintText", "Cards/Blueprint/Title");
+            }
             foreach (Solbevio.UI.HoverHintRecipe l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintRecipe>(true))
             {
+                Text(l_hint, "m_newBlueprintTitle", "Cards/Blueprint/Title");
                 // A hint deeper than AutoWire went gets its parts here.
                 if (SceneWiring.Get<Transform>(l_hint, "m_cardEntriesParent") == null)
                 {

@@ -191,6 +191,8 @@ namespace Solbevio.Example.Scenes
             GameData.Ref(l_cardGraphics, "m_greyCardBase", "CBS_Grey");
             GameData.Ref(l_cardGraphics, "m_redCardBase", "CBS_Red");
             GameData.Ref(l_cardGraphics, "m_originalCardBase", "CBS_Default");
+            // An idea card's name follows this title.
+            GameData.Text(l_cardGraphics, "m_newBlueprintTitle", "Cards/Blueprint/Title");
             Finish(l_root);
             HouseSlot(l_cardGraphics.HouseSlotGraphics[0]);
             if (p_battle)
