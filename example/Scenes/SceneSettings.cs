@@ -48,6 +48,7 @@ namespace Solbevio.Example.Scenes
             SceneWiring.Set(GameScene.Part("BoardManager"), "m_timeInputsSound", Sound("event:/UI/TimeInputs"));
             Options(GameScene.Find(p_root, "OptionsUI"));
             UIScale(GameScene.Part("UIManager").gameObject);
+            UISounds(p_root);
             ClickSounds(p_root);
             ResetSaveButton();
             Wishlist();
@@ -89,6 +90,29 @@ namespace Solbevio.Example.Scenes
         }
 
         private static EventReference Sound(string p_path) => new EventReference { Path = p_path };
+
+        // Each of the scene's buttons has its audio player (the compass's is its button's); the dialog windows sound as
+        // they open, go on and close.
+        private static void UISounds(GameObject p_root)
+        {
+            foreach (Button l_button in p_root.GetComponentsInChildren<Button>(true))
+            {
+                if (l_button.GetComponent<UIAudioPlayer>() == null)
+                {
+                    l_button.gameObject.AddComponent<UIAudioPlayer>();
+                }
+            }
+            foreach (Solbevio.UI.ExploreButtonUI l_compass in p_root.GetComponentsInChildren<Solbevio.UI.ExploreButtonUI>(true))
+            {
+                SceneWiring.Set(l_compass, "m_audioPlayer", SceneWiring.Get<Button>(l_compass, "m_exploreButton").GetComponent<UIAudioPlayer>());
+            }
+            foreach (Solbevio.UI.DialogUI l_dialog in p_root.GetComponentsInChildren<Solbevio.UI.DialogUI>(true))
+            {
+                SceneWiring.Set(l_dialog, "m_appearSound", Sound("event:/UI/DialogAppear"));
+                SceneWiring.Set(l_dialog, "m_disappearSound", Sound("event:/UI/DialogDisappear"));
+                SceneWiring.Set(l_dialog, "m_nextSound", Sound("event:/UI/DialogNext"));
+            }
+        }
 
         // Every UI button's audio player clicks.
         private static void ClickSounds(GameObject p_root)
