@@ -545,6 +545,12 @@ namespace Solbevio.Example.Scenes
             Component l_creator2 = GameScene.Part("CardCreator");
             // A plain text field: the term's text, not its name.
             SceneWiring.Set(l_creator2, "m_newWildSolbevioDescription", I2.Loc.LocalizationManager.GetTranslation("Cards/WildSolbevio/Description"));
+            // What the radio tells of each kind of route event.
+            Component l_events = GameScene.Part("EventsManager");
+            foreach (string l_kind in new[] { "foil", "shiny", "trainer", "trader", "soot" })
+            {
+                Text(l_events, "m_" + l_kind + "EventLoc", "Events/" + char.ToUpper(l_kind[0]) + l_kind.Substring(1));
+            }
         }
 
         /// <summary>
