@@ -36,7 +36,7 @@ namespace Solbevio.Tests
         }
 
         [Fact]
-        public void OnceEventsAreUnlockedADaysEndPutsAWildSolbevioEventOnARoute()
+        public void OnceEventsAreUnlockedADaysEndPutsAnEventOnARouteThatTheRadioTellsOf()
         {
             StartGame();
             ExplorationPointBehaviour l_route = ExplorationMapManager.Instance.Points.Find(l_p => l_p.RouteData.name == "RTE_Route1");
@@ -54,6 +54,12 @@ namespace Solbevio.Tests
             EngineLoop.RunSeconds(GameTime.Instance.SecondsInDay / 2f + 1f);
             Assert.Equal(2, GameTime.Instance.CurrentDay);
             Assert.True(l_route.HasActiveEvent);
+
+            // Once that one is over, a later day starts the pool's other event (foil cards), which the radio tells of.
+            Vector3 l_radio = OnBoard("CRD_Radio")[0].transform.position;
+            EngineLoop.RunSeconds(GameTime.Instance.SecondsInDay);
+            string l_hint = Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "move {0} {1}", l_radio.x, l_radio.y), "wait 1", "show");
+            Assert.Contains("FlavourText: Foil cards turn up more often - Route 1 (", l_hint);
         }
 
         [Fact]
