@@ -70,7 +70,9 @@ namespace Solbevio.Example.Host
                 {
                     Selectable l_control = p_transform.GetComponentInParent<Selectable>();
                     string l_state = l_control != null && !l_control.IsInteractable() ? " [disabled]" : "";
-                    p_out.WriteLine(SceneWiring.PathOf(p_transform) + ": " + l_text.text.Replace("\n", "\\n") + l_state);
+                    // As the text draws it: through its preprocessor (a status keyword's tag becomes its name and icon).
+                    string l_shown = l_text.textPreprocessor == null ? l_text.text : l_text.textPreprocessor.PreprocessText(l_text.text);
+                    p_out.WriteLine(SceneWiring.PathOf(p_transform) + ": " + l_shown.Replace("\n", "\\n") + l_state);
                 }
             }
             for (int i = 0; i < p_transform.childCount; i++)

@@ -136,6 +136,8 @@ namespace Solbevio.Tests
             string l_hint = Run("click SkillSlot1", "wait 1", "show");
             Assert.Contains("HoverHint/SimpleHint/SimpleCardTitleTMP: Bubble\n", l_hint);
             Assert.Contains("HoverHint/StatusEffectHint/DescriptionTMP: Weakened: deals less damage.\n", l_hint);
+            // The skill's text shows the keyword's name for its tag.
+            Assert.Contains("SimpleCardDescriptionTMP: A bubble attack that leaves the foe <color=#9966CCFF>Weakened <sprite", l_hint);
             Run("key <Mouse>/rightButton", "wait 2");
             Assert.False(UIManager.Instance.InspectCardUI.IsActive);
         }
