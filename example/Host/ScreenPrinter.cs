@@ -48,15 +48,14 @@ namespace Solbevio.Example.Host
         }
 
         // Enabled texts with some text, in hierarchy order, but none under an inactive object, a CanvasGroup faded
-        // out or a hidden window; a card's or a pack's own texts are printed with the boards.
+        // out, a canvas turned off or a hidden window; a card's or a pack's own texts are printed with the boards.
         private static void PrintTexts(Transform p_transform, TextWriter p_out)
         {
             if (!p_transform.gameObject.activeInHierarchy)
             {
                 return;
             }
-            CanvasGroup l_group = p_transform.GetComponent<CanvasGroup>();
-            if (l_group != null && l_group.alpha <= 0f)
+            if (IsFaded(p_transform))
             {
                 return;
             }
@@ -82,8 +81,8 @@ namespace Solbevio.Example.Host
         }
 
         /// <summary>
-        /// Whether the object is on screen: active, and neither it nor a parent is a faded-out CanvasGroup or a hidden
-        /// window (the pointer reaches only such objects).
+        /// Whether the object is on screen: active, and neither it nor a parent is a faded-out CanvasGroup, a canvas
+        /// turned off or a hidden window (the pointer reaches only such objects).
         /// </summary>
         public static bool IsShown(Transform p_transform)
         {
@@ -93,13 +92,20 @@ namespace Solbevio.Example.Host
             }
             for (Transform l_t = p_transform; l_t != null; l_t = l_t.parent)
             {
-                CanvasGroup l_group = l_t.GetComponent<CanvasGroup>();
-                if ((l_group != null && l_group.alpha <= 0f) || IsHiddenWindow(l_t))
+                if (IsFaded(l_t) || IsHiddenWindow(l_t))
                 {
                     return false;
                 }
             }
             return true;
+        }
+
+        // A CanvasGroup faded out, or a canvas turned off (as the debug keys' F8 hides the screens), draws nothing.
+        private static bool IsFaded(Transform p_transform)
+        {
+            CanvasGroup l_group = p_transform.GetComponent<CanvasGroup>();
+            Canvas l_canvas = p_transform.GetComponent<Canvas>();
+            return (l_group != null && l_group.alpha <= 0f) || (l_canvas != null && !l_canvas.enabled);
         }
 
         private static bool IsOnBoard(Transform p_transform)
