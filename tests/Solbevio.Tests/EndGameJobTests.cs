@@ -122,6 +122,9 @@ namespace Solbevio.Tests
             Assert.True(Stackpedia.Open);
             Run("click StackpediaPage/CloseButton", "wait 2");
             Assert.False(Stackpedia.Open);
+            // F8 hides the screens (the clock among them), and again shows them.
+            Assert.DoesNotContain("TimeUI/CurrentDayTMP", Run("key <Keyboard>/f8", "wait 1", "show"));
+            Assert.Contains("TimeUI/CurrentDayTMP", Run("key <Keyboard>/f8", "wait 1", "show"));
         }
 
         [Fact]
