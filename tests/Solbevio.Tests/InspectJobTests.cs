@@ -49,8 +49,21 @@ namespace Solbevio.Tests
             Run("key <Mouse>/rightButton", "wait 2");
             Assert.False(UIManager.Instance.InspectCardUI.IsActive);
 
-            // Another card: the berry, with the recipes it is used in and the one that makes it.
-            string l_second = Run("move 0 -3", "key <Mouse>/rightButton", "wait 2", "show");
+            // Another card: the berry, with the recipes it is used in and the one that makes it (its lists' entries
+            // start without a fault in the log).
+            System.IO.TextWriter l_stderr = System.Console.Error;
+            System.IO.StringWriter l_log = new System.IO.StringWriter();
+            System.Console.SetError(l_log);
+            string l_second;
+            try
+            {
+                l_second = Run("move 0 -3", "key <Mouse>/rightButton", "wait 2", "show");
+            }
+            finally
+            {
+                System.Console.SetError(l_stderr);
+            }
+            Assert.DoesNotContain("[Exception]", l_log.ToString());
             Assert.True(UIManager.Instance.InspectCardUI.IsActive);
             Assert.Contains("InspectCardUI/StaticHint/SimpleHint/SimpleCardTitleTMP: Berry\n", l_second);
             Assert.Equal(3, ActiveEntries("RecipeEntries"));
@@ -161,6 +174,11 @@ namespace Solbevio.Tests
         {
             StartGameWithSplashkin();
             float l_size = Camera.main.orthographicSize;
+
+            // The inspect view's Stackpedia button opens the book on the inspected creature's page.
+            string l_book = Run("move 3 0", "key <Mouse>/rightButton", "wait 2", "click OpenStackpediaButton", "wait 2", "show");
+            Assert.Contains("Stackpedia/SolbevioNameTMP: Splashkin\n", l_book);
+            Run("click StackpediaPage/CloseButton", "wait 1");
 
             string l_page = Run("key <Keyboard>/escape", "wait 1", "click PauseUI/StackpediaButton", "wait 2", "click StackpediaPage/BookmarkWater", "wait 1", "show");
             Assert.Contains("StackpediaPage/Entry0/SolbevioNameTMP: Splashkin\n", l_page);
