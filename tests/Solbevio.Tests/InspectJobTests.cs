@@ -99,6 +99,8 @@ namespace Solbevio.Tests
             Run("wait 7");
             Assert.Equal(1, l_scarf.Equipment.Level);
             Assert.Equal("Scarf+", l_scarf.CardBehavior.Name);
+            // The stack's hint names the scarf by its equipment.
+            Assert.Contains("StackCardListTMP: 1x Scarf\\n1x Trainer Bruno", Run("show"));
 
             // The trainer taken off the scarf, the scarf onto the creature: worn (+2 attack) and hidden.
             Vector3 l_at = l_trainer.transform.position;

@@ -33,6 +33,7 @@ namespace Solbevio.Tests
             Assert.True(l_partner.Usable);
             Assert.True(l_partner.Fighter.OwnedByPlayer);
             Assert.True(l_wild.Fighter.IsWild);
+            Assert.Equal("A wild Solbevio. Defeat it to capture it.", l_wild.CardBehavior.Description);
 
             // Dropped on the wild one, the partner fights it in an arena until it is knocked out.
             Drag(l_partner, l_wild);
