@@ -214,6 +214,12 @@ namespace Solbevio.Tests
                 Assert.True(SceneWiring.Find("AudioManager/Music_HUB").GetComponent<StudioEventEmitter>().IsPlaying());
                 Assert.True(SceneWiring.Find("AudioManager/Ambience_HUB").GetComponent<StudioEventEmitter>().IsPlaying());
                 Assert.Contains("[FMOD] stop event:/Music/TITLE", l_log.ToString());
+
+                // In the game, the professor's first dialog sounds as it opens, and its skip button clicks.
+                l_clicks = l_log.ToString().Split("event:/UI/Click").Length;
+                Run("key <Keyboard>/space", "wait 1", "click DialogUI/SkipButton", "wait 1");
+                Assert.Contains("[FMOD] play event:/UI/DialogAppear", l_log.ToString());
+                Assert.True(l_log.ToString().Split("event:/UI/Click").Length > l_clicks);
             }
             finally
             {
