@@ -543,7 +543,14 @@ namespace Solbevio.Example.Scenes
             Text(l_game, "m_notText", "UI/No");
             Text(l_game, "m_saveErrorText", "UI/SaveError");
             Component l_creator2 = GameScene.Part("CardCreator");
-            SceneWiring.Set(l_creator2, "m_newWildSolbevioDescription", "Cards/WildSolbevio/Description");
+            // A plain text field: the term's text, not its name.
+            SceneWiring.Set(l_creator2, "m_newWildSolbevioDescription", I2.Loc.LocalizationManager.GetTranslation("Cards/WildSolbevio/Description"));
+            // What the radio tells of each kind of route event.
+            Component l_events = GameScene.Part("EventsManager");
+            foreach (string l_kind in new[] { "foil", "shiny", "trainer", "trader", "soot" })
+            {
+                Text(l_events, "m_" + l_kind + "EventLoc", "Events/" + char.ToUpper(l_kind[0]) + l_kind.Substring(1));
+            }
         }
 
         /// <summary>
@@ -561,6 +568,13 @@ namespace Solbevio.Example.Scenes
                 StackpediaBook(l_stackpedia);
             }
             Ref(GameScene.Part("ItemConfigsLocalizationManager"), "m_trainerCards", "CRD_Trainer_1", "CRD_Trainer_2", "CRD_Trainer_3");
+            // An equipment card's name in the hints is its equipment's (each of the catalogue's).
+            List<Solbevio.SO.EquipmentConfigAndCard> l_equipments = new List<Solbevio.SO.EquipmentConfigAndCard>();
+            foreach (Solbevio.SO.EquipmentDataConfig l_equipment in Get<Solbevio.SO.EquipmentsCatalogueConfig>("EQC_All").equipmentData)
+            {
+                l_equipments.Add(new Solbevio.SO.EquipmentConfigAndCard { equipmentCardDataConfig = l_equipment.cardData, equipmentDataConfig = l_equipment });
+            }
+            SceneWiring.Set(GameScene.Part("ItemConfigsLocalizationManager"), "m_equipmentReferences", l_equipments);
             Component l_options = GameScene.Find(p_root, "OptionsUI");
             if (l_options != null)
             {
@@ -650,7 +664,7 @@ namespace Solbevio.Example.Scenes
         private const int HOW_TO_GET_INGREDIENTS = 3;
 
         /// <summary>
-        /// The inspect view's parts: the entry templates of its lists, its secondary hint's one step in and out, the
+        /// The inspect view's parts: the entry templates of its lists, its secondary hint's and Solbevio data's one step in and out, the
         /// recipe catalogues it lists from (one of each kind), and the tags whose cards show equipment and abilities
         /// (the Solbevios, the player's and wild ones).
         /// </summary>
@@ -670,20 +684,25 @@ namespace Solbevio.Example.Scenes
             {
                 GameObject l_go = SceneWiring.Child("HowToGetEntry" + i, l_howToGet);
                 Solbevio.UI.HowToMakeEntry l_entry = l_go.AddComponent<Solbevio.UI.HowToMakeEntry>();
+                SceneWiring.Set(l_entry, "m_rectTransform", l_go.transform);
+                // Wired before its ingredients, which the wiring would give scrollers again.
+                WithoutScroller(l_entry, l_go);
                 List<Solbevio.UI.RecipeEntry> l_ingredients = new List<Solbevio.UI.RecipeEntry>();
                 for (int j = 0; j < HOW_TO_GET_INGREDIENTS; j++)
                 {
                     l_ingredients.Add(InspectRecipeEntry(l_go.transform, "Ingredient" + j));
                 }
                 SceneWiring.Set(l_entry, "m_recipeTemplates", l_ingredients);
-                SceneWiring.Set(l_entry, "m_rectTransform", l_go.transform);
-                WithoutScroller(l_entry, l_go);
                 l_howToGetEntries.Add(l_entry);
             }
             SceneWiring.Set(l_inspect, "m_howToGetEntriesTemplates", l_howToGetEntries);
             Solbevio.UI.UIAnimationBehaviour l_secondary = SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(l_inspect, "m_secondaryHintAnimations");
             l_secondary.entryUiAnimationsList.Add(new Solbevio.ObjectAnimation { shouldMove = true, moveAnimationTime = 0.2f });
             l_secondary.leaveUiAnimationsList.Add(new Solbevio.ObjectAnimation { shouldMove = true, moveAnimationTime = 0.2f });
+            // So does its Solbevio data panel (the Stackpedia button reads the card when that panel has left).
+            Solbevio.UI.UIAnimationBehaviour l_data = SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(l_inspect, "m_enableDisableSolbevioDataAnimations");
+            l_data.entryUiAnimationsList.Add(new Solbevio.ObjectAnimation { shouldMove = true, moveAnimationTime = 0.2f });
+            l_data.leaveUiAnimationsList.Add(new Solbevio.ObjectAnimation { shouldMove = true, moveAnimationTime = 0.2f });
             Ref(l_inspect, "m_resourcesRecipes", "RCT_Hub");
             Ref(l_inspect, "m_pseudoRecipes", "RCT_TaskActions");
             foreach (string l_field in new[] { "m_consumableRecipes", "m_plantingRecipes", "m_structureRecipes", "m_toolsRecipes" })
@@ -785,12 +804,18 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
-        /// A recipe hint lists the recipe's cards from a first entry under its list (the others are copies of it).
+        /// A recipe hint lists the recipe's cards from a first entry under its list (the others are copies of it). It and
+        /// the pack hint put the idea title before an idea card's name.
         /// </summary>
         private static void RecipeHintEntries(GameObject p_root)
         {
+            foreach (Solbevio.UI.HoverHintPack l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintPack>(true))
+            {
+                Text(l_hint, "m_newBlueprintText", "Cards/Blueprint/Title");
+            }
             foreach (Solbevio.UI.HoverHintRecipe l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintRecipe>(true))
             {
+                Text(l_hint, "m_newBlueprintTitle", "Cards/Blueprint/Title");
                 // A hint deeper than AutoWire went gets its parts here.
                 if (SceneWiring.Get<Transform>(l_hint, "m_cardEntriesParent") == null)
                 {

@@ -49,8 +49,21 @@ namespace Solbevio.Tests
             Run("key <Mouse>/rightButton", "wait 2");
             Assert.False(UIManager.Instance.InspectCardUI.IsActive);
 
-            // Another card: the berry, with the recipes it is used in and the one that makes it.
-            string l_second = Run("move 0 -3", "key <Mouse>/rightButton", "wait 2", "show");
+            // Another card: the berry, with the recipes it is used in and the one that makes it (its lists' entries
+            // start without a fault in the log).
+            System.IO.TextWriter l_stderr = System.Console.Error;
+            System.IO.StringWriter l_log = new System.IO.StringWriter();
+            System.Console.SetError(l_log);
+            string l_second;
+            try
+            {
+                l_second = Run("move 0 -3", "key <Mouse>/rightButton", "wait 2", "show");
+            }
+            finally
+            {
+                System.Console.SetError(l_stderr);
+            }
+            Assert.DoesNotContain("[Exception]", l_log.ToString());
             Assert.True(UIManager.Instance.InspectCardUI.IsActive);
             Assert.Contains("InspectCardUI/StaticHint/SimpleHint/SimpleCardTitleTMP: Berry\n", l_second);
             Assert.Equal(3, ActiveEntries("RecipeEntries"));
@@ -86,6 +99,8 @@ namespace Solbevio.Tests
             Run("wait 7");
             Assert.Equal(1, l_scarf.Equipment.Level);
             Assert.Equal("Scarf+", l_scarf.CardBehavior.Name);
+            // The stack's hint names the scarf by its equipment.
+            Assert.Contains("StackCardListTMP: 1x Scarf\\n1x Trainer Bruno", Run("show"));
 
             // The trainer taken off the scarf, the scarf onto the creature: worn (+2 attack) and hidden.
             Vector3 l_at = l_trainer.transform.position;
@@ -136,6 +151,8 @@ namespace Solbevio.Tests
             string l_hint = Run("click SkillSlot1", "wait 1", "show");
             Assert.Contains("HoverHint/SimpleHint/SimpleCardTitleTMP: Bubble\n", l_hint);
             Assert.Contains("HoverHint/StatusEffectHint/DescriptionTMP: Weakened: deals less damage.\n", l_hint);
+            // The skill's text shows the keyword's name for its tag.
+            Assert.Contains("SimpleCardDescriptionTMP: A bubble attack that leaves the foe <color=#9966CCFF>Weakened <sprite", l_hint);
             Run("key <Mouse>/rightButton", "wait 2");
             Assert.False(UIManager.Instance.InspectCardUI.IsActive);
         }
@@ -159,6 +176,11 @@ namespace Solbevio.Tests
         {
             StartGameWithSplashkin();
             float l_size = Camera.main.orthographicSize;
+
+            // The inspect view's Stackpedia button opens the book on the inspected creature's page.
+            string l_book = Run("move 3 0", "key <Mouse>/rightButton", "wait 2", "click OpenStackpediaButton", "wait 2", "show");
+            Assert.Contains("Stackpedia/SolbevioNameTMP: Splashkin\n", l_book);
+            Run("click StackpediaPage/CloseButton", "wait 1");
 
             string l_page = Run("key <Keyboard>/escape", "wait 1", "click PauseUI/StackpediaButton", "wait 2", "click StackpediaPage/BookmarkWater", "wait 1", "show");
             Assert.Contains("StackpediaPage/Entry0/SolbevioNameTMP: Splashkin\n", l_page);
