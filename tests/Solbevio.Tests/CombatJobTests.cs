@@ -67,14 +67,16 @@ namespace Solbevio.Tests
         public void AbilitiesAndStatusEffectsPlayInABattleAndTheWildLoserRunsOffWithItsDrops()
         {
             StartGame();
-            // A Water starter; an XP card on it levels it past level 2, where it learns its passive.
+            // A Water starter; an XP card on it levels it past level 2, where it learns its passive, to level 3, where
+            // it evolves (a click closes the evolution screen).
             Card l_partner = Partner("BCD_Splashkin", 0);
             List<Fighter> l_unlocked = new List<Fighter>();
             CardsInBoardManager.Instance.OnUnlockAbility += l_unlocked.Add;
             Card l_xp = NewCard("CRD_XpCard", 3f, -2f);
             EngineLoop.RunSeconds(1f);
             Drag(l_xp, l_partner);
-            EngineLoop.RunSeconds(2f);
+            WaitUntil(() => UIManager.Instance.EvolutionCardUI.IsActive, 15f);
+            Run("wait 6", "click 0 0");
             WaitUntil(() => !IsReceivingXpOrEvolving.IS_RECEIVING_XP_OR_EVOLVING, 15f);
             Assert.True(l_partner.Fighter.Level >= 2);
             Assert.Equal(new[] { l_partner.Fighter }, l_unlocked);
@@ -174,8 +176,15 @@ namespace Solbevio.Tests
         public void ThePlantGymLeadersTeamBeatenItsBadgeDropsAndRaisesTheLevelCap()
         {
             StartGame(true);
-            Card l_partner = Partner("BCD_Emberling", 10);
-            Assert.False(l_partner.Fighter.CanLevelUp(false));
+            // The partner at the level cap of a player with no badge: an XP card dropped on it warns of the cap.
+            Card l_partner = Partner("BCD_Blazling", 3);
+            List<Fighter> l_capped = new List<Fighter>();
+            CardsInBoardManager.Instance.OnLevelCapReached += l_capped.Add;
+            Card l_xp = NewCard("CRD_XpCard", 3f, -2f);
+            EngineLoop.RunSeconds(1f);
+            Drag(l_xp, l_partner);
+            EngineLoop.RunSeconds(2f);
+            Assert.Equal(new[] { l_partner.Fighter }, l_capped);
             Card l_gym = NewCard("CRD_Gym_Plant", 3f, 0f);
             EngineLoop.RunSeconds(1f);
 
@@ -188,7 +197,11 @@ namespace Solbevio.Tests
             // The partner beats the team: the gym's victory, and the leader leaves its badge.
             Drag(l_partner, l_member);
             WaitUntil(() => BadgesManager.Instance.HasBadge(Assets.Get<CardDataConfig>("CRD_Badge_Plant")), 30f);
-            Assert.True(l_partner.Fighter.CanLevelUp(false));
+
+            // The badge raised the cap (a click closes the badge's dialog): the XP card now levels the partner up.
+            Run("wait 6", "click 0 3", "wait 3");
+            Drag(l_xp, l_partner);
+            WaitUntil(() => l_partner.Fighter.Level == 4, 15f);
         }
 
         [Fact]

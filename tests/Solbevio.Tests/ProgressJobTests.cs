@@ -59,7 +59,7 @@ namespace Solbevio.Tests
             // The player's partner (a starter one level short of its evolution) moves into its house, then is taken
             // off it.
             Card l_house = NewCard("CRD_House", -3f, -2f);
-            Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Sproutle"), null, true, new Vector3(-3f, 2f, 0f), 0f, 0f, 4, false);
+            Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Emberling"), null, true, new Vector3(-3f, 2f, 0f), 0f, 0f, 2, false);
             EngineLoop.RunSeconds(1f);
             Drag(l_partner, l_house);
             EngineLoop.RunSeconds(1f);
@@ -74,7 +74,7 @@ namespace Solbevio.Tests
             Drag(l_xp, l_partner);
             EngineLoop.RunSeconds(4f);
             Assert.Empty(OnBoard("CRD_XpCard"));
-            Assert.Equal(5, l_partner.Fighter.Level);
+            Assert.Equal(3, l_partner.Fighter.Level);
             Assert.True(UIManager.Instance.EvolutionCardUI.IsActive);
 
             // At the reveal the card becomes its next form; a click closes the screen.
@@ -83,8 +83,8 @@ namespace Solbevio.Tests
             EngineLoop.RunSeconds(3f);
             Assert.False(UIManager.Instance.EvolutionCardUI.IsActive);
             Assert.False(IsReceivingXpOrEvolving.IS_RECEIVING_XP_OR_EVOLVING);
-            Assert.Equal("BCD_Bloomle", l_partner.CardBehavior.Config.name);
-            Assert.Equal(5, l_partner.Fighter.Level);
+            Assert.Equal("BCD_Blazling", l_partner.CardBehavior.Config.name);
+            Assert.Equal(3, l_partner.Fighter.Level);
             Assert.True(l_partner.Fighter.OwnedByPlayer);
         }
     }
