@@ -262,14 +262,16 @@ namespace Solbevio.Cards
             {
                 if (m_hoveredDraggable != null)
                 {
-                    l_tempDraggable = m_hoveredDraggable;
+                    // A local, so that the raycast candidate stays null: a click or shortcut
+                    // just after the pointer left a card does not reach that card.
+                    Draggable l_leftDraggable = m_hoveredDraggable;
                     m_hoveredDraggable = null;
 
                     // A held card keeps its hover look until it is dropped; VerifyLeftMouseUp
                     // unhovers it then.
                     if (m_heldDraggable == null)
                     {
-                        l_tempDraggable.SetUnhover();
+                        l_leftDraggable.SetUnhover();
                     }
 
                     if (l_lastDraggable != null)

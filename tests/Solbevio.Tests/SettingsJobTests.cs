@@ -130,8 +130,8 @@ namespace Solbevio.Tests
             float l_panned = l_cam.transform.position.x;
             Assert.True(l_panned > l_start.x + 1f);
 
-            // A drag on the empty board moves the view against the pointer.
-            Run("drag 6 -4 7 -4", "wait 1");
+            // A drag on the empty board, just after the pointer left the trainer, moves the view against the pointer.
+            Run("move -2 2", "drag 6 -4 7 -4", "wait 1");
             Assert.Equal(l_panned - 1f, l_cam.transform.position.x, 1);
 
             Run("key <Mouse>/scroll/y", "wait 1");
