@@ -165,10 +165,12 @@ namespace Solbevio.Example.Scenes
                 l_fighterGo.AddComponent<BoxCollider2D>().size = CARD_SIZE;
                 Fighter l_fighter = l_fighterGo.AddComponent<Fighter>();
                 Fighter(l_fighter, l_root);
-                foreach (string l_type in new[] { "TriggerBehaviour", "CombatGraphics", "MovementBehaviour", "StatusEffectBehavior" })
+                foreach (string l_type in new[] { "TriggerBehaviour", "CombatGraphics", "StatusEffectBehavior" })
                 {
                     SceneWiring.Add(l_fighterGo, l_type);
                 }
+                // A wild creature chases the nearest fighter it finds on the Combat layer.
+                SceneWiring.Set(SceneWiring.Add(l_fighterGo, "MovementBehaviour"), "m_targetLayer", (LayerMask)LayerMask.GetMask("Combat"));
                 // The knocked-out stars turn around a pivot; the controller sizes them from the first star.
                 Component l_unconscious = SceneWiring.Add(l_fighterGo, "UnconsciousController");
                 GameObject l_pivot = Child("PivotStars", l_fighterGo);

@@ -97,6 +97,16 @@ namespace Solbevio.Tests
             Assert.Contains(CardsInBoardManager.Instance.GetCards(true), l_c => l_c.CardBehavior.Config.name == "BCD_Pebblit");
             Assert.Contains(CardsInBoardManager.Instance.GetCards(true), l_c => l_c.CardBehavior.Config.name == "BCD_Zapling");
 
+            // The partner let out of the backpack beside them: a wild one chases it and their battle starts.
+            Vector3 l_board = Board.Current.transform.position;
+            Run(string.Format(CultureInfo.InvariantCulture, "move {0} {1}", l_board.x, l_board.y - 1f), "press <Mouse>/leftButton", "click BackpackSlot0",
+                string.Format(CultureInfo.InvariantCulture, "move {0} {1}", l_board.x + 4f, l_board.y - 3f), "release <Mouse>/leftButton");
+            for (int i = 0; i < 20 && !l_partner.Fighter.IsFighting; i++)
+            {
+                EngineLoop.RunSeconds(1f);
+            }
+            Assert.True(l_partner.Fighter.IsFighting);
+
             // Return: confirmed, then the compass (Go) takes the team home.
             Run("click ReturnToHubBtn", "wait 1", "click Prompt/ConfirmButton", "wait 1", "click ExploreButton", "wait 5");
             Assert.False(IsExploring.EXPLORING);
