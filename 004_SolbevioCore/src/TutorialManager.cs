@@ -277,9 +277,9 @@ namespace Solbevio.Core
                     l_time += Time.deltaTime;
                 }
 
-                // The camera or an open card inspection must settle before any focus or dialog
-                // starts.
-                while (UIManager.Instance.InspectCardUI.IsActive || CameraFocus.LOCKED)
+                // The camera, an open card inspection or a dialog of the game's own (the end of
+                // the game, the out-of-cards rescue) must settle before any focus or dialog starts.
+                while (UIManager.Instance.InspectCardUI.IsActive || CameraFocus.LOCKED || IsInDialog.IN_DIALOG)
                     yield return null;
                 #endregion
                 #region Dialog

@@ -1767,9 +1767,9 @@ namespace Solbevio.Cards
 
         IEnumerator OutOfCardsEvent()
         {
-            // The event waits for the camera lock to clear, then one more frame, before the dialog
-            // is raised.
-            while (Solbevio.Utilities.CameraFocus.LOCKED)
+            // The event waits for the camera lock to clear and the queued actions (the tutorial's
+            // steps among them) to end, then one more frame, before the dialog is raised.
+            while (Solbevio.Utilities.CameraFocus.LOCKED || QueueGlobal.IsQueueRunning)
             {
                 yield return null;
             }

@@ -45,7 +45,7 @@ namespace Solbevio.Tests
         }
 
         [Fact]
-        public void AfterTheIntroTheFirstPackAndTheSecondDayEachShowATutorialDialogWithItsHighlight()
+        public void AfterTheIntroTheFirstPackAndTheSecondDayShowTheirTutorialDialogsThenTheProfessorHelpsAPlayerOutOfCards()
         {
             StartGame(true);
             TextWriter l_stderr = System.Console.Error;
@@ -67,8 +67,14 @@ namespace Solbevio.Tests
                 Run("click 0 3", "wait 1");
                 Assert.False(IsInDialog.IN_DIALOG);
 
-                // The second day's step points at the clock.
+                // The berry cooked on the stick (the skewer's price line, a click): a coin and a skewer are not enough, the
+                // player is out of cards. The second day's step points at the clock; then the professor gives three coins.
+                Drag(OnBoard("CRD_Berry")[0], OnBoard("CRD_Wood")[0]);
+                Run("wait 6", "click 0 3", "wait 1");
                 Assert.Contains("DialogTMP: A new day has begun.", Run("key <Keyboard>/f", "wait 60", "show"));
+                Assert.Contains("DialogTMP: You are out of cards.", Run("click 0 3", "wait 2", "show"));
+                Run("click 0 3", "wait 3");
+                Assert.Equal(4, OnBoard("CRD_Coin").Count);
                 Assert.DoesNotContain("[Exception]", l_log.ToString());
             }
             finally
