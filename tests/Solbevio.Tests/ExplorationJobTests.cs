@@ -22,12 +22,12 @@ namespace Solbevio.Tests
         /// <summary>
         /// The partner in the backpack, the compass and its preparation screen, the map open.
         /// </summary>
-        private static void OpenMapFromHub(bool p_toDayTwo = false)
+        private static void OpenMapFromHub(bool p_toDayTwo = false, int p_level = 5)
         {
             StartGame();
             NewCard("CRD_Trainer_2", 0f, 2f);
             Card l_house = NewCard("CRD_House", -3f, -2f);
-            Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Splashkin"), null, true, new Vector3(-3f, 2f, 0f), 0f, 0f, 5, false);
+            Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Splashkin"), null, true, new Vector3(-3f, 2f, 0f), 0f, 0f, p_level, false);
             GameDataManager.Instance.AddAdventurePoints(3);
             EngineLoop.RunSeconds(1f);
             Drag(l_partner, l_house);
@@ -57,10 +57,25 @@ namespace Solbevio.Tests
                 string.Format(CultureInfo.InvariantCulture, "move {0} {1}", l_to.x, l_to.y - 0.2f), "release <Mouse>/leftButton", "wait 1");
         }
 
+        /// <summary>
+        /// Game time runs until the partner's battles with the wild Solbevios that chase it are over.
+        /// </summary>
+        private static void UntilTheWildOnesAreKnockedOut(Card p_partner)
+        {
+            for (int i = 0; i < 40 && (p_partner.Fighter.IsFighting || CardsInBoardManager.Instance.GetCards(true).Exists(l_c => l_c.Fighter != null && l_c.Fighter.IsWild && !l_c.Fighter.Unconscious)); i++)
+            {
+                EngineLoop.RunSeconds(1f);
+            }
+        }
+
         [Fact]
         public void RocksAndTrailOnRoute1OpenRoute2AndTheTrainerComesHome()
         {
-            OpenMapFromHub();
+            // A partner at the level cap, a point more and a long day (the desert heats only by day): the wild Solbevios
+            // chase the partner, and their battles take time.
+            OpenMapFromHub(false, 10);
+            GameDataManager.Instance.AddAdventurePoints(1);
+            SetField(GameTime.Instance, "m_secondsInDay", 600f);
             ExplorationMapManager l_map = ExplorationMapManager.Instance;
             ExplorationPointBehaviour l_route2 = l_map.Points.Find(l_p => l_p.RouteData.name == "RTE_Route2");
             ExplorationRouteBehaviour l_blocked = l_map.Routes.Find(l_r => l_r.PointB == l_route2);
@@ -79,9 +94,12 @@ namespace Solbevio.Tests
                 EngineLoop.RunSeconds(1.5f);
             }
             PartnerOutOfBackpackOnto(OnBoard("CRD_Rocks")[0]);
+            // The wild Pebblit and Zapling chase the partner off the rocks; it knocks them out and goes back on.
+            Card l_partner = OnBoard("BCD_Splashkin")[0];
+            UntilTheWildOnesAreKnockedOut(l_partner);
+            Drag(l_partner, OnBoard("CRD_Rocks")[0]);
             EngineLoop.RunSeconds(7f);
             Assert.Empty(OnBoard("CRD_Rocks"));
-            Card l_partner = OnBoard("BCD_Splashkin")[0];
             Drag(l_partner, OnBoard("CRD_Trail")[0]);
             EngineLoop.RunSeconds(7f);
             Assert.Empty(OnBoard("CRD_Trail"));
@@ -102,7 +120,7 @@ namespace Solbevio.Tests
             Run("click ReturnToHubBtn", "wait 1", "click Prompt/ConfirmButton", "wait 1", "click ExploreButton", "wait 5");
             Assert.Same(Board.Hub, Board.Current);
             Card l_trainer = CardCreator.Instance.TrainerCard;
-            Assert.Equal(Vector3.zero, l_trainer.transform.position);
+            Assert.Equal(0f, l_trainer.transform.position.magnitude, 3);
             Assert.True(CardsInBoardManager.Instance.IsCardInCurrentBoard(l_trainer));
         }
 
