@@ -44,8 +44,18 @@ namespace Solbevio.Tests
             EngineLoop.RunSeconds(1f);
             Drag(l_partner, l_house);
             EngineLoop.RunSeconds(1f);
+            // The first pack opened and its lines closed: the tutorial's steps on a battle (a click) and on a knocked-out
+            // wild Solbevio come too.
+            Pack l_pack = CardCreator.Instance.CreatePack(Assets.Get<PackDataConfig>("PCK_Initial"), new Vector3(5f, -3f, 0f));
+            for (int i = 0; i < 3; i++)
+            {
+                Run("wait 1");
+                Click(l_pack.transform.position);
+            }
+            Run("wait 2", "click 0 3", "wait 1", "click 0 3", "wait 1", "click 0 3", "wait 1");
 
             Drag(l_partner, l_boss);
+            Run("wait 1", "click 0 3");
             for (int i = 0; i < 30 && !GameDataManager.Instance.HasGameEnded; i++)
             {
                 EngineLoop.RunSeconds(1f);
@@ -54,8 +64,9 @@ namespace Solbevio.Tests
             Assert.Single(OnBoard("CRD_Egg_Final"));
             Assert.Contains("DialogUI/DialogTMP: You beat the Final Boss.", Run("show"));
 
-            // The dialog's two lines, then the game saves and the credits roll; no back button from play.
-            Run("click 0 3", "wait 1", "click 0 3", "wait 3");
+            // The dialog's two lines, then the tutorial's line, then the game saves and the credits roll; no back button.
+            Assert.Contains("DialogTMP: The wild Solbevio is knocked out", Run("click 0 3", "wait 1", "click 0 3", "wait 2", "show"));
+            Run("click 0 3", "wait 3");
             Assert.Equal("SCN_Credits", SceneManager.GetActiveScene().name);
             string l_credits = Run("wait 12", "show");
             Assert.Contains("ClickToContinue: Press any button", l_credits);
