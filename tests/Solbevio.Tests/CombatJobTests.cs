@@ -255,25 +255,6 @@ namespace Solbevio.Tests
             Assert.True(p_done());
         }
 
-        /// <summary>
-        /// What the game logs (the audio stand-in's played events among it) while the action runs.
-        /// </summary>
-        private static string Logged(Action p_action)
-        {
-            TextWriter l_stderr = Console.Error;
-            StringWriter l_log = new StringWriter();
-            Console.SetError(l_log);
-            try
-            {
-                p_action();
-            }
-            finally
-            {
-                Console.SetError(l_stderr);
-            }
-            return l_log.ToString();
-        }
-
         private static string Cmd(string p_format, Vector3 p_at)
         {
             return string.Format(CultureInfo.InvariantCulture, p_format, p_at.x, p_at.y);

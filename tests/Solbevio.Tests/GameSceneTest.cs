@@ -94,6 +94,25 @@ namespace Solbevio.Tests
         }
 
         /// <summary>
+        /// What the game logs (the audio stand-in's played events among it) while the action runs.
+        /// </summary>
+        protected static string Logged(System.Action p_action)
+        {
+            TextWriter l_stderr = System.Console.Error;
+            StringWriter l_log = new StringWriter();
+            System.Console.SetError(l_log);
+            try
+            {
+                p_action();
+            }
+            finally
+            {
+                System.Console.SetError(l_stderr);
+            }
+            return l_log.ToString();
+        }
+
+        /// <summary>
         /// Host commands, one a line; a command the host can't carry out ("! ...") fails the test at once. Returns
         /// what the lines printed ("show" among them).
         /// </summary>

@@ -51,19 +51,8 @@ namespace Solbevio.Tests
 
             // Another card: the berry, with the recipes it is used in and the one that makes it (its lists' entries
             // start without a fault in the log).
-            System.IO.TextWriter l_stderr = System.Console.Error;
-            System.IO.StringWriter l_log = new System.IO.StringWriter();
-            System.Console.SetError(l_log);
-            string l_second;
-            try
-            {
-                l_second = Run("move 0 -3", "key <Mouse>/rightButton", "wait 2", "show");
-            }
-            finally
-            {
-                System.Console.SetError(l_stderr);
-            }
-            Assert.DoesNotContain("[Exception]", l_log.ToString());
+            string l_second = null;
+            Assert.DoesNotContain("[Exception]", Logged(() => l_second = Run("move 0 -3", "key <Mouse>/rightButton", "wait 2", "show")));
             Assert.True(UIManager.Instance.InspectCardUI.IsActive);
             Assert.Contains("InspectCardUI/StaticHint/SimpleHint/SimpleCardTitleTMP: Berry\n", l_second);
             Assert.Equal(3, ActiveEntries("RecipeEntries"));
