@@ -947,9 +947,9 @@ namespace Solbevio.Core
             {
                 l_desc = Singleton<EventsManager>.Instance.GetEventDescription(m_eventDataBehavior.Config, m_routeDataConfig.FormatedRouteName, m_eventDataBehavior.TimeLeft);
                 // Strips the "- <route name> " fragment that the shared description embeds, since
-                // the hint is already shown on this route. If that fragment is absent, IndexOf
-                // returns -1 and Remove throws, so the description format must keep it.
-                l_desc = l_desc.Remove(l_desc.IndexOf("- " + m_routeDataConfig.FormatedRouteName + " ", System.StringComparison.Ordinal), ("- " + m_routeDataConfig.FormatedRouteName + " ").Length);
+                // the hint is already shown on this route; a description without it stays whole.
+                int l_at = l_desc.IndexOf("- " + m_routeDataConfig.FormatedRouteName + " ", System.StringComparison.Ordinal);
+                l_desc = l_at < 0 ? l_desc : l_desc.Remove(l_at, ("- " + m_routeDataConfig.FormatedRouteName + " ").Length);
             }
             return l_desc;
         }

@@ -383,6 +383,9 @@ namespace Solbevio.Example.Scenes
             }
             SceneWiring.Set(l_map, "m_points", l_points);
             RouteLines(l_map, l_parent, l_points);
+            // The map screen's close button closes the map.
+            Solbevio.UI.MapUI l_mapUI = p_root.GetComponentInChildren<Solbevio.UI.MapUI>(true);
+            l_mapUI.CloseMapButton.onClick.AddListener(l_mapUI.CloseMap);
         }
 
         /// <summary>
@@ -1079,9 +1082,9 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
-        /// An ExecuteInOrderAnim's sequence: one step (no delay) whose event runs the action, or none.
+        /// An ExecuteInOrderAnim's sequence: one step (no delay unless given) whose event runs the action, or none.
         /// </summary>
-        public static void Sequence(Component p_anim, UnityEngine.Events.UnityAction<bool> p_action)
+        public static void Sequence(Component p_anim, UnityEngine.Events.UnityAction<bool> p_action, float p_delay = 0f)
         {
             System.Type l_stepType = p_anim.GetType().GetNestedType("WaitAndExecute", System.Reflection.BindingFlags.NonPublic);
             System.Array l_steps = System.Array.CreateInstance(l_stepType, p_action == null ? 0 : 1);
@@ -1091,15 +1094,16 @@ namespace Solbevio.Example.Scenes
                 l_event.AddListener(p_action);
                 object l_step = System.Activator.CreateInstance(l_stepType);
                 SceneWiring.Set(l_step, "doActionList", new List<UnityEngine.Events.UnityEvent<bool>> { l_event });
+                SceneWiring.Set(l_step, "delayToplay", p_delay);
                 l_steps.SetValue(l_step, 0);
             }
             SceneWiring.Set(p_anim, "m_executeArray", l_steps);
         }
 
         /// <summary>
-        /// A hint window, the Stack PC and the inspect view show and hide by fading their canvas group in their enable/disable sequence
-        /// (hidden at the start); the inspect view lays out its panels once its window has come in (the scene's
-        /// animation event).
+        /// A hint window, the Stack PC, the inspect view and the trainer battle's intro show and hide by fading their canvas group in
+        /// their enable/disable sequence (hidden at the start); the inspect view lays out its panels once its window has come in,
+        /// and the intro goes 4.5 s after it was called (the scene's animation events).
         /// </summary>
         public static void ShownBySequence(GameObject p_root)
         {
@@ -1110,6 +1114,8 @@ namespace Solbevio.Example.Scenes
             }
             l_sequences.Add(SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(p_root.GetComponentInChildren<Solbevio.StackPcUI>(true), "m_enableDisableAnimations"));
             l_sequences.Add(p_root.GetComponentInChildren<Solbevio.UI.InspectCardUI>(true).EnableDisableAnimations);
+            Solbevio.UI.TrainerBattleUI l_intro = p_root.GetComponentInChildren<Solbevio.UI.TrainerBattleUI>(true);
+            l_sequences.Add(l_intro.EnableDisableAnimations);
             foreach (Solbevio.UI.UIAnimationBehaviour l_sequence in l_sequences)
             {
                 GameObject l_panel = l_sequence.transform.parent.gameObject;
@@ -1120,6 +1126,10 @@ namespace Solbevio.Example.Scenes
             Solbevio.UI.InspectCardUI l_inspect = p_root.GetComponentInChildren<Solbevio.UI.InspectCardUI>(true);
             l_inspect.EnableDisableAnimations.OnEntryAnimationsFinished ??= new UnityEngine.Events.UnityEvent<bool>();
             l_inspect.EnableDisableAnimations.OnEntryAnimationsFinished.AddListener(p_finished => l_inspect.EnableProperLayout());
+            ExecuteInOrderAnim l_end = SceneWiring.Child("EndIntro", l_intro.transform).AddComponent<ExecuteInOrderAnim>();
+            Sequence(l_end, p_finished => l_intro.Hide(), 4.3f);
+            l_intro.EnableDisableAnimations.OnEntryAnimationsFinished ??= new UnityEngine.Events.UnityEvent<bool>();
+            l_intro.EnableDisableAnimations.OnEntryAnimationsFinished.AddListener(p_finished => l_end.PlayList());
         }
 
         /// <summary>

@@ -232,6 +232,18 @@ public static class ES3
             return false;
         }
 
+        // A saved object whose type has no parameterless constructor is made without running a constructor.
+        protected override JsonObjectContract CreateObjectContract(Type objectType)
+        {
+            JsonObjectContract l_contract = base.CreateObjectContract(objectType);
+            if (!objectType.IsValueType && !objectType.IsAbstract && objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+            {
+                l_contract.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
+                l_contract.DefaultCreatorNonPublic = false;
+            }
+            return l_contract;
+        }
+
         protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
         {
             JsonProperty l_property = base.CreateProperty(member, memberSerialization);

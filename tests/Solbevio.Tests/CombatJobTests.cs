@@ -66,7 +66,7 @@ namespace Solbevio.Tests
         [Fact]
         public void AbilitiesAndStatusEffectsPlayInABattleAndTheWildLoserRunsOffWithItsDrops()
         {
-            StartGame();
+            StartGame(true);
             // A Water starter; an XP card on it levels it past level 2, where it learns its passive, to level 3, where
             // it evolves (a click closes the evolution screen).
             Card l_partner = Partner("BCD_Splashkin", 0);
@@ -106,11 +106,21 @@ namespace Solbevio.Tests
             // Rock hits on Water are weak.
             Assert.Contains("SFX/AttackRockWeak", l_log);
             Assert.Contains(StatusEffectConfig.StatusEffectType.DEFENSE, l_onPartner);
+            // Saved from the pause menu while the partner is still guarded.
+            string l_partnerName = l_partner.CardBehavior.Config.name;
+            Assert.Contains(StatusEffectConfig.StatusEffectType.DEFENSE, Types(l_partner.Fighter));
+            Run("key <Keyboard>/escape", "wait 0.5", "click PauseUI/SaveButton", "wait 3", "click PauseUI/ResumeButton", "wait 1");
 
             // Knocked out, the wild one wakes after its time, runs off and drops an XP card and a berry.
             EngineLoop.RunSeconds(l_wild.Fighter.Behavior.BattleCardDataConfig.UnconsciousTime + 3f);
             Assert.Empty(OnBoard("BCD_Pebblit"));
             Assert.Single(OnBoard("CRD_XpCard"));
+
+            // The save loads back whole, the partner guarded again.
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
+            EngineLoop.Frames(30);
+            Assert.Contains(StatusEffectConfig.StatusEffectType.DEFENSE, Types(Assert.Single(OnBoard(l_partnerName)).Fighter));
+            Assert.Single(OnBoard("BCD_Pebblit"));
         }
 
         [Fact]
@@ -188,9 +198,10 @@ namespace Solbevio.Tests
             Card l_gym = NewCard("CRD_Gym_Plant", 3f, 0f);
             EngineLoop.RunSeconds(1f);
 
-            // The player's trainer on the gym: its leader sends out its team.
+            // The player's trainer on the gym: the leader's intro screen, which goes, and its team.
             Drag(OnBoard("CRD_Trainer_2")[0], l_gym);
-            EngineLoop.RunSeconds(12f);
+            Assert.Contains("TrainerBattleUI/RivalNameTXT: Plant Gym", Run("wait 3", "show"));
+            Assert.DoesNotContain("TrainerBattleUI", Run("wait 9", "show"));
             Card l_member = Assert.Single(OnBoard("BCD_Sproutle"));
             Assert.True(l_member.Fighter.OwnedByTrainer);
 

@@ -76,6 +76,10 @@ namespace Solbevio.Tests
             Assert.Equal("SCN_EndScreen", SceneManager.GetActiveScene().name);
             Run("wait 4", "key <Keyboard>/space", "wait 4");
             Assert.Equal("SCN_Menu", SceneManager.GetActiveScene().name);
+
+            // The end's save loads back whole, the egg with it.
+            Run("click LoadGameButton", "wait 1", "click SaveSlot1/SlotButton", "wait 5");
+            Assert.Single(OnBoard("CRD_Egg_Final"));
         }
 
         [Fact]

@@ -39,6 +39,7 @@ namespace Solbevio.Tests
         public void OnceEventsAreUnlockedADaysEndPutsAnEventOnARouteThatTheRadioTellsOf()
         {
             StartGame();
+            ExplorationJobTests.PartnerInBackpack();
             ExplorationPointBehaviour l_route = ExplorationMapManager.Instance.Points.Find(l_p => l_p.RouteData.name == "RTE_Route1");
 
             // Events unlocked (as a tutorial step does), the radio comes onto the hub; no route has an event yet.
@@ -54,6 +55,14 @@ namespace Solbevio.Tests
             EngineLoop.RunSeconds(GameTime.Instance.SecondsInDay / 2f + 1f);
             Assert.Equal(2, GameTime.Instance.CurrentDay);
             Assert.True(l_route.HasActiveEvent);
+
+            // On the map, Route 1's hint shows while that event (a wild Solbevio) runs; the map's close button brings
+            // the hub back.
+            string l_map = null;
+            Assert.DoesNotContain("Exception", Logged(() => l_map = Run("click ExploreButton", "wait 1", "click ExploreButton", "wait 3", "hover Point_RTE_Route1", "wait 1", "show")));
+            Assert.Contains("MapUI/RouteNameText: Route 1", l_map);
+            Run("click MapUI/CloseButton", "wait 2");
+            Assert.False(IsMapOpen.MAP_OPEN);
 
             // Once that one is over, a later day starts the pool's other event (foil cards), which the radio tells of.
             Vector3 l_radio = OnBoard("CRD_Radio")[0].transform.position;

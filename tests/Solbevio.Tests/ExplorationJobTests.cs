@@ -26,14 +26,7 @@ namespace Solbevio.Tests
         {
             StartGame();
             NewCard("CRD_Trainer_2", 0f, 2f);
-            Card l_house = NewCard("CRD_House", -3f, -2f);
-            Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Splashkin"), null, true, new Vector3(-3f, 2f, 0f), 0f, 0f, p_level, false);
-            GameDataManager.Instance.AddAdventurePoints(3);
-            EngineLoop.RunSeconds(1f);
-            Drag(l_partner, l_house);
-            EngineLoop.RunSeconds(1f);
-            Vector3 l_from = l_partner.transform.position;
-            Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} BackpackSlot0", l_from.x, l_from.y - 0.9f), "wait 1");
+            PartnerInBackpack(p_level);
             if (p_toDayTwo)
             {
                 // The player fast-forwards to the second day.
@@ -43,6 +36,21 @@ namespace Solbevio.Tests
             }
             Run("click ExploreButton", "wait 1", "click ExploreButton", "wait 3");
             Assert.True(IsMapOpen.MAP_OPEN);
+        }
+
+        /// <summary>
+        /// A Splashkin of the given level moved into its house, then into the backpack, with adventure points to explore.
+        /// </summary>
+        internal static void PartnerInBackpack(int p_level = 5)
+        {
+            Card l_house = NewCard("CRD_House", -3f, -2f);
+            Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Splashkin"), null, true, new Vector3(-3f, 2f, 0f), 0f, 0f, p_level, false);
+            GameDataManager.Instance.AddAdventurePoints(3);
+            EngineLoop.RunSeconds(1f);
+            Drag(l_partner, l_house);
+            EngineLoop.RunSeconds(1f);
+            Vector3 l_from = l_partner.transform.position;
+            Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} BackpackSlot0", l_from.x, l_from.y - 0.9f), "wait 1");
         }
 
         /// <summary>
