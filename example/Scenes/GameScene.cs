@@ -857,7 +857,16 @@ namespace Solbevio.Example.Scenes
                 SceneWiring.Get<Component>(p_explore, l_field).transform.SetParent(l_apGroup.transform, false);
             }
             Component l_compass = SceneWiring.Get<Component>(p_explore, "m_exploreButtonUI");
-            l_compass.transform.SetParent(SceneWiring.Get<GameObject>(p_explore, "m_exploreButtonGroup").transform, false);
+            // The compass sits in its hover hint, so that the pointer on the compass is on the hint's target.
+            Component l_hint = SceneWiring.Get<Component>(p_explore, "m_exploreHoverHint");
+            l_hint.transform.SetParent(SceneWiring.Get<GameObject>(p_explore, "m_exploreButtonGroup").transform, false);
+            l_compass.transform.SetParent(l_hint.transform, false);
+            // The gamepad's explore button, held until the compass's bar fills, presses the compass.
+            Solbevio.UI.HoldInputFill l_hold = SceneWiring.Child("ExploreHoldFill", l_compass.transform).AddComponent<Solbevio.UI.HoldInputFill>();
+            SceneWiring.Set(l_hold, "m_inputSource", Solbevio.UI.HoldInputFill.HoldInputSource.Explore);
+            SceneWiring.Set(l_hold, "m_fillImage", l_hold.gameObject.AddComponent<UnityEngine.UI.Image>());
+            l_hold.OnFillComplete = new UnityEngine.Events.UnityEvent();
+            l_hold.OnFillComplete.AddListener(((Solbevio.UI.ExploreButtonUI)l_compass).ExploreWithGamepad);
             // The compass is the explore button: the one button that the panel listens to and the compass enables.
             Object.DestroyImmediate(SceneWiring.Get<Component>(p_explore, "m_exploreButton").gameObject);
             SceneWiring.Set(p_explore, "m_exploreButton", SceneWiring.Get<Component>(l_compass, "m_exploreButton"));
@@ -1101,9 +1110,10 @@ namespace Solbevio.Example.Scenes
         }
 
         /// <summary>
-        /// A hint window, the Stack PC, the inspect view and the trainer battle's intro show and hide by fading their canvas group in
-        /// their enable/disable sequence (hidden at the start); the inspect view lays out its panels once its window has come in,
-        /// and the intro goes 4.5 s after it was called (the scene's animation events).
+        /// A hint window, a hover popup's text, the Stack PC, the inspect view and the trainer battle's intro show and hide by fading
+        /// their canvas group in their enable/disable sequence (a popup's in its popup animation; hidden at the start); the inspect
+        /// view lays out its panels once its window has come in, and the intro goes 4.5 s after it was called (the scene's animation
+        /// events).
         /// </summary>
         public static void ShownBySequence(GameObject p_root)
         {
@@ -1111,6 +1121,17 @@ namespace Solbevio.Example.Scenes
             foreach (Solbevio.UI.HoverHintManager l_hint in p_root.GetComponentsInChildren<Solbevio.UI.HoverHintManager>(true))
             {
                 l_sequences.Add(l_hint.m_enableDisableAnimations);
+            }
+            // A popup's animation sits on the screens' manager, which stays active, so that the popup also fades out when its
+            // target is turned off.
+            foreach (Solbevio.UI.HoverPopupTarget l_popup in p_root.GetComponentsInChildren<Solbevio.UI.HoverPopupTarget>(true))
+            {
+                Solbevio.UI.UIAnimationBehaviour l_animation = SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(l_popup, "m_popupAnimation");
+                GameObject l_text = SceneWiring.Get<Component>(l_popup, "m_popupText").gameObject;
+                l_animation.transform.SetParent(GameScene.Part("UIManager").transform, false);
+                l_text.AddComponent<CanvasGroup>().alpha = 0f;
+                l_animation.entryUiAnimationsList.Add(MenuScene.Fade(l_text, 0f, 1f));
+                l_animation.leaveUiAnimationsList.Add(MenuScene.Fade(l_text, 1f, 0f));
             }
             l_sequences.Add(SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(p_root.GetComponentInChildren<Solbevio.StackPcUI>(true), "m_enableDisableAnimations"));
             l_sequences.Add(p_root.GetComponentInChildren<Solbevio.UI.InspectCardUI>(true).EnableDisableAnimations);

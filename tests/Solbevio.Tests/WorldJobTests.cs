@@ -71,10 +71,19 @@ namespace Solbevio.Tests
             NewCard("CRD_Trainer_2", 0f, 2f);
             Card l_house = NewCard("CRD_House", -3f, -2f);
             Card l_partner = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Emberling"), null, true, new Vector3(-3f, 2f, 0f), 0f, 0f, 5, false);
-            GameDataManager.Instance.AddAdventurePoints(1);
             EngineLoop.RunSeconds(1f);
             Drag(l_partner, l_house);
             EngineLoop.RunSeconds(1f);
+
+            // The compass's hint tells why it can't be used while the pointer is on it, and is gone when the pointer
+            // is elsewhere.
+            const string NO_POINT = "You need an adventure point to explore.";
+            const string NO_SOLBEVIO = "Put a Solbevio in your backpack to explore.";
+            Assert.DoesNotContain(NO_POINT, Run("show"));
+            Assert.Contains(NO_POINT, Run("hover ExploreButton", "wait 1", "show"));
+            Assert.DoesNotContain(NO_POINT, Run("hover BackpackSlot0", "wait 1", "show"));
+            GameDataManager.Instance.AddAdventurePoints(1);
+            Assert.Contains(NO_SOLBEVIO, Run("hover BackpackSlot0", "hover ExploreButton", "wait 1", "show"));
 
             // The partner, taken by its edge below the house, goes into the backpack: the compass can set out.
             ExploreUI l_explore = UIManager.Instance.ExploreUI;
@@ -82,6 +91,7 @@ namespace Solbevio.Tests
             Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} BackpackSlot0", l_from.x, l_from.y - 0.9f), "wait 1");
             Assert.True(l_explore.CardSlots[0].ContainsConsciousSolbevio());
             Assert.True(l_explore.ExploreButtonUI.MetAllRequirement);
+            Assert.DoesNotContain(NO_SOLBEVIO, Run("hover ExploreButton", "wait 1", "show"));
 
             // Compass: the preparation screen; again (Go): the map.
             Run("click ExploreButton", "wait 1");
@@ -112,6 +122,9 @@ namespace Solbevio.Tests
             Run("click ReturnToHubBtn", "wait 1", "click Prompt/ConfirmButton", "wait 1", "click ExploreButton", "wait 5");
             Assert.False(IsExploring.EXPLORING);
             Assert.Same(Board.Hub, Board.Current);
+            Assert.DoesNotContain("PopupText", Run("show"));
+            // The trip's point is spent: the gamepad's explore button, held, shows why the compass can't be used.
+            Assert.Contains(NO_POINT, Run("key <Gamepad>/dpad/left", "press <Gamepad>/select", "wait 1.5", "release <Gamepad>/select", "show"));
         }
 
         [Fact]
