@@ -94,6 +94,15 @@ namespace Solbevio.Tests
         }
 
         /// <summary>
+        /// The gamepad unplugged and the cursor freed, as the next test's start expects.
+        /// </summary>
+        protected static void UnplugGamepad()
+        {
+            UnityEngine.InputSystem.InputSystem.RemoveDevice(UnityEngine.InputSystem.Gamepad.current);
+            Cursor.lockState = CursorLockMode.None;
+        }
+
+        /// <summary>
         /// What the game logs (the audio stand-in's played events among it) while the action runs.
         /// </summary>
         protected static string Logged(System.Action p_action)

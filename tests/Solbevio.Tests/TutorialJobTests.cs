@@ -139,9 +139,7 @@ namespace Solbevio.Tests
             }
             finally
             {
-                // The gamepad unplugged and the cursor freed, as the next test's start expects.
-                UnityEngine.InputSystem.InputSystem.RemoveDevice(UnityEngine.InputSystem.Gamepad.current);
-                Cursor.lockState = CursorLockMode.None;
+                UnplugGamepad();
             }
         }
 

@@ -4,6 +4,7 @@ using Solbevio.Cards;
 using Solbevio.Data;
 using Solbevio.Example;
 using Solbevio.Example.Host;
+using Solbevio.InputSystem;
 using Solbevio.SO;
 using Solbevio.UI;
 using Solbevio.Utilities;
@@ -124,7 +125,18 @@ namespace Solbevio.Tests
             Assert.Same(Board.Hub, Board.Current);
             Assert.DoesNotContain("PopupText", Run("show"));
             // The trip's point is spent: the gamepad's explore button, held, shows why the compass can't be used.
-            Assert.Contains(NO_POINT, Run("key <Gamepad>/dpad/left", "press <Gamepad>/select", "wait 1.5", "release <Gamepad>/select", "show"));
+            try
+            {
+                Assert.Contains(NO_POINT, Run("key <Gamepad>/dpad/left", "press <Gamepad>/select", "wait 1.5", "release <Gamepad>/select", "show"));
+            }
+            finally
+            {
+                // A key hands control back to the keyboard and mouse (a save slot loads by its click only then), as the next
+                // test's start expects.
+                Run("key <Keyboard>/k", "wait 0.5");
+                UnplugGamepad();
+            }
+            Assert.False(InputManager.InGamepadMode);
         }
 
         [Fact]
