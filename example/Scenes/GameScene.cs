@@ -1122,16 +1122,20 @@ namespace Solbevio.Example.Scenes
             {
                 l_sequences.Add(l_hint.m_enableDisableAnimations);
             }
+            void Fades(Solbevio.UI.UIAnimationBehaviour p_sequence, GameObject p_panel)
+            {
+                (p_panel.GetComponent<CanvasGroup>() ?? p_panel.AddComponent<CanvasGroup>()).alpha = 0f;
+                p_sequence.entryUiAnimationsList.Add(MenuScene.Fade(p_panel, 0f, 1f));
+                p_sequence.leaveUiAnimationsList.Add(MenuScene.Fade(p_panel, 1f, 0f));
+            }
             // A popup's animation sits on the screens' manager, which stays active, so that the popup also fades out when its
             // target is turned off.
+            Transform l_manager = GameScene.Part("UIManager").transform;
             foreach (Solbevio.UI.HoverPopupTarget l_popup in p_root.GetComponentsInChildren<Solbevio.UI.HoverPopupTarget>(true))
             {
                 Solbevio.UI.UIAnimationBehaviour l_animation = SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(l_popup, "m_popupAnimation");
-                GameObject l_text = SceneWiring.Get<Component>(l_popup, "m_popupText").gameObject;
-                l_animation.transform.SetParent(GameScene.Part("UIManager").transform, false);
-                l_text.AddComponent<CanvasGroup>().alpha = 0f;
-                l_animation.entryUiAnimationsList.Add(MenuScene.Fade(l_text, 0f, 1f));
-                l_animation.leaveUiAnimationsList.Add(MenuScene.Fade(l_text, 1f, 0f));
+                l_animation.transform.SetParent(l_manager, false);
+                Fades(l_animation, SceneWiring.Get<Component>(l_popup, "m_popupText").gameObject);
             }
             l_sequences.Add(SceneWiring.Get<Solbevio.UI.UIAnimationBehaviour>(p_root.GetComponentInChildren<Solbevio.StackPcUI>(true), "m_enableDisableAnimations"));
             l_sequences.Add(p_root.GetComponentInChildren<Solbevio.UI.InspectCardUI>(true).EnableDisableAnimations);
@@ -1139,10 +1143,7 @@ namespace Solbevio.Example.Scenes
             l_sequences.Add(l_intro.EnableDisableAnimations);
             foreach (Solbevio.UI.UIAnimationBehaviour l_sequence in l_sequences)
             {
-                GameObject l_panel = l_sequence.transform.parent.gameObject;
-                (l_panel.GetComponent<CanvasGroup>() ?? l_panel.AddComponent<CanvasGroup>()).alpha = 0f;
-                l_sequence.entryUiAnimationsList.Add(MenuScene.Fade(l_panel, 0f, 1f));
-                l_sequence.leaveUiAnimationsList.Add(MenuScene.Fade(l_panel, 1f, 0f));
+                Fades(l_sequence, l_sequence.transform.parent.gameObject);
             }
             Solbevio.UI.InspectCardUI l_inspect = p_root.GetComponentInChildren<Solbevio.UI.InspectCardUI>(true);
             l_inspect.EnableDisableAnimations.OnEntryAnimationsFinished ??= new UnityEngine.Events.UnityEvent<bool>();
