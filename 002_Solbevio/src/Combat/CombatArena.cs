@@ -319,12 +319,12 @@ namespace Solbevio.Combat
         /// </summary>
         public bool TrySwapFighter(Fighter p_newFighter)
         {
-            // l_index is a field that is never reset, so if the hovered ally is not found it still
-            // holds the index from a previous call. The bounds check below guards against that
-            // stale value.
+            // l_index is a field that is reset to allies.Count before the search, so if the hovered
+            // ally is not found the bounds check below rejects the swap.
             if (enemy.IsFighting)
             {
                 l_fighterToReplace = GetHoveredAlly();
+                l_index = allies.Count;
 
                 for (int i = 0; i < allies.Count; i++)
                 {
