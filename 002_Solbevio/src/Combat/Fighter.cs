@@ -1242,6 +1242,7 @@ namespace Solbevio.Combat
 
             // Health never goes below zero. Knock-out is detected further down by an exact
             // comparison with 0.
+            var l_hadHealth = m_currentHealth.value > 0;
             m_currentHealth.value = Mathf.Max(0, m_currentHealth.value - l_totalDamage);
             OnChangeHealth?.Invoke(m_currentHealth.value, m_maxHealth);
             m_combatGraphics.ChangeHealth(m_currentHealth.value, m_maxHealth);
@@ -1258,8 +1259,8 @@ namespace Solbevio.Combat
             }
 
             // Only the hit that brings health to exactly zero runs the defeat path. Later hits on
-            // a fighter already at zero also land here again, because health stays clamped at 0.
-            if (m_currentHealth.value == 0)
+            // a fighter already at zero skip it, because it had no health before the hit.
+            if (l_hadHealth && m_currentHealth.value == 0)
             {
                 OnSolbevioKnockedOut?.Invoke(transform);
                 p_defeated = true;
