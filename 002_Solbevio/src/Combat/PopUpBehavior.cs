@@ -46,7 +46,7 @@ namespace Solbevio.Combat
             }
 
             // Only one runner drains the queue; it clears its own handle when it finishes.
-            if (m_managePopUpQueue == null)
+            if (m_managePopUpQueue == null && m_queue.Count > 0)
             {
                 m_managePopUpQueue = StartCoroutine(ManagePopUpQueue());
             }
