@@ -240,10 +240,11 @@ namespace Solbevio
             {
                 m_currentTime += GameTime.DeltaTime;
 
-                m_fillSprite.material.SetFloat(s_progress, 1f - (m_currentTime / m_time));
+                if (m_fillSprite != null)
+                    m_fillSprite.material.SetFloat(s_progress, 1f - (m_currentTime / m_time));
 
-                // Without an appear effect the fill is set once and the loop ends.
-                if (m_appearEffect == null)
+                // Without an appear effect the loop ends once the time has run out.
+                if (m_appearEffect == null && (m_currentTime / m_time) >= 1f)
                 {
                     yield break;
                 }
