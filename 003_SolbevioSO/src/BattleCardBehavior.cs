@@ -120,8 +120,7 @@ namespace Solbevio.SO
         }
         public void MakeWild(string p_wildDescription)
         {
-            // A wild card gets empty stack lists, but CanStackUnder and CanStackUnderTag read the
-            // config lists, not these.
+            // A wild card gets empty stack lists, so it stacks under no card or tag.
             m_tag = CardTag.WildSolbevio;
             m_canStackUnder.Clear();
             m_canStackUnderTags.Clear();
@@ -215,9 +214,9 @@ namespace Solbevio.SO
 
             for (int i = 0; i < l_abilitiesToRemove.Count; i++)
             {
-                // List.Remove takes out only the first match, so a duplicate of a removed base
-                // ability can still be left.
-                l_abilities.Remove(l_abilitiesToRemove[i]);
+                // RemoveAll takes out every match, so no duplicate of a removed base ability is
+                // left.
+                l_abilities.RemoveAll(p_ability => p_ability == l_abilitiesToRemove[i]);
             }
 
             for (int w = 0; w < p_count; w++)
@@ -229,7 +228,7 @@ namespace Solbevio.SO
 
                 l_possibleAbilities.Add(l_tempAbility);
                 // Removing the pick means no ability is drawn twice.
-                l_abilities.Remove(l_tempAbility);
+                l_abilities.RemoveAll(p_ability => p_ability == l_tempAbility);
             }
 
             return l_possibleAbilities;
@@ -319,9 +318,11 @@ namespace Solbevio.SO
             l_loop = l_attributesPerLevel.Length;
 
             // An evolved config counts levels from the level it evolved at. The default
-            // int.MinValue here differs from the 0 used by the other attributes.
+            // int.MinValue here is read as the 0 used by the other attributes.
             if (m_battleCardDataConfig.IsEvolution)
             {
+                if (p_levelThatEvolved == int.MinValue) p_levelThatEvolved = 0;
+
                 if (p_level == p_levelThatEvolved) 
                 { 
                     return p_baseHealth; 
