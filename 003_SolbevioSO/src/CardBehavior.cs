@@ -91,11 +91,11 @@ namespace Solbevio.SO
         /// <returns>True/False</returns>
         public bool CanStackUnder(CardDataConfig p_cardDataConfig)
         {
-            // This reads the config lists, not m_canStackUnder, so changes made by
-            // ChangeStackPossibilities or MakeWild do not affect the result.
-            for (int i = 0; i < m_config.CanStackUnder.Count; i++)
+            // This reads m_canStackUnder, not the config lists, so changes made by
+            // ChangeStackPossibilities or MakeWild affect the result.
+            for (int i = 0; i < m_canStackUnder.Count; i++)
             {
-                if (m_config.CanStackUnder[i] == p_cardDataConfig)
+                if (m_canStackUnder[i] == p_cardDataConfig)
                 {
                     return true;
                 }
@@ -111,11 +111,11 @@ namespace Solbevio.SO
         /// <returns>True/False</returns>
         public bool CanStackUnderTag(CardTag p_tag)
         {
-            for (int i = 0; i < m_config.CanStackUnderTags.Count; i++)
+            for (int i = 0; i < m_canStackUnderTags.Count; i++)
             {
                 // CardTag is used as bit flags. Any shared bit is a match, and a tag of 0 never
                 // matches.
-                if ((m_config.CanStackUnderTags[i] & p_tag) != 0)
+                if ((m_canStackUnderTags[i] & p_tag) != 0)
                 {
                     return true;
                 }
