@@ -166,9 +166,9 @@ namespace Solbevio.SO
                     else
                         l_description += $"{l_cardsWithAmount[i].Item2}x {l_cardsWithAmount[i].Item1.NewCardName}";
                 }
-                // The space is added only after the middle entries, so the first pair is joined
-                // with no gap. For three entries A, B and C the result is "AB C".
-                if (i > 0 && i < l_cardsWithAmount.Count - 1)
+                // A space is added after every entry except the last. For three entries A, B and C
+                // the result is "A B C".
+                if (i < l_cardsWithAmount.Count - 1)
                     l_description += " ";
             }
             return l_description;
