@@ -179,14 +179,16 @@ namespace Solbevio.SO
 
             GetAllPossibleMissionsFromPool(currentMissionPoolID, out l_missionsFromPool);
 
+            bool l_allSpawned = l_missionsFromPool.TrueForAll(p_mission => p_mission.isCurrentlySpawned);
+
             // Iterates backwards so Remove does not shift entries that have not been visited yet.
             for (int i = l_missionsFromPool.Count - 1; i >= 0; i--)
             {
                 if (l_missionsFromPool[i].isCurrentlySpawned)
                 {
-                    // When the pool's only remaining mission is spawned, that mission moves up to
-                    // the next pool, capped at missionCatalogues.Count.
-                    if (l_missionsFromPool.Count == 1)
+                    // When every remaining mission of the pool is spawned, those missions move up
+                    // to the next pool, capped at missionCatalogues.Count.
+                    if (l_allSpawned)
                     {
                         l_missionsFromPool[i].missionPoolID =
                             Mathf.Clamp(l_missionsFromPool[i].missionPoolID + 1, 0, missionCatalogues.Count);
