@@ -111,8 +111,8 @@ namespace Solbevio.SO
                 List<RandomReward> sequence = new List<RandomReward>();
 
                 // Sequential mode walks the first entries up to the quantity and keeps those whose
-                // condition passes, so fewer cards than requested can come out. Assigning the
-                // result replaces the always-drop and idea cards gathered above.
+                // condition passes, so fewer cards than requested can come out. The sequence is
+                // added after the always-drop and idea cards gathered above.
                 for (int i = 0; i < p_quantity; i++)
                 {
                     if(i >= p_possibleRewards.Length) break;
@@ -122,9 +122,9 @@ namespace Solbevio.SO
                         sequence.Add(p_possibleRewards[i]);
                     }
                 }
-                results = sequence;
+                sequence.Reverse();
 
-                results.Reverse();
+                results.AddRange(sequence);
             }
             else
             {

@@ -192,9 +192,10 @@ namespace Solbevio.Cards
 													  p_firstIdeaCard);
 			
 			m_sequential = m_packDataConfig.sequential;
-			// A sequential pack hands out each filtered pack card once. Otherwise the configured
-			// quantity sets how many clicks the pack gives.
-			m_remainingCards = m_packDataConfig.sequential ? m_packCards.Length : m_packDataConfig.cardsQuantity;
+			// A sequential pack hands out each of its rewards once: the filtered pack cards and the
+			// idea or always-drop cards added to them. Otherwise the configured quantity sets how
+			// many clicks the pack gives.
+			m_remainingCards = m_packDataConfig.sequential ? m_allRewards.Count : m_packDataConfig.cardsQuantity;
 
 			// The info card is only added for a fresh pack. A loaded pack already has it inside
 			// its saved reward list, so adding it again would give it twice.
