@@ -20,6 +20,7 @@ namespace Solbevio.SO
 
             for (int i = 0; i < recipes.Length; i++)
             {
+                if (recipes[i] == null) continue;
                 if (recipes[i].RecipeUsesGivenItem(p_card))
                 {
                     l_tempRecipes.Add(recipes[i]);
