@@ -102,7 +102,7 @@ namespace Solbevio.SO
         }
 
         /// <summary>
-        /// Gathers abilities from every level in order; duplicates are kept. Returns null for cards
+        /// Gathers abilities from every level in order; duplicates are kept. Returns an empty list for cards
         /// without the Solbevio tag, and the cast assumes that tag only goes on
         /// BattleCardDataConfig.
         /// </summary>
@@ -122,7 +122,7 @@ namespace Solbevio.SO
                     return return_value;
                 }
 
-                return null;
+                return new List<AbilityConfig>();
             }
         }
 
