@@ -388,12 +388,12 @@ namespace Solbevio.Core
         }
         void StopMoving()
         {
-            // While inputs are disabled a release is ignored, so m_isMoving stays set until a
-            // release arrives with inputs enabled.
+            // A release always ends the drag; while inputs are disabled it is not passed to the
+            // enabler.
+            m_isMoving = false;
             if (!MovementsEnabled) return;
 
             CameraMoveEnabler.Instance.VerifyMouseUp();
-            m_isMoving = false;
 
         }
 
@@ -460,7 +460,7 @@ namespace Solbevio.Core
                         // so the two do not fight.
                         if (!m_isMoving)
                         {
-                            l_finalPosition = Vector3.Lerp(l_initialPosition, l_resultPosition, step);
+                            l_finalPosition = Vector3.Lerp(l_initialPosition, m_targetZoomPosition, step);
                             l_finalPosition.z = m_cameraZ;
                             m_mainCamera.transform.position = l_finalPosition;
                         }
@@ -647,6 +647,8 @@ namespace Solbevio.Core
             l_time = 0f;
             l_startPos = CameraTransform.position;
             l_startOrtho = m_mainCamera.orthographicSize;
+            Transform l_followTarget = l_tempTransform;
+            l_tempTransform = null;
 
             l_endPos.x = targetPos.x;
             l_endPos.y = targetPos.y;
@@ -665,10 +667,10 @@ namespace Solbevio.Core
                 l_curveValue = l_curveToUse.Evaluate(Mathf.Clamp01(l_time / l_duration));
 
                 m_mainCamera.orthographicSize = Mathf.Lerp(l_startOrtho, targetSize, l_curveValue);               
-                if (l_tempTransform != null)
+                if (l_followTarget != null)
                 {
-                    l_endPos.x = l_tempTransform.position.x;
-                    l_endPos.y = l_tempTransform.position.y;
+                    l_endPos.x = l_followTarget.position.x;
+                    l_endPos.y = l_followTarget.position.y;
                 }
                 CameraTransform.position = Vector3.Lerp(l_startPos, l_endPos, l_curveValue);
 
@@ -681,10 +683,10 @@ namespace Solbevio.Core
             }
 
             m_mainCamera.orthographicSize = targetSize;
-            if (l_tempTransform != null)
+            if (l_followTarget != null)
             {
-                l_endPos.x = l_tempTransform.position.x;
-                l_endPos.y = l_tempTransform.position.y;
+                l_endPos.x = l_followTarget.position.x;
+                l_endPos.y = l_followTarget.position.y;
             }
             CameraTransform.position = l_endPos;
             m_currentGamepadCamSpeedPercent = m_mainCamera.orthographicSize / m_minOrthoSize * Mathf.LerpUnclamped(1f, m_gamepadCamSpeedPercentWhenMaxZoom, Mathf.InverseLerp(m_minOrthoSize, m_maxOrthoSize, m_mainCamera.orthographicSize));
