@@ -197,6 +197,7 @@ namespace Solbevio.Core
 
                         if (Board.Current == Board.Hub)
                         {
+                            m_loadedAp = false;
                             UIManager.Instance.APBarUI.HideAPBar();
                             break;
                         }
@@ -1141,6 +1142,8 @@ namespace Solbevio.Core
             yield return null;
 
             bool l_endAutoFill = false;
+            
+            yield return new WaitUntil(() => l_autofillRoutine == null);
             
             StartAutofill(()=>
             {
