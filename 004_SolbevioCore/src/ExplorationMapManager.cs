@@ -297,7 +297,7 @@ namespace Solbevio.Core
                     UIManager.Instance.HideMapUI(p_resumeGame);
                 }
 
-                if (!Tutorial.DISPLAYING && !MainCamera.TRANSITION_ANIMATING)
+                if (!Tutorial.DISPLAYING && !MainCamera.TRANSITION_ANIMATING && CameraBehaviour.Instance != null && Boards.Board.Current != null)
                 {
                     CameraBehaviour.Instance.FocusOn(Boards.Board.Current.gameObject.transform.position, l_orthoSize, null, true);
                 }
@@ -360,9 +360,10 @@ namespace Solbevio.Core
                         }
                     }
 
-                    // l_newHoveredPoint is not reset when nothing is found. After a point is left,
-                    // it keeps its null from the earlier hand-off, so the else branch handles the
-                    // leave.
+                    // l_newHoveredPoint is not reset when nothing is found. After a point hovered
+                    // for several frames is left, it still holds that point, so the else branch
+                    // handles the leave; after a one-frame hover it keeps its null from the
+                    // hand-off, so the first branch does.
                     if (l_newHoveredPoint != l_hoveredPoint)
                     {
                         if (l_hoveredPoint != null)
@@ -377,6 +378,10 @@ namespace Solbevio.Core
                         {
                             l_hoveredPoint.SetHover(true);
                             l_hoveredPoint.ClickRoute();
+                        }
+                        else
+                        {
+                            HandleBackgroundClicked();
                         }
                     }
                     else if (!l_foundPoint)
