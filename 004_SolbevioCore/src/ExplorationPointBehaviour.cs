@@ -908,8 +908,8 @@ namespace Solbevio.Core
         RarityChances l_rarityChances;
         /// <summary>
         /// The base chances come from the route. An active event adds its bonuses on top and can
-        /// force the first Solbevio's rarity. The force flags are set only when an event is active,
-        /// so a value set earlier can remain in the reused struct.
+        /// force the first Solbevio's rarity. The force flags are cleared first and set only when
+        /// an event is active.
         /// </summary>
         public RarityChances GetRarityChances()
         {
@@ -917,6 +917,9 @@ namespace Solbevio.Core
             l_rarityChances.foilSolbevioChance = m_routeDataConfig.foilSolbevioChance;
             l_rarityChances.shinyChance = m_routeDataConfig.shinySolbevioChance;
             l_rarityChances.goldenChance = m_routeDataConfig.goldenSolbevioChance;
+            l_rarityChances.forceFirstSolbevioAsFoil = false;
+            l_rarityChances.forceFirstSolbevioAsShiny = false;
+            l_rarityChances.forceFirstSolbevioAsGolden = false;
 
             if (m_eventDataBehavior != null)
             {
