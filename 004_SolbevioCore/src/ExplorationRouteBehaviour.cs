@@ -182,7 +182,7 @@ namespace Solbevio.Core
         */
         public bool CanUnlockRoute(RouteDataConfig p_route)
         {
-            if (p_route == m_blocker.RouteData)
+            if (m_blocker != null && p_route == m_blocker.RouteData)
                 return true;
 
             return false;
