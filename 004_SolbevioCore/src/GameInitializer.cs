@@ -544,6 +544,7 @@ namespace Solbevio.Core
                     m_partiallySkippedIntro = true;
 
                     CardTaskManager.Instance.OnConsumeCardInTask -= TryFinishTaskTutorial;
+                    CancelInvoke("RecipeTutorial");
 
                     DespawnAllCardsInBoard();
 
@@ -563,6 +564,7 @@ namespace Solbevio.Core
                     m_partiallySkippedIntro = true;
 
                     m_professorCard.Stackable.onReceiveStackable.RemoveListener(TryFinishRecipeTutorial);
+                    CancelInvoke("TriggerTutorialBeforeStarterChoice");
 
                     DespawnAllCardsInBoard();
 

@@ -55,6 +55,7 @@ namespace UnityEngine
         public void StopAllCoroutines() => EngineLoop.StopAllCoroutines(this);
 
         public void Invoke(string p_methodName, float p_time) => EngineLoop.AddInvoke(this, p_methodName, p_time);
+        public void CancelInvoke(string p_methodName) => EngineLoop.CancelInvoke(this, p_methodName);
     }
 
     public class ScriptableObject : Object

@@ -275,6 +275,9 @@ namespace UnityEngine
         internal static void AddInvoke(MonoBehaviour p_owner, string p_method, float p_time)
             => s_invokes.Add(new Invocation { owner = p_owner, method = p_method, at = Time.time + p_time });
 
+        internal static void CancelInvoke(MonoBehaviour p_owner, string p_method)
+            => s_invokes.RemoveAll(p_inv => p_inv.owner == p_owner && p_inv.method == p_method);
+
         private static void RunInvokes()
         {
             foreach (Invocation l_inv in s_invokes.ToArray())
