@@ -1195,7 +1195,7 @@ namespace Solbevio.Core
         private void CheckCardsInBoardForPendingTriggers()
         {
             List<Card> l_cards = CardsInBoardManager.Instance.GetCards(false);
-            List<TutorialStep> l_eligibleSteps = GetEligibleSteps();
+            List<TutorialStep> l_eligibleSteps = new List<TutorialStep>(GetEligibleSteps());
 
             for (int i = 0; i < l_cards.Count; i++)
             {
@@ -1215,6 +1215,7 @@ namespace Solbevio.Core
                         }
                         // Each card triggers at most one step per scan. Other matching steps stay
                         // eligible for later cards or events.
+                        l_eligibleSteps.RemoveAt(j);
                         break;
                     }
                 }
