@@ -1021,13 +1021,13 @@ namespace Solbevio.Cards
 
                 if (l_cardsInRange.Count > 0)
                 {
-                    l_tempAbility2 = GetAbility(m_abilitiesWithNearCardTrigger[i].ability, false);
+                    l_tempAbility2 = GetAbility(m_abilitiesWithNearCardTrigger[i].ability, false) ?? equipmentAbilities.Find(p_ability => p_ability.ability == m_abilitiesWithNearCardTrigger[i].ability && p_ability.IsEquipped);
                     if (!l_tempAbility2.IsCurrentlyTriggered)
                         l_tempAbility2.Trigger();
                 }
                 else
                 {
-                    l_tempAbility2 = GetAbility(m_abilitiesWithNearCardTrigger[i].ability, false);
+                    l_tempAbility2 = GetAbility(m_abilitiesWithNearCardTrigger[i].ability, false) ?? equipmentAbilities.Find(p_ability => p_ability.ability == m_abilitiesWithNearCardTrigger[i].ability && p_ability.IsEquipped);
                     if (l_tempAbility2.IsCurrentlyTriggered)
                         l_tempAbility2.Untrigger();
                 }
