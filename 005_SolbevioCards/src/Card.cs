@@ -1668,6 +1668,7 @@ namespace Solbevio.Cards
 
             UIManager.Instance.OnInspectCardStartFinished -= StartFinishInspectCard;
             UIManager.Instance.OnInspectCardFinished -= FinishInspectCard;
+            UIManager.Instance.OnEndEvolutionInspect -= FinishEvolutionInspectCard;
         }
 
         public void StartCaptureInspectCard()
@@ -3325,9 +3326,9 @@ namespace Solbevio.Cards
                         m_routeMechanicsBehavior.Load(p_index);
                     }
                     
-                    // l_reference is a field reused from the equipment and house loads. If no egg
-                    // key exists, a stale reference left over from those loads could still be
-                    // non-null here.
+                    // l_reference is a field reused from the equipment and house loads, so it is
+                    // cleared first and stays null when no egg key exists.
+                    l_reference = null;
                     SaveHandlerManager.Instance.Load(p_index + "_EGG_CONFIG", ref l_reference);
                     if (l_reference != null)
                     {
