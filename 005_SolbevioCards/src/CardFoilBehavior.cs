@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -20,6 +21,25 @@ namespace Solbevio.Cards {
         /// </summary>
         [SerializeField] private Vector4 m_glitterMoveSetup = new Vector4(3, 1, 2.5f, 1);
 
+        private readonly HashSet<Material> m_uiMaterialInstances = new HashSet<Material>();
+
+        private Material GetOwnUiMaterial(Graphic p_graphic) {
+            if(!m_uiMaterialInstances.Contains(p_graphic.material)) {
+                Material l_instance = new Material(p_graphic.material);
+                m_uiMaterialInstances.Add(l_instance);
+                p_graphic.material = l_instance;
+            }
+            return p_graphic.material;
+        }
+
+        private void OnDestroy() {
+            foreach(Material l_mat in m_uiMaterialInstances) {
+                if(l_mat != null)
+                    Destroy(l_mat);
+            }
+            m_uiMaterialInstances.Clear();
+        }
+
         public void ActiveFoil(bool p_active) {
             // Shader float flags take 1 or 0, derived from the same bool.
             int l_changeShader = p_active ? 1 : 0;
@@ -29,7 +49,7 @@ namespace Solbevio.Cards {
                 ApplyFrameMaterial(m_frameRendererToActiveFoil.material, p_active, l_changeShader);
             }
             if(m_uiFrameToActiveFoil != null) {
-                ApplyFrameMaterial(m_uiFrameToActiveFoil.material, p_active, l_changeShader);
+                ApplyFrameMaterial(GetOwnUiMaterial(m_uiFrameToActiveFoil), p_active, l_changeShader);
             }
             if(m_backcardRendererToActiveFoil != null) {
                 for(int i = 0; i < m_backcardRendererToActiveFoil.Length; i++) {
@@ -46,7 +66,7 @@ namespace Solbevio.Cards {
             if(m_uiBackcardToActiveFoil != null) {
                 for(int i = 0; i < m_uiBackcardToActiveFoil.Length; i++) {
                     if(m_uiBackcardToActiveFoil[i] != null) {
-                        ApplyBackcardMaterial(m_uiBackcardToActiveFoil[i].material, p_active, l_changeShader);
+                        ApplyBackcardMaterial(GetOwnUiMaterial(m_uiBackcardToActiveFoil[i]), p_active, l_changeShader);
                     }
                 }
             }
@@ -60,7 +80,7 @@ namespace Solbevio.Cards {
             if(m_uiCardToActiveFoil != null) {
                 for(int i = 0; i < m_uiCardToActiveFoil.Length; i++) {
                     if(m_uiCardToActiveFoil[i] != null) {
-                        ApplyCardMaterial(m_uiCardToActiveFoil[i].material, p_active, l_changeShader);
+                        ApplyCardMaterial(GetOwnUiMaterial(m_uiCardToActiveFoil[i]), p_active, l_changeShader);
                     }
                 }
             }
