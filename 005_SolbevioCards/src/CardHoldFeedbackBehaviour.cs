@@ -315,9 +315,10 @@ namespace Solbevio.Cards
                 {
                     if(!DraggableManager.Instance.CheckWithIsTheSameDraggable(m_draggable))
                     {
-                        // ReleaseHold stops this coroutine with StopCoroutine, so the lines below
-                        // never run after a cancel.
+                        // ReleaseHold starts the empty coroutine, and this one exits at once so the
+                        // lines below never run after a cancel.
                         ReleaseHold();
+                        yield break;
                     }
                 }
             }
