@@ -29,10 +29,16 @@ namespace Solbevio.Cards
             if (IsSolbevio(p_tag))
             {
                 if (GetGoldenSolbevioChance() > l_rand)
+                {
+                    Board.Current.spawnedFirstsolbevio = true;
                     return CardRarity.GOLDEN;
+                }
 
                 if (GetShinySolbevioChance() > l_rand)
+                {
+                    Board.Current.spawnedFirstsolbevio = true;
                     return CardRarity.SHINY;
+                }
 
                 if (GetFoilSolbevioChance() > l_rand)
                     return CardRarity.FOIL;
@@ -69,7 +75,8 @@ namespace Solbevio.Cards
                 Board.Current.spawnedFirstsolbevio = true;
                 return 1;
             }
-            Board.Current.spawnedFirstsolbevio = true;
+            if (!Board.Current.rarityChances.forceFirstSolbevioAsFoil)
+                Board.Current.spawnedFirstsolbevio = true;
             return Board.Current.rarityChances.shinyChance;
         }
 
@@ -80,7 +87,8 @@ namespace Solbevio.Cards
                 Board.Current.spawnedFirstsolbevio = true;
                 return 1;
             }
-            Board.Current.spawnedFirstsolbevio = true;
+            if (!Board.Current.rarityChances.forceFirstSolbevioAsShiny && !Board.Current.rarityChances.forceFirstSolbevioAsFoil)
+                Board.Current.spawnedFirstsolbevio = true;
             return Board.Current.rarityChances.goldenChance;
         }
 
