@@ -224,13 +224,16 @@ namespace Solbevio.Cards
             l_recipe = CardTaskManager.Instance.FindFirstRecipeWithCard(m_card.CardBehavior.Config);
             // Total uses the remaining count, so after a load it covers only the uses left.
             m_totalTime = l_recipe.taskInterval * m_actionsCount;
+            int l_uses = m_actionsCount;
             while (m_actionsCount > 0)
             {
+                float l_doneTime = l_recipe.taskInterval * (l_uses - m_actionsCount);
                 // The loaded m_coroutinesTimer carries over into the first interval only.
                 while (m_coroutinesTimer < l_recipe.taskInterval)
                 {
                     m_coroutinesTimer += GameTime.DeltaTime;
-                    UpdateProgress(m_coroutinesTimer);
+                    UpdateProgress(l_doneTime + m_coroutinesTimer);
+                    m_coroutinesTimer -= l_doneTime;
                     yield return null;
                 }
                 m_coroutinesTimer = 0;
