@@ -644,9 +644,9 @@ namespace Solbevio.Cards
                 }
             }
 
-            // The loop runs l_cardsProduced times and indexes the filtered list, so the produced
-            // count must not exceed the entries left after filtering.
-            for (int i = 0; i < l_cardsProduced; i++)
+            // The loop runs l_cardsProduced times and indexes the filtered list, so it stops early
+            // when fewer entries are left after filtering.
+            for (int i = 0; i < l_cardsProduced && i < l_tempResults.Length; i++)
             {
                 SO.RandomRewardBase results = l_tempResults[i];
 
