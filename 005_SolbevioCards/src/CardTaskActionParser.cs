@@ -383,7 +383,7 @@ namespace Solbevio.Cards
         public void Execute(TaskActionConfig p_taskAction, Stackable p_headOfStack, RecipeConfig p_recipeConfig)
         {
             // Heat is lowered here only when a fighter is present; the DecreaseHeat branch further
-            // down calls without that check.
+            // down makes the same check.
             if (p_taskAction is IDecreaseHeat
                 && p_headOfStack.GetFighterInStack() != null)
             {
@@ -626,7 +626,8 @@ namespace Solbevio.Cards
             {
                 Fighter l_fighter = p_headOfStack.GetFighterInStack();
 
-                DecreaseHeat(l_decreaseHeatTaskAction.ResetHeat, l_decreaseHeatTaskAction.HeatDecreaseAmount, l_fighter);
+                if (l_fighter != null)
+                    DecreaseHeat(l_decreaseHeatTaskAction.ResetHeat, l_decreaseHeatTaskAction.HeatDecreaseAmount, l_fighter);
             }
             else if (p_taskAction is StopRaisingRockSlideTaskActionConfig l_stopRaisingRockSlideTaskAction)
             {
