@@ -330,7 +330,7 @@ namespace Solbevio.Cards
             // it is the number of tag slots.
             if (l_matchingCardCount >= l_missionRecipeLenght)
             {
-                TryRecipeForStack(l_recipeConfig, p_headOfStack, false); 
+                bool l_missionTaskStarted = TryRecipeForStack(l_recipeConfig, p_headOfStack, false); 
 
                 l_cardDataToBeUsed.Clear();
 
@@ -356,9 +356,9 @@ namespace Solbevio.Cards
                     }
                 }
 
-                // This assumes the newest active task is the one TryRecipeForStack just made. If
-                // no task started, it would tag an older task instead.
-                if (m_activeTasks.Count > 0)
+                // This assumes the newest active task is the one TryRecipeForStack just made, so
+                // it runs only when a task started.
+                if (l_missionTaskStarted && m_activeTasks.Count > 0)
                 {
                     m_activeTasks[m_activeTasks.Count - 1].DefineCardsToConsume(l_cardDataToBeUsed);
                 }
@@ -373,27 +373,32 @@ namespace Solbevio.Cards
             PopulateListWithCardsOnStack(ref l_cards, p_headOfStack);
 
             l_missionRelatedCard = p_headOfStack.Card.Mission.MissionDataConfig.relatedCard;
-            // Each matching card adds 1 to mission progress, and the loop stops once progress
-            // reports the mission done. Cards after that point are neither counted nor fed.
+            // Once a task has started, each matching card adds 1 to mission progress, and the
+            // loop stops once progress reports the mission done. Cards after that point are
+            // neither counted nor fed.
             for (int i = 0; i < l_cards.Count; i++)
             {
-                if (l_completedFeed)
-                {
-                    break;
-                }
                 if (l_cards[i].CardBehavior.Config == l_missionRelatedCard)
                 {
-                    l_completedFeed = p_headOfStack.Card.Mission.AddToMissionProgress(1);
                     l_cardsToFeed.Add(l_missionRelatedCard);
                 }
             }
 
             if (l_cardsToFeed.Count > 0)
             {
-                TryRecipeForStack(l_recipeConfig, p_headOfStack, false);
+                bool l_feedTaskStarted = TryRecipeForStack(l_recipeConfig, p_headOfStack, false);
 
-                if (m_activeTasks.Count > 0)
+                if (l_feedTaskStarted && m_activeTasks.Count > 0)
                 {
+                    for (int i = 0; i < l_cardsToFeed.Count; i++)
+                    {
+                        if (l_completedFeed)
+                        {
+                            l_cardsToFeed.RemoveRange(i, l_cardsToFeed.Count - i);
+                            break;
+                        }
+                        l_completedFeed = p_headOfStack.Card.Mission.AddToMissionProgress(1);
+                    }
                     m_activeTasks[m_activeTasks.Count - 1].DefineCardsToConsume(l_cardsToFeed);
                 }
             }
@@ -1216,11 +1221,12 @@ namespace Solbevio.Cards
                         // same equipment stack as separate multipliers.
                         p_task.AddSpeedMultiplier(l_equipment.Config.name + l_equipment.GetInstanceID(), l_modifier.speedModifier);
 
-                        // This lambda captures the field, not a local, so at unequip time it reads
-                        // whatever equipment the field holds then.
+                        // This lambda captures a local copy, so at unequip time it reads the
+                        // equipment being unequipped.
+                        Equipment l_unequipped = l_equipment;
                         l_equipment.onUnequipOneTime.AddListener(() =>
                         {
-                            p_task.RemoveSpeedMultiplier(l_equipment.Config.name + l_equipment.GetInstanceID());
+                            p_task.RemoveSpeedMultiplier(l_unequipped.Config.name + l_unequipped.GetInstanceID());
                         });
                     }
 
@@ -1229,10 +1235,13 @@ namespace Solbevio.Cards
                         l_shinyChanceModifier = l_equipment.GetShinyChanceBonus();
                         p_task.SetShinyChanceBonus(l_shinyChanceModifier);
 
-                        l_equipment.onUnequipOneTime.AddListener(() =>
+                        if (!Mathf.Approximately(0, l_shinyChanceModifier))
                         {
-                            p_task.SetShinyChanceBonus(0);
-                        });
+                            l_equipment.onUnequipOneTime.AddListener(() =>
+                            {
+                                p_task.SetShinyChanceBonus(0);
+                            });
+                        }
                     }
                 }
             }
