@@ -80,6 +80,9 @@ namespace Solbevio.Cards
 
     public void TriggerEffect(EffectConfig p_effect, string p_name, out List<Card> p_targets)
     {
+      // Set before the switch; attribute bonuses replace it with their targets.
+      p_targets = null;
+
       switch (p_effect)
       {
         case HealEffectConfig:
@@ -130,8 +133,6 @@ namespace Solbevio.Cards
           break;
       }
 
-      // Runs after the switch, so callers always get null here, including for attribute bonuses.
-      p_targets = null;
     }
 
     public void UntriggerEffect(EffectConfig p_effect, string p_name = "", List<Card> p_targets = null)
@@ -163,8 +164,9 @@ namespace Solbevio.Cards
             continue;
           }
 
-          IHaveAttributes attributeTarget =
-            m_fighter != null ? m_fighter as IHaveAttributes : m_trainer as IHaveAttributes;
+          IHaveAttributes attributeTarget = p_targets[i].Fighter != null
+            ? p_targets[i].Fighter as IHaveAttributes
+            : p_targets[i].TrainerComponent;
           RemoveAttributeBonusFromTarget(attributeTarget, p_name, l_attributeBonus);
         }
 
@@ -420,9 +422,11 @@ namespace Solbevio.Cards
           new TriggeredCompanionsInRangeAttributeBonusByAbility(p_effect, p_name));
       }
 
-      // The returned list is this instance's reused field. Its contents are cleared on the next
-      // trigger.
-      p_paramBonusTargetCards = l_parameterBonusTargetCards;
+      // A copy is returned, as the field is cleared on the next trigger. Board-position bonuses
+      // return none, so untriggering looks up the cards in range at that time.
+      p_paramBonusTargetCards = p_effect.target == EffectTarget.COMPANIONS_IN_RANGE
+        ? null
+        : new List<Card>(l_parameterBonusTargetCards);
     }
 
     private void ApplyAttributeBonusToTarget(IHaveAttributes target, string p_key,
@@ -448,15 +452,16 @@ namespace Solbevio.Cards
         if (p_effect.durationType == DurationType.SECONDS)
         {
           Timer timer = new Timer(p_effect.duration,
-            String.Format("Ability-{0}-{1}-{2}", m_fighter.gameObject.GetInstanceID(),
+            String.Format("Ability-{0}-{1}-{2}",
+              (m_fighter != null ? m_fighter.gameObject : m_card.gameObject).GetInstanceID(),
               p_effect.GetInstanceID(), Time.timeSinceLevelLoad), false,
             () =>
             {
-              // The callback checks m_fighter again because it can run long after the bonus was
+              // The callback checks the target again because it can run long after the bonus was
               // applied.
-              if (m_fighter != null)
+              if (target as UnityEngine.Object != null)
               {
-                RemoveAttributeBonusFromTarget(m_fighter, p_key, p_effect);
+                RemoveAttributeBonusFromTarget(target, p_key, p_effect);
               }
             });
           timer.CustomTime = Singleton<GameTime>.Instance;
@@ -514,18 +519,25 @@ namespace Solbevio.Cards
     {
       for (int i = 0; i < m_currentlyAppliedAttributeBonuses.Count; i++)
       {
-        // Both the modifier and the multiplier are removed and added again here, even for effects
-        // whose m_hasAttributeBonus or m_hasAttributeMultiplier flag is false.
+        // Both the modifier and the multiplier are removed here, even for effects whose
+        // m_hasAttributeBonus or m_hasAttributeMultiplier flag is false; only flagged ones are added again.
         m_currentlyAppliedAttributeBonuses[i].target.RemoveAttributesModifier(
           m_currentlyAppliedAttributeBonuses[i].key);
         m_currentlyAppliedAttributeBonuses[i].target.RemoveAttributesMultiplier(
           m_currentlyAppliedAttributeBonuses[i].key);
 
-        m_currentlyAppliedAttributeBonuses[i].target.AddAttributesModifier(
-          m_currentlyAppliedAttributeBonuses[i].key, m_currentlyAppliedAttributeBonuses[i].effect.GetAttributesBonus());
-        m_currentlyAppliedAttributeBonuses[i].target.AddAttributesMultiplier(
-          m_currentlyAppliedAttributeBonuses[i].key,
-          m_currentlyAppliedAttributeBonuses[i].effect.GetAttributesMultipliers());
+        if (m_currentlyAppliedAttributeBonuses[i].effect.m_hasAttributeBonus)
+        {
+          m_currentlyAppliedAttributeBonuses[i].target.AddAttributesModifier(
+            m_currentlyAppliedAttributeBonuses[i].key, m_currentlyAppliedAttributeBonuses[i].effect.GetAttributesBonus());
+        }
+
+        if (m_currentlyAppliedAttributeBonuses[i].effect.m_hasAttributeMultiplier)
+        {
+          m_currentlyAppliedAttributeBonuses[i].target.AddAttributesMultiplier(
+            m_currentlyAppliedAttributeBonuses[i].key,
+            m_currentlyAppliedAttributeBonuses[i].effect.GetAttributesMultipliers());
+        }
       }
     }
 
