@@ -171,7 +171,7 @@ namespace Solbevio.Cards
         public void UnequipAll()
         {
             // Goes backwards because Unequip removes entries from the list. When neither fighter
-            // nor trainer is set, nothing gets unequipped.
+            // nor trainer is set, the equipment drops at the holder.
             for (int i = m_currentEquipments.Count - 1; i >= 0; i--)
             {
                 if (m_fighter != null)
@@ -182,6 +182,10 @@ namespace Solbevio.Cards
                 else if (m_trainer != null)
                 {
                     Unequip(m_currentEquipments[i], m_trainer.Card.Transform.position);
+                }
+                else
+                {
+                    Unequip(m_currentEquipments[i], default);
                 }
             }
         }
