@@ -44,10 +44,9 @@ namespace Solbevio.Cards
 			m_pack.material.SetTexture("_CardTex", p_packDataConfig.graphic);
 			m_packFront.material.SetTexture("_CardTex", p_packDataConfig.graphic);
 			m_shadow.material.SetTexture("_CardTex", p_packDataConfig.graphic);
-			// The VFX renderers share the shadow material, so they pick up the pack texture set
-			// just above.
-			m_packWhiteVFX.material = m_shadow.material;
-			m_packBlackVFX.material = m_shadow.material;
+			// The VFX renderers keep their own effect materials and receive the pack texture too.
+			m_packWhiteVFX.material.SetTexture("_CardTex", p_packDataConfig.graphic);
+			m_packBlackVFX.material.SetTexture("_CardTex", p_packDataConfig.graphic);
 		}
 
 		public void ChangeRemainingCards(int p_cardsRemaining)
