@@ -26,6 +26,7 @@ namespace Solbevio.Cards
         /// instead of resetting them.
         /// </summary>
         bool m_load;
+        bool m_loadCold;
         /// <summary>
         /// A single timer shared by the heat and cold loops, and set back to zero by both resets.
         /// </summary>
@@ -37,6 +38,7 @@ namespace Solbevio.Cards
         float m_currentHeat;
         bool m_isBurning;
         RouteDataConfig m_previousRoute;
+        RouteDataConfig m_previousColdRoute;
 
         float m_currentCold;
         bool m_isFrozen;
@@ -251,16 +253,13 @@ namespace Solbevio.Cards
 
             SetCardFrozen(false);
 
-            // Runs while the cold value is still the old one, so InCold reflects the value from
-            // before the reset.
-            CheckAnyColdValue();
-
             // Sets the progress from the old value, then hides the cold display and zeroes the
             // value.
             m_card.Graphics.SetColdProgress(m_currentCold / m_routeMechanicsConfig.ColdMaxValue);
             m_card.Graphics.SetCold(false);
 
             m_currentCold = 0;
+            CheckAnyColdValue();
             if (m_coldCoroutine != null) StopCoroutine(m_coldCoroutine);
             if (gameObject.activeInHierarchy)
             {
@@ -410,17 +409,17 @@ namespace Solbevio.Cards
                 else
                 {
                     //Reset if change route
-                    if (m_previousRoute != Board.Current.routeDataConfig)
+                    if (m_previousColdRoute != Board.Current.routeDataConfig)
                     {
-                        m_previousRoute = Board.Current.routeDataConfig;
+                        m_previousColdRoute = Board.Current.routeDataConfig;
 
                         // A route change clears cold and any freeze, unless this is the first
                         // check after a load.
-                        if (!m_load)
+                        if (!m_loadCold)
                         {
                             ResetCold();
                         }
-                        m_load = false;
+                        m_loadCold = false;
                     }
 
                     // Snow here comes from the manager's flag, while the freeze-heat marker uses
@@ -558,6 +557,7 @@ namespace Solbevio.Cards
                 }
 
                 m_load = true;
+                m_loadCold = true;
             }
         }
     }
