@@ -137,6 +137,10 @@ namespace Solbevio.Cards
                 SaveBoats(Board.Current.routeDataConfig);
             }
 
+            IsIslandRouteActive = false;
+            if(!m_config.RoutesWithSnowCold.Contains(p_route))
+                IsSnowRouteActive = false;
+
             // Only one branch can apply. A route listed for rock slide never activates thunder or
             // islands here, even if it is also listed for them.
             if (m_config.RoutesWithRockSlide.Contains(p_route))
@@ -475,6 +479,7 @@ namespace Solbevio.Cards
                             l_enumerator.Current.Value[i].BoatPositionInBoard = Board.Current.transform.InverseTransformPoint(l_enumerator.Current.Value[i].BoatCard.transform.position);
 
                             l_stack = l_enumerator.Current.Value[i].BoatCard.Stackable.GetAllInStack();
+                            l_enumerator.Current.Value[i].BoatCrew = null;
 
                             for (int l = 0; l < l_stack.Count; l++)
                             {
