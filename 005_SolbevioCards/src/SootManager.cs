@@ -212,6 +212,7 @@ namespace Solbevio.Cards
             if (m_daysPassed >= CurrentCorruptionLevelConfig.Value.DaysToUpgrade)
             {
                 m_currentCorruptionLevel++;
+                m_daysPassed = 0;
                 SootValues.SOOT_LEVEL = m_currentCorruptionLevel;
                 OnChangeSootLevel?.Invoke(CurrentCorruptionLevelConfig);
             }
