@@ -284,7 +284,7 @@ namespace Solbevio.Cards
         /// </summary>
         public void AttachToStackable(Stackable p_other, bool p_tryStartTask = true)
         {
-            if (p_other == this || (Parent != null && GetHeadOfStack() == p_other.GetHeadOfStack()))
+            if (p_other == this || GetHeadOfStack() == p_other.GetHeadOfStack())
             {
                 return;
             }
@@ -349,7 +349,7 @@ namespace Solbevio.Cards
         /// </summary>
         public bool AttachToStackableNoEvent(Stackable p_other)
         {
-            if (p_other == this || (Parent != null && GetHeadOfStack() == p_other.GetHeadOfStack()))
+            if (p_other == this || GetHeadOfStack() == p_other.GetHeadOfStack())
             {
                 return false;
             }
