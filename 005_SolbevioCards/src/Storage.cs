@@ -227,9 +227,9 @@ namespace Solbevio.Cards
 
 			}
 
-			// On overflow, the part that does not fit is split off and the rest is accepted
-			// without checking TagsToStore.
-			if (m_storedCardDatas.Count + p_card.Stackable.GetAllInStack().Count > m_config.MaxStorageAmount)
+			// On overflow of an allowed stack, the part that does not fit is split off and the
+			// rest is accepted.
+			if (HasStorableTag(p_card) && m_storedCardDatas.Count + p_card.Stackable.GetAllInStack().Count > m_config.MaxStorageAmount)
 			{
 				StoreStack(p_card);
 				return true;
@@ -260,10 +260,21 @@ namespace Solbevio.Cards
 				}
 			}
 		}
+		private bool HasStorableTag(Card p_card)
+		{
+			for (int i = 0; i < m_config.TagsToStore.Count; i++)
+			{
+				if (p_card.CardBehavior.Config.Tag.HasFlag(m_config.TagsToStore[i]))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
 		public bool CanAutoStoreCard(Card p_card)
 		{
 			// Auto-store only tops up a non-empty storage already holding this config.
-			return CanStoreCard(p_card) && m_storedCardDatas.Count >0 && p_card.CardBehavior.Config == m_storedCardDatas[0].CardDataConfig;
+			return m_storedCardDatas.Count >0 && m_storedCardDatas.Count < m_config.MaxStorageAmount && p_card.CardBehavior.Config == m_storedCardDatas[0].CardDataConfig && HasStorableTag(p_card);
 		}
 		private void RemoveOne()
 		{
