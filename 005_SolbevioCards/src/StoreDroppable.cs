@@ -64,9 +64,10 @@ namespace Solbevio.Cards
 		public void OnPointerExit(PointerEventData p_eventData)
 		{
 			onUnhover?.Invoke();
-			// Cleared on exit regardless of which zone set it, so entering a second zone and
-			// leaving the first leaves none hovered.
-			STORE_HOVERED = null;
+			// Cleared on exit only if this zone set it, so entering a second zone and
+			// leaving the first keeps the second hovered.
+			if (STORE_HOVERED == this)
+				STORE_HOVERED = null;
 		}
 		#endregion
 		
