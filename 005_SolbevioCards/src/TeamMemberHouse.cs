@@ -165,13 +165,13 @@ namespace Solbevio.Cards
 
 		public void Vacate()
 		{
-			// RemoveFromHouse shrinks m_owners while this index advances, so each removal shifts
-			// the next owner past the loop.
-			for (int i = 0; i < m_owners.Count; i++)
+			// RemoveFromHouse shrinks m_owners, so iterate over a snapshot of the owners.
+			var l_owners = new List<Card>(m_owners);
+			for (int i = 0; i < l_owners.Count; i++)
 			{
-				if (m_owners[i] != null)
+				if (l_owners[i] != null)
 				{
-					RemoveFromHouse(m_owners[i]);
+					RemoveFromHouse(l_owners[i]);
 				}
 			}
 		}
