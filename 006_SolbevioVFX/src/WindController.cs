@@ -93,6 +93,14 @@ namespace Solbevio.VFX
             }
         }
 
+        void OnDestroy()
+        {
+            if (Singleton<GameTime>.Instance != null)
+            {
+                Singleton<GameTime>.Instance.onTimeScaleChange -= UpdateTimeScale;
+            }
+        }
+
         void Start()
         {
             // This must run before ChangeWindSettings. Otherwise m_timeScale is still 0 and every
