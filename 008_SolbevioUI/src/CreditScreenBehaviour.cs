@@ -134,7 +134,7 @@ namespace Solbevio.UI
             m_creditSteps[m_currentCredit].currentAnim = 0;
             // A step lasts as long as the text takes to travel from its rect to this object's
             // position at m_textmoveSpeed, e.g. 500 units at 25 per second gives 20 seconds.
-            m_creditSteps[m_currentCredit].duration = Vector2.Distance(m_creditSteps[m_currentCredit].textRect.position, transform.position) / m_textmoveSpeed;
+            m_creditSteps[m_currentCredit].duration = Vector2.Distance(m_textParent.parent.InverseTransformPoint(m_creditSteps[m_currentCredit].textRect.position), m_textParent.parent.InverseTransformPoint(transform.position)) / m_textmoveSpeed;
 
             l_time = 0;
 
@@ -173,7 +173,7 @@ namespace Solbevio.UI
                     if (m_currentCredit < m_creditSteps.Length)
                     {
                         m_creditSteps[m_currentCredit].currentAnim = 0;
-                        m_creditSteps[m_currentCredit].duration = Vector2.Distance(m_creditSteps[m_currentCredit].textRect.position, transform.position) / m_textmoveSpeed;
+                        m_creditSteps[m_currentCredit].duration = Vector2.Distance(m_textParent.parent.InverseTransformPoint(m_creditSteps[m_currentCredit].textRect.position), m_textParent.parent.InverseTransformPoint(transform.position)) / m_textmoveSpeed;
                     }
                 }
 
