@@ -391,10 +391,13 @@ namespace Solbevio.UI
                 if (m_typewriteAnim.IsAnimating)
                 {
                     m_typewriteAnim.SkipWriteText();
-                    InputManager.EnableSpecialInputs();
-                    InputManager.ON_MOUSE_LEFT_CLICK_SPECIAL.AddListener(OnContinueInput);
+                    if (!m_skip)
+                    {
+                        InputManager.EnableSpecialInputs();
+                        InputManager.ON_MOUSE_LEFT_CLICK_SPECIAL.AddListener(OnContinueInput);
 
-                    m_canContinue = false;
+                        m_canContinue = false;
+                    }
                 }
 
                 // Leaves only when a click came after the text finished, or on skip; a click while
@@ -405,6 +408,12 @@ namespace Solbevio.UI
                         break;
 
                     yield return null;
+                }
+
+                if (m_skip && !m_canContinue)
+                {
+                    InputManager.ON_MOUSE_LEFT_CLICK_SPECIAL.RemoveListener(OnContinueInput);
+                    InputManager.DisableSpecialInputs();
                 }
 
                 // For gamepad highlights the highlight is raised again rather than undone, unlike
