@@ -239,17 +239,18 @@ namespace Solbevio.UI
                 l_adjustedDuration = _totalEvolutionTime / _speed * l_speedMultiplier;
                 while (l_elapsedTime <= l_adjustedDuration)
                 {
+                    float l_ratio = l_adjustedDuration > 0 ? l_elapsedTime / l_adjustedDuration : 1f;
                     if (i == 0)
                     {
-                        l_lerp = l_elapsedTime / l_adjustedDuration;
+                        l_lerp = l_ratio;
                     }
                     else if (i % 2 != 0)
                     {
-                        l_lerp = 1 - (l_elapsedTime / l_adjustedDuration);
+                        l_lerp = 1 - l_ratio;
                     }
                     else
                     {
-                        l_lerp = l_elapsedTime / l_adjustedDuration;
+                        l_lerp = l_ratio;
                     }
                     
                     baseEvolutionImage.material.SetFloat("_Lerp", l_lerp);
