@@ -178,10 +178,8 @@ namespace Solbevio.UI
             if (p_state != ExploreButtonState.REQUIREMENT_NOT_MET)
                 m_lastState = p_state;
 
-            // Compared after m_lastState may already equal p_state, so for any state other than
-            // REQUIREMENT_NOT_MET this is true whenever the previous state differs from the new
-            // one.
-            l_changedState = m_state != m_lastState;
+            // True whenever the previous state differs from the new one.
+            l_changedState = m_state != p_state;
             m_state = p_state;
 
             // Notify about the change, then wait for the compass animation
