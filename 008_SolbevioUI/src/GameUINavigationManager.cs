@@ -179,6 +179,11 @@ namespace Solbevio.UI
                     return;
                 }
             }
+            else if (m_anyUIOpened)
+            {
+                InputManager.EnableKeyboardCommands();
+                InputManager.EnableMouseCommands();
+            }
         }
     }
 }
