@@ -101,7 +101,7 @@ namespace Solbevio.UI
         private void CheckContentSize()
         {
             // Content counts as too big only when taller than its direct parent; once true it is
-            // never rechecked, so the scroll keeps running until disabled.
+            // not rechecked until the hint is hidden, so the scroll keeps running until then.
             m_contentIsTooBig = m_scrollViewContent != null && m_scrollViewContent.sizeDelta.y > ((RectTransform)m_scrollViewContent.parent).sizeDelta.y;
         }
 
@@ -333,6 +333,7 @@ namespace Solbevio.UI
             m_pingPongDelayEllapsedTime = 0;
             m_scrollDirection = -1;
             m_scrollReachedLimit = true;
+            m_contentIsTooBig = false;
         }
     }
 }
