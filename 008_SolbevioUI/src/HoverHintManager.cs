@@ -762,10 +762,10 @@ namespace Solbevio.UI
         private IEnumerator WaitToHover(UIAnimationType p_hoverAnimType, Action p_afterAction = null)
         {
             // Waits m_leaveHoverTiming seconds before reversing. A re-entry is abandoned if the
-            // hover ended during the wait; a leave always plays.
+            // hover ended during the wait; a leave is abandoned if a new hover started.
             yield return new WaitForSeconds(m_leaveHoverTiming);
 
-            if (!m_isUnderCardHover && p_hoverAnimType == UIAnimationType.ENTRY) yield break;
+            if (m_isUnderCardHover != (p_hoverAnimType == UIAnimationType.ENTRY)) yield break;
 
             m_enableDisableAnimations.PlayAnimations(p_hoverAnimType, () =>
             {
