@@ -44,6 +44,7 @@ namespace Solbevio.UI
         {
             m_storeNameTMP.text = p_packDataConfig.newTitle;
             m_storeDescriptionTMP.text = "";
+            m_storePossibilitiesTMP.gameObject.SetActive(true);
 
             ShowCards(p_packDataConfig);
 
