@@ -194,18 +194,18 @@ namespace Solbevio.UI
         /// <summary>
         /// Works out levels earned from experience not yet applied: it takes the cost of each next
         /// level from the curve until the experience runs short, and the rest becomes the bar
-        /// fraction. A curve value that floors to zero or less never ends the loop.
+        /// fraction. A curve value that floors below one counts as a cost of one.
         /// </summary>
         private void DefineFighterXp(BattleCardBehavior p_battleCardBehavior, int level, int currentXp)
         {
-            int xpToNewLevel = Mathf.FloorToInt(p_battleCardBehavior.BattleCardDataConfig.XpNeededPerLevel.Evaluate(level + 1));
+            int xpToNewLevel = Mathf.Max(1, Mathf.FloorToInt(p_battleCardBehavior.BattleCardDataConfig.XpNeededPerLevel.Evaluate(level + 1)));
 
             int nnewLevels = 0;
             while (currentXp >= xpToNewLevel)
             {
                 nnewLevels++;
                 currentXp -= xpToNewLevel;
-                xpToNewLevel = Mathf.FloorToInt(p_battleCardBehavior.BattleCardDataConfig.XpNeededPerLevel.Evaluate(level + nnewLevels + 1));
+                xpToNewLevel = Mathf.Max(1, Mathf.FloorToInt(p_battleCardBehavior.BattleCardDataConfig.XpNeededPerLevel.Evaluate(level + nnewLevels + 1)));
             }
 
             float fill = (float)currentXp / xpToNewLevel;
