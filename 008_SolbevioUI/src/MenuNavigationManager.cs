@@ -36,8 +36,14 @@ namespace Solbevio.UI
                 // gamepad navigation.
                 InputManager.EnableUINavigationInputs();
 
-                // Save slots and options sit above the main menu, so they are checked first;
-                // otherwise the main menu's control is selected.
+                // A prompt sits above everything, then save slots and options above the main menu,
+                // so they are checked in that order; otherwise the main menu's control is selected.
+                if (m_promptUI.Showing)
+                {
+                    // A prompt selects its confirm button so the gamepad can answer it.
+                    m_promptUI.ConfirmButton.Select();
+                    return;
+                }
                 if (m_saveSlotsUI.IsActive)
                 {
                     m_saveSlotsUI.m_mainSelectable?.Select();
@@ -46,12 +52,6 @@ namespace Solbevio.UI
                 if (m_optionsUI.IsActive)
                 {
                     m_optionsUI.m_mainSelectable?.Select();
-                    return;
-                }
-                if (m_promptUI.Showing)
-                {
-                    // A prompt clears the selection rather than selecting one of its buttons.
-                    EventSystem.current.SetSelectedGameObject(null);
                     return;
                 }
                 m_menuUI.m_mainSelectable?.Select();
