@@ -404,10 +404,10 @@ namespace Solbevio.UI
 
 		private void SetResolution()
 		{
-			// This reads the live Screen mode, not m_currentMode. The two differ for a moment
-			// after Screen.fullScreenMode is assigned, so the branch follows whatever mode Unity
-			// reports at the time of the call.
-			if(Screen.fullScreenMode == FullScreenMode.Windowed)
+			// This reads m_currentMode, not the live Screen mode. The two differ for a moment
+			// after Screen.fullScreenMode is assigned, so the branch follows the chosen mode
+			// rather than whatever mode Unity reports at the time of the call.
+			if(m_currentMode == FullScreenMode.Windowed)
 			{
 				Screen.SetResolution(CurrentResolution.CURRENT_RESOLUTION.width,
 					CurrentResolution.CURRENT_RESOLUTION.height, m_currentMode);
