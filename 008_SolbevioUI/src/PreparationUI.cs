@@ -190,9 +190,9 @@ namespace Solbevio.UI
 
         public void SetupPreparationUI(PreparationUIType p_preparationUIType)
         {
-            // Re-requesting the same type does nothing. Pause also cannot replace GameOver,
+            // Re-requesting the same type while the body is shown does nothing. Pause also cannot replace GameOver,
             // ReturnToHub, NoAPLeft or RockSlide, so those messages survive a pause request.
-            if (m_currentPreparationUIType.Equals(p_preparationUIType)
+            if ((m_currentPreparationUIType.Equals(p_preparationUIType) && m_bodyCanvasGroup.alpha > 0f)
             || (m_currentPreparationUIType.Equals(PreparationUIType.GameOver) && p_preparationUIType.Equals(PreparationUIType.Pause))
             || (m_currentPreparationUIType.Equals(PreparationUIType.ReturnToHub) && p_preparationUIType.Equals(PreparationUIType.Pause))
             || (m_currentPreparationUIType.Equals(PreparationUIType.NoAPLeft) && p_preparationUIType.Equals(PreparationUIType.Pause))
