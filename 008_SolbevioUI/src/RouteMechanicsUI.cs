@@ -121,7 +121,7 @@ namespace Solbevio.UI
                 m_targetPoints = p_points;
             }
 
-            m_increasing = m_currentPoints < m_targetPoints;
+            bool l_increasing = m_currentPoints < m_targetPoints;
 
             // A running coroutine keeps its own start point and direction, so it is only restarted
             // in the branches below.
@@ -129,12 +129,12 @@ namespace Solbevio.UI
             {
                 m_addRockSlidePoints = StartCoroutine(AddRockSlidePoints());
             }
-            else if (m_increasing && m_currentPoints > m_targetPoints)
+            else if (m_increasing && !l_increasing)
             {
                 StopCoroutine(m_addRockSlidePoints);
                 m_addRockSlidePoints = StartCoroutine(AddRockSlidePoints());
             }
-            else if (!m_increasing && m_currentPoints < m_targetPoints)
+            else if (!m_increasing && l_increasing)
             {
                 StopCoroutine(m_addRockSlidePoints);
                 m_addRockSlidePoints = StartCoroutine(AddRockSlidePoints());
@@ -153,8 +153,7 @@ namespace Solbevio.UI
         }
 
         /// <summary>
-        /// Starting is idempotent; any call with false, or with true while already running, stops
-        /// the shake.
+        /// Starting is idempotent; any call with false stops the shake.
         /// </summary>
         public void ActiveShakeReachingLimit(bool p_active)
         {
@@ -162,7 +161,7 @@ namespace Solbevio.UI
             {
                 m_shakeReachingLimitCoroutine = StartCoroutine(ShakeReachingLimit());
             }
-            else if (m_shakeReachingLimitCoroutine != null)
+            else if (!p_active && m_shakeReachingLimitCoroutine != null)
             {
                 StopCoroutine(m_shakeReachingLimitCoroutine);
                 m_shakeReachingLimitCoroutine = null;
