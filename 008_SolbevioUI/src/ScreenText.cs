@@ -79,6 +79,7 @@ namespace Solbevio.UI
         private float _displayEllapsedTime;
         private bool l_starting;
         private bool l_ending;
+        private int m_displayId;
         
         protected override void OnAwake()
         {
@@ -153,8 +154,9 @@ namespace Solbevio.UI
             m_canvasGroup.alpha = 0;
             // The tween drives alpha and hides the object when done; alpha starts at 0 so the
             // first frame does not flash.
-            TweenManager.TweenPercentage0to1(gameObject, p_time, UpdateShowAnimation)
-                .SetOnCompleted(Hide);
+            int l_id = ++m_displayId;
+            TweenManager.TweenPercentage0to1(gameObject, p_time, p => { if (l_id == m_displayId) UpdateShowAnimation(p); })
+                .SetOnCompleted(() => { if (l_id == m_displayId) Hide(); });
         }
 
 
@@ -178,6 +180,7 @@ namespace Solbevio.UI
         public void ShowInScreenPosition(Vector2 p_position)
         {
             // Untimed display: full alpha with no auto-hide, stays until Hide is called.
+            m_displayId++;
             m_canvasGroup.alpha = 1;
             m_textTMP.GetComponent<RectTransform>().localPosition = p_position;
             gameObject.SetActive(true);
