@@ -193,11 +193,7 @@ namespace Solbevio
             InputManager.ON_OPEN_STACK_PC.AddListener(TogglePC);
             // Gamepad back closes the box only when no prompt is on screen, so back answers the
             // prompt first.
-            InputManager.RETURN_FROM_UI_GAMEPAD.AddListener(() =>
-            {
-                if (IsOpen && !Prompt.Instance.Showing)
-                    Hide();
-            });
+            InputManager.RETURN_FROM_UI_GAMEPAD.AddListener(OnReturnFromUIGamepad);
 
             UIManager.Instance.onHoldCard+= VerifyHoldCard;
             
@@ -209,6 +205,19 @@ namespace Solbevio
             // Show subscribes and Hide unsubscribes; this also covers destruction while the box is
             // open.
             CardSlot.OnSelectCardSlot -= CheckOnSelect;
+
+            PlayerSolbevioCount.OnChangeSolbevioCount -= ValidateSetFree;
+            InputManager.ON_OPEN_STACK_PC.RemoveListener(TogglePC);
+            InputManager.RETURN_FROM_UI_GAMEPAD.RemoveListener(OnReturnFromUIGamepad);
+
+            if (UIManager.Instance != null)
+                UIManager.Instance.onHoldCard -= VerifyHoldCard;
+        }
+
+        private void OnReturnFromUIGamepad()
+        {
+            if (IsOpen && !Prompt.Instance.Showing)
+                Hide();
         }
 
     #endregion
