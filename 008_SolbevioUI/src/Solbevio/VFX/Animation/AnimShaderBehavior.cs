@@ -164,6 +164,7 @@ namespace Solbevio.VFX.Animation
                 yield return null;
             } while (!l_allFinished);
 
+            Coroutine l_thisCoroutine = l_allAnimCoroutine;
             if (p_uiAnimationType == ShaderAnimationType.ENTRY)
             {
                 OnEntryAnimationsFinished?.Invoke(true);
@@ -175,6 +176,7 @@ namespace Solbevio.VFX.Animation
 
             // The callback runs after the finished event.
             if (p_action != null) p_action?.Invoke();
+            if (l_allAnimCoroutine == l_thisCoroutine) l_allAnimCoroutine = null;
         }
 
     }
