@@ -31,7 +31,7 @@ namespace Solbevio.UI
                         m_image.sprite.textureRect.width * m_image.sprite.texture.texelSize.x,
                         m_image.sprite.textureRect.height * m_image.sprite.texture.texelSize.y);
 
-            if (m_createMaterialInstance)   //Used for reusing existing shaders
+            if (!m_createMaterialInstance)   //Used for reusing existing shaders
             {
                 m_image.material.SetVector("_UVRemap", l_uvRemap);
             }
