@@ -406,6 +406,11 @@ namespace Solbevio.UI
                 m_abilitiesSlots[i].OnHoverAbility += ShowAbilityHint;
                 m_abilitiesSlots[i].OnHoverExit += HidHint;
             }
+
+            InputManager.ON_NEXT_TAB_INPUT.RemoveListener(NextPage);
+            InputManager.ON_PREVIOUS_TAB_INPUT.RemoveListener(PreviousPage);
+            InputManager.ON_NEXT_TAB_INPUT.AddListener(NextPage);
+            InputManager.ON_PREVIOUS_TAB_INPUT.AddListener(PreviousPage);
         } 
 
         private void OnDisable()
@@ -1506,11 +1511,10 @@ namespace Solbevio.UI
                     {
                         l_page.Add(l_entries[j]);
                     }
-                    l_pages.Add(new Page { element = l_element, entries = l_page });
+                    l_pages.Add(new Page { element = l_element, entries = l_page, pageType = l_page[0].battleCardConfig.Tag == CardTag.Badge ? StackpediaPageType.MEDALS : StackpediaPageType.SOLBEVIO });
                 }
-                // Only the last page added for this element gets a pageType, so an element with
-                // more entries than EntriesByPage leaves its earlier pages at the enum default,
-                // SOLBEVIO. If an element has no entries, its list exists but no page is added,
+                // The last page added for this element gets its pageType set again here.
+                // If an element has no entries, its list exists but no page is added,
                 // and this indexing throws or tags a page that belongs to an earlier element.
                 if (l_pages[l_pages.Count - 1].entries[0].battleCardConfig.Tag == CardTag.Badge)
                 {
