@@ -135,10 +135,10 @@ namespace Solbevio.UI
                 m_timeStateImage.sprite = l_isInDefaultSpeed ? m_playSprite : m_fastSprite;
             }
 
-            if(UIManager.Instance != null)
+            if(p_updatePreparationUI && l_isPaused && UIManager.Instance != null)
             {
-                // The preparation UI is reset to its Pause layout on every time-scale change,
-                // whatever the new scale is and regardless of p_updatePreparationUI.
+                // The preparation UI is set to its Pause layout when time is paused and
+                // p_updatePreparationUI is set.
                 UIManager.Instance.PreparationUI.SetupPreparationUI(PreparationUIType.Pause);
             }
             m_timeChangeAnimation.PlayAnimations(UIAnimationType.ENTRY, null);
