@@ -873,14 +873,15 @@ namespace Solbevio.UI
         }
 
         /// <summary>
-        /// Resumes time unconditionally once the close animation ends, then reports whether every
-        /// panel is now shut.
+        /// Resumes time once the close animation ends unless the pause menu is still open, then
+        /// reports whether every panel is now shut.
         /// </summary>
         public void CloseStackpedia()
         {
             m_stackpedia.OpenClose(false, () =>
             {
-                GameTime.Resume();
+                if (!IsMenuOpen.MENU_OPEN)
+                    GameTime.Resume();
                 CheckIfEveryUIClosed();
             }, false, false);
         }
