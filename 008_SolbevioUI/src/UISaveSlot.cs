@@ -167,8 +167,8 @@ namespace Solbevio.UI
                         m_loadSaveButton.gameObject.SetActive(false);
                     }
                     // In mouse mode let the user click the slot button to load the game.
-                    m_slotButton.enabled = true;
-                    m_slotButton.interactable = true;
+                    m_slotButton.enabled = m_hasSave;
+                    m_slotButton.interactable = m_hasSave;
                     m_slotButton.onClick.RemoveAllListeners();
                     m_slotButton.onClick.AddListener(OnSlotClicked);
                     // Returns early so the listener rebuild below does not run; in mouse mode the
@@ -260,10 +260,13 @@ namespace Solbevio.UI
                 }
                 else
                 {
-                    // Enable the load button.
+                    m_slotButton.enabled = false;
+                    m_slotButton.interactable = false;
+
+                    // Enable the load button only when there is saved data.
                     if (m_loadSaveButton != null)
                     {
-                        m_loadSaveButton.gameObject.SetActive(true);
+                        m_loadSaveButton.gameObject.SetActive(m_hasSave);
                         m_loadSaveButton.onClick.RemoveAllListeners();
                         m_loadSaveButton.onClick.AddListener(OnSlotClicked);
                     }
