@@ -25,6 +25,7 @@ namespace Solbevio.UI
         [SerializeField] private Image 	    m_loadingImage;
         
         float l_timer;
+        private Coroutine m_fadeOutRoutine;
         
         // Show the fade.
         public void Show(float p_duration = -float.MaxValue, Action p_onEnd = null)
@@ -39,6 +40,11 @@ namespace Solbevio.UI
             m_text.text = LocalizationManager.GetTranslation(m_loadingText.mTerm);
             m_fadeImage.blocksRaycasts = true;
             m_fadeImage.gameObject.SetActive(true);
+            if (m_fadeOutRoutine != null)
+            {
+                StopCoroutine(m_fadeOutRoutine);
+                m_fadeOutRoutine = null;
+            }
             StartCoroutine(FadeImage(true, p_duration, p_onEnd));
         }
         
@@ -55,7 +61,7 @@ namespace Solbevio.UI
             {
                 p_duration = m_fadeDuration;
             }
-            StartCoroutine(FadeImage(false, p_duration));
+            m_fadeOutRoutine = StartCoroutine(FadeImage(false, p_duration));
         }
         
         // Fade the image, true == fade in, false == fade out.
@@ -78,6 +84,8 @@ namespace Solbevio.UI
                 }
                 yield return null;
             }
+            
+            m_fadeImage.alpha = p_fadeIn ? 1 : 0;
             
             // Only fade-out turns off raycast blocking and hides the object; after fade-in the
             // overlay keeps blocking input.
