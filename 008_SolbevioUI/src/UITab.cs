@@ -33,7 +33,7 @@ namespace Solbevio.UI
             m_defaultSprite.SetActive(true);
             m_selectedSprite.SetActive(false);
             // A selected tab may be left in the raised state; deselecting lowers it.
-            if (m_hoverUnhoverAnimations.m_currentState.Equals(UIAnimationType.ENTRY))
+            if (m_hoverUnhoverAnimations != null && m_hoverUnhoverAnimations.m_currentState.Equals(UIAnimationType.ENTRY))
             {
                 m_hoverUnhoverAnimations.PlayAnimations(UIAnimationType.LEAVE);
             }
