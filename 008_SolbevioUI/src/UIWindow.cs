@@ -90,8 +90,12 @@ namespace Solbevio.UI
         [Button]
         public virtual void ToggleWindow()
         {
-            // The flag flips even if the animation is still running and cannot play, so the flag
-            // and the visible state can differ until the next toggle.
+            // The toggle is ignored while the animation is still running, so the flag and the
+            // visible state stay in step.
+            if (Animating)
+            {
+                return;
+            }
             m_isActive = !m_isActive;
             OnUIWindowStateChanged?.Invoke(m_isActive);
             
@@ -227,7 +231,7 @@ namespace Solbevio.UI
         }
 
         /// <summary>
-        /// Leave plays only from the entry state; without animations the callback is never run.
+        /// Leave plays only from the entry state; without animations the callback runs at once.
         /// </summary>
         public virtual void Hide(bool p_playSound = true, Action p_action = null)
         {
@@ -240,6 +244,7 @@ namespace Solbevio.UI
                 m_canvasGroup.alpha = 0;
                 m_canvasGroup.interactable = false;
                 m_canvasGroup.blocksRaycasts = false;
+                p_action?.Invoke();
             }
             else if(!m_enableDisableAnimations.Animating && m_enableDisableAnimations.m_currentState == UIAnimationType.ENTRY)
             {
