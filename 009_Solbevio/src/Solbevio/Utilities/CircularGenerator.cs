@@ -60,7 +60,14 @@ namespace Solbevio.Utilities
                 // Entries may already be destroyed elsewhere; Unity's null check skips those.
                 if (currentObject != null)
                 {
-                    Destroy(currentObject);
+                    if (Application.isPlaying)
+                    {
+                        Destroy(currentObject);
+                    }
+                    else
+                    {
+                        DestroyImmediate(currentObject);
+                    }
                 }
             }
             // The list is emptied even of entries that were already gone.
