@@ -13,9 +13,9 @@ namespace Solbevio.Utilities
 
         void Update()
         {
-            // Both press and release run the check, so one full click on this object invokes
-            // OnClick twice.
-            if (Input.GetMouseButtonDown(0) || Input.GetMouseButtonUp(0))
+            // Only the press runs the check, so one full click on this object invokes
+            // OnClick once.
+            if (Input.GetMouseButtonDown(0))
             {
                 // Check if the mouse is not over a UI element
                 if (EventSystem.current != null && !EventSystem.current.IsPointerOverGameObject())
