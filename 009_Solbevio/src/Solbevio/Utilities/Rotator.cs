@@ -36,7 +36,7 @@ namespace Solbevio.Utilities
             {
                 m_rotationCoroutine = StartCoroutine(UpdateAngle());
             }
-            else if(m_rotationCoroutine != null)
+            else if(!p_state && m_rotationCoroutine != null)
             {
                 StopCoroutine(m_rotationCoroutine);
                 m_rotationCoroutine = null;
