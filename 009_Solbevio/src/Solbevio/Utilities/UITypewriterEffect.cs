@@ -115,6 +115,7 @@ namespace Solbevio.Utilities
             }
             // Runs only on natural completion; stopping via a new PlayWriteText skips both
             // callbacks.
+            m_writing = false;
             OnFinishTypewrite?.Invoke();
             p_onFinishAction?.Invoke();
             m_animCoroutine = null;
