@@ -93,5 +93,22 @@ namespace Solbevio.Tests
             Assert.Equal(new[] { l_pack }, l_opened);
             Assert.False(l_pack.gameObject.activeSelf);
         }
+
+        [Fact]
+        public void TheFirstBoughtStarterPackDealsItsIdeaCard()
+        {
+            StartGame();
+            // The first pack bought in a game (here the starter pack, which deals its cards in order) gives the idea.
+            Pack l_pack = CardCreator.Instance.CreatePack(Assets.Get<PackDataConfig>("PCK_Initial"), Vector3.zero, 0, false, true);
+            EngineLoop.RunSeconds(1f);
+
+            for (int i = 0; i < 8 && l_pack.gameObject.activeSelf; i++)
+            {
+                Click(l_pack.transform.position);
+                EngineLoop.RunSeconds(1f);
+            }
+            Assert.False(l_pack.gameObject.activeSelf);
+            Assert.Single(OnBoard("CRD_Idea_HpSkewer"));
+        }
     }
 }

@@ -152,6 +152,26 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void AKnockedOutPartnerHitAgainIsNotKnockedOutTwice()
+        {
+            StartGame();
+            Card l_partner = Partner("BCD_Splashkin", 0);
+            Card l_wild = CardCreator.Instance.Create(Assets.Get<CardDataConfig>("BCD_Zapling"), null, false, new Vector3(3f, 1f, 0f), 0f, 0f, 6, false);
+            EngineLoop.RunSeconds(1f);
+            Drag(l_partner, l_wild);
+            WaitUntil(() => l_partner.Fighter.Unconscious, 20f);
+            EngineLoop.RunSeconds(2f);
+
+            // A route's lightning hits the player's fighters, a knocked-out one too.
+            int l_knockOuts = 0;
+            l_partner.Fighter.OnSolbevioKnockedOut += _ => l_knockOuts++;
+            l_partner.Fighter.TakeDamage(3, Element.Thunder, out bool l_defeated, out _, 0f, 0f, false);
+            EngineLoop.RunSeconds(1f);
+            Assert.False(l_defeated);
+            Assert.Equal(0, l_knockOuts);
+        }
+
+        [Fact]
         public void APartnerKnockedOutOnARouteShowsTheKnockOutScreenAndTheWipedOutTeamGoesHome()
         {
             StartGame();
