@@ -147,6 +147,23 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void ADragReleasedWhileCameraInputsAreOffNoLongerMovesTheCamera()
+        {
+            StartGame(true);
+            Camera l_cam = Camera.main;
+
+            // A drag on the empty board; the button is released while camera inputs are off (as a tutorial step does).
+            Run("move -2 2", "move 6 -4", "press <Mouse>/leftButton", "wait 0.5");
+            CameraBehaviour.Instance.DisableInputs();
+            Run("release <Mouse>/leftButton", "wait 0.5");
+            CameraBehaviour.Instance.EnableInputs();
+            Vector3 l_released = l_cam.transform.position;
+
+            Run("move 3 -4", "wait 1");
+            Assert.Equal(l_released.x, l_cam.transform.position.x, 1);
+        }
+
+        [Fact]
         public void WindBlowsWithTheGameSpeed()
         {
             StartGame(true);

@@ -45,6 +45,40 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void SkipTurnedOnJustAfterTheSkewerReachesTheProfessorDealsTheStartersOnce()
+        {
+            if (Assets.Loaded.Count == 0)
+            {
+                Assets.LoadAll(Assets.DataDir);
+            }
+            Program.RegisterScenes();
+            SceneManager.LoadScene("Game");
+            EngineLoop.Frames(30);
+
+            // The intro as example/session.txt plays it, up to the HP skewer handed to the professor.
+            Run("move 5 4", "wait 3", "key <Keyboard>/k", "click 0 3", "wait 0.5", "click 0 3", "wait 0.5", "click 0 3", "wait 0.5");
+            Run("drag 0 1.5 0 -2.5", "wait 3", "click 0 3", "wait 1");
+            Run("click 3 -2.5", "wait 1", "click 4.14 -1.05", "wait 1", "click 5.26 0.39", "wait 2");
+            Run("click 0 3", "wait 1", "drag 0.72 -1.66 5.52 -0.13", "wait 6");
+            Run("click 0 3", "wait 1", "drag 5.54 1.29 3.47 -2.04", "wait 6");
+            Run("drag 3.52 -1.75 -1.33 -2.84");
+
+            // Skip turned on before the professor's next step starts (as the pause menu's close does).
+            Tutorial.SKIPPED = true;
+            try
+            {
+                UIManager.Instance.GameMenuSetTutorial();
+                Run("wait 4");
+                Assert.Single(OnBoard("CRD_House"));
+                Assert.Single(OnBoard("BCD_Splashkin"));
+            }
+            finally
+            {
+                Tutorial.SKIPPED = false;
+            }
+        }
+
+        [Fact]
         public void AfterTheIntroTheFirstPackAndTheSecondDayShowTheirTutorialDialogsThenTheProfessorHelpsAPlayerOutOfCards()
         {
             StartGame(true);
