@@ -71,6 +71,31 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void TheProfessorsBooksLeaveOutABookWhoseConditionFails()
+        {
+            StartGame(true);
+            // An OR group with no conditions never passes.
+            ConditionGroupConfig l_never = Asset<ConditionGroupConfig>("Never");
+            SetField(l_never, "m_conditions", new List<ConditionConfig>());
+            SetField(l_never, "m_allConditionsRequired", false);
+            RandomRewardBase l_bubble = Assets.Get<RecipeConfig>("RCP_Books").Results[0];
+            l_bubble.condition = l_never;
+            try
+            {
+                Drag(NewCard("CRD_Berry", 0f, -3f), OnBoard("CRD_Professor")[0]);
+                EngineLoop.RunSeconds(5f);
+                Assert.Empty(OnBoard("CRD_Book_Bubble"));
+                Assert.Single(OnBoard("CRD_Book_Tackle"));
+                Assert.Empty(OnBoard("CRD_Berry"));
+                Assert.Null(OnBoard("CRD_Professor")[0].Stackable.CardTask);
+            }
+            finally
+            {
+                l_bubble.condition = null;
+            }
+        }
+
+        [Fact]
         public void ClickingAPackDrawsItsCardsOneByOne()
         {
             StartGame();

@@ -112,6 +112,31 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void AnEquipmentsNearCardAbilityTriggersWhileTheCardIsNear()
+        {
+            Card l_creature = StartGameWithSplashkin();
+            TriggerConfig l_nearWood = Asset<TriggerConfig>("NearWood");
+            l_nearWood.id = TriggerID.NEAR_CARD;
+            l_nearWood.cards = new List<CardDataConfig> { Assets.Get<CardDataConfig>("CRD_Wood") };
+            l_nearWood.range = 3f;
+            PassiveAbilityConfig l_ability = Asset<PassiveAbilityConfig>("NearWoodAbility");
+            l_ability.triggers = new List<TriggerConfig> { l_nearWood };
+            l_ability.effects = new List<EffectConfig>();
+            // The ability as a worn piece of equipment grants it.
+            l_creature.AbilityBehaviour.AddEquipmentAbility(l_ability, NewCard("CRD_Scarf", 0f, -3f).Equipment);
+            Ability l_granted = Assert.Single(l_creature.AbilityBehaviour.EquippedPassiveAbilitiesIncludeEquip);
+            Run("wait 1");
+            Assert.False(l_granted.IsCurrentlyTriggered);
+
+            Card l_wood = NewCard("CRD_Wood", 4f, 0f);
+            Run("wait 1");
+            Assert.True(l_granted.IsCurrentlyTriggered);
+            l_wood.Despawn();
+            Run("wait 1");
+            Assert.False(l_granted.IsCurrentlyTriggered);
+        }
+
+        [Fact]
         public void BooksTeachASecondSkillThenAThirdForOneForgottenWhoseKeywordShowsItsHint()
         {
             Card l_creature = StartGameWithSplashkin();
