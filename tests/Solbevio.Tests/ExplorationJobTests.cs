@@ -191,6 +191,18 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void TravelFromSnowyRoute3ToThunderRoute4EndsTheSnow()
+        {
+            OpenMapFromHub();
+            Run("click Point_RTE_Route3", "wait 1", "click GoToExplorationButton", "wait 6");
+            Assert.True(RouteMechanicsManager.Instance.IsSnowRouteActive);
+
+            // The board's call as the team travels on from Route 3 to Route 4.
+            RouteMechanicsManager.Instance.BoardChanged(Assets.Get<RouteDataConfig>("RTE_Route4"), false);
+            Assert.False(RouteMechanicsManager.Instance.IsSnowRouteActive);
+        }
+
+        [Fact]
         public void Route4ThrowsThunder()
         {
             OpenMapFromHub();
