@@ -45,6 +45,26 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void SkippingTheWelcomeLeavesOneClickToOneLineOfTheNextDialog()
+        {
+            if (Assets.Loaded.Count == 0)
+            {
+                Assets.LoadAll(Assets.DataDir);
+            }
+            Program.RegisterScenes();
+            SceneManager.LoadScene("Game");
+            EngineLoop.Frames(30);
+
+            // Enter skips the welcome while its line waits; the trainer choice dialog follows.
+            Run("move 5 4", "wait 3", "key <Keyboard>/k", "key <Keyboard>/enter", "wait 3");
+            Assert.Contains("DialogTMP: Who are you? Drag your trainer onto me.", Run("show"));
+
+            // Its click plays the next-line sound once: the skipped dialog left no listener behind.
+            string l_log = Logged(() => Run("click 0 3", "wait 1"));
+            Assert.Equal(2, l_log.Split("event:/UI/DialogNext").Length);
+        }
+
+        [Fact]
         public void SkipTurnedOnJustAfterTheSkewerReachesTheProfessorDealsTheStartersOnce()
         {
             if (Assets.Loaded.Count == 0)
