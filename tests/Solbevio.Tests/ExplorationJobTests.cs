@@ -203,6 +203,23 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void RockSlideWarningKeepsShakingWhileThePointsRiseAboveItsLimit()
+        {
+            StartGame();
+            RouteMechanicsUI l_meter = UIManager.Instance.RouteMechanicsUI;
+            Transform l_warning = SceneWiring.Get<Transform>(l_meter, "m_warningIMG");
+            l_meter.ShowRockSlideWarning(80f);
+            // Each point the rocks add updates the meter; past its limit the warning shakes.
+            l_meter.SetRockSlidePoints(90f);
+            l_meter.SetRockSlidePoints(91f);
+            EngineLoop.RunSeconds(0.5f);
+            Vector3 l_shaken = l_warning.localPosition;
+            EngineLoop.RunSeconds(0.5f);
+            Assert.NotEqual(l_shaken, l_warning.localPosition);
+            l_meter.HideRockSlideWarning();
+        }
+
+        [Fact]
         public void Route4ThrowsThunder()
         {
             OpenMapFromHub();
