@@ -85,6 +85,32 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void PauseMenuStackpediaClosedKeepsGameTimeStoppedUntilTheMenuResumes()
+        {
+            StartGame();
+
+            Run("key <Keyboard>/escape", "wait 1", "click PauseUI/StackpediaButton", "wait 2", "click StackpediaPage/CloseButton", "wait 2");
+            Assert.True(UIManager.Instance.PauseUI.IsActive);
+            Assert.Equal(0f, GameTime.TimeScale);
+
+            Run("click PauseUI/ResumeButton", "wait 1");
+            Assert.Equal(1f, GameTime.TimeScale);
+        }
+
+        [Fact]
+        public void ScreenFadeShownAgainWhileFadingOutStaysOverTheScreen()
+        {
+            StartGame();
+            UIScreenFade.Instance.Show(0.2f);
+            Run("wait 1");
+
+            UIScreenFade.Instance.FadeOut(0.5f);
+            Run("wait 0.1");
+            UIScreenFade.Instance.Show(0.2f);
+            Assert.Contains("UIScreenFade/FadeImage/Text: ", Run("wait 1", "show"));
+        }
+
+        [Fact]
         public void CreatureDroppedInTheStackPcShowsInItsSlotWhileThePcKeyHasItOpen()
         {
             Card l_starter = StartGameWithStarter();
