@@ -1623,11 +1623,11 @@ namespace Solbevio.Core
             }
         }
         
-        private void FocusOnInspectedCard(Transform m_inspectedCard, ICard p_cardBehaviour, List<EquipmentConfigAndLevel> p_equipments, List<AbilityConfig> p_abilities, bool i, AbilityConfig __, CardDataConfig ___)
+        private void FocusOnInspectedCard(Transform p_cardTransform, ICard p_cardBehaviour, List<EquipmentConfigAndLevel> p_equipments, List<AbilityConfig> p_abilities, bool p_showForgetAbility, AbilityConfig p_newAbility, CardDataConfig p_abilityBookCard)
         {
             // Stacka cards use their own camera distance during inspection.
             float l_proximity = p_cardBehaviour?.CardBehavior?.Config is StackaCardDataConfig ? m_inspectCardUI.CameraProximityDuringInspectStacka : m_inspectCardUI.CameraProximityDuringInspect;
-            CameraBehaviour.Instance.FocusOn(m_inspectedCard, l_proximity, null, true);
+            CameraBehaviour.Instance.FocusOn(p_cardTransform, l_proximity, null, true);
         }
 
         private void UnfocusInspectedCard()

@@ -419,11 +419,11 @@ namespace Solbevio.Core
                 // pauses.
                 if (m_currentStep.config.ShouldOpenWishlistScreen)
                 {
-                    float l_hack = 0;
-                    while (l_hack < 0.5f)
+                    float l_elapsed = 0;
+                    while (l_elapsed < 0.5f)
                     {
                         yield return null;
-                        l_hack += Time.deltaTime;
+                        l_elapsed += Time.deltaTime;
                     }
                     GameTime.Pause(true);
                     UIManager.Instance.SetWishlistUIState(true);

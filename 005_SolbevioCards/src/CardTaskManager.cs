@@ -68,7 +68,7 @@ namespace Solbevio.Cards
         private bool l_hasBuilding;
         private List<CardDataConfig> l_cardsMissing = new List<CardDataConfig>();
         private List<CardDataConfig> l_configs = new List<CardDataConfig>();
-        private Dictionary<CardDataConfig, int> l_solbeviosOfSameTypeCont = new Dictionary<CardDataConfig, int>();
+        private Dictionary<CardDataConfig, int> l_solbeviosOfSameTypeCount = new Dictionary<CardDataConfig, int>();
         private CardDataConfig l_cardToBreed;
         private Trader l_trader;
         private CardTag l_cardTags;
@@ -850,7 +850,7 @@ namespace Solbevio.Cards
                 return false;
             }
 
-            l_solbeviosOfSameTypeCont.Clear();
+            l_solbeviosOfSameTypeCount.Clear();
             l_cardToBreed = null;
             for (int i = 0; i < l_configs.Count; i++)
             {
@@ -859,13 +859,13 @@ namespace Solbevio.Cards
                     // The first time a config is seen, TryGetValue leaves the count at 0 and the
                     // config is added with 1. The second sighting finds 1 and picks that config,
                     // so breeding needs two usable cards of one non-evolving battle config.
-                    l_solbeviosOfSameTypeCont.TryGetValue(l_configs[i], out var l_cont);
-                    if (l_cont == 1)
+                    l_solbeviosOfSameTypeCount.TryGetValue(l_configs[i], out var l_count);
+                    if (l_count == 1)
                     {
                         l_cardToBreed = l_configs[i];
                         break;
                     }
-                    l_solbeviosOfSameTypeCont.Add(l_configs[i], 1);
+                    l_solbeviosOfSameTypeCount.Add(l_configs[i], 1);
                 }
             }
 

@@ -200,17 +200,17 @@ namespace Solbevio.UI
         {
             int xpToNewLevel = Mathf.Max(1, Mathf.FloorToInt(p_battleCardBehavior.BattleCardDataConfig.XpNeededPerLevel.Evaluate(level + 1)));
 
-            int nnewLevels = 0;
+            int l_newLevels = 0;
             while (currentXp >= xpToNewLevel)
             {
-                nnewLevels++;
+                l_newLevels++;
                 currentXp -= xpToNewLevel;
-                xpToNewLevel = Mathf.Max(1, Mathf.FloorToInt(p_battleCardBehavior.BattleCardDataConfig.XpNeededPerLevel.Evaluate(level + nnewLevels + 1)));
+                xpToNewLevel = Mathf.Max(1, Mathf.FloorToInt(p_battleCardBehavior.BattleCardDataConfig.XpNeededPerLevel.Evaluate(level + l_newLevels + 1)));
             }
 
             float fill = (float)currentXp / xpToNewLevel;
             p_battleCardBehavior.BattleCardDataConfig.XpNeededPerLevel.Evaluate(currentXp);
-            m_solbevioLevelTMP.text = $"{m_levelLoc} {level + nnewLevels}";
+            m_solbevioLevelTMP.text = $"{m_levelLoc} {level + l_newLevels}";
             // The fill is always below 1 here, so the modulo leaves it as it is.
             m_xpFillRT.sizeDelta = new Vector2(m_xpFullFill * (fill % 1), m_xpFillRT.sizeDelta.y);
         }

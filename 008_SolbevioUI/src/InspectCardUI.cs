@@ -361,15 +361,15 @@ namespace Solbevio.UI
             {
                 m_showingRecipes = true;
              
-                for (int azz = 0; azz < l_tempRecipeConfigList.Count; azz++)
+                for (int recipeIndex = 0; recipeIndex < l_tempRecipeConfigList.Count; recipeIndex++)
                 {
                     for (int i = 0; i < m_recipeEntriesTemplates.Count; i++)
                     {
                         // Recipes with no result are skipped. If there are more recipes than
                         // templates, the extra recipes get no entry.
-                        if (!m_recipeEntriesTemplates[i].gameObject.activeSelf && l_tempRecipeConfigList[azz].HasAnyResult)
+                        if (!m_recipeEntriesTemplates[i].gameObject.activeSelf && l_tempRecipeConfigList[recipeIndex].HasAnyResult)
                         {
-                            m_recipeEntriesTemplates[i].Setup(l_tempRecipeConfigList[azz], m_showAllRecipesAsKnown || Singleton<GameDataManager>.Instance.ContainsRecipe(l_tempRecipeConfigList[azz]));
+                            m_recipeEntriesTemplates[i].Setup(l_tempRecipeConfigList[recipeIndex], m_showAllRecipesAsKnown || Singleton<GameDataManager>.Instance.ContainsRecipe(l_tempRecipeConfigList[recipeIndex]));
                             m_recipeEntriesTemplates[i].gameObject.SetActive(true);
                             // Each newly set up entry is moved to the top of the layout and its
                             // index to the head of the ordered list, so both stay in the same
@@ -398,11 +398,11 @@ namespace Solbevio.UI
         {
             // Each known recipe found among the active entries is moved to the front. The known
             // recipe listed last in KnownRecipes ends up first.
-            for (int azz = 0; azz < Singleton<GameDataManager>.Instance.KnownRecipes.Count; azz++)
+            for (int recipeIndex = 0; recipeIndex < Singleton<GameDataManager>.Instance.KnownRecipes.Count; recipeIndex++)
             {
                 for (int i = 0; i < m_recipeEntriesTemplates.Count; i++)
                 {
-                    if (m_recipeEntriesTemplates[i].gameObject.activeSelf && m_recipeEntriesTemplates[i].RecipeConfig.HasAnyResult && m_recipeEntriesTemplates[i].RecipeConfig.Equals(Singleton<GameDataManager>.Instance.KnownRecipes[azz]))
+                    if (m_recipeEntriesTemplates[i].gameObject.activeSelf && m_recipeEntriesTemplates[i].RecipeConfig.HasAnyResult && m_recipeEntriesTemplates[i].RecipeConfig.Equals(Singleton<GameDataManager>.Instance.KnownRecipes[recipeIndex]))
                     {
                         m_recipeEntriesTemplates[i].transform.SetAsFirstSibling();
                         m_recipeEntriesTemplatesOrdered.Remove(i);
