@@ -185,7 +185,7 @@ namespace Solbevio.SO
             if (PassedExtraOptions(p_metadata) == false)
                 return;
 
-            bool p_update = false;
+            bool l_update = false;
 
             // If there is no specific goal then do simple incrementation
             if (m_goalType == AchievementGoalType.ANY)
@@ -197,7 +197,7 @@ namespace Solbevio.SO
                 else
                     m_achievementProgress++;
 
-                p_update = true;
+                l_update = true;
             }
 
             // If we have a specific goal
@@ -212,7 +212,7 @@ namespace Solbevio.SO
                     {
                         m_achievedItems.Add(p_metadata.DataConfig);
                         m_achievementProgress = m_achievedItems.Count;
-                        p_update = true;
+                        l_update = true;
                     }
                 }
                 else
@@ -220,7 +220,7 @@ namespace Solbevio.SO
                     // Without a config the passed value replaces progress outright rather than
                     // adding to it.
                     m_achievementProgress = p_metadata.IntValue;
-                    p_update = true;
+                    l_update = true;
                 }
             }
 
@@ -228,11 +228,11 @@ namespace Solbevio.SO
             if (m_goalType == AchievementGoalType.SPECIFIC_CONFIG && p_metadata.DataConfig == m_achievementGoalConfig)
             {
                 m_achievementProgress++;
-                p_update = true;
+                l_update = true;
             }
 
             // Update the stat if we have one and we have updated.
-            if (string.IsNullOrEmpty(m_statId) == false && p_update)
+            if (string.IsNullOrEmpty(m_statId) == false && l_update)
                 OnUpdateStat?.Invoke(m_statId, m_achievementProgress);
 
             // Perform checks on if were completed or not.

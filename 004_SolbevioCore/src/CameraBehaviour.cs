@@ -208,9 +208,9 @@ namespace Solbevio.Core
             // Runs after every other position change (drag, glide, shake, tween) so the final
             // position each frame is confined and keeps the fixed z.
             SetViewDimensionsForOrthoSize(m_mainCamera.orthographicSize);
-            Vector3 p_resultPosition = ConfinedToLimits(CameraTransform.position, GetViewLimits());
-            p_resultPosition.z = m_cameraZ;
-            CameraTransform.position = p_resultPosition;
+            Vector3 l_confinedPosition = ConfinedToLimits(CameraTransform.position, GetViewLimits());
+            l_confinedPosition.z = m_cameraZ;
+            CameraTransform.position = l_confinedPosition;
         }
 
         void ManageZoom(float p_scrollValue)

@@ -273,10 +273,10 @@ namespace Solbevio.Core
         /// <summary>
         /// Get selected route and explore it
         /// </summary>
-        /// <param name="m_selectedPoint"></param>
-        public void StartPointExploration(ExplorationPointBehaviour m_selectedPoint)
+        /// <param name="p_selectedPoint"></param>
+        public void StartPointExploration(ExplorationPointBehaviour p_selectedPoint)
         {
-            StartPointExploration(m_selectedPoint.RouteData, m_selectedPoint.RouteData.wallsTheme == Environment.Soot);
+            StartPointExploration(p_selectedPoint.RouteData, p_selectedPoint.RouteData.wallsTheme == Environment.Soot);
         }
         
         Coroutine l_startPointExplorationCoroutine;

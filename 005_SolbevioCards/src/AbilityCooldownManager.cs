@@ -18,9 +18,9 @@ namespace Solbevio.Cards
 		[SerializeField]
 		private List<CooldownByAbility> m_cooldownsByAbility = new List<CooldownByAbility>();
 
-		public void AddAbilityCooldown(Ability p_ability, Fighter p_fighter, float l_remainingCooldown)
+		public void AddAbilityCooldown(Ability p_ability, Fighter p_fighter, float p_remainingCooldown)
 		{
-			StartCoroutine(ManageCooldown(p_ability, p_fighter, l_remainingCooldown));
+			StartCoroutine(ManageCooldown(p_ability, p_fighter, p_remainingCooldown));
 		}
 
 		/// <summary>

@@ -86,45 +86,45 @@ namespace Solbevio.Cards {
             }
         }
 
-        private void ApplyFrameMaterial(Material mat, bool p_active, int l_changeShader) {
+        private void ApplyFrameMaterial(Material p_material, bool p_active, int p_changeShader) {
             if(p_active) {
-                mat.EnableKeyword("_USE_REFLEXIVE_TOON_VFX");
-                mat.EnableKeyword("_USE_GLITTER_VFX");
-                mat.SetVector("_GlitterMoveSetup", m_glitterMoveSetup);
+                p_material.EnableKeyword("_USE_REFLEXIVE_TOON_VFX");
+                p_material.EnableKeyword("_USE_GLITTER_VFX");
+                p_material.SetVector("_GlitterMoveSetup", m_glitterMoveSetup);
             }
             else {
-                mat.DisableKeyword("_USE_REFLEXIVE_TOON_VFX");
-                mat.DisableKeyword("_USE_GLITTER_VFX");
-                mat.SetVector("_GlitterMoveSetup", Vector4.zero);
+                p_material.DisableKeyword("_USE_REFLEXIVE_TOON_VFX");
+                p_material.DisableKeyword("_USE_GLITTER_VFX");
+                p_material.SetVector("_GlitterMoveSetup", Vector4.zero);
             }
-            mat.SetFloat("_UseRainbowTex", l_changeShader);
+            p_material.SetFloat("_UseRainbowTex", p_changeShader);
         }
-        private void ApplyBackcardMaterial(Material mat, bool p_active, int l_changeShader) {
+        private void ApplyBackcardMaterial(Material p_material, bool p_active, int p_changeShader) {
             if(p_active) {
-                mat.EnableKeyword("_USE_REFLEXIVE_TOON_VFX");
-                mat.EnableKeyword("_USE_GLITTER_VFX");
-                mat.SetVector("_GlitterMoveSetup", m_glitterMoveSetup);
+                p_material.EnableKeyword("_USE_REFLEXIVE_TOON_VFX");
+                p_material.EnableKeyword("_USE_GLITTER_VFX");
+                p_material.SetVector("_GlitterMoveSetup", m_glitterMoveSetup);
             }
             else {
-                mat.DisableKeyword("_USE_REFLEXIVE_TOON_VFX");
-                mat.DisableKeyword("_USE_GLITTER_VFX");
-                mat.SetVector("_GlitterMoveSetup", Vector4.zero);
+                p_material.DisableKeyword("_USE_REFLEXIVE_TOON_VFX");
+                p_material.DisableKeyword("_USE_GLITTER_VFX");
+                p_material.SetVector("_GlitterMoveSetup", Vector4.zero);
             }
-            mat.SetFloat("_UseRainbowTex", l_changeShader);
-            mat.SetFloat("_UseDirtTex", l_changeShader);
+            p_material.SetFloat("_UseRainbowTex", p_changeShader);
+            p_material.SetFloat("_UseDirtTex", p_changeShader);
         }
         /// <summary>
         /// Card faces get the reflexive effect but no glitter.
         /// </summary>
-        private void ApplyCardMaterial(Material mat, bool p_active, int l_changeShader) {
+        private void ApplyCardMaterial(Material p_material, bool p_active, int p_changeShader) {
             if(p_active) {
-                mat.EnableKeyword("_USE_REFLEXIVE_TOON_VFX");
+                p_material.EnableKeyword("_USE_REFLEXIVE_TOON_VFX");
             }
             else {
-                mat.DisableKeyword("_USE_REFLEXIVE_TOON_VFX");
+                p_material.DisableKeyword("_USE_REFLEXIVE_TOON_VFX");
             }
-            mat.SetFloat("_UseRainbowTex", l_changeShader);
-            mat.SetFloat("_UseDirtTex", l_changeShader);
+            p_material.SetFloat("_UseRainbowTex", p_changeShader);
+            p_material.SetFloat("_UseDirtTex", p_changeShader);
         }
     }
 }

@@ -687,11 +687,11 @@ namespace Solbevio.Cards
 
             bool l_isFullHealth = p_fighter.CurrentHealth >= p_fighter.CurrentMaxHealth;
 
-            bool p_applyStatusEffect = p_taskAction.ApplyStatusEffect;
-            bool p_removeSootEffect = p_taskAction.removeSootEffect;
+            bool l_applyStatusEffect = p_taskAction.ApplyStatusEffect;
+            bool l_removeSootEffect = p_taskAction.removeSootEffect;
             bool hasSootEffect = p_fighter.StatusEffectBehaviour.HasSootEffect();
 
-            return !l_isFullHealth || p_applyStatusEffect || (p_removeSootEffect && hasSootEffect);
+            return !l_isFullHealth || l_applyStatusEffect || (l_removeSootEffect && hasSootEffect);
         }
 
         private void ResetCold(Card p_trainerCard)
@@ -809,13 +809,13 @@ namespace Solbevio.Cards
                 l_cards.Add(l_stack[i].Card);
                 l_cardConfigs.Add(l_stack[i].Card.CardBehavior.Config);
             }
-            CardDataConfig p_cardSaved = l_repeatedRecipeConfig.GetCardConfigToUse(l_cardConfigs);
-            if (p_cardSaved == null)
+            CardDataConfig l_cardSaved = l_repeatedRecipeConfig.GetCardConfigToUse(l_cardConfigs);
+            if (l_cardSaved == null)
                 return;
             int counter = 0;
             for (int i = 0; i < l_cards.Count; i++)
             {
-                if (l_cards[i].CardBehavior.Config == p_cardSaved)
+                if (l_cards[i].CardBehavior.Config == l_cardSaved)
                 {
                     l_cardsToBeUsed.Add(l_cards[i]);
                     l_cardsToBeUsedRarity.Add(l_cards[i].Rarity);

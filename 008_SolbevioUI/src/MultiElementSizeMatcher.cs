@@ -51,11 +51,11 @@ namespace Solbevio.UI
         /// <summary>
         /// Method to call when Source size has changed
         /// </summary>
-        public void UpdateAllTargetSizes(RectTransform m_sourceRect)
+        public void UpdateAllTargetSizes(RectTransform p_sourceRect)
         {
             // Unlike the no-argument version, this one does not check for a missing rect or target
             // list.
-            Vector2 l_sourceSize = m_sourceRect.rect.size;
+            Vector2 l_sourceSize = p_sourceRect.rect.size;
 
             foreach (var target in m_targetTransforms)
             {

@@ -381,14 +381,14 @@ namespace Solbevio.UI
 		/// <summary>
 		/// Flags every tab whose catalogue holds the recipe; one recipe can appear in several tabs.
 		/// </summary>
-		public void CheckTabsForNewRecipeAdded(RecipeConfig m_newRecipe)
+		public void CheckTabsForNewRecipeAdded(RecipeConfig p_newRecipe)
 		{
 			for (int i = 0; i < m_tabs.Length; i++)
 			{
-				if(m_tabs[i].RecipesCatalogueConfig.recipes.Contains(m_newRecipe))
+				if(m_tabs[i].RecipesCatalogueConfig.recipes.Contains(p_newRecipe))
 				{
 					m_tabs[i].SetNewRecipeNotificationState(true);
-					CheckRecipesEntriesForNewRecipeAdded(m_newRecipe);
+					CheckRecipesEntriesForNewRecipeAdded(p_newRecipe);
 				}
 			}
 		}

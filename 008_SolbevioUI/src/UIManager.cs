@@ -1112,7 +1112,7 @@ namespace Solbevio.UI
         /// Resumes time only if the game was running before the inspect started and the
         /// encyclopedia is not open. Otherwise the pause recorded in InspectCard stays in place.
         /// </summary>
-        public void NotifyFinishCardInspect(bool l_toStackpedia = false)
+        public void NotifyFinishCardInspect(bool p_toStackpedia = false)
         {
             if (m_inspectCardUI.lastTimeScale > 0 && !Stackpedia.Open)
             {
@@ -1122,7 +1122,7 @@ namespace Solbevio.UI
             // On a normal close, the finish and unfocus events wait for the hide animation. When
             // going on to the encyclopedia, finish fires straight away and unfocus is never
             // raised.
-            if (!l_toStackpedia)
+            if (!p_toStackpedia)
             {
                 m_inspectCardUI.Hide(true, () =>
                 {

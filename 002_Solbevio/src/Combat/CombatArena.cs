@@ -561,14 +561,14 @@ namespace Solbevio.Combat
         }
         #endregion
 
-        public void PlayNormalElementVFX(Element p_element, bool m_rival)
+        public void PlayNormalElementVFX(Element p_element, bool p_rival)
         {
             for (int i = 0; i < m_vfxList.Length; i++)
             {
                 if (m_vfxList[i].element == p_element)
                 {                    
-                    m_vfxList[i].vfxParent.transform.localPosition = m_rival? m_rightVFXPosition : m_leftVFXPosition;
-                    m_vfxList[i].normalVFXParent.transform.localEulerAngles= m_rival? m_normalRightVFXRotation : m_normalLeftVFXRotation;
+                    m_vfxList[i].vfxParent.transform.localPosition = p_rival? m_rightVFXPosition : m_leftVFXPosition;
+                    m_vfxList[i].normalVFXParent.transform.localEulerAngles= p_rival? m_normalRightVFXRotation : m_normalLeftVFXRotation;
 
                     m_vfxList[i].onNormalAttack?.Invoke();
                     break;
@@ -576,7 +576,7 @@ namespace Solbevio.Combat
             }
         }
 
-        public void PlayEffectiveElementVFX(Element p_element, bool m_rival)
+        public void PlayEffectiveElementVFX(Element p_element, bool p_rival)
         {
             for (int i = 0; i < m_vfxList.Length; i++)
             {
@@ -584,7 +584,7 @@ namespace Solbevio.Combat
                 {
                     // The normal effect is positioned and played first; the effective effect is
                     // then layered on top of it.
-                    PlayNormalElementVFX(p_element, m_rival);
+                    PlayNormalElementVFX(p_element, p_rival);
                     
                     m_vfxList[i].onEffectiveAttack?.Invoke();
                     break;

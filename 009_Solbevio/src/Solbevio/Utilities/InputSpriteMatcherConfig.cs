@@ -25,26 +25,26 @@ namespace Solbevio.Utilities
 		#region Toggle Sprites
 		/// <summary>
 		/// Replaces &lt;INPUT&gt; tags from the end of the text with glyph text, so with equal
-		/// counts the first tag gets l_inputs[0]. With fewer tags, the last inputs fill them and
+		/// counts the first tag gets p_inputs[0]. With fewer tags, the last inputs fill them and
 		/// the leading inputs go unused; with more tags, the leading tags stay as they are.
 		/// </summary>
-		public void CheckAndSetupTextWithInputs(InputActionReference[] l_inputs, ref string l_text)
+		public void CheckAndSetupTextWithInputs(InputActionReference[] p_inputs, ref string p_text)
 		{
-			if (l_inputs == null || string.IsNullOrEmpty(l_text) || string.IsNullOrEmpty(l_tagInput)) { return; }
+			if (p_inputs == null || string.IsNullOrEmpty(p_text) || string.IsNullOrEmpty(l_tagInput)) { return; }
 
-			if (l_inputs.Length > 0)
+			if (p_inputs.Length > 0)
 			{
-				if (l_text.Contains(l_tagInput))
+				if (p_text.Contains(l_tagInput))
 				{
-					for (int i = l_inputs.Length - 1; i >= 0; i--)
+					for (int i = p_inputs.Length - 1; i >= 0; i--)
 					{
-						int indexIp = l_text.LastIndexOf(l_tagInput);
+						int indexIp = p_text.LastIndexOf(l_tagInput);
 						if (indexIp >= 0)
 						{
-							l_text = l_text.Remove(indexIp, l_tagInput.Length);
+							p_text = p_text.Remove(indexIp, l_tagInput.Length);
 							// Gamepad glyphs are used only while the input mode is GAMEPAD;
 							// otherwise the keyboard entry is looked up.
-							l_text = l_text.Insert(indexIp, GetSpriteAndNameInputForText(l_inputs[i], InputModeGlobal.CURRENT_INPUT_MODE == InputModeGlobal.InputMode.GAMEPAD));
+							p_text = p_text.Insert(indexIp, GetSpriteAndNameInputForText(p_inputs[i], InputModeGlobal.CURRENT_INPUT_MODE == InputModeGlobal.InputMode.GAMEPAD));
 						}
 					}
 				}
