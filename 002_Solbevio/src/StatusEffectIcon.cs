@@ -159,9 +159,9 @@ namespace Solbevio
                         // Every debuff on the fighter whose modifier key exists adds its health
                         // value, not only the effect this icon shows.
                         if (m_fighter.StatusEffectBehaviour.GetStatusEffects[i].Config.buffType == StatusEffectConfig.StatusEffectBuffType.NEGATIVE
-                            && m_fighter.AttributesModifier.GetAttributesModifiers.ContainsKey("status_effect_" + m_fighter.ModifierKey(m_fighter.StatusEffectBehaviour.GetStatusEffects[i].GetID)))
+                            && m_fighter.AttributesModifier.GetAttributesModifiers.ContainsKey(Cards.StatusEffectBehavior.STATUS_EFFECT_ID + m_fighter.ModifierKey(m_fighter.StatusEffectBehaviour.GetStatusEffects[i].GetID)))
                         {
-                            damage += m_fighter.AttributesModifier.GetAttributesModifiers["status_effect_" + m_fighter.ModifierKey(m_fighter.StatusEffectBehaviour.GetStatusEffects[i].GetID)].health;
+                            damage += m_fighter.AttributesModifier.GetAttributesModifiers[Cards.StatusEffectBehavior.STATUS_EFFECT_ID + m_fighter.ModifierKey(m_fighter.StatusEffectBehaviour.GetStatusEffects[i].GetID)].health;
                         }
                     }
                 }

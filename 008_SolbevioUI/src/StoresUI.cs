@@ -60,7 +60,7 @@ namespace Solbevio.UI
         /// Starts at 1 because index 0 is the fixed store, so the carousel begins with its first
         /// movable store.
         /// </summary>
-        private int m_currentIndex = 1;
+        private int m_currentIndex = FIRST_CAROUSEL_INDEX;
         private List<StoreDataConfig> m_allStores => storesCatalogueConfig.allStores;
         private bool m_isAnimating = false;
         private Coroutine m_hoverCoroutine;
@@ -230,7 +230,7 @@ namespace Solbevio.UI
                 {
                     m_currentIndex++;
                     if (m_currentIndex >= m_allStores.Count)
-                        m_currentIndex = 1;
+                        m_currentIndex = FIRST_CAROUSEL_INDEX;
                     StartCoroutine(SlideItemsLoop(1));
                 }
             }
@@ -260,7 +260,7 @@ namespace Solbevio.UI
                     m_currentIndex--;
                     // Wraps within 1..Count-1, skipping index 0, which always stays in the fixed
                     // slot.
-                    if (m_currentIndex < 1) // Because the store at position 0 is fixed, the next pack is at the end of the array.
+                    if (m_currentIndex < FIRST_CAROUSEL_INDEX) // Because the store at position 0 is fixed, the next pack is at the end of the array.
                         m_currentIndex = m_allStores.Count - 1;
                     StartCoroutine(SlideItemsLoop(-1));
                 }
@@ -268,7 +268,7 @@ namespace Solbevio.UI
             else
             {
                 // Avoid overscrolling the first pack
-                if (m_currentIndex > 1)
+                if (m_currentIndex > FIRST_CAROUSEL_INDEX)
                 {
                     m_currentIndex--;
                     if (l_movePackAnimCoroutine != null)
@@ -303,7 +303,7 @@ namespace Solbevio.UI
                     btnNext.interactable = false;
                     return;
                 }
-                btnPrevious.interactable = m_currentIndex > 1;
+                btnPrevious.interactable = m_currentIndex > FIRST_CAROUSEL_INDEX;
                 btnNext.interactable = m_currentIndex < m_allStores.Count - 3;
 
                 // Stop hover when sum or rest at edge limits, to not cause problems
@@ -319,9 +319,9 @@ namespace Solbevio.UI
 
             if (m_instantiatedRoots.Count > 0)
             {
-                m_instantiatedRoots[0].localPosition = GetPositionForSlot(FIXED_STORE_SLOT);
-                m_instantiatedRoots[0].localRotation = Quaternion.identity;
-                m_instantiatedRoots[0].gameObject.SetActive(true);
+                m_instantiatedRoots[FIXED_STORE_INDEX].localPosition = GetPositionForSlot(FIXED_STORE_SLOT);
+                m_instantiatedRoots[FIXED_STORE_INDEX].localRotation = Quaternion.identity;
+                m_instantiatedRoots[FIXED_STORE_INDEX].gameObject.SetActive(true);
             }
 
             if (isLoopEnabled)
@@ -514,9 +514,9 @@ namespace Solbevio.UI
 
             if (m_instantiatedRoots.Count > 0)
             {
-                m_instantiatedRoots[0].localPosition = GetPositionForSlot(FIXED_STORE_SLOT);
-                m_instantiatedRoots[0].localRotation = Quaternion.identity;
-                m_instantiatedRoots[0].gameObject.SetActive(true);
+                m_instantiatedRoots[FIXED_STORE_INDEX].localPosition = GetPositionForSlot(FIXED_STORE_SLOT);
+                m_instantiatedRoots[FIXED_STORE_INDEX].localRotation = Quaternion.identity;
+                m_instantiatedRoots[FIXED_STORE_INDEX].gameObject.SetActive(true);
             }
 
             Vector3[] l_startPositions = new Vector3[m_instantiatedRoots.Count];
@@ -653,9 +653,9 @@ namespace Solbevio.UI
 
             if (m_instantiatedRoots.Count > 0)
             {
-                m_instantiatedRoots[0].localPosition = GetPositionForSlot(FIXED_STORE_SLOT);
-                m_instantiatedRoots[0].localRotation = Quaternion.identity;
-                m_instantiatedRoots[0].gameObject.SetActive(true);
+                m_instantiatedRoots[FIXED_STORE_INDEX].localPosition = GetPositionForSlot(FIXED_STORE_SLOT);
+                m_instantiatedRoots[FIXED_STORE_INDEX].localRotation = Quaternion.identity;
+                m_instantiatedRoots[FIXED_STORE_INDEX].gameObject.SetActive(true);
             }
 
             float l_elapsedTime = 0f;
@@ -689,7 +689,7 @@ namespace Solbevio.UI
             {
                 // Gamepad opening resets to the first carousel store and raises the panel so
                 // navigation starts from a known layout.
-                m_currentIndex = 1;
+                m_currentIndex = FIRST_CAROUSEL_INDEX;
                 ForceImmediatePositions();
                 ForceSetHover(true);
                 OnTryNavigateStores?.Invoke();
@@ -717,7 +717,7 @@ namespace Solbevio.UI
             
             if (m_isActive && InputManager.InGamepadMode)
             {
-                m_currentIndex = 1;
+                m_currentIndex = FIRST_CAROUSEL_INDEX;
                 ForceImmediatePositions();
                 ForceSetHover(true);
                 OnTryNavigateStores?.Invoke();
