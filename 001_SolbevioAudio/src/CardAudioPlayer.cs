@@ -81,7 +81,7 @@ namespace Solbevio.Audio
 
             l_emmiter = GetEmitter(p_id);
             // FMOD parameters are floats, so the int is widened, for example 3 becomes 3.0f.
-            l_emmiter?.SetParameter(p_param, (float)p_value);
+            l_emmiter?.SetParameter(p_param, p_value);
         }
 
         /// <summary>

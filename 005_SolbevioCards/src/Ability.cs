@@ -130,7 +130,7 @@ namespace Solbevio.Cards
         {
             // Ratio in 0..1, e.g. 30 of 120 health gives 0.25; a zero max health yields infinity
             // or NaN.
-            float healthPercentage = (float)p_currentHealth / (float)p_maxHealth;
+            float healthPercentage = (float)p_currentHealth / p_maxHealth;
 
             var trigger = ((PassiveAbilityConfig)ability).GetTrigger(TriggerID.HP_AMOUNT);
             float pctMin = trigger.healthPercentageThreshold.x;

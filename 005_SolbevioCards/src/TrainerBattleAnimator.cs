@@ -66,8 +66,8 @@ namespace Solbevio.Cards
             _onEndStartBattleAnimation = p_onEndAnimation;
 
             // The timers are not kept. They fire on their own after each delay.
-            Timer l_timer = new(_playerPositioningDelay, "TrainerPositioningDelay", false, PositionPlayerTrainer);
-            Timer l_timer2 = new(_opponentPositioningDelay, "TrainerOpponentPositioningDelay", false, PositionOpponentTrainer);
+            new Timer(_playerPositioningDelay, "TrainerPositioningDelay", false, PositionPlayerTrainer);
+            new Timer(_opponentPositioningDelay, "TrainerOpponentPositioningDelay", false, PositionOpponentTrainer);
         }
 
         private void PositionPlayerTrainer()
@@ -103,9 +103,9 @@ namespace Solbevio.Cards
 
                 // The end callback and the summon are timed separately, so with the default values
                 // (0.5 and 0.3) the team summon starts before the intro end callback fires.
-                Timer l_timer = new(_endDelay, "Unfocus", true, _onEndStartBattleAnimation);
+                new Timer(_endDelay, "Unfocus", true, _onEndStartBattleAnimation);
 
-                Timer l_timer2 = new(_summonTeamDelay, "SummonDelay", true, SummonTeam);
+                new Timer(_summonTeamDelay, "SummonDelay", true, SummonTeam);
                 
                 _trainersPositioned = 0;
             }
@@ -131,11 +131,11 @@ namespace Solbevio.Cards
 
             p_opponentTrainer.FinishDefeated();
 
-            Timer l_timer = new(_waitCamDelayDefeated, "Defeated", true, () => EndOpponentDeafeat());
+            new Timer(_waitCamDelayDefeated, "Defeated", true, () => EndOpponentDeafeat());
 
             // Fires 0.5 s after the unfocus callback, which comes at _waitCamDelayDefeated +
             // _endDelayDefeated.
-            Timer l_timer2 = new(_waitCamDelayDefeated + _endDelayDefeated + 0.5f, "DefeatedEvent", true, () =>
+            new Timer(_waitCamDelayDefeated + _endDelayDefeated + 0.5f, "DefeatedEvent", true, () =>
             {
                 Trainer.DefeatedEnd(l_trainerConfig);
                 p_onEndEventAnimation?.Invoke();
@@ -144,7 +144,7 @@ namespace Solbevio.Cards
 
         public void EndOpponentDeafeat()
         {
-            Timer l_timer = new(_endDelayDefeated, "Unfocus", true, _onEndOpponentAnimation);
+            new Timer(_endDelayDefeated, "Unfocus", true, _onEndOpponentAnimation);
         }
 
         #endregion

@@ -524,7 +524,7 @@ namespace Solbevio.UI
                 else
                 {
                     this.m_cardsStackedGOs[i].Item2.transform.position =
-                    this.m_camera.ScreenToWorldPoint((Vector2)InputManager.CursorPosition);
+                    this.m_camera.ScreenToWorldPoint(InputManager.CursorPosition);
                 }
 
                 this.m_cardsStackedGOs[i].Item2.SetActive(true);
