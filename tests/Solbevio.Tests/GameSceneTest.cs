@@ -21,11 +21,9 @@ namespace Solbevio.Tests
     public abstract class GameSceneTest : EngineTest
     {
         /// <summary>
-        /// The Game scene as the host builds it, a key past the loading fade, then left as the intro's end leaves it:
-        /// the intro's cards gone, the start walls open, game time running, the intro's end blocks applied (saving
-        /// comes on); with p_professorAndTrainer, the professor and the trainer on the hub.
+        /// The Game scene as the host builds it (the game data loaded once), its first frames run.
         /// </summary>
-        protected static void StartGame(bool p_professorAndTrainer = false)
+        protected static void LoadGameScene()
         {
             if (Assets.Loaded.Count == 0)
             {
@@ -34,6 +32,16 @@ namespace Solbevio.Tests
             Program.RegisterScenes();
             SceneManager.LoadScene("Game");
             EngineLoop.Frames(30);
+        }
+
+        /// <summary>
+        /// The Game scene as the host builds it, a key past the loading fade, then left as the intro's end leaves it:
+        /// the intro's cards gone, the start walls open, game time running, the intro's end blocks applied (saving
+        /// comes on); with p_professorAndTrainer, the professor and the trainer on the hub.
+        /// </summary>
+        protected static void StartGame(bool p_professorAndTrainer = false)
+        {
+            LoadGameScene();
             Run("key <Keyboard>/k");
             // The intro's first dialogs (the welcome, the trainer choice): a click each line.
             for (int i = 0; i < 6 && Tutorial.DISPLAYING; i++) Run("click 0 3", "wait 0.5");

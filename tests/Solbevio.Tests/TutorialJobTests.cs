@@ -22,13 +22,7 @@ namespace Solbevio.Tests
         [Fact]
         public void NewGameOpensWithTheWelcomeThenTheTrainerChoiceDialog()
         {
-            if (Assets.Loaded.Count == 0)
-            {
-                Assets.LoadAll(Assets.DataDir);
-            }
-            Program.RegisterScenes();
-            SceneManager.LoadScene("Game");
-            EngineLoop.Frames(30);
+            LoadGameScene();
 
             // The pointer off the cards, so no card's hint shows.
             Assert.Contains("DialogTMP: Welcome to the world of Solbevios!", Run("move 5 4", "wait 3", "key <Keyboard>/k", "show"));
@@ -47,13 +41,7 @@ namespace Solbevio.Tests
         [Fact]
         public void SkippingTheWelcomeLeavesOneClickToOneLineOfTheNextDialog()
         {
-            if (Assets.Loaded.Count == 0)
-            {
-                Assets.LoadAll(Assets.DataDir);
-            }
-            Program.RegisterScenes();
-            SceneManager.LoadScene("Game");
-            EngineLoop.Frames(30);
+            LoadGameScene();
 
             // Enter skips the welcome while its line waits; the trainer choice dialog follows.
             Run("move 5 4", "wait 3", "key <Keyboard>/k", "key <Keyboard>/enter", "wait 3");
@@ -67,13 +55,7 @@ namespace Solbevio.Tests
         [Fact]
         public void SkipTurnedOnJustAfterTheSkewerReachesTheProfessorDealsTheStartersOnce()
         {
-            if (Assets.Loaded.Count == 0)
-            {
-                Assets.LoadAll(Assets.DataDir);
-            }
-            Program.RegisterScenes();
-            SceneManager.LoadScene("Game");
-            EngineLoop.Frames(30);
+            LoadGameScene();
 
             // The intro as example/session.txt plays it, up to the HP skewer handed to the professor.
             Run("move 5 4", "wait 3", "key <Keyboard>/k", "click 0 3", "wait 0.5", "click 0 3", "wait 0.5", "click 0 3", "wait 0.5");
