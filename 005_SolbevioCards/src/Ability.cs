@@ -262,6 +262,14 @@ namespace Solbevio.Cards
             m_effectParser?.Update();
         }
 
+        /// <summary>
+        /// Called when the ability is dropped, so its parser no longer follows day/night changes.
+        /// </summary>
+        public void ResetInstance()
+        {
+            m_effectParser?.ResetInstance();
+        }
+
         public void StartCooldown()
         {
             IsInCooldown = true;

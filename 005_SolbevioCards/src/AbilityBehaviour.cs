@@ -329,6 +329,7 @@ namespace Solbevio.Cards
                 UnequipAbility(p_abilityConfig);
 
             GetAbility(p_abilityConfig).OnTriggerActiveVFX -= PlyTriggerAbilityAnim;
+            GetAbility(p_abilityConfig).ResetInstance();
             abilities.Remove(GetAbility(p_abilityConfig));
         }
         
@@ -532,6 +533,7 @@ namespace Solbevio.Cards
                 if (equipmentAbilities[i].equipmentAbility == p_equipment)
                 {
                     UnequipAbility(equipmentAbilities[i]);
+                    equipmentAbilities[i].ResetInstance();
                     
                     equipmentAbilities.RemoveAt(i);
                 }
@@ -741,6 +743,7 @@ namespace Solbevio.Cards
                 if (abilities[i].ability == m_sootAbility)
                 {
                     UnequipAbility(abilities[i]);
+                    abilities[i].ResetInstance();
                     abilities.RemoveAt(i);
                 }
             }

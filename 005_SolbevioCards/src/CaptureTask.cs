@@ -69,6 +69,7 @@ namespace Solbevio.Cards
 
         #region Getters && Setters
         public float Progress { get => m_progress; }
+        public int CaptureDeviceId { get => m_captureDeviceId; }
 
         #endregion
         #endregion
@@ -225,15 +226,15 @@ namespace Solbevio.Cards
         }
 
         /// <summary>
-        /// Restores a saved capture. It uses the current m_captureDeviceId, because no device
-        /// config is given here.
+        /// Restores a saved capture with the device index that was saved with it.
         /// </summary>
-        public void StartTaskLoad(Card p_card, float p_progress)
+        public void StartTaskLoad(Card p_card, float p_progress, int p_captureDeviceId)
         {
             m_card = p_card;
             m_card.Stackable.SetCaptureTask(this);
             m_card.IsBeingCaptured = true;
 
+            m_captureDeviceId = p_captureDeviceId;
             m_totalTime = m_captureDevices[m_captureDeviceId].catchTime;
             m_progress = p_progress;
             m_progressCircle.localRotation = Quaternion.identity;

@@ -3043,6 +3043,7 @@ namespace Solbevio.Cards
                 {
                     SaveHandlerManager.Instance.Save(p_index + "_IS_BEING_CAPTURED", true);
                     SaveHandlerManager.Instance.Save(p_index + "_IS_CAPTURED_PROGRESS", l_captureTask.Progress);
+                    SaveHandlerManager.Instance.Save(p_index + "_CAPTURE_DEVICE", l_captureTask.CaptureDeviceId);
                 }
                 else
                 {
@@ -3311,9 +3312,12 @@ namespace Solbevio.Cards
                         {
                             SaveHandlerManager.Instance.Load(p_index + "_IS_BEING_CAPTURED", ref m_isBeingCaptured);
                             SaveHandlerManager.Instance.Load(p_index + "_IS_CAPTURED_PROGRESS", ref l_progress);
+                            // A save without the device key restores with the first device.
+                            l_captureDeviceId = 0;
+                            SaveHandlerManager.Instance.Load(p_index + "_CAPTURE_DEVICE", ref l_captureDeviceId);
                             if (m_isBeingCaptured)
                             {
-                                Singleton<CardTaskManager>.Instance.StartCaptureLoad(this, l_progress);
+                                Singleton<CardTaskManager>.Instance.StartCaptureLoad(this, l_progress, l_captureDeviceId);
                                 // A capture still in progress resumes from the saved progress, and
                                 // the unconscious timer is cancelled so that it does not despawn
                                 // the target partway through.
@@ -3368,6 +3372,7 @@ namespace Solbevio.Cards
         private Card l_house;
         private Vector3 l_housePos;
         private float l_progress;
+        private int l_captureDeviceId;
         private int l_equipmentCount;
         private int l_equipmentLevel = default;
         private int l_id;

@@ -308,8 +308,8 @@ namespace Solbevio.Cards
                        p_maxOffset,
                        true,
                        null,
-                       p_reward.soot,
                        false,
+                       p_reward.soot,
                        l_rarity == CardRarity.FOIL,
                        l_rarity == CardRarity.SHINY,
                        false,
@@ -1347,6 +1347,11 @@ namespace Solbevio.Cards
 
                 p_card.transform.SetParent(p_boardT);
                 AddCardOnBoardList(p_card, p_boardT);
+
+                if (p_ignoreOffset)
+                {
+                    p_card.transform.localPosition = Vector3.zero;
+                }
                 
                 l_tempEquipBehavior = l_tempCard2.EquipmentBehavior;
 
@@ -1360,11 +1365,6 @@ namespace Solbevio.Cards
                 {
                     l_tempEquipBehavior.CurrentEquipments[i].Card.transform.SetParent(p_boardT);
                     AddCardOnBoardList(l_tempEquipBehavior.CurrentEquipments[i].Card, p_boardT);
-                }
-
-                if (p_ignoreOffset)
-                {
-                    p_card.transform.localPosition = Vector3.zero;
                 }
             }
         }

@@ -584,11 +584,11 @@ namespace Solbevio.Cards
             return false;
         }
 
-        public void StartCaptureLoad(Card p_target, float p_progress)
+        public void StartCaptureLoad(Card p_target, float p_progress, int p_captureDeviceId)
         {
             l_capture = InstantiatorManager.Instance.Instantiate(m_captureTaskPrefab, p_target.transform.position, p_target.transform);
 
-            l_capture.StartTaskLoad(p_target, p_progress);
+            l_capture.StartTaskLoad(p_target, p_progress, p_captureDeviceId);
         }
 
         private bool TryRecipeForStack(RecipeConfig p_recipeConfig, Stackable p_headOfStack, bool p_withAffinity, bool p_load = false)

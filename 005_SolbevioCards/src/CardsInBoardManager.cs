@@ -200,10 +200,11 @@ namespace Solbevio.Cards
             {
                 l_cardInBoard.board = p_board == null ? Board.Current : p_board;
                 l_cardInBoard.originBoard = p_board == null ? Board.Current : p_board;
+                // Its listeners are attached already; attaching them again would relay its
+                // events twice.
+                return;
             }
 
-            // Each registration adds the fighter listeners again. A card registered twice without
-            // despawning in between would relay its events twice.
             if (p_card.Fighter != null)
             {
                 p_card.Fighter.onStartCombat.AddListener(CombatStarted);
@@ -712,17 +713,18 @@ namespace Solbevio.Cards
         }
 
         /// <summary>
-        /// l_cardsToSearch is assigned the team list itself, not a copy, so Remove here changes
-        /// TeamManager's team. Removing while counting up also skips the next member.
+        /// l_cardsToSearch gets a copy of the team, so the members on other boards are removed from
+        /// the copy only; counting down keeps the member after a removed one.
         /// </summary>
         public Card GetNearestCompanionCard(Vector3 p_position, float p_range = 0, bool p_currentBoardOnly = true)
         {
-            l_cardsToSearch = TeamManager.Instance.Team;
-            for (int i = 0; i < l_cardsToSearch.Count; i++)
+            l_cardsToSearch.Clear();
+            l_cardsToSearch.AddRange(TeamManager.Instance.Team);
+            for (int i = l_cardsToSearch.Count - 1; i >= 0; i--)
             {
                 if (p_currentBoardOnly && GetCardInBoard(l_cardsToSearch[i]).board != Board.Current)
                 {
-                    l_cardsToSearch.Remove(l_cardsToSearch[i]);
+                    l_cardsToSearch.RemoveAt(i);
                 }
             }
             return GetNearestCard(l_cardsToSearch, p_position, p_range);

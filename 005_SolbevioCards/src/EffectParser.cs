@@ -51,8 +51,8 @@ namespace Solbevio.Cards
     private List<IHaveAttributes> l_tempTargets = new List<IHaveAttributes>();
 
     /// <summary>
-    /// Each parser subscribes to day/night changes when it is created. Nothing in this class
-    /// unsubscribes, so the handler stays registered.
+    /// Each parser subscribes to day/night changes when it is created; ResetInstance unsubscribes
+    /// it once its ability is dropped.
     /// </summary>
     public EffectParser(Card p_card, Trainer p_trainer)
     {
@@ -71,11 +71,17 @@ namespace Solbevio.Cards
     }
 
     /// <summary>
-    /// Only forgets the applied bonuses. Targets keep whatever modifiers they already have.
+    /// Forgets the applied bonuses and stops following day/night changes. Targets keep whatever
+    /// modifiers they already have.
     /// </summary>
     public void ResetInstance()
     {
       m_currentlyAppliedAttributeBonuses.Clear();
+      // The cycle can be destroyed first on teardown.
+      if (Singleton<DayNightCycle>.Instance != null)
+      {
+        Singleton<DayNightCycle>.Instance.OnDayNightCycleChanged -= UpdateAttributeBonus;
+      }
     }
 
     public void TriggerEffect(EffectConfig p_effect, string p_name, out List<Card> p_targets)

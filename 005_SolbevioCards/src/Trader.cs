@@ -37,6 +37,7 @@ namespace Solbevio.Cards
 
         private float m_currentTime;
         private int m_currentStock;
+        private Coroutine m_traderTimerCoroutine;
 
         private IntReference m_timeReference = new IntReference();
 
@@ -62,7 +63,7 @@ namespace Solbevio.Cards
 
         private void Start()
         {
-            StartCoroutine(TraderTimer());
+            m_traderTimerCoroutine = StartCoroutine(TraderTimer());
             m_currentStock = m_maxStock;
             m_currentTime = 0.0f;
             // The first request and offer are picked at start, with full stock.
@@ -204,7 +205,7 @@ namespace Solbevio.Cards
 
         public void ResetInstance()
         {
-            StopCoroutine(TraderTimer());
+            StopCoroutine(m_traderTimerCoroutine);
             m_currentStock = m_maxStock;
             m_currentTime = 0f;
         }

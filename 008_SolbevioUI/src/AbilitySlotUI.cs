@@ -144,17 +144,19 @@ namespace Solbevio.UI
       {
         m_inspectHoverHintManager.ShowAbilityHint(AbilityConfig);
                 // Submit is listened to only while selected, so only the selected slot answers the
-                // gamepad button; OnDeselect removes it under the same check.
+                // gamepad button; OnDeselect removes it.
                 InputManager.ON_UI_SUBIMIT.AddListener(GamepadClick);
       }
     }
 
     public override void OnDeselect(BaseEventData eventData)
     {
+                // Removed even when the slot was released while selected, as its graphic is hidden
+                // by then.
+                InputManager.ON_UI_SUBIMIT.RemoveListener(GamepadClick);
       if (m_abilityGraphic.gameObject.activeSelf)
       {
         m_inspectHoverHintManager.HideWindow();
-                InputManager.ON_UI_SUBIMIT.RemoveListener(GamepadClick);
       }
         }
     }

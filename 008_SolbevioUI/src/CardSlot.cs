@@ -440,11 +440,11 @@ namespace Solbevio.UI
                 }
             }
 
-            m_cardMainArt.rectTransform.sizeDelta = p_cardBehavior.Config.IsUsingPlaceholderArt
+            m_cardMainArt.rectTransform.sizeDelta = p_cardBehavior?.Config != null && p_cardBehavior.Config.IsUsingPlaceholderArt
                 ? this.m_placeholderCardSlotImageSize
                 : this.m_standardCardSlotImageSize;
 
-            m_solbevioData.SetActive(p_cardBehavior.Tag.Equals(CardTag.Solbevio));
+            m_solbevioData.SetActive(p_cardBehavior != null && p_cardBehavior.Tag.Equals(CardTag.Solbevio));
 
             m_cardGroup.gameObject.SetActive(p_cardBehavior != null);
             m_stackCountGO.SetActive(p_cardBehavior != null && m_showCardStackCount);

@@ -212,6 +212,7 @@ namespace Solbevio.UI
             m_currentCard = p_card;
             m_currentCardBehaviour = p_card.CardBehavior;
             m_openStackpediaButton.gameObject.SetActive(false);
+            m_openStackpediaButton.interactable = true;
 
             m_closeButtonText.text = m_closeButtonLocalizedText;
             m_stackpediaButtonText.text = m_stackpediaButtonLocalizedText;
@@ -658,24 +659,18 @@ namespace Solbevio.UI
             }
             else if ((!m_showRecipesExpcetionTagList.Contains(m_currentCardBehaviour.Tag) && !m_showEquipmentAndAbilitiesTagList.Contains(m_currentCardBehaviour.Tag)) || ThereIsAnyHowToGetEntry())
             {
+                // The manager is notified once, by the recipes branch below, which notifies in
+                // both its cases.
                 if (ThereIsAnyHowToGetEntry())
                 {
-                    if (!p_toStackpedia) Singleton<UIManager>.Instance.NotifyFinishCardInspect();
                     m_enableDisableHowToGetAnimations.PlayAnimations(UIAnimationType.LEAVE, () =>
                     {
-                        if (p_toStackpedia)
-                        {
-                            Singleton<UIManager>.Instance.NotifyFinishCardInspect(p_toStackpedia);
-                        }
                         m_currentCardBehaviour = null;
                     });
                 }
                 else
                 {
-                    // No how-to-get panel is open, so the manager is notified right away. The
-                    // recipes branch below may notify again.
                     m_currentCardBehaviour = null;
-                    Singleton<UIManager>.Instance.NotifyFinishCardInspect(p_toStackpedia);
                 }
 
                 if (m_enableDisableRecipesAnimations.m_currentState.Equals(UIAnimationType.ENTRY) && !m_enableDisableRecipesAnimations.Animating)

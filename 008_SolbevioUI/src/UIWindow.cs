@@ -171,8 +171,8 @@ namespace Solbevio.UI
         
         /// <summary>
         /// Marks the window active and plays entry only when the animation is idle and last played
-        /// leave, so a second Show does not replay it. The after-action runs at once without
-        /// animations, or after entry finishes.
+        /// leave, so a second Show does not replay it. The after-action runs after entry finishes,
+        /// or at once when no entry is played.
         /// </summary>
         [Button]
         public virtual void Show(bool p_playSound = true, Action p_afterAction = null)
@@ -194,6 +194,10 @@ namespace Solbevio.UI
                     p_afterAction?.Invoke();
                     OnUIWindowEnabled?.Invoke();
                 });
+            }
+            else
+            {
+                p_afterAction?.Invoke();
             }
             
             // Reproducimos sonido

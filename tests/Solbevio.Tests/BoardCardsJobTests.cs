@@ -68,6 +68,23 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void TheNearestCompanionIsOnTheCurrentBoardAndTheTeamKeepsItsMembersOnOtherBoards()
+        {
+            StartGame();
+            Card l_first = Housed(-4f);
+            Card l_second = Housed(-1f);
+            Card l_third = Housed(3f);
+            Assert.Equal(new[] { l_first, l_second, l_third }, TeamManager.Instance.Team);
+
+            // The first two are on a route board.
+            CardsInBoardManager.Instance.GetCardInBoard(l_first).board = Boards.Board.RouteA;
+            CardsInBoardManager.Instance.GetCardInBoard(l_second).board = Boards.Board.RouteA;
+            Assert.Same(l_third, CardsInBoardManager.Instance.GetNearestCompanionCard(l_second.transform.position));
+            CardsInBoardManager.Instance.IsCardNearFire(Vector3.zero, 1f, 1f);
+            Assert.Equal(new[] { l_first, l_second, l_third }, TeamManager.Instance.Team);
+        }
+
+        [Fact]
         public void ACrateStoresResourcesAndAClickGivesOneBack()
         {
             StartGame();

@@ -35,6 +35,16 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void ASootRandomCardRewardComesCorrupted()
+        {
+            StartGame();
+            CardCreator.Instance.CreateReward(new RandomCard { m_cardDataConfig = Assets.Get<CardDataConfig>("BCD_Pebblit"), chance = 1f, soot = true,
+                levelRange = new Solbevio.Utilities.Range(1f, 1f) }, new Vector3(3f, 0f, 0f), 0f, 0f);
+            EngineLoop.RunSeconds(1f);
+            Assert.True(Assert.Single(OnBoard("BCD_Pebblit")).Corrupted);
+        }
+
+        [Fact]
         public void TrainerOnABushGathersABerryOverGameTime()
         {
             StartGame();

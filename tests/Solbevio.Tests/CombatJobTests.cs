@@ -124,6 +124,42 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void AStatusEffectAddedAfterAnotherEndsLeavesTheOthersBonusAndARenewedOnHitEffectStillHeals()
+        {
+            StartGame();
+            Fighter l_fighter = Partner("BCD_Splashkin", 10).Fighter;
+            StatusEffectBehavior l_effects = l_fighter.StatusEffectBehaviour;
+            float l_defense = l_fighter.Defense;
+
+            // Soaked, then guarded (+0.3 defense); the soak is washed off and a brittleness (-0.1 defense) comes and
+            // goes: the guard's bonus stays through both.
+            l_effects.AddStatusEffect(Assets.Get<ApplyStatusEffectEffectConfig>("EFF_Soak").statusEffect, 0.5f, 8f);
+            l_effects.AddStatusEffect(Assets.Get<ApplyStatusEffectEffectConfig>("EFF_Guard").statusEffect, 0.3f, 5f);
+            l_effects.RemoveStatusEffect(StatusEffectConfig.StatusEffectType.WEAKENED);
+            l_effects.AddStatusEffect(Effect(StatusEffectConfig.StatusEffectBuffType.NEGATIVE, StatusEffectConfig.StatusEffectType.ENVENOMED,
+                StatusEffectConfig.StatusEffectOccurrence.ONCE, Solbevio.SO.Attribute.Defense, StatusEffectConfig.StatusEffectOperation.ADD_VALUE), -0.1f, 0f);
+            Assert.Equal(l_defense + 0.2f, l_fighter.Defense, 3);
+            l_effects.RemoveStatusEffect(StatusEffectConfig.StatusEffectType.ENVENOMED);
+            Assert.Equal(l_defense + 0.3f, l_fighter.Defense, 3);
+
+            // A regrowth (each hit taken heals half its damage) renewed before a hit still heals on the next one.
+            l_fighter.TakeDamage(30, Element.None, out bool _, out AttackStrength _, 0f, 0f, false);
+            StatusEffectConfig l_regrowth = Effect(StatusEffectConfig.StatusEffectBuffType.POSITIVE, StatusEffectConfig.StatusEffectType.HEALING,
+                StatusEffectConfig.StatusEffectOccurrence.ON_HIT, Solbevio.SO.Attribute.Current_Health, StatusEffectConfig.StatusEffectOperation.HIT_PERCENTAGE);
+            l_effects.AddStatusEffect(l_regrowth, 0.5f, 0f);
+            l_effects.AddStatusEffect(l_regrowth, 0.5f, 0f);
+            int l_health = l_fighter.CurrentHealth;
+            l_fighter.OnDamageTaken(20f);
+            Assert.Equal(l_health + 10, l_fighter.CurrentHealth);
+        }
+
+        private static StatusEffectConfig Effect(StatusEffectConfig.StatusEffectBuffType p_buffType, StatusEffectConfig.StatusEffectType p_type,
+            StatusEffectConfig.StatusEffectOccurrence p_occurrence, Solbevio.SO.Attribute p_attribute, StatusEffectConfig.StatusEffectOperation p_operation)
+        {
+            return new StatusEffectConfig { buffType = p_buffType, statusEffectType = p_type, occurrence = p_occurrence, attribute = p_attribute, operation = p_operation };
+        }
+
+        [Fact]
         public void AnHpSkewerRevivesAPartnerKnockedOutByAStrongerFoe()
         {
             StartGame();

@@ -57,7 +57,12 @@ namespace Solbevio.Tests
             Assert.Contains("InspectCardUI/StaticHint/SimpleHint/SimpleCardTitleTMP: Berry\n", l_second);
             Assert.Equal(3, ActiveEntries("RecipeEntries"));
             Assert.Equal(1, ActiveEntries("HowToGetEntries"));
-            Run("key <Mouse>/rightButton", "wait 2", "key <Keyboard>/escape", "wait 1");
+            // Its close tells the manager once.
+            int l_finished = 0;
+            UIManager.Instance.OnInspectCardStartFinished += () => l_finished++;
+            Run("key <Mouse>/rightButton", "wait 2");
+            Assert.Equal(1, l_finished);
+            Run("key <Keyboard>/escape", "wait 1");
             Assert.False(UIManager.Instance.InspectCardUI.IsActive);
             Assert.True(UIManager.Instance.PauseUI.IsActive);
         }
@@ -154,9 +159,13 @@ namespace Solbevio.Tests
             Assert.True(UIManager.Instance.InspectCardUI.IsActive);
             Assert.Contains("InspectCardUI/ForgetAbilityUI/NewAbilityText: New skill: Tackle\n", l_prompt);
             Assert.Equal("ABL_Splash", Skill("m_skillSlot1"));
+            object l_splashParser = SceneWiring.Get<object>(l_creature.AbilityBehaviour.EquippedActiveAbilities.Find(p_ability => p_ability.ability.name == "ABL_Splash"), "m_effectParser");
             Run("click SkillSlot1", "wait 3");
             Assert.False(UIManager.Instance.InspectCardUI.IsActive);
             Assert.Equal(new List<string> { "ABL_Bubble", "ABL_Tackle" }, EquippedSkills(l_creature));
+            // The forgotten skill no longer follows day and night.
+            System.Delegate l_dayNight = SceneWiring.Get<System.Delegate>(DayNightCycle.Instance, "OnDayNightCycleChanged");
+            Assert.DoesNotContain(l_splashParser, System.Array.ConvertAll(l_dayNight.GetInvocationList(), p_handler => p_handler.Target));
             Assert.Empty(OnBoard("CRD_Book_Tackle"));
 
             // Bubble's text names a status effect: its keyword hint shows beside the skill's hint.
@@ -169,6 +178,21 @@ namespace Solbevio.Tests
             Assert.Contains("SimpleCardDescriptionTMP: A bubble attack that leaves the foe <color=#9966CCFF>Weakened <sprite", l_hint);
             Run("key <Mouse>/rightButton", "wait 2");
             Assert.False(UIManager.Instance.InspectCardUI.IsActive);
+        }
+
+        [Fact]
+        public void AnAbilitySlotReleasedWhileSelectedNoLongerAnswersTheGamepadsSubmit()
+        {
+            StartGameWithSplashkin();
+            Run("move 3 0", "key <Mouse>/rightButton", "wait 2");
+            AbilitySlotUI l_slot = SceneWiring.Get<AbilitySlotUI>(UIManager.Instance.InspectCardUI, "m_skillSlot1");
+            int l_clicks = 0;
+            l_slot.OnClicked += _ => l_clicks++;
+            l_slot.OnSelect(null);
+            l_slot.ReleaseSlot();
+            l_slot.OnDeselect(null);
+            InputSystem.InputManager.ON_UI_SUBIMIT.Invoke();
+            Assert.Equal(0, l_clicks);
         }
 
         [Fact]
@@ -191,7 +215,9 @@ namespace Solbevio.Tests
             StartGameWithSplashkin();
             float l_size = Camera.main.orthographicSize;
 
-            // The inspect view's Stackpedia button opens the book on the inspected creature's page.
+            // Inspected and closed once first, the inspect view's Stackpedia button opens the book on the inspected
+            // creature's page.
+            Run("move 3 0", "key <Mouse>/rightButton", "wait 2", "key <Mouse>/rightButton", "wait 2");
             string l_book = Run("move 3 0", "key <Mouse>/rightButton", "wait 2", "click OpenStackpediaButton", "wait 2", "show");
             Assert.Contains("Stackpedia/SolbevioNameTMP: Splashkin\n", l_book);
             Run("click StackpediaPage/CloseButton", "wait 1");

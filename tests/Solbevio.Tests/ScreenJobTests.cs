@@ -45,6 +45,17 @@ namespace Solbevio.Tests
         }
 
         [Fact]
+        public void AWindowShownAgainWhileItIsShownRunsTheAfterActionOfThatShow()
+        {
+            StartGame();
+            Run("key <Keyboard>/escape", "wait 1");
+            Assert.True(UIManager.Instance.PauseUI.IsActive);
+            bool l_ran = false;
+            UIManager.Instance.PauseUI.Show(false, () => l_ran = true);
+            Assert.True(l_ran);
+        }
+
+        [Fact]
         public void RightClickOnACreatureInspectsItsLevelAndStatsAndAnotherCloses()
         {
             Card l_starter = StartGameWithStarter();

@@ -162,9 +162,9 @@ namespace Solbevio.Cards
                 {
                     AudioManager.Instance.Play(p_effect.buffType == StatusEffectConfig.StatusEffectBuffType.POSITIVE ? SFX.Buff : SFX.Debuff, m_fighter.transform.position);
                 }
-                // The id is the list count at the time of adding; it forms the modifier key on the
-                // fighter.
-                m_statusEffects.Add(new StatusEffect(m_statusEffects.Count.ToString(), p_effect, p_value, p_duration, m_fighter, this));
+                // The id forms the modifier key on the fighter, so it is unique: a count could repeat
+                // the id of an effect still in the list after an earlier one was removed.
+                m_statusEffects.Add(new StatusEffect(Guid.NewGuid().ToString(), p_effect, p_value, p_duration, m_fighter, this));
                 // Lets the effect remove itself from this list when its duration ends.
                 m_statusEffects[^1].onRemove += RemoveStatusEffect;
             }
@@ -671,6 +671,14 @@ namespace Solbevio.Cards
                 else if (m_config.occurrence == StatusEffectConfig.StatusEffectOccurrence.EVERY_X_TIME)
                 {
                     StartCoroutine();
+                }
+                else if (m_config.statusEffectType == StatusEffectConfig.StatusEffectType.LEECH)
+                {
+                    m_fighter.OnDamageOpponent += OnHit;
+                }
+                else
+                {
+                    m_fighter.OnDamageTaken += OnHit;
                 }
 
                 // A replaced effect restarts its full duration.
